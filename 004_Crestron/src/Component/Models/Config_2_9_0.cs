@@ -1,0 +1,31 @@
+using Newtonsoft.Json.Linq;
+
+namespace Crestron.Component.Models
+{
+    public class Config_2_9_0 : Config_2_8_0
+    {
+        public Occupancy Occupancy { get; set; }
+
+        private string CurrentVersion = "2.9.0";
+
+        public override JObject Downscale(JObject originalObject)
+        {
+            // This is a plain string.Compare. "2.9.0" and "2.9.1" go through Config. "2.8.0" or a
+            // missing Version falls back to the 2.8.0 shape.
+            var version = (string)originalObject.SelectToken("Version");
+            if (!string.IsNullOrEmpty(version) && string.Compare(version, CurrentVersion) >= 0)
+            {
+                var newObj = Newtonsoft.Json.JsonConvert.DeserializeObject<Config>(originalObject.ToString());
+
+                return JObject.FromObject(newObj);
+            }
+
+            return base.Downscale(originalObject);
+        }
+
+        public override JObject SanitizeDependencies(JObject originalObject)
+        {
+            return base.SanitizeDependencies(originalObject);
+        }
+    }
+}

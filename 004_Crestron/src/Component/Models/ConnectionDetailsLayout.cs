@@ -1,0 +1,13 @@
+namespace Crestron.Component.Models
+{
+    public enum ConnectionDetailsLayout
+    {
+        /// <summary>
+        /// Bottom is the zero value, so an unset layout means Bottom.
+        /// </summary>
+        Bottom,
+        Right,
+        Left,
+    }
+    
+}

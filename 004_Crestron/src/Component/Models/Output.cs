@@ -1,0 +1,28 @@
+namespace Crestron.Component.Models
+{
+    /// <summary>
+    /// Same as Input without FirmwareVersion and InputInfo.
+    /// </summary>
+    public class Output
+    {
+        public string Name { get; set; }
+
+        public string Manufacturer { get; set; }
+
+        public string SerialNumber { get; set; }
+
+        public Capability Capabilities { get; set; }
+
+        public bool? IsAutomaticRoutingEnabled { get; set; }
+
+        public bool? IsAutomaticAudioRoutingEnabled { get; set; }
+
+        public string AudioSource { get; set; }
+
+        public string VideoSource { get; set; }
+
+        public OutputInfo OutputInfo { get; set; }
+
+        public Crestron.Device.Models.ControlPorts ControlPorts { get; set; }
+    }
+}

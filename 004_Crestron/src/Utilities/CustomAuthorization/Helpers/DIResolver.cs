@@ -1,0 +1,17 @@
+using microservice_configManagerLib;
+using microserviceModel.Models;
+using microserviceModel.Services.IServices;
+
+
+namespace Crestron.Utilities.CustomAuthorization.Helpers
+    {
+    /// <summary>
+    /// Process-wide static holders; each stays null until something assigns it.
+    /// </summary>
+    public class DIResolver
+        {
+        public static IConfigManager Config { get; set; }
+        public static ILog Log { get; set; }
+        public static IDocDB DocDB { get; set; }
+        }
+    }

@@ -1,0 +1,21 @@
+namespace Crestron.Utilities.DictionaryComponents.Adapters
+{
+    using Crestron.Utilities.DictionaryComponents.Interfaces;
+    using Crestron.Utilities.Manager;
+    using Crestron.Utilities.MicroserviceClient.Microservice.DeviceDB;
+    using Crestron.Utilities.MicroserviceClient.Microservice.SubscriptionDB;
+    using Crestron.Utilities.MicroserviceClient.Microservice.UserDB;
+
+    public class DataAdapter
+    {
+        static IDataProvider _dataProvider;
+        /// <summary>
+        /// Returns a new DocumentDBProvider on every call and caches nothing, so a caller that
+        /// wants a single provider must keep the returned instance.
+        /// </summary>
+        public static IDataProvider DataProvider(string dbName, microservice_configManagerLib.IConfigManager config, ILog log)
+        {
+            return new DocumentDBProvider(dbName, config, log);
+        }
+    }
+}

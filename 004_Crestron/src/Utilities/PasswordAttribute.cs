@@ -1,0 +1,9 @@
+using System;
+
+namespace Crestron.Utilities
+{
+    /// <summary>
+    /// Generic attibute for passwords
+    /// </summary>
+    public class PasswordAttribute : Attribute { }
+}

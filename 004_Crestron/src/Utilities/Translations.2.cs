@@ -1,0 +1,53 @@
+using Crestron.Component.Models;
+using Crestron.Utilities.Attributes;
+using Crestron.Utilities.Helpers;
+using Microsoft.Azure.Documents.SystemFunctions;
+using UtilityResources;
+using System.Collections.Generic;
+using System.Threading.Tasks;
+using Crestron.Service.I18N.Model;
+
+namespace Crestron.Utilities {
+  public partial class Translations : ITranslationClient {
+    public ActivityLog TranslateActivityLog(
+      ActivityLog activityLog,
+      IDictionary<string, TranslationEntry> translateMapping,
+      ILog log) {
+      // With no mapping, the entry is returned untranslated.
+      if (translateMapping != null) {
+        var oldValueLabel = translateMapping.TryGetTranslatedPropertyText("oldvaluelabel");
+        var newValueLabel = translateMapping.TryGetTranslatedPropertyText("newvaluelabel");
+        var settingChanged = translateMapping.TryGetTranslatedPropertyText("SettingChanged");
+
+        activityLog = InternalTransLateActivityLog(activityLog, translateMapping, log, oldValueLabel, newValueLabel,
+          settingChanged);
+      }
+
+      return activityLog;
+    }
+
+    public List<ActivityLog> TranslateActivityLogs(
+      List<ActivityLog> activityLogs,
+      IDictionary<string, TranslationEntry> translateMapping,
+      ILog log) {
+      // Results are added as parallel iterations finish, so their order can differ from the input
+      // order.
+      var convertedActivityLog = new List<ActivityLog>();
+      // The labels are looked up once here and shared by every entry in the loop.
+      var oldValueLabel = translateMapping.TryGetTranslatedPropertyText("oldvaluelabel");
+      var newValueLabel = translateMapping.TryGetTranslatedPropertyText("newvaluelabel");
+      var settingChanged = translateMapping.TryGetTranslatedPropertyText("SettingChanged");
+
+      Parallel.ForEach(activityLogs, a => {
+        var tempLog = InternalTransLateActivityLog(a, translateMapping, log, oldValueLabel, newValueLabel,
+          settingChanged);
+        // List<T> is not thread-safe, so each add from the parallel loop must hold this lock.
+        lock (convertedActivityLog) {
+          convertedActivityLog.Add(tempLog);
+        }
+      });
+
+      return convertedActivityLog;
+    }
+  }
+}

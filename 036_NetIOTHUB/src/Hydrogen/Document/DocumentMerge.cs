@@ -1,0 +1,36 @@
+using System.Collections.Generic;
+using Crestron.Component.Models;
+using Newtonsoft.Json;
+
+namespace Net.IOTHUB.Hydrogen.Document
+{
+    public static class DocumentMerge
+    {       
+      
+        /// <summary>
+        /// Appends one result per target. Success gives StatusId 0 and SUCCESSFUL; failure gives
+        /// -1, ERROR and a fixed StatusInfo text.
+        /// </summary>
+        private static void AddResults(List<Result> resultsCollection, string targetObject, bool success)
+        {
+            Result res = new Result();
+
+            res.StatusId = success ? 0 : -1;
+
+            if (res.StatusId == 0)
+            {
+                res.OperationState = Result.OperationStateEnum.SUCCESSFUL;
+            }
+            else
+            {
+                res.OperationState = Result.OperationStateEnum.ERROR;
+                res.StatusInfo = "Error while processing the property";
+            }
+
+            // Path and Property both take the target name.
+            res.Path = targetObject;
+            res.Property = targetObject;
+            resultsCollection.Add(res);
+        }
+    }
+}

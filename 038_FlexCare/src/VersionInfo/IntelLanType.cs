@@ -1,0 +1,5 @@
+namespace FlexCare.VersionInfo
+{
+    // Network adapter ID base on if Realtek driver or newer Intel driver
+    public enum IntelLanType { RealTek =1,  I219 = 02}
+}
