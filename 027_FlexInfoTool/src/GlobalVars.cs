@@ -352,7 +352,14 @@ namespace FlexInfoTool
             SR,
             LN,
             DELL,
-            UCEngine
+            UCEngine,
+            Flex960,
+            Flex960C,
+            Flex70,
+            Flex70C,
+            X70,
+            X80,
+            NotDetected
         }
    
 
@@ -395,7 +402,7 @@ namespace FlexInfoTool
         /// <summary>
         /// Appends each model as given. A null array throws.
         /// </summary>
-        public void AddRemDisplayFilter(string[] PanelModel)
+        public void AddRemDisplayFilter(params string[] PanelModel)
         {
             foreach (string i in PanelModel)
             {

@@ -75,7 +75,7 @@ namespace FlexInfoTool
                         };
                         RoboCopy rc = new RoboCopy();
                         rc.FileComplete += Copy_FileComplete;
-                        _ = rc.RunRoboCopy(Log.Source, Log.Destination, Log.CopyOpt, Log.SelectOpt, Log.RetryOpt, Log.LoggingOpt);
+                        rc.RunRoboCopy(Log.Source, Log.Destination, Log.CopyOpt, Log.SelectOpt, Log.RetryOpt, Log.LoggingOpt);
                     }
                 }
                 catch (Exception ex)
@@ -121,7 +121,7 @@ namespace FlexInfoTool
         {
             if (Directory.Exists(DestinationPath))
             {
-                _ = zip.ZipFromDirectory(DestinationPath, DestinationZip);
+                zip.ZipFromDirectory(DestinationPath, DestinationZip);
                 GV.TempDirectory.Add(DestinationPath);
             }
 

@@ -293,6 +293,7 @@ namespace FlexCare
 
 			if (e)
 			{
+				CreateTaskSchedule();
 				await AuUpdateCheck();
 			}
 		}
@@ -384,7 +385,7 @@ namespace FlexCare
 			UceDevices.Clear();
 			var FlexDevInfo = this.UceDevice.UcModelInfo();
 
-			if (FlexDevInfo.DeviceInfo.ModelType == UcModel.NONE)
+			if (FlexDevInfo == null || FlexDevInfo.DeviceInfo.ModelType == UcModel.NONE)
 			{
 				MessageBoxResult response = System.Windows.MessageBox.Show(this,
 					"Flex UC-Engine not detected.\r\nThe Flex Information Gathering Tool is designed to only run on a Flex UC-ENGINE\r\n\r\nPlease contact Crestron Support for further information.", "UC-Engine Not Detected", MessageBoxButton.OK, MessageBoxImage.Warning, MessageBoxResult.No);

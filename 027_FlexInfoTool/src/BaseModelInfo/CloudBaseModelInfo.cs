@@ -1,4 +1,4 @@
-using GlobalVars;
+using static FlexInfoTool.GlobalVars;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;

@@ -48,7 +48,7 @@ namespace StringSearchOptions
         /// <param name="myString"></param>
         /// <param name="ValuesToCheck"></param>
         /// <returns></returns>
-        public static bool ContainsAny(this string myString, string[] ValuesToCheck)
+        public static bool ContainsAny(this string myString, params string[] ValuesToCheck)
         {
             // Uses the built-in ordinal, case-sensitive Contains. An empty array returns false,
             // and a null element throws.

@@ -1,0 +1,2 @@
+// ErrorLogger and Error come from the error handling shared with FlexCare.
+global using FlexCare.ErrorHandling;
