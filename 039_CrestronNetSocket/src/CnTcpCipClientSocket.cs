@@ -262,7 +262,7 @@ namespace Crestron.Net.Socket
             TcpCipEventArgs args = obj as TcpCipEventArgs;
 
             // This always reports the event as handled. obj is expected to be a TcpCipEventArgs.
-            CnsHelper.RaiseEvent<TcpCipEventArgs>(CipEvent, this, args);
+            CnsHelper.RaiseEvent(CipEvent, this, args);
             return true;
         }
 

@@ -104,7 +104,24 @@ namespace Crestron.Net.Socket
                 RaiseSocketEvent(this,
                     new SocketEventArgs(SocketEventType.Closed));
             }
+            // Each call counts one retry; at ConnectRetrialCountMax (if above 0) ConnectionFailed
+            // is raised instead of retrying.
+            if (m_iConnectRetrialCountMax > 0 && ++m_iConnectRetrialCount >= m_iConnectRetrialCountMax)
+            {
+                RaiseSocketEvent(this, new SocketEventArgs(SocketEventType.ConnectionFailed));
+                return true;
+            }
             return base.ReInitialize();
+        }
+        private int m_iConnectRetrialCount;
+        private int m_iConnectRetrialCountMax;
+        /// <summary>
+        /// Number of connect retries before giving up; 0 or less retries without limit.
+        /// </summary>
+        public int ConnectRetrialCountMax
+        {
+            get { return m_iConnectRetrialCountMax; }
+            set { m_iConnectRetrialCountMax = value; }
         }
         internal override void OnSocketBadSend()
         {

@@ -443,22 +443,22 @@ namespace Crestron.Net.Socket
 
 	private void ParseMouseData(byte[] data, ref int iIndex)
 	{
-	    MouseBtnState leftBtnState = MouseBtnState.Up ;
-	    MouseBtnState rightBtnState = MouseBtnState.Up ;
-	    MouseBtnState middleBtnState = MouseBtnState.Up ;
+	    MouseBtnState leftBtnState = MouseBtnState.Released ;
+	    MouseBtnState rightBtnState = MouseBtnState.Released ;
+	    MouseBtnState middleBtnState = MouseBtnState.Released ;
 
 	    byte btnState = DH.ReadByte(data, ref iIndex);
 	    if ((btnState & 64) != 0)
 	    {
-		leftBtnState = MouseBtnState.Down ;
+		leftBtnState = MouseBtnState.Pressed ;
 	    }
 	    else if ((btnState & 32) != 0)
 	    {
-		rightBtnState = MouseBtnState.Down ;
+		rightBtnState = MouseBtnState.Pressed ;
 	    }
 	    else if ((btnState & 16) != 0)
 	    {
-		middleBtnState = MouseBtnState.Down ;
+		middleBtnState = MouseBtnState.Pressed ;
 	    }
 	    
 	    sbyte xPos = (sbyte)DH.ReadByte(data, ref iIndex);
@@ -467,44 +467,44 @@ namespace Crestron.Net.Socket
 
 	    if (IsMouseBtnStateChanged(ref m_lbtnState, leftBtnState))
 	    {
-		MouseEventArgs e = new MouseEventArgs((int) xPos, (int) yPos, MouseMsgType.LeftBtnDown, 
-		    m_lbtnState, false);
+		MouseEventArgs e = new MouseEventArgs((int) xPos, (int) yPos, MouseMsgType.LButton, 
+		    m_lbtnState, false, null);
 		CnsHelper.RaiseEvent(MouseEvent, this, e);
 		m_lbtnState = e.ButtonState;
 	    }
 	    else if (IsMouseBtnStateChanged(ref m_rbtnState, rightBtnState))
 	    {
-		MouseEventArgs e = new MouseEventArgs((int) xPos, (int) yPos, MouseMsgType.RightBtnDown, 
-		    m_rbtnState, false);
+		MouseEventArgs e = new MouseEventArgs((int) xPos, (int) yPos, MouseMsgType.RButton, 
+		    m_rbtnState, false, null);
 
 		CnsHelper.RaiseEvent(MouseEvent, this, e);
 		m_rbtnState = e.ButtonState;
 	    }
-	    else if (middleBtnState == MouseBtnState.Down)
+	    else if (middleBtnState == MouseBtnState.Pressed)
 	    {
 		CnsHelper.RaiseEvent(MouseEvent, this, 
 		    new MouseEventArgs(0, (int) wheelPos,
-			MouseMsgType.WheelMove, MouseBtnState.Up , false));
+			MouseMsgType.MButtonMove, MouseBtnState.Released , false, null));
 	    }
 	    else
 	    {
 		CnsHelper.RaiseEvent(MouseEvent, this, 
 		    new MouseEventArgs((int) xPos, (int) yPos,
-			MouseMsgType.Move, MouseBtnState.Up , false));
+			MouseMsgType.MouseMove, MouseBtnState.Released , false, null));
 	    }
 	}
 
 	private bool IsMouseBtnStateChanged(ref MouseBtnState btnStateCur, MouseBtnState btnStateNew)
 	{
-	    if (btnStateNew == MouseBtnState.Down )
+	    if (btnStateNew == MouseBtnState.Pressed )
 	    {
-		if (btnStateCur == MouseBtnState.Up )
+		if (btnStateCur == MouseBtnState.Released )
 		{
 		    btnStateCur = btnStateNew;
 		    return true;
 		}
 	    }
-	    else if (btnStateCur == MouseBtnState.Down )
+	    else if (btnStateCur == MouseBtnState.Pressed )
 	    {
 		btnStateCur = btnStateNew;
 		return true;

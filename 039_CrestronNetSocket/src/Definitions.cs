@@ -126,6 +126,13 @@ namespace Crestron.Net.Socket
         Hid = 0x50,
         DirectTouch = 0x51,
         Heartbeat = 0x52,
+
+        // Names the parser keys on: the hello and multi-purpose packets carry a master operation
+        // (IP address and IP ID) like AddMaster; HidData is the packet the Hid packers send.
+        ClientHello = 0x01,
+        ServerHello = 0x02,
+        MultiPurpose = AddMaster,
+        HidData = Hid
     }
 
     [Serializable]
@@ -398,7 +405,8 @@ namespace Crestron.Net.Socket
         /// </summary>
         Ok = 1,
         IncompletePacket = 2,
-        BadPacket = 3
+        BadPacket = 3,
+        InsufficientLength = IncompletePacket
     }
 
     /// <summary>
@@ -426,7 +434,18 @@ namespace Crestron.Net.Socket
         EndofJoinReply = 13,
         UpdateRequestWithEOU = 14,
         ClearAllWithEOU = 15,
-        DnsHostNameResolutionFailed = 16
+        DnsHostNameResolutionFailed = 16,
+
+        // A client's connect request registers it with the server.
+        Registration = Connect,
+        Join = Data,
+        EndofJoinQueryReply = EndofJoinReply,
+        ProgramReady = 17,
+        Heartbeat = 18,
+        RequestSerialNumber = 19,
+        RequestCalibration = 20,
+        FITCRedirect = 21,
+        FITCNotLic = 22
     }
 
     #endregion
@@ -538,6 +557,15 @@ namespace Crestron.Net.Socket
         // Reserved piece of data transfer serial packet
         SerialUnicodeExtended = (byte)42,
 
+        // Decimal-numbered names the parser and packers use for the same packet types.
+        Serial02 = IndirectText,
+        Cmd = Command,
+        Analog20 = Analog14,
+        Serial21 = Serial15,
+        Digital39 = RepeatDigital,
+        CP_GENERIC_Analog = Analog14,
+        CP_GENERIC_Serial = Serial15,
+
         ChangeId = (byte)253
     }
 
@@ -586,7 +614,9 @@ namespace Crestron.Net.Socket
         AnalogSmall,
         Serial,
         Xml,
-        Data
+        Data,
+        // Repeat digital packets (CntPacketType.Digital39) are parsed under this name.
+        DigitalExt = DigitalRepeat
     }
 
     #endregion
@@ -630,7 +660,10 @@ namespace Crestron.Net.Socket
         Connected = 1,
         Disconnected = 2,
         Closed = 3,
-        Data = 4
+        Data = 4,
+        ConnectionFailed = 5,
+        Connect_Failed_SecureModeMisMatch = 6,
+        DataReceived = Data
     }
 
     /// <summary>

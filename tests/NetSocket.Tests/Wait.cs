@@ -1,0 +1,42 @@
+using System;
+using System.Collections.Concurrent;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+
+namespace NetSocket.Tests
+{
+    internal static class Wait
+    {
+        public static bool Until(Func<bool> cond, int ms = 10000)
+        {
+            DateTime end = DateTime.Now.AddMilliseconds(ms);
+            while (DateTime.Now < end)
+            {
+                if (cond()) return true;
+                Thread.Sleep(20);
+            }
+            return cond();
+        }
+
+        public static T Take<T>(BlockingCollection<T> q, Func<T, bool> match, int ms = 10000)
+        {
+            DateTime end = DateTime.Now.AddMilliseconds(ms);
+            T item;
+            while (q.TryTake(out item, Math.Max(0, (int)(end - DateTime.Now).TotalMilliseconds)))
+            {
+                if (match(item)) return item;
+            }
+            throw new TimeoutException("no matching item");
+        }
+
+        public static int FreePort()
+        {
+            TcpListener l = new TcpListener(IPAddress.Loopback, 0);
+            l.Start();
+            int port = ((IPEndPoint)l.LocalEndpoint).Port;
+            l.Stop();
+            return port;
+        }
+    }
+}
