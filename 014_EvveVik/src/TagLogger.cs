@@ -8,6 +8,15 @@ namespace EvveVik
     {
         static ulong LineCounter = 0;
         private static Object WriteLogger = new Object();
+        /// <summary>
+        /// The service agent writes UCServiceAgent.log; a helper program that calls Init writes a
+        /// log of its own name (e.g. UCCresStore.log) in the same folder.
+        /// </summary>
+        static string LogFileName = "UCServiceAgent.log";
+        public static void Init()
+        {
+            LogFileName = Path.GetFileNameWithoutExtension(AppDomain.CurrentDomain.FriendlyName) + ".log";
+        }
         public static void DeleteLogFile()
         {
             string CrestronLogPath = string.Empty;
@@ -17,11 +26,11 @@ namespace EvveVik
                 // Null means the variable is unset; otherwise it names a folder.
                 if (CrestronLogPath == null)
                 {
-                    CrestronLogPath = "C:\\Program Files\\Crestron\\CCS400\\User\\Logs\\UCServiceAgent.log";
+                    CrestronLogPath = "C:\\Program Files\\Crestron\\CCS400\\User\\Logs\\" + LogFileName;
                 }
                 else
                 {
-                    CrestronLogPath += "\\UCServiceAgent.log";
+                    CrestronLogPath += "\\" + LogFileName;
                 }
                 File.Delete(CrestronLogPath);
             }
@@ -43,12 +52,12 @@ namespace EvveVik
                     CrestronLogPath = @Environment.GetEnvironmentVariable("CRESTRON_LOG");
                     if (CrestronLogPath == null)
                     {
-                        CrestronLogPath = "C:\\Program Files\\Crestron\\CCS400\\User\\Logs\\UCServiceAgent.log";
+                        CrestronLogPath = "C:\\Program Files\\Crestron\\CCS400\\User\\Logs\\" + LogFileName;
 
                     }
                     else
                     {
-                        CrestronLogPath += "\\UCServiceAgent.log";
+                        CrestronLogPath += "\\" + LogFileName;
                     }
 
 

@@ -423,6 +423,7 @@ namespace UCCresStore
                                         {
                                             response = ProcessSetRequest(incomingMsg, CresStoreManager);
                                             TagLogger.WriteToLog(Thread.CurrentThread.ManagedThreadId.ToString(), "[Form1][RequestResponseCommInterfaceThread]", "Action type = Status");
+                                            server.SendFrame(RequestAck("OK"));
                                             break;
                                         }
 

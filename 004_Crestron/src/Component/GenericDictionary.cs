@@ -1,7 +1,7 @@
 using Crestron.Component.Models;
 using System.Collections.Generic;
 
-namespace Crestron.Component
+namespace Crestron.Component.Models
 {
     public class GenericDictionary<TKey, TValue> : Dictionary<TKey, TValue> where TValue : GenericDictionaryEntry
     {

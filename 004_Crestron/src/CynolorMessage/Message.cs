@@ -66,6 +66,9 @@ namespace Crestron.CynolorMessage
             Sync = 9,
             SyncDone = 10,
             SyncSpecificChannelDone = 11,
+            Telemetry = 12,
+            Msg = 13,
+            GetState = 14,
         }
     }
 }

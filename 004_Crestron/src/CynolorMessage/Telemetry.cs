@@ -46,6 +46,10 @@ namespace Crestron.CynolorMessage
             CloudOwnedDevices = 9,
             SpecificCloudOwnedDevice = 10,
             ExtendedHeartBeat = 11,
+            Log = 12,
+            NA = 13,
+            Full = 14,
+            LogFile = 15,
         }
     }
 }

@@ -2,30 +2,20 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using Crestron.Utilities.Models.ObjectComponents.AutoUpdateMaster;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using Crestron.Utilities.Models.ObjectComponents.Network;
 using Crestron.Device.Models;
 using Crestron.Component.Models;
-using Crestron.Utilities.Models.ApiClient;
-using Crestron.Utilities.Models.ObjectComponents.Mobility;
-using Crestron.Utilities.Models.ObjectComponents.UiWebBrowserProjects;
 using microservice_configManagerLib;
 using static Crestron.Component.Models.DeviceOperation;
 using Crestron.Utilities.DeviceComparerHelpers;
-using Crestron.Utilities.Models.ObjectComponents.UserInterface;
-using Crestron.Utilities.Models.ObjectComponents.WebUI;
-using Crestron.Utilities.Models.ObjectComponents.AppConfiguration;
-using Crestron.Utilities.Models.ObjectComponents.UiUserProject;
-using Crestron.Utilities.Models.ObjectComponents.Router;
 using Crestron.Utilities.Models.ObjectComponents.RemoteWebConnection;
 using Microsoft.ApplicationInsights.Extensibility.Implementation;
-using Crestron.Utilities.Models.ObjectComponents.Avio;
-using Crestron.Utilities.Models.ObjectComponents.DriverManagement.DriverParameters;
 
 namespace Crestron.Utilities
 {
+    using Device = Crestron.Device.Models.Device;
+
     /// <summary>
     ///  This class is used for sending the desired device state to the Device.
     /// </summary>

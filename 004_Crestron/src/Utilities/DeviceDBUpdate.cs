@@ -9,13 +9,8 @@ using System.Linq;
 using System.Threading.Tasks;
 using Crestron.Utilities.Models;
 using Crestron.Utilities.DeviceDBUpdatesHelpers;
-using Crestron.Utilities.DeviceDBUpdatesHelpers.EnforcedObject;
-using Crestron.Utilities.Exceptions;
-using Crestron.Component.Models.ConfigurationStructure;
-using Crestron.Utilities.DeviceDBUpdates.Helpers.EnforcePropertiesHelpers;
 using Crestron.Utilities.Helpers;
 using static Crestron.Component.Models.DeviceOperation;
-using Crestron.Utilities.Auth;
 using Crestron.Utilities.Models.EnforcableSettings;
 
 namespace Crestron.Utilities
@@ -616,7 +611,7 @@ namespace Crestron.Utilities
                 // Without an AccountId or DeviceInfo, no query runs and the result is false.
                 if (device.AccountId != null && device.DeviceInfo != null)
                 {
-                    var device_match = docDB.Get<DeviceList>("Devices")
+                    var device_match = docDB.Get<Crestron.Device.Models.DeviceList>("Devices")
                     .Where(x => x.AccountId == device.AccountId && x.cid != device.cid && x.UserDeviceName != null && x.UserDeviceName == device.UserDeviceName).ToList();
 
                     // Any single match is enough. The matching device's own fields are not

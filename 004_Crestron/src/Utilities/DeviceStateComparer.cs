@@ -2,7 +2,6 @@
 
 using Crestron.Component.Models;
 using Crestron.Device.Models;
-using Crestron.LogPipeline.Model;
 using Crestron.Utilities.Helpers;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;

@@ -11,7 +11,6 @@ using Crestron.Utilities;
 using Crestron.Utilities.DictionaryComponents;
 using Helpers = Crestron.Utilities.DictionaryComponents.Helpers;
 using Processors = Crestron.Utilities.DictionaryComponents.Processors;
-using Crestron.Utilities.Models.ObjectComponents.CommandResponse;
 using Crestron.Utilities.Models.ObjectComponents.IpTableV2;
 using Crestron.Utilities.Models.ObjectComponents.RemoteWebConnectionV2;
 using Crestron.Utilities.Models.ObjectComponents.SubDevices;
@@ -108,9 +107,9 @@ namespace Crestron.Utilities
         /// </summary>
         public DictionaryEntriesProcessor(microservice_configManagerLib.IConfigManager config, ILog log, IDocDB docDB)
         {
-            Helpers.DIResolver.Config = config;
-            Helpers.DIResolver.Log = log;
-            Helpers.DIResolver.DocDB = docDB;
+            Crestron.Utilities.DictionaryComponents.Helpers.DIResolver.Config = config;
+            Crestron.Utilities.DictionaryComponents.Helpers.DIResolver.Log = log;
+            Crestron.Utilities.DictionaryComponents.Helpers.DIResolver.DocDB = docDB;
             // Processors are called through dynamic, so each one must expose public methods with
             // the exact names used below. A missing one fails only at call time, with a
             // RuntimeBinderException.
@@ -234,8 +233,8 @@ namespace Crestron.Utilities
             }
             catch (Exception e)
             {
-                Helpers.DIResolver.Log.Write("Exception  " + e.Message + "in GetFromDeviceDB for device", objectCid: cid);
-                Helpers.DIResolver.Log.WriteException(e);
+                Crestron.Utilities.DictionaryComponents.Helpers.DIResolver.Log.Write("Exception  " + e.Message + "in GetFromDeviceDB for device", DeviceId: cid);
+                Crestron.Utilities.DictionaryComponents.Helpers.DIResolver.Log.WriteException(e);
                 // After logging, the exception is rethrown, so a single failing processor discards
                 // the results of all the others.
                 throw;
@@ -267,8 +266,8 @@ namespace Crestron.Utilities
             }
             catch (Exception e)
             {
-                Helpers.DIResolver.Log.Write("Exception  " + e.Message + "in GetFromDeviceDB for device", objectCid: cid);
-                Helpers.DIResolver.Log.WriteException(e);
+                Crestron.Utilities.DictionaryComponents.Helpers.DIResolver.Log.Write("Exception  " + e.Message + "in GetFromDeviceDB for device", DeviceId: cid);
+                Crestron.Utilities.DictionaryComponents.Helpers.DIResolver.Log.WriteException(e);
                 throw;
             }
 
@@ -297,8 +296,8 @@ namespace Crestron.Utilities
             }
             catch (Exception e)
             {
-                Helpers.DIResolver.Log.Write("Exception  " + e.Message + " in GetFromOutstandingDB for device");
-                Helpers.DIResolver.Log.WriteException(e);
+                Crestron.Utilities.DictionaryComponents.Helpers.DIResolver.Log.Write("Exception  " + e.Message + " in GetFromOutstandingDB for device");
+                Crestron.Utilities.DictionaryComponents.Helpers.DIResolver.Log.WriteException(e);
                 throw;
             }
 
@@ -328,8 +327,8 @@ namespace Crestron.Utilities
             catch (Exception e)
             {
 
-                Helpers.DIResolver.Log.Write("Exception  " + e.Message + " in GetFromOutstandingDB for device", objectCid: cid);
-                Helpers.DIResolver.Log.WriteException(e);
+                Crestron.Utilities.DictionaryComponents.Helpers.DIResolver.Log.Write("Exception  " + e.Message + " in GetFromOutstandingDB for device", DeviceId: cid);
+                Crestron.Utilities.DictionaryComponents.Helpers.DIResolver.Log.WriteException(e);
                 throw;
             }
 
@@ -363,9 +362,9 @@ namespace Crestron.Utilities
             {
                 // The device must carry "cid". Without it, this ToString throws inside the catch
                 // and replaces the original exception.
-                Helpers.DIResolver.Log.Write("Exception  " + e.Message + " in SetEntriesCurrentKeys for device",
-                    objectCid: updatedDevice["cid"].ToString());
-                Helpers.DIResolver.Log.WriteException(e);
+                Crestron.Utilities.DictionaryComponents.Helpers.DIResolver.Log.Write("Exception  " + e.Message + " in SetEntriesCurrentKeys for device",
+                    DeviceId: updatedDevice["cid"].ToString());
+                Crestron.Utilities.DictionaryComponents.Helpers.DIResolver.Log.WriteException(e);
                 throw;
             }
 
@@ -391,8 +390,8 @@ namespace Crestron.Utilities
             }
             catch(Exception e)
             {
-                Helpers.DIResolver.Log.Write("Exception  " + e.Message + " in SetEntriesKeysFromDeviceDB for device", objectCid: deviceJObject["cid"].ToString());
-                Helpers.DIResolver.Log.WriteException(e);
+                Crestron.Utilities.DictionaryComponents.Helpers.DIResolver.Log.Write("Exception  " + e.Message + " in SetEntriesKeysFromDeviceDB for device", DeviceId: deviceJObject["cid"].ToString());
+                Crestron.Utilities.DictionaryComponents.Helpers.DIResolver.Log.WriteException(e);
                 throw;
             }
 
@@ -416,8 +415,8 @@ namespace Crestron.Utilities
             }
             catch (Exception e)
             {
-                Helpers.DIResolver.Log.Write("Exception  " + e.Message + " in RemoveDictionaryEntries for device", objectCid: device["cid"].ToString());
-                Helpers.DIResolver.Log.WriteException(e);
+                Crestron.Utilities.DictionaryComponents.Helpers.DIResolver.Log.Write("Exception  " + e.Message + " in RemoveDictionaryEntries for device", DeviceId: device["cid"].ToString());
+                Crestron.Utilities.DictionaryComponents.Helpers.DIResolver.Log.WriteException(e);
                 throw;
             }
 
@@ -443,8 +442,8 @@ namespace Crestron.Utilities
             }
             catch (Exception e)
             {
-                Helpers.DIResolver.Log.Write("Exception  " + e.Message + " in UpdateComponentsFromPortal for device", objectCid: updatedDevice["cid"].ToString());
-                Helpers.DIResolver.Log.WriteException(e);
+                Crestron.Utilities.DictionaryComponents.Helpers.DIResolver.Log.Write("Exception  " + e.Message + " in UpdateComponentsFromPortal for device", DeviceId: updatedDevice["cid"].ToString());
+                Crestron.Utilities.DictionaryComponents.Helpers.DIResolver.Log.WriteException(e);
                 throw;
             }
             return updatedDevice;
@@ -469,8 +468,8 @@ namespace Crestron.Utilities
             }
             catch (Exception e)
             {
-                Helpers.DIResolver.Log.Write("Exception  " + e.Message + " in UpdateComponentsFromDevice for device", objectCid: updatedDevice["cid"].ToString());
-                Helpers.DIResolver.Log.WriteException(e);
+                Crestron.Utilities.DictionaryComponents.Helpers.DIResolver.Log.Write("Exception  " + e.Message + " in UpdateComponentsFromDevice for device", DeviceId: updatedDevice["cid"].ToString());
+                Crestron.Utilities.DictionaryComponents.Helpers.DIResolver.Log.WriteException(e);
                 throw;
             }
             return updatedDevice;
@@ -493,8 +492,8 @@ namespace Crestron.Utilities
             }
             catch (Exception e)
             {
-                Helpers.DIResolver.Log.Write("Exception  " + e.Message + " in UpdateComponentsFromDevice for device", objectCid: updatedDevice["cid"].ToString());
-                Helpers.DIResolver.Log.WriteException(e);
+                Crestron.Utilities.DictionaryComponents.Helpers.DIResolver.Log.Write("Exception  " + e.Message + " in UpdateComponentsFromDevice for device", DeviceId: updatedDevice["cid"].ToString());
+                Crestron.Utilities.DictionaryComponents.Helpers.DIResolver.Log.WriteException(e);
                 throw;
             }
 
@@ -549,8 +548,8 @@ namespace Crestron.Utilities
             }
             catch (Exception e)
             {
-                Helpers.DIResolver.Log.Write("Exception  " + e.Message + " in DeleteOustandingUpdateEntries for device", objectCid: cid);
-                Helpers.DIResolver.Log.WriteException(e);
+                Crestron.Utilities.DictionaryComponents.Helpers.DIResolver.Log.Write("Exception  " + e.Message + " in DeleteOustandingUpdateEntries for device", DeviceId: cid);
+                Crestron.Utilities.DictionaryComponents.Helpers.DIResolver.Log.WriteException(e);
                 throw;
             }
 

@@ -1,4 +1,4 @@
-using Crestron.Component.Models.DeviceOperation;
+using static Crestron.Component.Models.DeviceOperation;
 using Crestron.Utilities.DeviceDBOperations.Helpers;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;

@@ -1,6 +1,4 @@
 using microservice_configManagerLib;
-using Crestron.Utilities.TransientFaultHandling.Definition;
-using Crestron.Utilities.TransientFaultHandling.DocumentDB;
 
 namespace Crestron.Utilities
 {

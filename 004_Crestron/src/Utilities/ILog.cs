@@ -15,6 +15,7 @@ namespace Crestron.Utilities
        /// <summary>
        /// Leave out the last three arguments; the compiler fills in the caller name, file and line.
        /// </summary>
+       [OverloadResolutionPriority(1)]
        void Write(string Message,
                 string AccountId = "",
                 string GroupId = "",
@@ -33,6 +34,15 @@ namespace Crestron.Utilities
                 [CallerFilePath] string sourceFilePath = "",
                 [CallerLineNumber] int sourceLineNumber = 0
                 );
+
+        /// <summary>
+        /// Message and severity alone, as most callers write it.
+        /// </summary>
+        [OverloadResolutionPriority(1)]
+        void Write(string Message, Log.Severity severity,
+                [CallerMemberName] string memberName = "",
+                [CallerFilePath] string sourceFilePath = "",
+                [CallerLineNumber] int sourceLineNumber = 0);
 
         /// <summary>
         /// Same fields as Write, but Severity defaults to Exception instead of Trace.

@@ -5,13 +5,14 @@ using System.Threading;
 using System.Threading.Tasks;
 using Microsoft.Azure.Devices;
 using Microsoft.Azure.Devices.Common.Exceptions;
-using Microsoft.Azure.Devices.Shared;
 using Newtonsoft.Json;
 using StackExchange.Redis;
 using microservice_configManagerLib;
 
 namespace Crestron.Utilities
 {
+    using Device = Microsoft.Azure.Devices.Device;
+
     /// <summary>
     /// All fields except _failOverEnvironment are static, so constructing another instance replaces
     /// the hubs, log and config used by every existing instance.

@@ -12,6 +12,7 @@ using Crestron.Utilities.DynamicSettings;
 using Newtonsoft.Json;
 using Microsoft.ApplicationInsights.WindowsServer.TelemetryChannel;
 using Crestron.Utilities.Helpers;
+using Crestron.Utilities.EncryptPassword.Helpers;
 
 namespace Crestron.Utilities
 {
@@ -94,6 +95,11 @@ namespace Crestron.Utilities
                 TagIds, DocumentDBDatabaseName, DocumentDBCollectionName, CorrelationId, CustamParams, Severity, messageDirection, memberName, sourceFilePath, sourceLineNumber);
 
             WriteLog(Message, properties);
+        }
+
+        public void Write(string Message, Severity severity, [CallerMemberName]string memberName = "", [CallerFilePath]string sourceFilePath = "", [CallerLineNumber]int sourceLineNumber = 0)
+        {
+            Write(Message, "", "", "", "", "", "", "", "", "", "", null, severity, MessageDirection.NA, memberName, sourceFilePath, sourceLineNumber);
         }
 
         public void Write<T>(string Message, T item, string AccountId = "", string GroupId = "",

@@ -23,7 +23,7 @@ namespace Crestron.Utilities
         /// <param name="Config">Configuration manager Instance.</param>
         /// <param name="Log">Configuration Log instance.</param>
         /// <param name="DocumentDatabaseName">Document Database Name.</param>
-        public static void Initialize(microservice_configManagerLib.IConfigManager Config, Crestron.ILog Log, string DocumentDatabaseName = "ConfigurationDatabaseName")
+        public static void Initialize(microservice_configManagerLib.IConfigManager Config, ILog Log, string DocumentDatabaseName = "ConfigurationDatabaseName")
         {
             OptionGroupDIResolver.Config = Config;
             OptionGroupDIResolver.Log = Log;

@@ -17,7 +17,7 @@ namespace Crestron.Utilities
     /// </summary>
     public class ReModelledObjectOperations
     {
-        public static void Initialize(IConfigManager config, Common.Logging.ILog log, string DocumentDatabaseName = "ConfigurationDatabaseName")
+        public static void Initialize(IConfigManager config, ILog log, string DocumentDatabaseName = "ConfigurationDatabaseName")
         {
             // Config and Log are assigned first because the DocDB constructor below reads them
             // back from the resolver.

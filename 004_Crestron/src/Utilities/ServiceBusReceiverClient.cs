@@ -1,7 +1,6 @@
 using System.Linq;
 using microservice_configManagerLib;
 using Microsoft.ServiceBus.Messaging;
-using Common.Logging;
 
 namespace Crestron.Utilities
 {

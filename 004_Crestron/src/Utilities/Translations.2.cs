@@ -1,11 +1,8 @@
 using Crestron.Component.Models;
-using Crestron.Utilities.Attributes;
 using Crestron.Utilities.Helpers;
 using Microsoft.Azure.Documents.SystemFunctions;
-using UtilityResources;
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using Crestron.Service.I18N.Model;
 
 namespace Crestron.Utilities {
   public partial class Translations : ITranslationClient {

@@ -1,16 +1,10 @@
 using Crestron.Component.Models;
 using Crestron.Device.Models;
-using Crestron.Utilities.Internationalization.Models;
 using System;
 using Newtonsoft.Json.Linq;
-using Crestron.InternationalizationLib.Models;
-using Crestron.Utilities.Internationalization.ScheduleAction.Models;
-using Crestron.Utilities.Internationalization.ScheduleAction.Target;
 using System.Linq;
 using System.Text;
 using System.Collections.Generic;
-using Crestron.Utilities.Internationalization.EnterprisePolicies;
-using Crestron.Utilities.Logging;
 namespace Crestron.Utilities
 {
 	public partial class Translations : ITranslationClient
@@ -84,7 +78,7 @@ namespace Crestron.Utilities
 										// "2.1-Now" shows "2.1" plus the translated "now", and
 										// "2.1-3h" shows "2.1", the translated "for", then "3h".
 										// Text after a second '-' is dropped.
-										string[] updatedValueArr = activityLog.UpdatedValue.Split('-');
+										string[] updatedValueArr = activityLog.UpdatedValue.ToString().Split('-');
 										if (updatedValueArr.Length > 1)
 										{
 											if (String.Compare(updatedValueArr[1], "Now") == 0)
@@ -119,7 +113,7 @@ namespace Crestron.Utilities
 										// An empty UpdatedValue leaves DisplayedValue unset.
 										// Otherwise the key is "Status" plus the value, so "X"
 										// looks up "StatusX".
-										if (!string.IsNullOrEmpty(activityLog.UpdatedValue))
+										if (!string.IsNullOrEmpty(activityLog.UpdatedValue?.ToString()))
 										{
 											var key = string.Format("Status{0}", activityLog.UpdatedValue);
 											activityLog.DisplayedValue = DoTheLookup(key);											
@@ -139,7 +133,7 @@ namespace Crestron.Utilities
 										break;
 									case "Device Connection Status":
 									case "DeviceUnclaim":
-										activityLog.DisplayedValue = activityLog.UpdatedValue;
+										activityLog.DisplayedValue = activityLog.UpdatedValue?.ToString();
 										break;
 									case "convertdevice":
 										activityLog.DisplayedValue = string.Format("{0}:{1}:{2} | {3}:{4}",DoTheLookup(activityLog.Property), oldvaluelabel, activityLog.OriginalValue, newvaluelabel, activityLog.UpdatedValue);
@@ -178,7 +172,7 @@ namespace Crestron.Utilities
 									case "RemoteControl":
 										// Same rule as Status, using keys prefixed with
 										// "RemoteControl".
-										if (!string.IsNullOrEmpty(activityLog.UpdatedValue))
+										if (!string.IsNullOrEmpty(activityLog.UpdatedValue?.ToString()))
 										{
 											var remoteControlKey = string.Format("RemoteControl{0}", activityLog.UpdatedValue);
 											activityLog.DisplayedValue = DoTheLookup(remoteControlKey);

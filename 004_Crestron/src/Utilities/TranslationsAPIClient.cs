@@ -84,7 +84,7 @@ namespace Crestron.Utilities
                         // example, "2.0-Now" shows "2.0 <now>" and "2.0-3 days" shows "2.0 <for> 3
                         // days". Only the first two pieces are read. Without a '-', the whole
                         // value is shown as is.
-                        var updatedValueDateTime = activity.UpdatedValue.Split('-');
+                        var updatedValueDateTime = activity.UpdatedValue.ToString().Split('-');
                         if (updatedValueDateTime.Length > 1)
                         {
                             // string.Compare is case-sensitive here, so only "Now" exactly selects
@@ -123,7 +123,7 @@ namespace Crestron.Utilities
                     case "Status":
                         // An empty UpdatedValue leaves DisplayedValue unset. Otherwise the key is
                         // "Status" followed by the value, for example "StatusOnline".
-                        if (!string.IsNullOrEmpty(activity.UpdatedValue))
+                        if (!string.IsNullOrEmpty(activity.UpdatedValue?.ToString()))
                         {
                             var statusProperty = string.Format("Status{0}", activity.UpdatedValue);
                             activity.DisplayedValue = translateMapping.TryGetTranslatedPropertyText(statusProperty);
@@ -151,7 +151,7 @@ namespace Crestron.Utilities
                     case "Device Connection Status":
                     case "DeviceUnclaim":
                         // The raw UpdatedValue is shown without translation.
-                        activity.DisplayedValue = activity.UpdatedValue;
+                        activity.DisplayedValue = activity.UpdatedValue?.ToString();
                         break;
                     case "convertdevice":
                         activity.DisplayedValue = $"{translateMapping.TryGetTranslatedPropertyText(activity.Property)}:{oldValueLabel}:{activity.OriginalValue} | {newValueLabel}:{activity.UpdatedValue}";
@@ -188,7 +188,7 @@ namespace Crestron.Utilities
                     case "RemoteControl":
                         // Same rule as Status: the key is "RemoteControl" followed by the value,
                         // and nothing is set when the value is empty.
-                        if (!string.IsNullOrEmpty(activity.UpdatedValue))
+                        if (!string.IsNullOrEmpty(activity.UpdatedValue?.ToString()))
                         {
                             var remoteControlProperty = string.Format("RemoteControl{0}", activity.UpdatedValue);
                             activity.DisplayedValue = translateMapping.TryGetTranslatedPropertyText(remoteControlProperty);
@@ -327,7 +327,7 @@ namespace Crestron.Utilities
                         break;
                     case "RoomLicenses":
                     case "DispalyUpdatedValue":
-                        activity.DisplayedValue = activity.UpdatedValue;
+                        activity.DisplayedValue = activity.UpdatedValue?.ToString();
                         break;
                     // Label comes from TargetObject only, as in the cases above.
                     case "output-analogaudiovol":

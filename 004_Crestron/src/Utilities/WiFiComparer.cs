@@ -3,7 +3,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using Crestron.Component.Models;
 using Crestron.Device.Models;
-using MessageDirection = Crestron.MessageHandlers.Models.MessageDirection;
+using MessageDirection = Crestron.Utilities.MessageDirection;
 using Newtonsoft.Json;
 
 namespace Crestron.Utilities

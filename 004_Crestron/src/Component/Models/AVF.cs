@@ -1,5 +1,4 @@
 using Crestron.Component.Models;
-using Crestron.Utilities.Enums;
 using Crestron.Utilities.Models.ObjectComponents.FeatureConfig;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;

@@ -1,8 +1,5 @@
-using Crestron.Component.FeatureConfig.JObjectIntervace;
 using Crestron.Component.Models;
 using Crestron.Utilities;
-using Crestron.Utilities.Attributes;
-using Crestron.Utilities.Enums;
 using Crestron.Utilities.Models.ObjectComponents.FeatureConfig;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;

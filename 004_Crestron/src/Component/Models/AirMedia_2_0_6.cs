@@ -1,6 +1,3 @@
-using Crestron.Component.FeatureConfig.JObjectIntervace;
-using Crestron.Utilities.Attributes;
-using Crestron.Utilities.Enums;
 using Crestron.Utilities.Models.ObjectComponents.FeatureConfig;
 using Newtonsoft.Json.Linq;
 using static Crestron.Utilities.VersionComparison.CompareVersionsExtension;

@@ -1,4 +1,3 @@
-using Crestron.Utilities.Enums;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
 

@@ -1,6 +1,5 @@
 using Crestron.Component.Models;
 using Crestron.Utilities;
-using Crestron.Utilities.Enums;
 using Newtonsoft.Json.Converters;
 
 namespace Crestron.Component.Models

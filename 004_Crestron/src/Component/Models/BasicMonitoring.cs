@@ -1,7 +1,4 @@
-using Crestron.Component.Basic.SIMPLSharpCS;
 using Crestron.Utilities;
-using Crestron.Utilities.Attributes;
-using Crestron.Utilities.Enums;
 using Newtonsoft.Json.Converters;
 
 

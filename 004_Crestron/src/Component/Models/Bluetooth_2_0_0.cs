@@ -1,5 +1,4 @@
 using Crestron.Utilities;
-using Crestron.Utilities.Enums;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
 using Newtonsoft.Json.Linq;

@@ -1,5 +1,3 @@
-using Crestron.Component.FeatureConfig.JObjectIntervace;
-using Crestron.Utilities.Attributes;
 using Crestron.Utilities.Models.ObjectComponents.FeatureConfig;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;

@@ -1,6 +1,4 @@
-using Crestron.Component.FeatureConfig.JObjectIntervace;
 using Crestron.Component.Models;
-using Crestron.Utilities.Attributes;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
 using Newtonsoft.Json.Linq;

@@ -9,10 +9,7 @@ using Microsoft.AspNet.SignalR.Client;
 using Microsoft.AspNet.SignalR;
 
 using Crestron.Utilities;
-using Crestron.Utilities.Exceptions;
-using Crestron.Utilities.Models.Monitors;
 using Crestron.Utilities.VersionComparison;
-using Crestron.Validator;
 
 namespace Crestron.Component.Models
 {

@@ -1,4 +1,3 @@
-using Crestron.Utilities.Validator;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;

@@ -1,5 +1,4 @@
 using Crestron.Utilities;
-using Crestron.Utilities.Validator;
 
 namespace Crestron.Component.Models
 {

@@ -1,6 +1,5 @@
 using Crestron.Utilities;
 using Crestron.Utilities.Models.ObjectComponents.CommunicationConfigration;
-using Crestron.Utilities.Validator;
 using Newtonsoft.Json.Linq;
 
 namespace Crestron.Component.Models

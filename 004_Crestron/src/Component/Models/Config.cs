@@ -1,6 +1,3 @@
-using Crestron.Component.Models.Components.SchedulingPanel.Config.Exchange;
-using Crestron.Component.Models.Components.SchedulingPanel.Config.Google;
-using Crestron.Utilities.Version.Interface;
 using Crestron.Utilities.VersionComparison;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;

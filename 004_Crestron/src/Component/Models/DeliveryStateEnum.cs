@@ -9,6 +9,7 @@ namespace Crestron.Component.Models
         Pending,
         Delivered,
         OnHold,
-        Blocked
+        Blocked,
+        Requested
     }
 }

@@ -1,6 +1,4 @@
 using Crestron.Utilities;
-using Crestron.Utilities.Models.ObjectComponents.DeviceCapabilities;
-using Crestron.Utilities.Validator;
 
 namespace Crestron.Component.Models
 {

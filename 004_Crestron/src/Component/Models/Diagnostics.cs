@@ -1,5 +1,4 @@
 using Crestron.Utilities.Models.ObjectComponents.Diagnostics;
-using Crestron.Utilities.Validator;
 using System.ComponentModel;
 using Crestron.Utilities;
 

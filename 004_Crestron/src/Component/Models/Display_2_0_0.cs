@@ -3,7 +3,6 @@ using Crestron.Component.Models.Components.Display.Lcd.AutoBrightness;
 using Crestron.Component.Models.Components.Display.Lcd.Presets;
 using Crestron.Utilities;
 using Crestron.Utilities.Models.ObjectComponents.Display.ScreenSaver;
-using Crestron.Utilities.Validator;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;

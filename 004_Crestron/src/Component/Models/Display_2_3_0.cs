@@ -1,6 +1,5 @@
 using Crestron.Component.Models.Components.Display.Audio;
 using Crestron.Utilities;
-using Crestron.Utilities.Validator;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;

@@ -7,7 +7,6 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Crestron.Utilities;
 using Crestron.Utilities.Models;
-using Crestron.Utilities.Models.DriverManagement;
 using Crestron.Utilities.Models.ObjectComponents.DriverMgmnt;
 
 namespace Crestron.Component.Models

@@ -5,7 +5,7 @@ using Newtonsoft.Json.Linq;
 namespace Crestron.Component.Models
 {
     [DatabaseDocument]
-    public class FWSIP_2_1_3 : FWSIP_2_1_2
+    public partial class FWSIP_2_1_3 : FWSIP_2_1_2
     {
         private string CurrentVersion = "2.1.3";
 

@@ -1,6 +1,5 @@
 using Crestron.Component.Models;
 using Crestron.Utilities;
-using Crestron.Utilities.Enums;
 using Crestron.Utilities.Models.ObjectComponents.FeatureConfig;
 
 namespace Crestron.Component.Models

@@ -1,5 +1,4 @@
 using Crestron.Component.Models;
-using Crestron.Utilities.Attributes;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
 using static Crestron.Utilities.VersionComparison.CompareVersionsExtension;

@@ -1,4 +1,3 @@
-using Crestron.Utilities.Validator;
 using System;
 using System.Collections.Generic;
 using Crestron.Utilities;

@@ -1,5 +1,4 @@
 using Crestron.Utilities;
-using Crestron.Utilities.Validator;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 

@@ -18,7 +18,9 @@ namespace Crestron.Component.Models
         {
             NA,
             Rejected,
-            Applied
+            Applied,
+            SUCCESSFUL,
+            ERROR
         }
     }
 
@@ -35,7 +37,8 @@ namespace Crestron.Component.Models
         {
             NA,
             SetPartial,
-            SetFull
+            SetFull,
+            Set
         }
     }
 
@@ -54,7 +57,7 @@ namespace Crestron.Component.Models
         /// action is null or updatedAction has no operations. For example, [A, B] merged with [B2,
         /// C] gives [A, B2, C].
         /// </summary>
-        public static void Union(this MergeAction originalAction, MergeAction updatedAction, bool ClearResults)
+        public static void Union(this MergeAction originalAction, MergeAction updatedAction, bool ClearResults = false)
         {
             if (originalAction != null && updatedAction != null && updatedAction.Operations != null && updatedAction.Operations.Any())
             {

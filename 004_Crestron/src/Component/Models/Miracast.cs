@@ -1,6 +1,3 @@
-using Crestron.Component.FeatureConfig.JObjectIntervace;
-using Crestron.Utilities.Attributes;
-using Crestron.Utilities.Enums;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
 using Newtonsoft.Json.Linq;

@@ -1,5 +1,4 @@
 using Crestron.Utilities;
-using Crestron.Utilities.Validator;
 using System.Collections.Generic;
 
 namespace Crestron.Component.Models

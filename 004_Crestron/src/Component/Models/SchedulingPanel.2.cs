@@ -1,6 +1,4 @@
-using Crestron.Component.Models.Common;
 using Crestron.Utilities;
-using Crestron.Utilities.Version.Interface;
 using Crestron.Utilities.VersionComparison;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;

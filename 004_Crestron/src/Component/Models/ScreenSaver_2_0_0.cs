@@ -1,5 +1,4 @@
 using Crestron.Utilities;
-using Crestron.Utilities.Version.Interface;
 using Crestron.Utilities.VersionComparison;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;

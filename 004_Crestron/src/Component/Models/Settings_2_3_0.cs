@@ -1,4 +1,3 @@
-using Crestron.Utilities.Version.Interface;
 using Crestron.Utilities.VersionComparison;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;

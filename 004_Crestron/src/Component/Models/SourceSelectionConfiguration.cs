@@ -1,4 +1,3 @@
-using Crestron.Utilities.Version.Interface;
 using Crestron.Utilities.VersionComparison;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -16,9 +15,9 @@ namespace Crestron.Component.Models
         public JObject Upscale(JObject originalObject)
         {
             var sourceSelectionConfiguration = JsonConvert.DeserializeObject<SourceSelectionConfiguration>(originalObject.ToString());
-            if (sourceSelectionConfiguration.RoutingMode != null && sourceSelectionConfiguration.RoutingMode == RoutingMode.AirmediaOnly)
+            if (sourceSelectionConfiguration.RoutingMode != null && sourceSelectionConfiguration.RoutingMode == Crestron.Component.Models.RoutingMode.AirmediaOnly)
             {
-                sourceSelectionConfiguration.RoutingMode = RoutingMode.AirMediaOnly;
+                sourceSelectionConfiguration.RoutingMode = Crestron.Component.Models.RoutingMode.AirMediaOnly;
             }
             return JObject.FromObject(sourceSelectionConfiguration);
         }

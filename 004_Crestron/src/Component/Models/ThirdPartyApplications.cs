@@ -28,9 +28,9 @@ namespace Crestron.Component.Models
         {
             ThirdPartyApplications temp = JsonConvert.DeserializeObject<ThirdPartyApplications>(originalObject.ToString());
 
-            if(temp.Mode == Mode.TwentyTwoMilesADSignLegacy)
+            if(temp.Mode == Crestron.Component.Models.Mode.TwentyTwoMilesADSignLegacy)
             {
-                temp.Mode = Mode.TwentyTwoMilesADSign;
+                temp.Mode = Crestron.Component.Models.Mode.TwentyTwoMilesADSign;
             }
 
             return JObject.FromObject(temp);
@@ -67,7 +67,7 @@ namespace Crestron.Component.Models
             var modeToken = originalObject.SelectToken("Mode");
 
             // Outside WinZrc mode, only the base levels sanitize the document.
-            if(modeToken == null || modeToken.Type == JTokenType.Null || modeToken.ToString().ToLower() != Mode.WinZrc.ToString().ToLower())
+            if(modeToken == null || modeToken.Type == JTokenType.Null || modeToken.ToString().ToLower() != Crestron.Component.Models.Mode.WinZrc.ToString().ToLower())
             {
                 originalObject["WinZrc"] = null;
                 originalObject = base.SanitizeDependencies(originalObject);
@@ -79,7 +79,7 @@ namespace Crestron.Component.Models
                 // fields such as Korbyt stay as stored.
                 if(settings != null && settings.Type != JTokenType.Null)
                 {
-                    Settings settingsObject = JsonConvert.DeserializeObject<Settings>(settings.ToString());
+                    ZoomRoomSettings.Settings settingsObject = JsonConvert.DeserializeObject<ZoomRoomSettings.Settings>(settings.ToString());
                     // Receives the whole document, not just the Settings block.
                     settingsObject.SanitizeDependencies(originalObject);
                     originalObject = base.SanitizeDependencies(originalObject);

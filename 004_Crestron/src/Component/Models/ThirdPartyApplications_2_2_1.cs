@@ -1,5 +1,4 @@
 using System;
-using Crestron.Utilities.Extension;
 using Crestron.Utilities.VersionComparison;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;

@@ -37,9 +37,9 @@ namespace Crestron.Component.Models
                 var lowObject = JsonConvert.DeserializeObject<ThirdPartyApplications_2_2_2>(originalObject.ToString());
                 // The downscaled document carries TwentyTwoMilesADSignLegacy instead of
                 // TwentyTwoMilesADSign.
-                if (lowObject.Mode != null && lowObject.Mode == Mode.TwentyTwoMilesADSign)
+                if (lowObject.Mode != null && lowObject.Mode == Crestron.Component.Models.Mode.TwentyTwoMilesADSign)
                 {
-                    lowObject.Mode = Mode.TwentyTwoMilesADSignLegacy;
+                    lowObject.Mode = Crestron.Component.Models.Mode.TwentyTwoMilesADSignLegacy;
                 }
                 return JObject.FromObject(lowObject);
             }
@@ -52,7 +52,7 @@ namespace Crestron.Component.Models
 
             // Ems survives only when Mode matches the EMS enum name, case ignored; a missing or
             // null Mode clears it.
-            if (jMode == null || jMode.Type == JTokenType.Null || jMode.ToString().ToLower() != Mode.EMS.ToString().ToLower())
+            if (jMode == null || jMode.Type == JTokenType.Null || jMode.ToString().ToLower() != Crestron.Component.Models.Mode.EMS.ToString().ToLower())
             {
                 originalObject["Ems"] = null;
             }

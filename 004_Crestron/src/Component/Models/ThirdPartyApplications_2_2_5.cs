@@ -32,9 +32,9 @@ namespace Crestron.Component.Models
                 var typedObject = JsonConvert.DeserializeObject<ThirdPartyApplications_2_2_5>(originalObject.ToString());
                 // Same mode mapping as ThirdPartyApplications_2_2_2.Downscale, repeated because
                 // this branch returns without calling it.
-                if (typedObject.Mode == Mode.TwentyTwoMilesADSign)
+                if (typedObject.Mode == Crestron.Component.Models.Mode.TwentyTwoMilesADSign)
                 {
-                    typedObject.Mode = Mode.TwentyTwoMilesADSignLegacy;
+                    typedObject.Mode = Crestron.Component.Models.Mode.TwentyTwoMilesADSignLegacy;
                 }
                 return JObject.FromObject(typedObject);
             }
@@ -47,7 +47,7 @@ namespace Crestron.Component.Models
 
             // SharingCloud is cleared unless Mode matches the SharingCloud enum name, case
             // ignored; a missing or null Mode clears it.
-            if (jMode == null || jMode.Type == JTokenType.Null || jMode.ToString().ToLower() != Mode.SharingCloud.ToString().ToLower())
+            if (jMode == null || jMode.Type == JTokenType.Null || jMode.ToString().ToLower() != Crestron.Component.Models.Mode.SharingCloud.ToString().ToLower())
             {
                 originalObject["SharingCloud"] = null;
             }

@@ -31,9 +31,9 @@ namespace Crestron.Component.Models
                 // stored as the legacy mode.
                 ThirdPartyApplications_2_5_0 response = JsonConvert.DeserializeObject<ThirdPartyApplications_2_5_0>(originalObject.ToString());
                 
-                if(response.Mode == Mode.TwentyTwoMilesADSign)
+                if(response.Mode == Crestron.Component.Models.Mode.TwentyTwoMilesADSign)
                 {
-                    response.Mode = Mode.TwentyTwoMilesADSignLegacy;
+                    response.Mode = Crestron.Component.Models.Mode.TwentyTwoMilesADSignLegacy;
                 }
                 return JObject.FromObject(response);
             }
@@ -48,7 +48,7 @@ namespace Crestron.Component.Models
         {
             var modeToken = originalObject.SelectToken("Mode");
 
-            if(modeToken == null || modeToken.Type == JTokenType.Null || modeToken.ToString().ToLower() != Mode.MicrosoftTeams.ToString().ToLower())
+            if(modeToken == null || modeToken.Type == JTokenType.Null || modeToken.ToString().ToLower() != Crestron.Component.Models.Mode.MicrosoftTeams.ToString().ToLower())
             {
                 originalObject["MsTeams"] = null;
             }

@@ -36,9 +36,9 @@ namespace Crestron.Component.Models
                 // TwentyTwoMilesADSign is written back as its legacy value.
                 ThirdPartyApplications_2_6_0 response = JsonConvert.DeserializeObject<ThirdPartyApplications_2_6_0>(originalObject.ToString());
                 
-                if(response.Mode == Mode.TwentyTwoMilesADSign)
+                if(response.Mode == Crestron.Component.Models.Mode.TwentyTwoMilesADSign)
                 {
-                    response.Mode = Mode.TwentyTwoMilesADSignLegacy;
+                    response.Mode = Crestron.Component.Models.Mode.TwentyTwoMilesADSignLegacy;
                 }
                 return JObject.FromObject(response);
             }
@@ -55,7 +55,7 @@ namespace Crestron.Component.Models
             var modeToken = originalObject.SelectToken("Mode");
 
             // The mode is named MicrosoftTeams while the property is named MsTeams.
-            if(modeToken == null || modeToken.Type == JTokenType.Null || modeToken.ToString().ToLower() != Mode.MicrosoftTeams.ToString().ToLower())
+            if(modeToken == null || modeToken.Type == JTokenType.Null || modeToken.ToString().ToLower() != Crestron.Component.Models.Mode.MicrosoftTeams.ToString().ToLower())
             {
                 originalObject["MsTeams"] = null;
             }

@@ -60,7 +60,7 @@ namespace Crestron.Component.Models
         {
             var modeToken = originalObject.SelectToken("Mode");
 
-            if(modeToken == null || modeToken.Type == JTokenType.Null || modeToken.ToString().ToLower() != Mode.CrestronGeneralWeb.ToString().ToLower())
+            if(modeToken == null || modeToken.Type == JTokenType.Null || modeToken.ToString().ToLower() != Crestron.Component.Models.Mode.CrestronGeneralWeb.ToString().ToLower())
             {
                 originalObject["CrestronGeneralWeb"] = null;
             }

@@ -25,9 +25,9 @@ namespace Crestron.Component.Models
         {
             ThirdPartyApplications temp = JsonConvert.DeserializeObject<ThirdPartyApplications>(originalObject.ToString());
 
-            if(temp.Mode == Mode.TwentyTwoMilesADSignLegacy)
+            if(temp.Mode == Crestron.Component.Models.Mode.TwentyTwoMilesADSignLegacy)
             {
-                temp.Mode = Mode.TwentyTwoMilesADSign;
+                temp.Mode = Crestron.Component.Models.Mode.TwentyTwoMilesADSign;
             }
 
             return JObject.FromObject(temp);
@@ -70,12 +70,12 @@ namespace Crestron.Component.Models
 
             // The comparison is case-insensitive against the enum name. Any other value, or a
             // missing or null Mode, clears the field.
-            if(modeToken == null || modeToken.Type == JTokenType.Null || modeToken.ToString().ToLower() != Mode.KardhamDigitalBuilding.ToString().ToLower())
+            if(modeToken == null || modeToken.Type == JTokenType.Null || modeToken.ToString().ToLower() != Crestron.Component.Models.Mode.KardhamDigitalBuilding.ToString().ToLower())
             {
                 originalObject["KardhamDigitalBuilding"] = null;
             }
             
-            if(modeToken == null || modeToken.Type == JTokenType.Null || modeToken.ToString().ToLower() != Mode.PepperDashConnect.ToString().ToLower())
+            if(modeToken == null || modeToken.Type == JTokenType.Null || modeToken.ToString().ToLower() != Crestron.Component.Models.Mode.PepperDashConnect.ToString().ToLower())
             {
                 originalObject["PepperDashConnect"] = null;
             }

@@ -24,9 +24,9 @@ namespace Crestron.Component.Models
         {
             ThirdPartyApplications temp = JsonConvert.DeserializeObject<ThirdPartyApplications>(originalObject.ToString());
 
-            if(temp.Mode == Mode.TwentyTwoMilesADSignLegacy)
+            if(temp.Mode == Crestron.Component.Models.Mode.TwentyTwoMilesADSignLegacy)
             {
-                temp.Mode = Mode.TwentyTwoMilesADSign;
+                temp.Mode = Crestron.Component.Models.Mode.TwentyTwoMilesADSign;
             }
 
             return JObject.FromObject(temp);
@@ -69,12 +69,12 @@ namespace Crestron.Component.Models
 
             // Mode is compared as text, ignoring case. A missing, null or numeric Mode therefore
             // clears Korbyt.
-            if(modeToken == null || modeToken.Type == JTokenType.Null || modeToken.ToString().ToLower() != Mode.Korbyt.ToString().ToLower())
+            if(modeToken == null || modeToken.Type == JTokenType.Null || modeToken.ToString().ToLower() != Crestron.Component.Models.Mode.Korbyt.ToString().ToLower())
             {
                 originalObject["Korbyt"] = null;
             }
 
-            if(modeToken == null || modeToken.Type == JTokenType.Null || modeToken.ToString().ToLower() != Mode.DoorTablet.ToString().ToLower())
+            if(modeToken == null || modeToken.Type == JTokenType.Null || modeToken.ToString().ToLower() != Crestron.Component.Models.Mode.DoorTablet.ToString().ToLower())
             {
                 originalObject["DoorTablet"] = null;
             }

@@ -3,7 +3,6 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Crestron.Utilities.VersionComparison;
 using Crestron.Utilities.Models;
-using Crestron.Utilities.Models.ObjectComponents.VideoDisplayInputSets;
 
 namespace Crestron.Component.Models
 {

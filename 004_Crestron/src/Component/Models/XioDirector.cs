@@ -8,7 +8,6 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
 using Crestron.Utilities;
-using Crestron.Validator;
 
 namespace Crestron.Component.Models
 {

@@ -28,6 +28,10 @@ using Crestron.Utilities.Models.ObjectComponents.Usb;
 using Crestron.Utilities.Models.ObjectComponents.UCEngine;
 using Crestron.Utilities.Models.ObjectComponents.ZoneOutputs;
 using Crestron.Utilities;
+using Usb = Crestron.Utilities.Models.ObjectComponents.Usb.Usb;
+using Dante = Crestron.Utilities.Models.ObjectComponents.Dante.Dante;
+using DeviceOperations = Crestron.Utilities.Models.ObjectComponents.DeviceOperations.DeviceOperations;
+using Sensors = Crestron.Utilities.Models.ObjectComponents.DigitInSensor.Sensors;
 
 namespace Crestron.Device.Models
 {

@@ -1,17 +1,15 @@
 using System.Collections.Generic;
 using Crestron.Device.Models;
-using Crestron.Utilities.Manager;
 using Crestron.Utilities.Models.EnforcableSettings;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System.Linq;
 using System.Threading.Tasks;
-using Crestron.Utilities.Extensions;
-using microservice_loggerLib;
-using microservice_loggerLib.LogEntry;
 
 namespace Crestron.Utilities.DeviceDBUpdatesHelpers
 {
+    using Device = Crestron.Device.Models.Device;
+
     /// <summary>
     /// Provides the set of methods to merge enforced settings into a device object.
     /// </summary>

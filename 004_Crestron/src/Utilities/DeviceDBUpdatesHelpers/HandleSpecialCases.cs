@@ -3,19 +3,14 @@ using System.Collections.Generic;
 using System.Linq;
 using Crestron.Component.Models;
 using Crestron.Device.Models;
-using Crestron.Utilities.Extensions;
-using Crestron.Utilities.Manager;
-using Crestron.Utilities.MicroserviceClient.Log;
-using Crestron.Utilities.Models.Configuration;
 using Crestron.Utilities.Models.EnforcableSettings;
-using Crestron.Utilities.Models.ProvisioningMonitor;
-using microservice_loggerLib;
-using microservice_loggerLib.LogEntry;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
 namespace Crestron.Utilities.DeviceDBUpdatesHelpers
 {
+    using Device = Crestron.Device.Models.Device;
+
     /// <summary>
     /// Contains list of methods to tweak special behavior on complex merges.
     /// </summary>

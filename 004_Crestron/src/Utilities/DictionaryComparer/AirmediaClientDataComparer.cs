@@ -1,6 +1,5 @@
 using Crestron.Component.Models;
 using Crestron.Device.Models;
-using Crestron.EventHub;
 using Newtonsoft.Json;
 using System.Collections.Generic;
 using System.Linq;

@@ -24,7 +24,7 @@ namespace Crestron.Utilities.DictionaryComparer
         /// <param name="originalDevice">Original device.</param>
         /// <param name="log">Crestron Utilities logging client</param>
         /// <returns>ImageMgmnt states of deviceState and originalDevice are compared and difference is send to the ourputDevice provided.</returns>
-        public async Task SendtoDevice(string targetObject, IEventHubClient eventhubClient, Device.Models.Device outputDevice, Device.Models.Device deviceState, Device.Models.Device originalDevice, Log.ILog log)
+        public async Task SendtoDevice(string targetObject, IEventHubClient eventhubClient, Device.Models.Device outputDevice, Device.Models.Device deviceState, Device.Models.Device originalDevice, ILog log)
         {
             // If any of the three devices is null, nothing is compared, logged or sent.
             if (outputDevice != null && deviceState != null && originalDevice != null)
@@ -78,7 +78,7 @@ namespace Crestron.Utilities.DictionaryComparer
         }
 
         private static async Task SendNewEntries(string targetObject, IEventHubClient eventhubClient, Device.Models.Device outputDevice
-            , Device.Models.Device deviceState, Log.ILog log, ImageMgmnt deviceStateImageMgmnt, List<string> outputImageKeyList
+            , Device.Models.Device deviceState, ILog log, ImageMgmnt deviceStateImageMgmnt, List<string> outputImageKeyList
             , List<string> originalImageKeyList, List<string> addedCurrentKeys)
         {
             if (addedCurrentKeys != null && addedCurrentKeys.Any())
@@ -116,7 +116,7 @@ namespace Crestron.Utilities.DictionaryComparer
         }
 
         private static async Task SendUpdatedEntries(string targetObject, IEventHubClient eventhubClient, Device.Models.Device outputDevice
-            , Device.Models.Device deviceState, Device.Models.Device originalDevice, Log.ILog log, List<string> outputLocalImagesKeys, List<string> updatedEntriesKeys)
+            , Device.Models.Device deviceState, Device.Models.Device originalDevice, ILog log, List<string> outputLocalImagesKeys, List<string> updatedEntriesKeys)
         {
             if (updatedEntriesKeys != null && updatedEntriesKeys.Any())
             {
@@ -160,7 +160,7 @@ namespace Crestron.Utilities.DictionaryComparer
         }
 
         private static async Task SendDeletedEntries(string targetObject, IEventHubClient eventhubClient, Device.Models.Device outputDevice
-            , Device.Models.Device deviceState, Log.ILog log, List<string> allCurrentEntries, List<string> deletedEntriesKeys)
+            , Device.Models.Device deviceState, ILog log, List<string> allCurrentEntries, List<string> deletedEntriesKeys)
         {
             if (deletedEntriesKeys != null && deletedEntriesKeys.Any())
             {

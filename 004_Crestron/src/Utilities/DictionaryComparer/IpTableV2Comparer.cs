@@ -1,15 +1,12 @@
-using Crestron.Common.Logging;
 using Crestron.Component.Models;
 using Crestron.Device.Models;
 using Crestron.Utilities.Models.ObjectComponents.IpTableV2;
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using Crestron.Common.eventhub;
 using System.Linq;
 using Newtonsoft.Json;
 using System.Diagnostics;
-using Crestron.Operations;
 
 namespace Crestron.Utilities.DictionaryComparer
 {

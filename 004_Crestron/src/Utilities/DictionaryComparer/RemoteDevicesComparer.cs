@@ -1,5 +1,4 @@
 using Crestron.Component.Models;
-using Crestron.Device.Coll;
 using Crestron.Device.Models;
 using Crestron.Utilities.Models.ObjectComponents.RemoteWebConnection;
 using Newtonsoft.Json;

@@ -27,7 +27,7 @@ namespace Crestron.Utilities.DictionaryComparer
         /// <returns>
         /// Task.
         /// </returns>
-        public async Task SendtoDevice(string targetObject, IEventHubClient eventhubClient, Models.Device outputDevice, Models.Device deviceState, Models.Device originalDevice, ILog log)
+        public async Task SendtoDevice(string targetObject, IEventHubClient eventhubClient, Device.Models.Device outputDevice, Device.Models.Device deviceState, Device.Models.Device originalDevice, ILog log)
         {
             // If any of the three devices is null, nothing is sent.
             if (outputDevice != null && deviceState != null && originalDevice != null)
@@ -119,7 +119,7 @@ namespace Crestron.Utilities.DictionaryComparer
             }
         }
 
-        private static async Task SendDeletedEntries(string targetObject, IEventHubClient eventhubClient, Models.Device outputDevice, Models.Device deviceState, ILog log, List<string> allCurrentEntries, List<string> deletedEntriesKeys)
+        private static async Task SendDeletedEntries(string targetObject, IEventHubClient eventhubClient, Device.Models.Device outputDevice, Device.Models.Device deviceState, ILog log, List<string> allCurrentEntries, List<string> deletedEntriesKeys)
         {
             if (deletedEntriesKeys != null && deletedEntriesKeys.Any())
             {
@@ -146,7 +146,7 @@ namespace Crestron.Utilities.DictionaryComparer
         /// <param name="log">The log.</param>
         /// <param name="outputServersCurrentKeyList">The output servers current key list.</param>
         /// <param name="updatedCurrentKeys">The updated current keys.</param>
-        private static async Task SendUpdatedEntries(string targetObject, IEventHubClient eventhubClient, Models.Device outputDevice, Models.Device deviceState, ILog log,
+        private static async Task SendUpdatedEntries(string targetObject, IEventHubClient eventhubClient, Device.Models.Device outputDevice, Device.Models.Device deviceState, ILog log,
             List<string> outputServersCurrentKeyList, List<string> updatedCurrentKeys)
         {
             if (updatedCurrentKeys != null && updatedCurrentKeys.Any())
@@ -188,7 +188,7 @@ namespace Crestron.Utilities.DictionaryComparer
         /// <param name="outputServersCurrentKeyList">The output servers current key list.</param>
         /// <param name="originalServersCurrentKeyList">The original servers current key list.</param>
         /// <param name="addedCurrentKeys">The added current keys.</param>
-        private static async Task SendNewEntries(string targetObject, IEventHubClient eventhubClient, Models.Device outputDevice, Models.Device deviceState, ILog log, SystemClock deviceStateSystemClock,
+        private static async Task SendNewEntries(string targetObject, IEventHubClient eventhubClient, Device.Models.Device outputDevice, Device.Models.Device deviceState, ILog log, SystemClock deviceStateSystemClock,
             List<string> outputServersCurrentKeyList, List<string> originalServersCurrentKeyList, List<string> addedCurrentKeys)
         {
             if (addedCurrentKeys != null && addedCurrentKeys.Any())
@@ -228,11 +228,11 @@ namespace Crestron.Utilities.DictionaryComparer
         /// <returns>
         /// Device.
         /// </returns>
-        private static Models.Device BuildDevice(Models.Device deviceState, DeviceOperation deviceOperation)
+        private static Device.Models.Device BuildDevice(Device.Models.Device deviceState, DeviceOperation deviceOperation)
         {
             // The message carries only cid, Region and a copy of the one given operation, and
             // callers set SystemClock afterwards. Callers pass the output device as deviceState.
-            Models.Device device = new Models.Device
+            Device.Models.Device device = new Device.Models.Device
             {
                 cid = deviceState.cid,
                 Region = deviceState.Region,

@@ -1,4 +1,4 @@
-using Crestron.Component.Models.DeviceOperation;
+using static Crestron.Component.Models.DeviceOperation;
 using Crestron.Utilities.DictionaryComponents.Adapters;
 using Crestron.Utilities.DictionaryComponents.Filter;
 using Crestron.Utilities.DictionaryComponents.Interfaces;
@@ -10,7 +10,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Crestron.Utilities.DeviceDBOperations;
-using microservice_documentController;
 
 namespace Crestron.Utilities.DictionaryComponents
 {

@@ -1,9 +1,7 @@
 using azure = Microsoft.Azure;
 using microservice_configManagerLib;
 using Microsoft.Azure;
-using static Hydrogen.Constants;
 using Hydrogen;
-using Hydrogen.Helper;
 
 namespace Crestron.Utilities.Helpers
 {

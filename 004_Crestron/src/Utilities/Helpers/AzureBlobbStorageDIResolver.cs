@@ -1,7 +1,6 @@
 using azure = Microsoft.Azure;
 using microservice_configManagerLib;
 using Microsoft.Azure;
-using static Hydrogen.Constants;
 using Hydrogen;
 
 namespace Crestron.Utilities.Helpers

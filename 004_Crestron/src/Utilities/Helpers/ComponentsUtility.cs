@@ -6,11 +6,6 @@ using Newtonsoft.Json.Linq;
 using Crestron.Component.Models;
 using Crestron.Utilities.Models;
 using Crestron.Device.Models;
-using Crestron.Device.Models.HDMISwitch;
-using Crestron.Device.Models.HDMISwitch_4x2;
-using Crestron.Device.Models.HDMISwitch_6x2;
-using Crestron.Device.Models.WAND;
-using Crestron.Device.Models.HDMISwitchCommons;
 
 namespace Crestron.Utilities.Helpers
 {

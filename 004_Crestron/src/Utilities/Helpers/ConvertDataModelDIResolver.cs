@@ -1,4 +1,3 @@
-using Crestron.Model;
 
 namespace Crestron.Utilities.Helpers
 {

@@ -10,7 +10,7 @@ namespace Crestron.Utilities.Helpers
         /// Returns the identifier fields of genericObject, keyed by log field name. A null input
         /// gives an empty dictionary.
         /// </summary>
-        public static IDictionary<string, string> Get<T>(T genericObject)
+        public static Dictionary<string, string> Get<T>(T genericObject)
         {
             Dictionary<string, string> values = new Dictionary<string, string>();
             if (genericObject != null)

@@ -1,4 +1,3 @@
-using Crestron.Utilities.Extension;
 using Newtonsoft.Json.Converters;
 using Newtonsoft.Json.Linq;
 using Newtonsoft.Json;

@@ -2,6 +2,7 @@ using Crestron.Device.Models;
 using Crestron.Utilities.Connection.ExtensionMethods;
 using Crestron.Utilities.Connection.StatusContext.Internal;
 using System.Linq;
+using Hydrogen.Model;
 using AncillaryDeviceConnectionStatusContext = Crestron.Utilities.Connection.StatusContext.Internal.IAncillaryDeviceConnectionStatusContext;
 
 namespace Crestron.Utilities.Connection.StatusContext

@@ -1,5 +1,4 @@
 using Crestron.Utilities.CustomAuthorization.Interfaces;
-using Crestron.Utilities.Extensions;
 
 namespace Crestron.Utilities.CustomAuthorization.Helpers
 {

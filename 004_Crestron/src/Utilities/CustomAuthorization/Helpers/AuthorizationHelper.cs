@@ -1,7 +1,6 @@
 using Crestron.Utilities.CustomAuthorization.Interfaces;
 using Crestron.Utilities.CustomAuthorization.Models;
 using Crestron.Utilities.Models.Account;
-using Crestron.Utilities.Models.User;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
@@ -126,7 +125,7 @@ namespace Crestron.Utilities.CustomAuthorization.Helpers
             return new Tuple<bool, string>(ValidatePayload(user, inputParameters), authorizationStatus);
         }
 
-        public static Object GetUser(string userId)
+        public static dynamic GetUser(string userId)
         {
             return CacheProvider
                     .CacheService("StaticCacheConnectionString")

@@ -1,6 +1,4 @@
 using microservice_configManagerLib;
-using microserviceModel.Models;
-using microserviceModel.Services.IServices;
 
 
 namespace Crestron.Utilities.CustomAuthorization.Helpers

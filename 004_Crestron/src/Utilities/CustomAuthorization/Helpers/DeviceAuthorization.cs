@@ -1,6 +1,5 @@
 using Crestron.Utilities.CustomAuthorization.Interfaces;
 using Crestron.Utilities.CustomAuthorization.Models;
-using Crestron.Utilities.CustomAuthorization.Repositories;
 using System;
 using System.Linq;
 using System.Text.RegularExpressions;
@@ -99,7 +98,7 @@ namespace Crestron.Utilities.CustomAuthorization.Helpers
                    , ""
                    , ""
                    , null
-                   , Logs.Log.Severity.Error
+                   , Log.Severity.Error
                    , MessageDirection.NA);
             return false;
         }

@@ -1,4 +1,3 @@
-using microserviceModel.HelperClasses;
 
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;

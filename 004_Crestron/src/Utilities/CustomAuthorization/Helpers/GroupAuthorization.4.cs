@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Crestron.Models;
 using Crestron.Utilities.CustomAuthorization.Interfaces;
 using Crestron.Utilities.Models;
 using Crestron.Utilities.Models.AccessLevel;

@@ -1,6 +1,5 @@
 using Crestron.Utilities.CustomAuthorization.Interfaces;
 using Crestron.Utilities.Models.AccessLevel;
-using Crestron.Utilities.Models.Role;
 using System;
 using System.Collections.Generic;
 using System.Linq;

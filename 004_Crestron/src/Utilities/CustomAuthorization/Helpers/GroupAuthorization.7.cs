@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Web;
 using Crestron.Utilities.CustomAuthorization.Interfaces;
-using Crestron.Utilities.Exceptions;
 using Crestron.Utilities.Models.AccessLevel;
 using Microsoft.Azure;
 

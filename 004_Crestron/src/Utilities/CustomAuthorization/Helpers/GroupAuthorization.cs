@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using Crestron.Utilities.Common;
 using Crestron.Utilities.CustomAuthorization.Interfaces;
 using Crestron.Utilities.CustomAuthorization.Models;
 using Crestron.Utilities.Models;

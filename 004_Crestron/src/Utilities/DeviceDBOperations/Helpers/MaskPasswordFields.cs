@@ -1,9 +1,6 @@
 using System;
 using Crestron.Device.Models;
 using Crestron.Utilities.EncryptPassword.Helpers;
-using Crestron.Utilities.Manager;
-using microservice_loggerLib;
-using microservice_loggerLib.LogEntry;
 using Newtonsoft.Json;
 
 namespace Crestron.Utilities.DeviceDBOperations.Helpers
@@ -14,7 +11,7 @@ namespace Crestron.Utilities.DeviceDBOperations.Helpers
         /// Masks the fields, then round-trips through JSON to return a separate copy. On any
         /// failure it logs and returns the object that was passed in.
         /// </summary>
-        public static T MaskPassword<T>(T device, ILog log)
+        public static T MaskPassword<T>(this T device, ILog log)
         {
             try
             {

@@ -1,9 +1,5 @@
 using System;
-using Crestron.Utilities.Extensions;
-using Crestron.Utilities.MicroserviceClient.Microservice.DeviceDB;
 using System.Linq;
-using Crestron.Utilities.Manager;
-using microservice_loggerLib.LogEntry;
 
 namespace Crestron.Utilities.DeviceDBUpdates.Helpers
 {

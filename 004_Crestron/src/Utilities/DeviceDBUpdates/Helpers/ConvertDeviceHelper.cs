@@ -1,10 +1,6 @@
 using System;
 using System.Linq;
 using Crestron.Device.Models;
-using microservice_jsonConfigManager;
-using microservice_jsonConfigManager.models;
-using microservice_loggerLib;
-using microservice_loggerLib.LogEntry;
 using Newtonsoft.Json;
 
 namespace Crestron.Utilities.DeviceDBUpdates.Helpers

@@ -1,10 +1,6 @@
 namespace Crestron.Utilities.DictionaryComponents.Adapters
 {
     using Crestron.Utilities.DictionaryComponents.Interfaces;
-    using Crestron.Utilities.Manager;
-    using Crestron.Utilities.MicroserviceClient.Microservice.DeviceDB;
-    using Crestron.Utilities.MicroserviceClient.Microservice.SubscriptionDB;
-    using Crestron.Utilities.MicroserviceClient.Microservice.UserDB;
 
     public class DataAdapter
     {

@@ -15,21 +15,21 @@ namespace Crestron.Utilities.DictionaryComponents.Helpers
             var retDocuments = DIResolver.DocDB.Get<T>(collectionName, query).AsEnumerable().ToList();
             return retDocuments;
         }
-        public static T GetEntry<T>(string collectionName, string query)
+        public static T GetEntry<T>(string collection, string query)
         {
-            var retDocument = DIResolver.DocDB.Get<T>(collectionName, query).AsEnumerable().FirstOrDefault();
+            var retDocument = DIResolver.DocDB.Get<T>(collection, query).AsEnumerable().FirstOrDefault();
             return retDocument;
         }
 
-        public static async Task<T> UpsertEntryIfNotModified<T>(string collectionName, T document)
+        public static async Task<T> UpsertEntryIfNotModified<T>(string collection, T entry)
         {
-            var updatedDocument = await DIResolver.DocDB.UpsertIfNotModified<T>(collectionName, document);
+            var updatedDocument = await DIResolver.DocDB.UpsertIfNotModified<T>(collection, entry);
             return updatedDocument;
         }
 
-        public static async Task<bool> DeleteEntry(string id,string collectionName, string partitionKey = null)
+        public static async Task<bool> DeleteEntry(string id,string collection, string cid = null)
         {
-            var isDeleted = await DIResolver.DocDB.Delete(id, collectionName, partitionKey);
+            var isDeleted = await DIResolver.DocDB.Delete(id, collection, cid);
             return isDeleted;
         }
         

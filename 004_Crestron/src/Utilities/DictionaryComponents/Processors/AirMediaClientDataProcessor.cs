@@ -1,5 +1,4 @@
 using Crestron.Component.Models;
-using Crestron.Utilities.Common;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;
@@ -130,7 +129,7 @@ namespace Crestron.Utilities.DictionaryComponents.Processors
 
             // Portal edits always go through as non-full updates. removePasswords is passed on as
             // given.
-            await ProcessUpdates(updatedClientData.ClientData.ConnectedClients, cid, removePasswords, isPublishModeFull: false);
+            await ProcessUpdates(updatedClientData.ClientData.ConnectedClients, cid, removePasswords: removePasswords);
 
             // Cleared only after the save completes, so the returned object holds just the
             // settings kept outside the dictionary entries.

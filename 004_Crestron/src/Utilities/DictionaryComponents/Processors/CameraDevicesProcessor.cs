@@ -8,7 +8,6 @@ using Crestron.Utilities.Models;
 using Newtonsoft.Json.Linq;
 using Newtonsoft.Json;
 using Crestron.Utilities.DictionaryComponents.Models;
-using Crestron.Connector.Component;
 
 namespace Crestron.Utilities.DictionaryComponents.Processors
 {
@@ -64,15 +63,15 @@ namespace Crestron.Utilities.DictionaryComponents.Processors
         {
             CameraDevices filledComponent = new CameraDevices();
             // Both dictionaries are read for the same cid and told apart by their value type.
-            filledComponent.Cameras = GetDeviceData<string, CameraX>(id: cid);
-            filledComponent.CameraIntelligentVideo = GetDeviceData<string, CameraIntelligentVideo>(id: cid);
+            filledComponent.Cameras = GetDeviceData<string, CameraX>(cid);
+            filledComponent.CameraIntelligentVideo = GetDeviceData<string, CameraIntelligentVideo>(cid);
             return JObject.FromObject(filledComponent);
         }
         public JObject GetComponentEntriesFromOutstandingDB(string cid)
         {
             CameraDevices filledComponent = new CameraDevices();
-            filledComponent.Cameras = GetOutstandingData<string, CameraX>(id: cid);
-            filledComponent.CameraIntelligentVideo = GetOutstandingData<string, CameraIntelligentVideo>(id: cid);
+            filledComponent.Cameras = GetOutstandingData<string, CameraX>(cid);
+            filledComponent.CameraIntelligentVideo = GetOutstandingData<string, CameraIntelligentVideo>(cid);
             return JObject.FromObject(filledComponent);
         }
 
@@ -160,8 +159,8 @@ namespace Crestron.Utilities.DictionaryComponents.Processors
             }
             catch (Exception ex)
             {
-                log.Write(string.Format("Error while RemoveDictionaryEntries from component CameraDevices {0}", component), "", "", "", "", "", "", "", "", "", "", null, Crestron.Connector.Component.Log.Severity.Error, Crestron.Connector.Component.MessageDirection.NA);
-                log.WriteException(ex, "", "", "", "", "", "", "", "", "", "", "", null, Crestron.Connector.Component.Log.Severity.Exception, Crestron.Connector.Component.MessageDirection.NA);
+                log.Write(string.Format("Error while RemoveDictionaryEntries from component CameraDevices {0}", component), "", "", "", "", "", "", "", "", "", "", null, Crestron.Utilities.Log.Severity.Error, Crestron.Utilities.MessageDirection.NA);
+                log.WriteException(ex, "", "", "", "", "", "", "", "", "", "", "", null, Crestron.Utilities.Log.Severity.Exception, Crestron.Utilities.MessageDirection.NA);
                 // A bare throw keeps the original stack trace after logging.
                 throw;
             }

@@ -3,7 +3,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using Crestron.Utilities.Common;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Crestron.Utilities.Models.ObjectComponents.ImageMgmnt;
@@ -128,7 +127,7 @@ namespace Crestron.Utilities.DictionaryComponents.Processors
 
             // Portal edits always go through as non-full updates. removePasswords is passed on as
             // given.
-            await ProcessUpdates(updatedEdidMgmt.CustomEdidList, cid, removePasswords, isPublishModeFull: false);
+            await ProcessUpdates(updatedEdidMgmt.CustomEdidList, cid, removePasswords: removePasswords);
 
             // Cleared only after the save completes, so the returned object holds just the
             // settings kept outside the dictionary entries.

@@ -3,7 +3,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using Crestron.Utilities.Common;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Crestron.Utilities.Models.ObjectComponents.ImageMgmnt;
@@ -118,9 +117,7 @@ namespace Crestron.Utilities.DictionaryComponents.Processors
             // saved.
             if (updatedImageMgmt == null || updatedImageMgmt.LocalImages == null) return updatedComponent;
 
-            // Portal edits pass removeFileNames true, while device partial updates pass false.
-            // Keep the two paths distinct when changing either.
-            await ProcessUpdates(updatedImageMgmt.LocalImages, cid, removeFileNames: true, removePasswords: removePasswords, isPublishModeFull: false);
+            await ProcessUpdates(updatedImageMgmt.LocalImages, cid, removePasswords: removePasswords);
 
             updatedImageMgmt.LocalImages = null;
 
@@ -140,7 +137,7 @@ namespace Crestron.Utilities.DictionaryComponents.Processors
             {
                 updatedImageMgmt = JsonConvert.DeserializeObject<ImageMgmnt>(imageMgmtJObject.ToString());
                 if (updatedImageMgmt.LocalImages != null)
-                    await ProcessPartialPayload(updatedImageMgmt.LocalImages, cid, removeFileNames: false);
+                    await ProcessPartialPayload(updatedImageMgmt.LocalImages, cid);
 
                 // Cleared whether or not images were sent, so the result never carries a
                 // LocalImages dictionary.

@@ -9,6 +9,7 @@ using Crestron.Utilities.Models.ObjectComponents;
 using Crestron.Utilities.DeviceDBOperations;
 using Crestron.Utilities.Models.ObjectComponents.IpTableV2;
 using Crestron.Utilities.DeviceDBOperations.Helpers;
+using ConfigurationSettings = Crestron.Utilities.DictionaryComponents.Helpers.ConfigurationSettings;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
@@ -563,7 +564,7 @@ namespace Crestron.Utilities.DictionaryComponents.Processors
                         // The read happens inside the retried block, so every attempt works on the
                         // stored document as it is at that moment, not on a copy from an earlier
                         // attempt. The interval is in seconds.
-                        updatedDeletedEntry = await Retry.Do(retryCount: _retryCount, retryInterval: TimeSpan.FromSeconds(_retryInterval), log: DIResolver.Log, task: async () =>
+                        updatedDeletedEntry = await Retry.Do(_retryCount, TimeSpan.FromSeconds(_retryInterval), DIResolver.Log, async () =>
                         {
                             query = $"select * from c where c.cid = '{EscapeQueryValue(cid)}' and c.PropertyType = '{nameof(EntryObject)}' and c.IpId='{EscapeQueryValue(deletedEntryKey)}'";
                             EntryObject deletedEntry = DictionaryEntries.GetEntry<EntryObject>(collection: ConfigurationSettings.OutstandingEntriesCollection, query: query);
@@ -624,18 +625,18 @@ namespace Crestron.Utilities.DictionaryComponents.Processors
 
             foreach (string key in existingEntriesKeys)
             {
-                EntryObject updatedEntry = await Retry.Do(retryCount: _retryCount, retryInterval: TimeSpan.FromSeconds(_retryInterval), log: DIResolver.Log, task: async () =>
+                EntryObject updatedEntry = await Retry.Do(_retryCount, TimeSpan.FromSeconds(_retryInterval), DIResolver.Log, async () =>
                 {
                     query = $"select * from c where c.cid = '{EscapeQueryValue(cid)}' and c.PropertyType = '{nameof(EntryObject)}' and c.IpId='{EscapeQueryValue(key)}'";
                     EntryObject dbEntry = DictionaryEntries.GetEntry<EntryObject>(collection: collection, query: query);
                     // SetPartial merges the incoming fields onto the stored document instead of
                     // replacing it. Fields the caller left out keep their stored values.
-                    EntryObject updatedDictionaryEntry = DocumentMerge.Merge<EntryObject>(currentDoc: dbEntry,
-                                                                          setDoc: data.Entries[key],
-                                                                          mergeProperty: "",
-                                                                          mergeStrategy: DeviceOperation.OperationEnum.SetPartial,
-                                                                          log: DIResolver.Log,
-                                                                          removePasswords: removePasswords);
+                    EntryObject updatedDictionaryEntry = DocumentMerge.Merge<EntryObject>(dbEntry,
+                                                                          data.Entries[key],
+                                                                          "",
+                                                                          DeviceOperation.OperationEnum.SetPartial,
+                                                                          DIResolver.Log,
+                                                                          removePasswords);
                     dbEntry = updatedDictionaryEntry;
                     // The flag is forced to false after the merge because the stored document may
                     // carry IsDeleted true. Updating a key therefore revives a soft-deleted entry.
@@ -656,7 +657,7 @@ namespace Crestron.Utilities.DictionaryComponents.Processors
 
             foreach (string key in existingEntriesKeys)
             {
-                EntryObject replacedEntry = await Retry.Do(retryCount: _retryCount, retryInterval: TimeSpan.FromSeconds(_retryInterval), log: DIResolver.Log, task: async () =>
+                EntryObject replacedEntry = await Retry.Do(_retryCount, TimeSpan.FromSeconds(_retryInterval), DIResolver.Log, async () =>
                 {
                     EntryObject replaceEntry = new EntryObject();
                     replaceEntry = data.Entries[key];

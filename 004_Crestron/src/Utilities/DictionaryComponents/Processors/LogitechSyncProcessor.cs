@@ -2,9 +2,7 @@ namespace Crestron.Utilities.DictionaryComponents.Processors
 {
     using Crestron.Component.Models;
     using Crestron.Utilities.DictionaryComponents.Helpers;
-    using Crestron.Utilities.Models.Messaging;
     using Crestron.Utilities.Models.ObjectComponents.LogitechSync;
-    using Crestron.Utilities.Models.ObjectComponents.Common;
     using Newtonsoft.Json;
     using Newtonsoft.Json.Linq;
     using System.Threading.Tasks;

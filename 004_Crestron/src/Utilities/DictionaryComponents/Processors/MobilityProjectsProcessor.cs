@@ -1,6 +1,7 @@
 using Crestron.Component.Models;
 using Crestron.Utilities.DictionaryComponents.Helpers;
 using Crestron.Utilities.DeviceDBOperations.Helpers;
+using ConfigurationSettings = Crestron.Utilities.DictionaryComponents.Helpers.ConfigurationSettings;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;

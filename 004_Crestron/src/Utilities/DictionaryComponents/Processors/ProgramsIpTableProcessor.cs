@@ -1,7 +1,8 @@
 using Crestron.Component.Models;
-using Crestron.Component.Models.DeviceOperation;
+using static Crestron.Component.Models.DeviceOperation;
 using Crestron.Device.Models;
 using Crestron.Utilities.DeviceDBOperations.Helpers;
+using ConfigurationSettings = Crestron.Utilities.DictionaryComponents.Helpers.ConfigurationSettings;
 using Crestron.Utilities.DictionaryComponents.Helpers;
 using Crestron.Utilities.Helpers;
 using Microsoft.Azure.Documents;
@@ -1172,7 +1173,7 @@ namespace Crestron.Utilities.DictionaryComponents.Processors
             string nativeQ = "select * from c where c.cid = '" + EscapeQueryValue(cid) + "'";
             // When several documents share the cid, only the first one after decryption is used.
             // Returns null when there is none.
-            Device device = DIResolver.DocDB.Get<Device>(collectionName, nativeQ).ToList().Decrypt().FirstOrDefault();
+            Crestron.Device.Models.Device device = DIResolver.DocDB.Get<Crestron.Device.Models.Device>(collectionName, nativeQ).ToList().Decrypt().FirstOrDefault();
 
             if (device != null)
                 jsonString = JObject.Parse(JsonConvert.SerializeObject(device));

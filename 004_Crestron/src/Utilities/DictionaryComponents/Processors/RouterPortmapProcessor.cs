@@ -1,7 +1,6 @@
 using Crestron.Component.Models;
 using Crestron.Utilities.DictionaryComponents.Helpers;
 using Crestron.Utilities.Helpers;
-using Crestron.Utilities.Interface;
 using Microsoft.Azure.Documents.Client;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;

@@ -8,7 +8,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using static Log;
+using static Crestron.Utilities.Log;
 
 namespace Crestron.Utilities.DictionaryComponents.Processors
 {

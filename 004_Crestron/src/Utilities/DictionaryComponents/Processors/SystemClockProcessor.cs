@@ -3,6 +3,7 @@ namespace Crestron.Utilities.DictionaryComponents.Processors
     using Crestron.Component.Models;
     using Crestron.Utilities.DictionaryComponents.Helpers;
     using Crestron.Utilities.DeviceDBOperations.Helpers;
+using ConfigurationSettings = Crestron.Utilities.DictionaryComponents.Helpers.ConfigurationSettings;
     using Newtonsoft.Json;
     using Newtonsoft.Json.Linq;
     using System;

@@ -1,5 +1,4 @@
 using Crestron.Component.Models;
-using Crestron.Connector.Component;
 using Crestron.Utilities.DictionaryComponents.Models;
 using Crestron.Utilities.Models.ObjectComponents.VideoConference;
 using microservice_configManagerLib;
@@ -33,13 +32,13 @@ namespace Crestron.Utilities.DictionaryComponents.Processors
         public JObject GetComponentEntriesFromDeviceDB(string cid)
         {
             VideoConference filledComponent = new VideoConference();
-            filledComponent.ConnectedCalls = GetDeviceData<string, CallDetails>(id: cid);
+            filledComponent.ConnectedCalls = GetDeviceData<string, CallDetails>(cid);
             return JObject.FromObject(filledComponent);
         }
         public JObject GetComponentEntriesFromOutstandingDB(string cid)
         {
             VideoConference filledComponent = new VideoConference();
-            filledComponent.ConnectedCalls = GetOutstandingData<string, CallDetails>(id: cid);
+            filledComponent.ConnectedCalls = GetOutstandingData<string, CallDetails>(cid);
             return JObject.FromObject(filledComponent);
         }
 
@@ -103,7 +102,7 @@ namespace Crestron.Utilities.DictionaryComponents.Processors
             {
                 updatedVideoConf = JsonConvert.DeserializeObject<VideoConference>(VideoConf.ToString());
                 if (updatedVideoConf.ConnectedCalls != null)
-                    await ProcessPartialPayload(entries: updatedVideoConf.ConnectedCalls, id: cid);
+                    await ProcessPartialPayload(updatedVideoConf.ConnectedCalls, cid);
 
                 updatedVideoConf.ConnectedCalls = null;
             }
@@ -119,7 +118,7 @@ namespace Crestron.Utilities.DictionaryComponents.Processors
             {
                 updatedVideoConf = JsonConvert.DeserializeObject<VideoConference>(VideoConfObj.ToString());
                 if (updatedVideoConf.ConnectedCalls != null)
-                    await ProcessFullPayload(entries: updatedVideoConf.ConnectedCalls, id: cid);
+                    await ProcessFullPayload(updatedVideoConf.ConnectedCalls, cid);
 
                 updatedVideoConf.ConnectedCalls = null;
             }
@@ -143,8 +142,8 @@ namespace Crestron.Utilities.DictionaryComponents.Processors
             {
                 // Logs the component text with the error, then rethrows so the caller sees the
                 // failure.
-                _log.Write("Error while RemoveDictionaryEntries from component videoconference " + component.ToString(), "", "", "", "", "", "", "", "", "", "", null, Crestron.Connector.Component.Log.Severity.Error, Crestron.Connector.Component.MessageDirection.NA);
-                _log.WriteException(ex, "", "", "", "", "", "", "", "", "", "", "", null, Crestron.Connector.Component.Log.Severity.Exception, Crestron.Connector.Component.MessageDirection.NA);
+                _log.Write("Error while RemoveDictionaryEntries from component videoconference " + component.ToString(), "", "", "", "", "", "", "", "", "", "", null, Crestron.Utilities.Log.Severity.Error, Crestron.Utilities.MessageDirection.NA);
+                _log.WriteException(ex, "", "", "", "", "", "", "", "", "", "", "", null, Crestron.Utilities.Log.Severity.Exception, Crestron.Utilities.MessageDirection.NA);
                 throw ex;
             }
 

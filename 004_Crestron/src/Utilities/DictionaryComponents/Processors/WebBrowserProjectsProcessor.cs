@@ -1,6 +1,4 @@
 using Crestron.Component.Models;
-using Crestron.Services.MicroService;
-using Crestron.Services.MicroService.DocDB;
 using Crestron.Utilities.DictionaryComponents.Helpers;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;

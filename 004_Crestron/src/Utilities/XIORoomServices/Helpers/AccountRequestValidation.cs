@@ -1,6 +1,4 @@
-using Crestron.Utilities.CustomAuthorization.AzureHelper;
 using Crestron.Utilities.CustomAuthorization.Models;
-using Crestron.Utilities.CustomAuthorization.RetryPolicies;
 using Crestron.Utilities.Models;
 using Crestron.Utilities.SearchService;
 using Crestron.Utilities.XIORoomServices.Helpers.HotDesk;
@@ -14,7 +12,6 @@ using System.Linq;
 using System.Net.Http;
 using System.Threading.Tasks;
 using System.Web;
-using Log = Crestron.Component.Log;
 
 namespace Crestron.Utilities.XIORoomServices.Helpers
 {

@@ -9,8 +9,6 @@ using Crestron.Utilities.SearchService;
 using Crestron.Utilities.XIORoomServices.RoomLicensesHelpers.Models;
 using Microsoft.Azure.KeyVault.Models;
 using Newtonsoft.Json.Linq;
-using static Crestron.Utilities.Models.Admin;
-using static Crestron.Utilities.Models.Email;
 using static Crestron.Utilities.Models.Group;
 using Account = Crestron.Utilities.CustomAuthorization.Models.Account;
 

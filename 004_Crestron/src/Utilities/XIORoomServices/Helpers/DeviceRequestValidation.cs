@@ -1,11 +1,9 @@
-using Crestron.Utilities.Common.Logs;
 using Crestron.Utilities.CustomAuthorization.Models;
 using Crestron.Utilities.Models;
 using Crestron.Utilities.SearchService;
 using System;
 using System.Linq;
 using System.Threading.Tasks;
-using static Crestron.Utilities.Common.Logs.Log;
 
 namespace Crestron.Utilities.XIORoomServices.Helpers
 {

@@ -1,8 +1,6 @@
-using Crestron.Utilities.AccountService;
 using Crestron.Utilities.CustomAuthorization.Models;
 using Crestron.Utilities.Models;
 using Crestron.Utilities.SearchService;
-using Crestron.Utilities.Microsoft.Log.Contracts;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -5,7 +5,6 @@ namespace Crestron.Utilities.XIORoomServices.Helpers
 {
 	#region NameSpaces
 
-	using SearchService;
 	using System;
 
 	#endregion NameSpaces

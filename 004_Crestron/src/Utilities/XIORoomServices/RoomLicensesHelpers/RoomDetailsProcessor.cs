@@ -9,7 +9,6 @@ namespace Crestron.Utilities.XIORoomServices.RoomLicensesHelpers
 
     using Newtonsoft.Json;
 
-    using Crestron.Utilities.SearchService;
     using Crestron.Utilities.Models.Group;
     using Crestron.Utilities.XIORoomServices.RoomLicensesHelpers.Models;
 

@@ -1,13 +1,9 @@
 using Crestron.Component.Models;
-using Crestron.Component.Utilities;
 using Crestron.Utilities.Models;
 using Crestron.Utilities.Models.Account;
-using Crestron.Utilities.Models.Licensing;
 using Crestron.Utilities.SearchService;
-using Crestron.Utilities.XIORoomServices.Models;
 using Crestron.Utilities.XIORoomServices.RoomLicensesHelpers.Models;
 using Crestron.Utilities.XIORoomServices.RoomLicensesHelpers.SortHelper;
-using Crestron.Workspace.Core.ApplicationInsights;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Concurrent;

@@ -1,4 +1,3 @@
-using Crestron.Utilities.Models.ObjectComponents.DominicanLLDP;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Crestron.Utilities.VersionComparison;

@@ -1,6 +1,5 @@
 using Crestron.Component.Models;
 using System.Collections.Generic;
-using Crestron.Utilities.SecureStorageClient;
 
 namespace Crestron.Utilities.Models.ObjectComponents.RemoteWebConnection
 {

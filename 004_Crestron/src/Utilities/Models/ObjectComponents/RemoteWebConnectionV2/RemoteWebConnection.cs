@@ -1,7 +1,6 @@
 using Crestron.Component.Models;
 using Newtonsoft.Json;
 using System.Collections.Generic;
-using Crestron.Utilities.SecureStorageClient;
 
 namespace Crestron.Utilities.Models.ObjectComponents.RemoteWebConnectionV2
 {

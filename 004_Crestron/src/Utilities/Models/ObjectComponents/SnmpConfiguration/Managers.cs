@@ -1,6 +1,5 @@
 using Newtonsoft.Json.Converters;
 using Newtonsoft.Json;
-using Crestron.Utilities.SecureStorageClient;
 
 namespace Crestron.Utilities.Models.ObjectComponents.SnmpConfiguration
 {

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using Crestron.Utilities.Caching;
 using Crestron.Utilities.Models;
 using Crestron.Utilities.CustomAuthorization.Models;
 

@@ -1,7 +1,6 @@
 using Crestron.Utilities.Models;
 using Crestron.Utilities.Models.Account;
 using Crestron.Utilities.SearchService;
-using Crestron.Utilities.XIORoomServices.Models;
 using Crestron.Utilities.XIORoomServices.RoomLicensesHelpers.Models;
 using Newtonsoft.Json;
 using System.Collections.Generic;

@@ -1,5 +1,4 @@
 using Crestron.Utilities.SearchService;
-using Crestron.Utilities.XIORoomServices.Models;
 using Crestron.Utilities.XIORoomServices.RoomLicensesHelpers.Models;
 using System.Collections.Generic;
 using System.Linq;

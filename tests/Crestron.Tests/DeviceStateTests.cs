@@ -1,0 +1,155 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net;
+using System.Reflection;
+using System.Threading.Tasks;
+using Crestron.Component.Models;
+using Crestron.Utilities;
+using Crestron.Utilities.Helpers;
+using Crestron.Utilities.ScheduledActions;
+using Microsoft.Azure.Documents;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+
+namespace Crestron.Tests
+{
+    public class DeviceStateTests
+    {
+        private readonly ListLog log = new ListLog();
+
+        [Fact]
+        public void CompareDeviceState_TrueOnlyWhenTheReportChangesNothing()
+        {
+            var stored = JObject.Parse("{\"Proxy\":{\"Enabled\":true,\"Port\":80}}");
+            var comparer = new JTokenComparer(null);
+
+            Assert.True(CompareUtility.CompareDeviceState(stored, JObject.Parse("{\"Proxy\":{\"Port\":80}}"), "Proxy", "cid1", comparer, log));
+            Assert.False(CompareUtility.CompareDeviceState(stored, JObject.Parse("{\"Proxy\":{\"Port\":81}}"), "Proxy", "cid1", comparer, log));
+            Assert.False(CompareUtility.CompareDeviceState(stored, JObject.Parse("{\"Other\":{}}"), "Other", "cid1", comparer, log));
+        }
+
+        [Fact]
+        public void DocumentMerge_AppliesEachOperationToTheTarget()
+        {
+            var original = JObject.Parse("{\"A\":{\"X\":1,\"Y\":2},\"B\":1}");
+            var update = JObject.Parse("{\"A\":{\"Y\":3}}");
+
+            var partial = DocumentMerge.Merge(original, update, "A", DeviceOperation.OperationEnum.SetPartial, log);
+            var full = DocumentMerge.Merge(original, update, "A", DeviceOperation.OperationEnum.SetFull, log);
+            var refused = DocumentMerge.Merge(original, update, "A", DeviceOperation.OperationEnum.NA, log);
+            var whole = DocumentMerge.Merge(original, update, "", DeviceOperation.OperationEnum.SetFull, log);
+
+            Assert.True(JToken.DeepEquals(JObject.Parse("{\"A\":{\"X\":1,\"Y\":3},\"B\":1}"), partial));
+            Assert.True(JToken.DeepEquals(JObject.Parse("{\"A\":{\"Y\":3},\"B\":1}"), full));
+            Assert.True(JToken.DeepEquals(original, refused));
+            Assert.True(JToken.DeepEquals(update, whole));
+            Assert.Contains(log.Lines, l => l.StartsWith("Error: Invalid operation"));
+        }
+
+        [Fact]
+        public void DeliveryStatusUnion_ReplacesOperationsByTargetAndKeepsResults()
+        {
+            var original = new MergeAction { Operations = new List<DeviceOperation> { new DeviceOperation { TargetObject = "A" }, new DeviceOperation { TargetObject = "B" } } };
+            var results = new List<Result> { new Result { OperationState = Result.OperationStateEnum.Applied } };
+            var update = new MergeAction { DeliveryState = DeliveryStateEnum.Delivered, Operations = new List<DeviceOperation> { new DeviceOperation { TargetObject = "B", Results = results }, new DeviceOperation { TargetObject = "C" } } };
+
+            original.Union(update);
+
+            Assert.Equal(new[] { "A", "B", "C" }, original.Operations.Select(o => o.TargetObject));
+            Assert.Same(results, original.Operations[1].Results);
+            Assert.Equal(DeliveryStateEnum.Delivered, original.DeliveryState);
+        }
+
+        public class ReadonlyItem
+        {
+            [DeviceReadonly] public string Status { get; set; }
+            public string Name { get; set; }
+            public List<ReadonlyItem> Children { get; set; }
+            [DeviceReadonly, Password] public string Secret { get; set; }
+        }
+
+        [Fact]
+        public void NullProperties_NullsReadonlyPropertiesOnACopy_AndHonoursTheExclusionType()
+        {
+            var item = new ReadonlyItem { Status = "on", Name = "n", Secret = "s", Children = new List<ReadonlyItem> { new ReadonlyItem { Status = "child", Name = "c" } } };
+
+            var copy = DeviceReadonlyAttribute.NullProperties(item);
+            Assert.Null(copy.Status);
+            Assert.Null(copy.Children[0].Status);
+            Assert.Equal("c", copy.Children[0].Name);
+            Assert.Equal("on", item.Status);
+
+            NullObjectProperties.NullPropertiesPrivate(item, typeof(DeviceReadonlyAttribute), typeof(PasswordAttribute));
+            Assert.Null(item.Status);
+            Assert.Null(item.Children[0].Status);
+            Assert.Equal("s", item.Secret);
+        }
+
+        [Fact]
+        public void GetDatabseClasses_FindsTheDocumentTypes()
+        {
+            var classes = DatabaseDocumentAttribute.GetDatabseClasses();
+
+            Assert.True(classes.ContainsKey(nameof(Crestron.Device.Models.DeviceList)));
+            Assert.False(classes.ContainsKey(nameof(MergeAction)));
+        }
+
+        private static Crestron.Device.Models.Device Outstanding(string target)
+            => new Crestron.Device.Models.Device { cid = "cid1", Region = "EU", UserDeviceName = "Lobby", Action = new MergeAction { Operations = new List<DeviceOperation> { new DeviceOperation { TargetObject = target } } } };
+
+        [Fact]
+        public void HiddenAndNullableSanitization_ClearSettingsOnlyWhenTheDependentValueMatches()
+        {
+            var hidden = new List<HiddenTargetObjects> { new HiddenTargetObjects { TargetObject = "Proxy", HiddenTargetObjectProperties = new List<HiddenTargetObjectProperties> { new HiddenTargetObjectProperties { DependentProperty = "Region", DependentValue = "EU", HideSettings = new List<string> { "UserDeviceName" } } } } };
+            var nullable = new List<NullableTargetObjects> { new NullableTargetObjects { TargetObject = "Proxy", NullableTargetObjectProperties = new List<NullableTargetObjectProperties> { new NullableTargetObjectProperties { DependentProperty = "Region", DependentValue = "US", NullableSettings = new List<string> { "UserDeviceName" } } } } };
+
+            var hiddenResult = HiddenSettingsSanitization.SanitizeHiddenSettings(hidden, Outstanding("Proxy"), new Crestron.Device.Models.Device(), log);
+            var otherTarget = HiddenSettingsSanitization.SanitizeHiddenSettings(hidden, Outstanding("Sip"), new Crestron.Device.Models.Device(), log);
+            var nullableResult = NullableSettingsSanitization.SanitizeNullableSettings(nullable, Outstanding("Proxy"), log);
+
+            Assert.Equal(JTokenType.Null, hiddenResult["UserDeviceName"].Type);
+            Assert.Equal("Lobby", (string)otherTarget["UserDeviceName"]);
+            Assert.Equal("Lobby", (string)nullableResult["UserDeviceName"]);
+        }
+
+        [Fact]
+        public void DSTRemovedTimezonesHelper_LoadsFromTheReferenceCollection()
+        {
+            var db = new MemoryDocDB();
+            db.Add("ReferenceData", new DSTRemovedTimezones { id = "DSTRemovedTimezones", Timezones = new List<DSTRemovedTimezone> { new DSTRemovedTimezone { Id = "Jordan Standard Time" } } });
+
+            var helper = new DSTRemovedTimezonesHelper(db, new DictionaryConfig(), log);
+
+            Assert.Single(helper.GetDSTRemovedTimezones());
+            Assert.NotNull(helper.GetDSTRemovedTimezone("Jordan Standard Time"));
+            Assert.Null(helper.GetDSTRemovedTimezone("UTC"));
+            Assert.Null(new DSTRemovedTimezonesHelper(new MemoryDocDB(), new DictionaryConfig(), log).GetDSTRemovedTimezone("UTC"));
+        }
+
+        private static DocumentClientException ClientException(HttpStatusCode status)
+        {
+            var ctor = typeof(DocumentClientException).GetConstructors(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)
+                .First(c => c.GetParameters().Any(p => p.ParameterType == typeof(HttpStatusCode?)) && c.GetParameters().First().ParameterType == typeof(string));
+            var args = ctor.GetParameters().Select(p => p.ParameterType == typeof(string) ? "failed" : p.ParameterType == typeof(HttpStatusCode?) ? (object)(HttpStatusCode?)status : null).ToArray();
+            return (DocumentClientException)ctor.Invoke(args);
+        }
+
+        [Fact]
+        public async Task RetryDo_RetriesOnlyPreconditionFailures()
+        {
+            int calls = 0;
+            var value = await Retry.Do(3, TimeSpan.Zero, log, async () => { await Task.Yield(); if (++calls < 3) throw ClientException(HttpStatusCode.PreconditionFailed); return "done"; });
+            Assert.Equal("done", value);
+            Assert.Equal(3, calls);
+
+            calls = 0;
+            Assert.Null(await Retry.Do<string>(3, TimeSpan.Zero, log, () => { calls++; throw ClientException(HttpStatusCode.NotFound); }));
+            Assert.Equal(1, calls);
+
+            await Assert.ThrowsAsync<InvalidOperationException>(() => Retry.Do<string>(3, TimeSpan.Zero, log, () => throw new InvalidOperationException()));
+        }
+    }
+}

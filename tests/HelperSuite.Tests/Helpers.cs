@@ -1,0 +1,92 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Threading;
+
+namespace HelperSuite.Tests
+{
+    /// <summary>
+    /// A temp folder with the CRESTRON_* folders inside it, and the built programs of the tree.
+    /// </summary>
+    public sealed class Sandbox : IDisposable
+    {
+        public static readonly string Root = FindRoot();
+        static readonly string Configuration = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory.TrimEnd('/', '\\')).Parent.Name;
+
+        public string Dir { get; } = Path.Combine(Path.GetTempPath(), "hst-" + Guid.NewGuid().ToString("N"));
+        public string Logs => Path.Combine(Dir, "logs");
+        public string Settings => Path.Combine(Dir, "settings");
+        public string Firmware => Path.Combine(Dir, "fw");
+        public Dictionary<string, string> Env { get; } = new Dictionary<string, string>();
+        readonly List<Process> started = new List<Process>();
+
+        public Sandbox()
+        {
+            Directory.CreateDirectory(Logs);
+            Directory.CreateDirectory(Settings);
+            Directory.CreateDirectory(Firmware);
+            Directory.CreateDirectory(Path.Combine(Dir, "root", "Packages"));
+            Env["MONO_IOMAP"] = "all";
+            Env["CRESTRON_LOG"] = Logs;
+            Env["CRESTRON_LOGS"] = Logs;
+            Env["CRESTRON_ROOT"] = Path.Combine(Dir, "root");
+            Env["CRESTRON_SETTINGS"] = Settings;
+            Env["CRESTRON_INTERNAL_SETTINGS"] = Settings;
+            Env["CRESTRON_FIRMWARE"] = Firmware;
+        }
+
+        static string FindRoot()
+        {
+            var d = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
+            while (!File.Exists(Path.Combine(d.FullName, "Directory.Build.props"))) d = d.Parent;
+            return d.FullName;
+        }
+
+        public static string BuiltDir(string project) => Path.Combine(Root, project, "bin", Configuration, "net48");
+
+        /// <summary>Copies a program's build folder to a folder of the sandbox.</summary>
+        public string Deploy(string project, string into)
+        {
+            string dest = Path.Combine(Dir, into);
+            Directory.CreateDirectory(dest);
+            foreach (string f in Directory.GetFiles(BuiltDir(project)))
+                File.Copy(f, Path.Combine(dest, Path.GetFileName(f)), true);
+            return dest;
+        }
+
+        public Process Start(string file, string args = "", bool redirectInput = false)
+        {
+            var psi = new ProcessStartInfo(file, args) { UseShellExecute = false, WorkingDirectory = Dir, RedirectStandardInput = redirectInput };
+            foreach (var kv in Env) psi.EnvironmentVariables[kv.Key] = kv.Value;
+            var p = Process.Start(psi);
+            started.Add(p);
+            return p;
+        }
+
+        public string Log(string name)
+        {
+            string f = Path.Combine(Logs, name);
+            try { return File.Exists(f) ? File.ReadAllText(f) : ""; } catch (IOException) { return ""; }
+        }
+
+        public static bool WaitFor(Func<bool> cond, int ms = 30000)
+        {
+            var sw = Stopwatch.StartNew();
+            while (sw.ElapsedMilliseconds < ms) { if (cond()) return true; Thread.Sleep(100); }
+            return cond();
+        }
+
+        public static bool Alive(int pid)
+        {
+            try { return !Process.GetProcessById(pid).HasExited; } catch (ArgumentException) { return false; }
+        }
+
+        public void Dispose()
+        {
+            foreach (var p in started) { try { if (!p.HasExited) p.Kill(); } catch { } }
+            try { Directory.Delete(Dir, true); } catch { }
+        }
+    }
+}

@@ -1,0 +1,104 @@
+extern alias UCManager;
+using System;
+using System.IO;
+using System.Reflection;
+using System.Threading;
+using UcUSBManager;
+using Xunit;
+using Zero = UCManager::UCSessionZeroManager;
+
+namespace HelperSuite.Tests
+{
+    /// <summary>
+    /// 015 UCManager and 010's version check. Mono has no WMI: UCManager's start is run as a
+    /// program, its network and logon workers here with the events their sources raise.
+    /// </summary>
+    public class ManagerTests
+    {
+        [Fact]
+        public void UCManagerStartsItsWorkerThreads()
+        {
+            using (var box = new Sandbox())
+            {
+                string dir = box.Deploy("015_UCSessionZeroManager", "UCManager");
+                // The WMI workers fail under Mono; this keeps that from ending the process.
+                File.WriteAllText(Path.Combine(dir, "UCManager.exe.config"),
+                    "<configuration><runtime><legacyUnhandledExceptionPolicy enabled=\"1\" /></runtime></configuration>");
+                box.Start("mono", "\"" + Path.Combine(dir, "UCManager.exe") + "\"");
+                foreach (string worker in new[] { "NetworkMonitor", "USBDeviceMonitor", "LogonMonitor", "ComPortMonitor", "ProcessMonitor", "DisplayMonitor" })
+                    Assert.True(Sandbox.WaitFor(() => box.Log("UCServiceAgent.log").Contains("Start " + worker + " Thread")), worker + "\n" + box.Log("UCServiceAgent.log"));
+                Assert.Contains("UCManager Started", box.Log("UCServiceAgent.log"));
+            }
+        }
+
+        static void Invoke(string method, params object[] args) =>
+            typeof(Zero.UCSessionZeroManager).GetMethod(method, BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, args);
+
+        [Fact]
+        public void NetworkAndLogonEventsAreLoggedUntilStopped()
+        {
+            using (var box = new Sandbox())
+            {
+                string before = Environment.GetEnvironmentVariable("CRESTRON_LOG");
+                Environment.SetEnvironmentVariable("CRESTRON_LOG", box.Logs);
+                try
+                {
+                    var network = new Zero.UCManagerMonitorDetails("NetworkMonitor");
+                    var logon = new Zero.UCManagerMonitorDetails("LogonMonitor");
+                    var t1 = new Thread(o => Invoke("NetworkMonitorThread", o));
+                    var t2 = new Thread(o => Invoke("LogonMonitorThread", o));
+                    t1.Start(network);
+                    t2.Start(logon);
+
+                    Invoke("OnNetworkAddressChanged", null, EventArgs.Empty);
+                    Invoke("OnLogonEvent", null, new Zero.SensLogonEventArgs(Zero.SensLogonEventType.Logon, "room"));
+                    Invoke("OnLogonEvent", null, new Zero.SensLogonEventArgs(Zero.SensLogonEventType.SessionDisconnect, "room"));
+
+                    Assert.True(Sandbox.WaitFor(() => box.Log("UCServiceAgent.log").Contains("End of Network Details"), 15000), box.Log("UCServiceAgent.log"));
+                    Assert.True(Sandbox.WaitFor(() => box.Log("UCServiceAgent.log").Contains("Event =SessionDisconnect-User=room")));
+                    string log = box.Log("UCServiceAgent.log");
+                    Assert.Contains("Got a Network Event", log);
+                    Assert.Contains("Name=lo ", log);
+                    Assert.Contains("Event =Logon-User=room", log);
+
+                    network.KeepRunning.Cancel();
+                    logon.KeepRunning.Cancel();
+                    Assert.True(t1.Join(10000) && t2.Join(10000));
+                    Assert.Contains("End NetworkMonitor Thread", box.Log("UCServiceAgent.log"));
+                    Assert.Contains("End LogonMonitor Thread", box.Log("UCServiceAgent.log"));
+                }
+                finally
+                {
+                    Environment.SetEnvironmentVariable("CRESTRON_LOG", before);
+                }
+            }
+        }
+
+        [Fact]
+        public void UsbManagerReadsTheFirmwareVersionFromTheVersionCheckCommand()
+        {
+            var form = new Form1();
+            string dir = Path.Combine(Path.GetTempPath(), "hst-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            try
+            {
+                var watcher = new USBDeviceWatcher(form);
+                string Check(string output, string path = "cam")
+                {
+                    string file = Path.Combine(dir, Guid.NewGuid().ToString("N"));
+                    File.WriteAllText(file, output);
+                    return watcher.getVersion(path, "/bin/cat", file, "0", "UC-SB2-CAM");
+                }
+                Assert.Equal("1.2.3", Check("Checking...\n{\"PkgName\":\"UC-SB2-CAM\",\"Version\":\"1.2.3\",\"IPAddress\":\"\"}\n"));
+                Assert.Null(Check("{\"Build\":\"7\"}"));
+                Assert.Null(Check("no json"));
+                Assert.Null(Check("{\"Version\":\"1\"}", ""));
+            }
+            finally
+            {
+                form.Dispose();
+                Directory.Delete(dir, true);
+            }
+        }
+    }
+}
