@@ -313,15 +313,20 @@ namespace NetUtils.Tests
             MsgQueue queue = new MsgQueue(3);
             queue.Initialize();
             List<object> seen = new List<object>();
-            CountdownEvent count = new CountdownEvent(5);
-            queue.DispatchMsgEvent += (sender, msg) => { lock (seen) seen.Add(msg); count.Signal(); return true; };
+            CountdownEvent count = new CountdownEvent(6);
+            ManualResetEvent started = new ManualResetEvent(false), pushed = new ManualResetEvent(false);
+            // The first message holds the dispatcher until the rest are queued.
+            queue.DispatchMsgEvent += (sender, msg) => { if ((int)msg == 0) { started.Set(); pushed.WaitOne(10000); } lock (seen) seen.Add(msg); count.Signal(); return true; };
+            queue.PushMsg(0);
+            Assert.True(started.WaitOne(10000));
             queue.PushMsg(2);
             queue.PushMsg(3);
             queue.PushMsgHead(1);
             queue.PushMsg(4);
             queue.PushMsg(5);
+            pushed.Set();
             Assert.True(count.Wait(10000));
-            Assert.Equal(5, seen.Count);
+            Assert.Equal(6, seen.Count);
             Assert.Equal(seen.OrderBy(o => (int)o), seen);
             queue.Dispose();
         }

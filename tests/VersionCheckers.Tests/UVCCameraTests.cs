@@ -1,0 +1,47 @@
+using System.IO;
+using Xunit;
+
+namespace VersionCheckers.Tests
+{
+    /// <summary>009 UVCCameraUpgrader and 012 VerchkUVCCamera: UVCCamera.exe and the package folders.</summary>
+    public class UVCCameraTests
+    {
+        [Fact]
+        public void UpgraderRunsUVCCameraWithThePackageFromUpdateIni()
+        {
+            using (var mono = new Mono())
+            {
+                string package = mono.Ccs400(@"Packages/UVCCamera-I");
+                File.WriteAllText(Path.Combine(package, "update.ini"), "[Details]\r\nPackage=fw_i20.bin\r\n");
+                File.WriteAllBytes(Path.Combine(package, "fw_i20.bin"), new byte[1234]);
+                Directory.CreateDirectory(Path.Combine(mono.Dir, "UVCCamera"));
+                File.Copy(Mono.Built("stubs/UVCCamera", "UVCCamera.exe"), Path.Combine(mono.Dir, "UVCCamera", "UVCCamera.exe"));
+                mono.Env["CRESTRON_FIRMWARE"] = mono.Dir;
+                mono.Env["UVC_CAMERA_FW_VERSION"] = "1.0.7";
+
+                var result = mono.Run(Mono.Built("009_UVCCameraUpgrader", "UVCCameraUpgrader.exe"), "i20");
+
+                Assert.Equal(0, result.Code);
+                string log = mono.Log("UVCCameraUpgrader_i20.log");
+                Assert.Contains("Data = Writing 1234 bytes from C:/Program Files/Crestron/CCS400/Packages/UVCCamera-I/fw_i20.bin", log);
+                Assert.Contains("Data = Firmware update done", log);
+            }
+        }
+
+        [Fact]
+        public void VersionCheckerWritesNoDeviceWhenTheCameraIsNotAttached()
+        {
+            using (var mono = new Mono())
+            {
+                string package = mono.Ccs400(@"Packages/UVCCamera-P");
+                mono.Env["CRESTRON_FIRMWARE"] = mono.Dir;
+
+                var result = mono.Run(Mono.Built("012_VerchkUVCCamera", "VerchkUVCCamera.exe"), "P12");
+
+                Assert.Equal(0, result.Code);
+                Assert.Equal("{\"PkgName\":\"UVCCamera-p12\",\"Version\":\"0000\"}", File.ReadAllText(Path.Combine(package, "Verchk.json")));
+                Assert.Contains("Didn't find device type =[p12] ID =[VID_14BE&PID_0059]", mono.Log("UVCCameraVersionChecker_p12.log"));
+            }
+        }
+    }
+}
