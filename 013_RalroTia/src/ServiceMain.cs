@@ -125,8 +125,8 @@ namespace RalroTia
                 services.AddHostedService<ServiceManager>();
                 // Rtsp client.
                 services.AddTransient<IRtspClientFactory>(s => new RtspClientFactory(connectTimeout: Config.RtspConnectTimeout,
-                    frameTimeout: Config.RtspFrameTimeout, cancelTimeout: Config.RtspCancelTimeout,
-                    transportProtocol: RtpTransportProtocol.UDP, Models.VideoCodec.MJPEG));
+                    receiveTimeout: Config.RtspFrameTimeout, cancelTimeout: Config.RtspCancelTimeout,
+                    rtpTransport: RtpTransportProtocol.UDP, videoCodec: Models.VideoCodec.MJPEG));
 
             })
             .Build();

@@ -239,7 +239,7 @@ namespace RalroTia
                 _logger.LogInformation("Obrotec {DeviceModel} device connected (ID={DeviceId}, IP={IpAddress}, Firmware={FirmwareVersion}, SN={SerialNumber}).",
                     ipDevice.Model, ipDevice.Id, ipDevice.IpAddress, firmwareVersion, ipDevice.Serial);
             }
-            else if (device is IUsbDevice usbDevice)
+            else if (device is Obrotec.Sdk.Devices.IUsbDevice usbDevice)
             {
                 _logger.LogInformation("Obrotec {DeviceModel} device connected (ID={DeviceId}, VID=0x{VID:X4}, PID=0x{PID:X4}, Firmware={FirmwareVersion}, SN={SerialNumber}).",
                     usbDevice.Model, usbDevice.Id, usbDevice.VendorId, usbDevice.ProductId, firmwareVersion, usbDevice.Serial);

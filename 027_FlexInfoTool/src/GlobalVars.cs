@@ -665,7 +665,7 @@ namespace FlexInfoTool
                             $"uploader:{check.UploaderPassword}")))
                 }
             };
-            using (var res = await client.GetAsync(@"https://uploader.vendor.example/index.php?page=tos"))
+            using (var res = await client.GetAsync(UploaderUrl("https://uploader.vendor.example") + "/index.php?page=tos"))
             {
                 if (res.IsSuccessStatusCode)
                 {
@@ -679,6 +679,18 @@ namespace FlexInfoTool
                 {
                     return null;
                 }
+            }
+        }
+
+        /// <summary>
+        /// Base address of the uploader service: the UploaderUrl value under the tool's registry
+        /// key when one is set (e.g. a local server), else the given default.
+        /// </summary>
+        public string UploaderUrl(string Default)
+        {
+            using (RegistryKey k = Registry.CurrentUser.OpenSubKey(@"SOFTWARE\Crestron\FlexInformationTool"))
+            {
+                return k?.GetValue("UploaderUrl")?.ToString().TrimEnd('/') ?? Default;
             }
         }
 

@@ -281,7 +281,7 @@ namespace FlexInfoTool
                 {
                     DownloadLinkTextbox.Dispatcher.Invoke(() =>
                     {
-                        DownloadLinkTextbox.Text = "https://uploader.crestron.com/download.php?file=" + Hash;
+                        DownloadLinkTextbox.Text = GV.UploaderUrl("https://uploader.crestron.com") + "/download.php?file=" + Hash;
                     });
                     File.Delete(zipName);
                     GV.UploaderProgress = "Send To Uploader";
@@ -552,7 +552,7 @@ namespace FlexInfoTool
                             // its Dispatcher.
                             UploadSpeedTimer = new System.Threading.Timer(CheckSpeed, UploadProgress, 0, 1000);
 
-                            Uri u = new UriBuilder("https://uploader.crestron.com/ucupld.php").Uri;
+                            Uri u = new UriBuilder(GV.UploaderUrl("https://uploader.crestron.com") + "/ucupld.php").Uri;
                             using (HttpResponseMessage Message = await Client.PostAsync(u, Content, UploadCancelSource.Token))
                             {
                                 string Response = await Message.Content.ReadAsStringAsync();
@@ -848,7 +848,7 @@ namespace FlexInfoTool
         private async Task<bool> IsAlreadyUploaded(string Hash)
         {
             HttpClient Client = new HttpClient { DefaultRequestHeaders = { Authorization = new AuthenticationHeaderValue("Basic", Convert.ToBase64String(Encoding.Default.GetBytes("uploader:" + GV.UploaderPassword))) } };
-            HttpResponseMessage Response = await Client.GetAsync("https://uploader.crestron.com/download.php?file=" + Hash);
+            HttpResponseMessage Response = await Client.GetAsync(GV.UploaderUrl("https://uploader.crestron.com") + "/download.php?file=" + Hash);
             if (Response.IsSuccessStatusCode)
             {
                 string body = await Response.Content.ReadAsStringAsync();

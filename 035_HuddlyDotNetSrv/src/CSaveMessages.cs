@@ -19,8 +19,8 @@ namespace HuddlyDotNetSrv
 
         static CSaveMessages()
         {
-            string logFilePath = @"C:\Program Files\Crestron\CCS400\User\Logs\HuddlyDotNetSrv.log";
-            string logFilePathBackup = @"C:\Program Files\Crestron\CCS400\User\Logs\HuddlyDotNetSrvBk.log";
+            string logFilePath = Path.Combine(Program.LogDirectory, "HuddlyDotNetSrv.log");
+            string logFilePathBackup = Path.Combine(Program.LogDirectory, "HuddlyDotNetSrvBk.log");
             long maxFileSizeBytes = 102400;
             try
             {

@@ -68,7 +68,7 @@ namespace HuddlyDotNetSrv
                 str += $"_{strSerial}_{DateTime.Now:yyyy.MM.dd.HHmmss}.log";
                 // The name is name_serial_yyyy.MM.dd.HHmmss.log. With one-second resolution, two
                 // collections in the same second overwrite one file through FileMode.Create.
-                string outputPath = @"C:\Program Files\Crestron\CCS400\User\Logs\" + str;
+                string outputPath = Path.Combine(Program.LogDirectory, str);
 
                 using (var outputStream = new FileStream(outputPath, FileMode.Create, FileAccess.Write))
                 {    
@@ -124,7 +124,7 @@ namespace HuddlyDotNetSrv
         public static void DeleteOldFiles()
         {
             CSaveMessages.Log("DeleteOldFiles old device log files, keeps a few.");
-            string directoryPath = @"C:\Program Files\Crestron\CCS400\User\Logs\";
+            string directoryPath = Program.LogDirectory;
             string filePattern    = @"Huddly_*.log";
             // Newest first by creation time. Skip keeps the four newest, so with four or fewer
             // files nothing is deleted. A failed delete is logged and the loop moves on.

@@ -373,6 +373,16 @@ namespace Crestron.Net.Socket
 		/// The field is nulled so ReInitialize's null check stops it from restarting the timer
 		/// after Dispose.
 		/// </summary>
+		internal virtual void RestartRetrialTime(RetrialTimerInterval reTrialTime, int iRecursiveTime)
+		{
+			if (m_retrialTimer != null)
+			{
+				// The enum value is the interval in milliseconds.
+				m_retrialTimer.Interval = (double)((int)reTrialTime);
+				m_retrialTimer.Start();
+			}
+		}
+
 		protected void DestroyRetrialTimer()
 		{
 			if (m_retrialTimer != null)
@@ -454,7 +464,7 @@ namespace Crestron.Net.Socket
 		/// m_msgQueueSend is null until InitializeSendMsgQueue has run. Sending before the address
 		/// is created throws a NullReferenceException.
 		/// </summary>
-		protected virtual void Send(CnsMsg msg)
+		protected internal virtual void Send(CnsMsg msg)
 		{
 			m_msgQueueSend.PushMsg(msg);
 		}
@@ -483,7 +493,7 @@ namespace Crestron.Net.Socket
 			m_msgQueueDispatch.Initialize();
 		}
 
-		protected virtual void Dispatch(TcpCipEventArgs msg)
+		protected internal virtual void Dispatch(TcpCipEventArgs msg)
 		{
 			m_msgQueueDispatch.PushMsg(msg);
 		}

@@ -86,7 +86,7 @@ namespace Crestron.Net.Socket
 		/// <summary>
 		/// Removing a socket also disposes it, inside the lock.
 		/// </summary>
-		protected void UpdateSocketList(T socket, bool bAdd)
+		public void UpdateSocketList(T socket, bool bAdd)
 		{
 			try
 			{

@@ -142,7 +142,7 @@ namespace Crestron.Net.Socket
         /// All four fields must match. IpHost is compared case-sensitively here, unlike the
         /// host-name lookup. Returns null on no match or on an exception.
         /// </summary>
-        protected CnTcpCipClientSocket GetSocket(string strIPAddr, int iPort, int iIpId, int iDeviceId)
+        public CnTcpCipClientSocket GetSocket(string strIPAddr, int iPort, int iIpId, int iDeviceId)
         {
             try
             {
@@ -168,7 +168,7 @@ namespace Crestron.Net.Socket
         /// Returns the first socket with this device ID, so with duplicate IDs the later sockets
         /// are never found.
         /// </summary>
-        protected CnTcpCipClientSocket GetSocket(int iDeviceId)
+        public CnTcpCipClientSocket GetSocket(int iDeviceId)
         {
             try
             {
@@ -190,7 +190,7 @@ namespace Crestron.Net.Socket
             return null;
         }
 
-        private CnTcpCipClientSocket GetSocket(string hostName)
+        public CnTcpCipClientSocket GetSocket(string hostName)
         {
             try
             {

@@ -384,6 +384,20 @@ namespace Crestron.Net.Socket
         }
 
         /// <summary>
+        /// Send a set time/date command to the client with a given ID and host name.
+        /// </summary>
+        public void SendCalendarSetTimeAndDate(int iIpId, string strHost, byte bHour, byte bMinute, byte bSecond, byte bMonth, byte bDay, byte bYear)
+        {
+            CnTcpCipServerSocket socket = GetSocket(iIpId, strHost);
+            if (socket != null)
+            {
+                CnsDbg.TraceAlways(TraceEventType.Information, "SendCalendarSetTimeAndDate to client id={0}, host={1}, Time=[{2} {3} {4} {5} {6} {7}]", iIpId, strHost,
+                    bHour, bMinute, bSecond, bMonth, bDay, bYear);
+                socket.SendCalendarSetTimeAndDate(bHour, bMinute, bSecond, bMonth, bDay, bYear);
+            }
+        }
+
+        /// <summary>
         /// Sends the join.
         /// </summary>
         /// <param name="type">The type.</param>

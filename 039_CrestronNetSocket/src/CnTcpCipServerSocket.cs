@@ -276,6 +276,12 @@ namespace  Crestron.Net.Socket
             byte[] bytes = CnsPacker.PackReservedJoinQuery(0, ref iTotalBytes, type, joins);
             this.Send(CnsHelper.ConvertByteArrayToCnsMsg(bytes, iTotalBytes));
         }
+        internal void SendCalendarSetTimeAndDate(byte bHour, byte bMinute, byte bSecond, byte bMonth, byte bDay, byte bYear)
+        {
+            int iTotalBytes = 0;
+            byte[] bytes = CnsPacker.PackCalendarSetTimeDate(ref iTotalBytes, bHour, bMinute, bSecond, bMonth, bDay, bYear);
+            this.Send(CnsHelper.ConvertByteArrayToCnsMsg(bytes, iTotalBytes));
+        }
         //----------------------------------------------------------------------
         public void SendDigital(int iJoin, int iValue, List<byte> slots)
         {

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 
 using Crestron.Net.Utils.Helpers;
 using Crestron.Net.Packet;
@@ -63,7 +64,7 @@ namespace Crestron.Net.Socket
         /// When HeartbeatRequestEvent has listeners, they replace the built-in response. Exceptions
         /// are swallowed.
         /// </summary>
-        override protected void OnHeartbeat()
+        internal override void OnHeartbeat()
         {
             try
             {
@@ -132,6 +133,27 @@ namespace Crestron.Net.Socket
             int index = 0;
             
             byte[] bytes = CnsPacker.PackSerialPseudo(0, iJoin, strValue, ref index, btSrcId);
+            Send(CnsHelper.ConvertByteArrayToCnsMsg(bytes, index));
+        }
+
+        public void SendDigital(List<byte> slots, int iJoin, short iValue, byte btSrcId)
+        {
+            int index = 0;
+            byte[] bytes = CnsPacker.PackSlottedDigitalPseudo(0, slots, iJoin, iValue, ref index, btSrcId);
+            Send(CnsHelper.ConvertByteArrayToCnsMsg(bytes, index));
+        }
+
+        public void SendAnalog(List<byte> slots, int iJoin, short iValue, byte btSrcId)
+        {
+            int index = 0;
+            byte[] bytes = CnsPacker.PackSlottedAnalogPseudo(0, slots, iJoin, iValue, ref index, btSrcId);
+            Send(CnsHelper.ConvertByteArrayToCnsMsg(bytes, index));
+        }
+
+        public void SendSerial(List<byte> slots, int iJoin, string strValue, byte btSrcId)
+        {
+            int index = 0;
+            byte[] bytes = CnsPacker.PackSlottedSerialPseudo(0, slots, iJoin, strValue, ref index, btSrcId);
             Send(CnsHelper.ConvertByteArrayToCnsMsg(bytes, index));
         }
     }

@@ -39,6 +39,8 @@ namespace Crestron.Net.Socket
         }
         // --- client socket --- 
         private CnTcpClientSocketHelper m_helper;
+        // set once the client has been torn down
+        protected bool m_bClientDisposed;
 
         // timer on which to send heartbeat 
         private Timer m_heartbeatTimer;
@@ -134,8 +136,29 @@ namespace Crestron.Net.Socket
             if (m_helper != null)
                 m_helper.Connect();
         }
+        private Crestron.Net.Socket.Sockets.Secure.CnSecureClientSocket m_SecureClientSocket;
+
+        /// <summary>
+        /// None leaves the secure socket null, which makes SecureValidation pass.
+        /// </summary>
+        protected override void SecureType(SecureMode mode)
+        {
+            m_SecureClientSocket = mode == SecureMode.None ? null : new Crestron.Net.Socket.Sockets.Secure.CnSecureClientSocket(this, mode);
+        }
+
+        protected override bool SecureValidation()
+        {
+            return m_SecureClientSocket == null || m_SecureClientSocket.SecureValidation();
+        }
+
         internal override void OnConnected()
         {
+            if (!SecureValidation())
+            {
+                m_bConnected = false;
+                RaiseSocketEvent(this, new SocketEventArgs(SocketEventType.Connect_Failed_SecureModeMisMatch));
+                return;
+            }
             base.OnConnected();
             RaiseSocketEvent(this, 
                 new SocketEventArgs(SocketEventType.Connected));
@@ -201,7 +224,7 @@ namespace Crestron.Net.Socket
                 DateTime.Now.ToLongTimeString());
             SendHeartbeat();
         }
-        protected abstract void SendHeartbeat();
+        protected virtual void SendHeartbeat() { }
         /// <summary>
         /// Runs on the timer thread, so handler exceptions are logged here instead of escaping.
         /// </summary>

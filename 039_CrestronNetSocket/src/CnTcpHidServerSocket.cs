@@ -61,7 +61,7 @@ namespace Crestron.Net.Socket
             return Parser.ParseUdpCipPacket(buf, ref iByteProcessed, iTotalByte, null);
         }
 
-        protected override void OnHeartbeat()
+        internal override void OnHeartbeat()
         {
         }
     }

@@ -72,7 +72,7 @@ namespace Crestron.Net.Socket
             }
         }
 
-        virtual protected void OnHeartbeat()
+        internal override void OnHeartbeat()
         {
             // heartbeat request
             SendHeartbeatResponse();

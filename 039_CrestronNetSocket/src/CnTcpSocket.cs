@@ -15,8 +15,34 @@ namespace Crestron.Net.Socket
 	public abstract class CnTcpSocket : CnSocket
     {
         protected TcpClient m_client;
-        NetworkStream m_socketStream;
+        System.IO.Stream m_socketStream;
         protected readonly object m_objSyncSocketStream = new object();
+        SecureMode m_secureMode;
+        System.Net.Security.SslStream m_socketSSLStream;
+
+        protected virtual bool SecureValidation() { return true; }
+
+        protected virtual void SecureType(SecureMode mode) { }
+
+        public SecureMode SessionSecureMode
+        {
+            get { return m_secureMode; }
+            set { m_secureMode = value; SecureType(value); }
+        }
+
+        public TcpClient Client
+        {
+            get { return m_client; }
+        }
+
+        /// <summary>
+        /// Set by the secure layer; reads and writes then go through it instead of the plain stream.
+        /// </summary>
+        public System.Net.Security.SslStream SecureStream
+        {
+            get { return m_socketSSLStream; }
+            set { m_socketSSLStream = value; }
+        }
         protected bool m_bConnected;
         byte[] m_recvBuf;
         int m_iBufSize;
@@ -79,6 +105,11 @@ namespace Crestron.Net.Socket
                 {
                     if (m_socketStream != null)
                         m_socketStream.Close();
+                    if (m_socketSSLStream != null)
+                    {
+                        m_socketSSLStream.Close();
+                        m_socketSSLStream = null;
+                    }
                 }
             }
             catch (Exception e)
@@ -88,6 +119,20 @@ namespace Crestron.Net.Socket
         }
 
         virtual internal void OnSocketBadSend() { }
+
+        public bool Connected
+        {
+            get { return m_bConnected; }
+            set { m_bConnected = value; }
+        }
+
+        // heartbeat request from the remote side
+        internal virtual void OnHeartbeat()
+        {
+            int index = 0;
+            byte[] bytes = CnsPacker.PackCipHeartbeatResponse(0, ref index);
+            Send(CnsHelper.ConvertByteArrayToCnsMsg(bytes, index));
+        }
 
         // called after established tcp connection with remote side
         virtual internal void OnConnected()
@@ -105,7 +150,7 @@ namespace Crestron.Net.Socket
                 }
                 m_iRecvBufOffset = 0;
 
-                m_socketStream = m_client.GetStream();
+                m_socketStream = m_socketSSLStream != null ? (System.IO.Stream)m_socketSSLStream : m_client.GetStream();
 
                 if (m_sendBuf == null)
                 {
@@ -169,7 +214,7 @@ namespace Crestron.Net.Socket
         {
             try
             {
-                NetworkStream stream = (NetworkStream)asyn.AsyncState;
+                System.IO.Stream stream = (System.IO.Stream)asyn.AsyncState;
                 int iRead = stream.EndRead(asyn);
                 CnsDbg.TraceLocal("EndRead, iRead={0}, time={1}, thread={2}", iRead, DateTime.Now.ToLongTimeString(), Thread.CurrentThread.ManagedThreadId);
 
@@ -297,7 +342,7 @@ namespace Crestron.Net.Socket
         virtual protected void OnSocketBadReceive() { }
         
 
-        protected override void Send(CnsMsg msg)
+        protected internal override void Send(CnsMsg msg)
         {
             if (!m_bConnected)
             {

@@ -49,7 +49,7 @@ namespace Crestron.Net.Socket
 			base.ReInitialize();
 		}
 
-		protected override void Send(CnsMsg msg)
+		protected internal override void Send(CnsMsg msg)
 		{
 			base.Send(msg);
 		}

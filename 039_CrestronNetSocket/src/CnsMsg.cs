@@ -91,6 +91,17 @@ namespace Crestron.Net.Socket
         /// Array of slots - refers to destinations of the message sending/receive to/from
         /// </summary>
         private List<Byte> m_slots;
+        public int GetSlot(int nSlot)
+        {
+            int slot = 0;
+            if (m_slots != null && nSlot < m_slots.Count)
+            {
+                slot = m_slots[nSlot];
+            }
+
+            return slot;
+        }
+
         public List<Byte> Slots
         {
             get { return m_slots; }

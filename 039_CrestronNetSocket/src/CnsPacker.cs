@@ -5,6 +5,7 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using Crestron.Net.Utils.Helpers;
+using Crestron.Net.Utils.Consts;
 
 namespace Crestron.Net.Socket
 {
@@ -331,6 +332,30 @@ namespace Crestron.Net.Socket
             //update packet len
             int i = 0;
             PackCipHeader(buf, ref i, TcpCipPacketType.Data, handle, iLen - 3);
+
+            return buf;
+        }
+
+        public static byte[] PackCalendarSetTimeDate(ref int iLen, byte bHour, byte bMinute, byte bSecond, byte bMonth, byte bDay, byte bYear)
+        {
+            byte[] buf = new byte[Constants.s_cBufferSize];
+            // Starts at 5 to leave room for the CIP header (type, Int16 length, Int16 handle),
+            // which is written last at offset 0.
+            iLen = 5;
+
+            DH.PackByte(buf, ref iLen, 0x08);
+            DH.PackByte(buf, ref iLen, 0x08);
+            DH.PackByte(buf, ref iLen, 0x0E);
+            DH.PackByte(buf, ref iLen, bHour);
+            DH.PackByte(buf, ref iLen, bMinute);
+            DH.PackByte(buf, ref iLen, bSecond);
+            DH.PackByte(buf, ref iLen, bMonth);
+            DH.PackByte(buf, ref iLen, bDay);
+            // The year is sent as one byte, so the caller must pass a value that fits in 0..255.
+            DH.PackByte(buf, ref iLen, bYear);
+
+            int index = 0;
+            CnsPacker.PackCipHeader(buf, ref index, TcpCipPacketType.Data, 0, iLen - 3);
 
             return buf;
         }
@@ -783,6 +808,94 @@ namespace Crestron.Net.Socket
             return buf;
         }
 
+        public static byte[] PackSlottedDigitalPseudo(Int16 handle, List<byte> slots, int iJoin, Int16 iValue, ref int iLen, byte btSrcId)
+        {
+            byte[] buf = new byte[Constants.s_cBufferSize];
+
+            iLen += Constants.s_iLenOfCommon;
+
+            // pack the data
+            iLen += 8;
+            // Slotted bodies begin with a slot count byte followed by one byte per slot. A null
+            // list is sent as count 0 with no slot bytes.
+            if (slots != null)
+            {
+                DH.PackByte(buf, ref iLen, slots.Count);
+                foreach (byte slot in slots) 
+                {
+                    DH.PackByte(buf, ref iLen, slot);
+                }                                
+            }
+            else
+            {
+                DH.PackByte(buf, ref iLen, (byte)0);
+            }
+            DH.PackInt32(buf, ref iLen, iJoin);
+            DH.PackInt16(buf, ref iLen, iValue);
+
+            PackPseudoCipHeader(handle, buf, iLen, TcpCipPacketTypePseudo.Slotted_Digital, btSrcId);
+
+            return buf;
+        }
+
+        public static byte[] PackSlottedAnalogPseudo(Int16 handle, List<byte> slots, int iJoin, Int16 iValue, ref int iLen, byte btSrcId)
+        {
+            byte[] buf = new byte[Constants.s_cBufferSize];
+
+            iLen += Constants.s_iLenOfCommon;
+
+            // pack the data
+            iLen += 8;
+            if (slots != null)
+            {
+                DH.PackByte(buf, ref iLen, slots.Count);
+                foreach (byte slot in slots)
+                {
+                    DH.PackByte(buf, ref iLen, slot);
+                }
+            }
+            else
+            {
+                DH.PackByte(buf, ref iLen, (byte)0);
+            }
+            DH.PackInt32(buf, ref iLen, iJoin);
+            DH.PackInt16(buf, ref iLen, iValue);
+
+            PackPseudoCipHeader(handle, buf, iLen, TcpCipPacketTypePseudo.Slotted_Analog, btSrcId);
+
+            return buf;
+        }
+
+        public static byte[] PackSlottedSerialPseudo(Int16 handle, List<byte> slots, int iJoin, string strValue, ref int iLen, byte btSrcId)
+        {
+            byte[] buf = new byte[4096]; // this may need to be BIG
+
+            iLen += Constants.s_iLenOfCommon;
+
+            // pack the data
+            iLen += 8;
+            if (slots != null)
+            {
+                DH.PackByte(buf, ref iLen, slots.Count);
+                foreach (byte slot in slots)
+                {
+                    DH.PackByte(buf, ref iLen, slot);
+                }
+            }
+            else
+            {
+                DH.PackByte(buf, ref iLen, (byte)0);
+            }
+            DH.PackInt32(buf, ref iLen, iJoin);
+            DH.PackInt16(buf, ref iLen, strValue.Length + 1);
+            DH.PackString(buf, ref iLen, strValue, new ASCIIEncoding());
+            DH.PackByte(buf, ref iLen, (byte)0);
+
+            PackPseudoCipHeader(handle, buf, iLen, TcpCipPacketTypePseudo.Slotted_Serial, btSrcId);
+
+            return buf;
+        }
+
         /// <summary>
         /// Fills the CIP header and the 8-byte pseudo header (type as 16 bits, source id, 0x03,
         /// 32-bit payload length) after the body is written. A digital with iLen 19 gets header
@@ -801,6 +914,53 @@ namespace Crestron.Net.Socket
             DH.PackByte(buf, ref i, 0x03);
 
             DH.PackInt32(buf, ref i, iLen - 8 - 5);
+        }
+    
+        public static object PackCSI(short IPID, short AppID, byte[] mac, string host)
+        {
+            // Host is packed as ASCII, so host.Length equals its byte count. mac must hold at
+            // least MAC_ADDRESS_LENGTH bytes.
+            byte[] buf = new byte[host.Length + Constants.s_iLenOfTwoByte + 5 + Constants.MAC_ADDRESS_LENGTH];
+            int index = 0;
+            DH.PackByte(buf, ref index, (byte)TcpCipPacketType.CSI); // Pack message type
+            // The length excludes the type byte and the length field itself.
+            DH.PackInt16(buf, ref index, host.Length + 2 + Constants.s_iLenOfTwoByte + Constants.MAC_ADDRESS_LENGTH); // Pack length
+            DH.PackInt16(buf, ref index, IPID);
+            DH.PackInt16(buf, ref index, AppID);
+            for (int x = 0; x < Constants.MAC_ADDRESS_LENGTH; x++)
+            {
+                DH.PackByte(buf, ref index, mac[x]);
+            }
+            DH.PackString(buf, ref index, host, Encoding.ASCII);
+
+            return CnsHelper.ConvertByteArrayToCnsMsg(buf, buf.Length);
+        }
+
+        public static object PackFITCNotLIC(byte flag)
+        {
+            // FITC packet length = 1, data = flag
+            byte[] buf = new byte[4];
+            int index = 0;
+            DH.PackByte(buf, ref index, (byte)TcpCipPacketType.FITC); // Pack message type
+            DH.PackByte(buf, ref index, (byte)0x00); // Pack Length High
+            DH.PackByte(buf, ref index, (byte)0x01); // Pack Length Low
+            DH.PackByte(buf, ref index, flag); // Pack Flag
+
+            return CnsHelper.ConvertByteArrayToCnsMsg(buf, buf.Length);
+        }
+
+        public static object PackFITCRedirect(ushort Port, byte Flag, string host)
+        {
+            // FITC packet length = 3 + Length of Host name
+            byte[] buf = new byte[host.Length + 6];
+            int index = 0;
+            DH.PackByte(buf, ref index, (byte)TcpCipPacketType.FITCRedirect); // Pack message type
+            DH.PackInt16(buf, ref index, (host.Length + 3)); // Pack Length is three more than host string
+            DH.PackByte(buf, ref index, Flag); // Pack Flag byte
+            DH.PackInt16(buf, ref index, Port);
+            DH.PackString(buf, ref index, host, Encoding.ASCII);
+
+            return CnsHelper.ConvertByteArrayToCnsMsg(buf, buf.Length);
         }
     }
 }

@@ -152,6 +152,38 @@ namespace Crestron.Net.Socket
 	    return ParseResult.Ok;
 	}
 
+	// Not licensed. When RM tries to create more joins than license allocates, DM will send this.
+	internal ParseResult ParseFITCNotLicensed(byte[] buf, ref int iIndex, int iTotalBytes)
+	{
+		byte bytStatusCode = DH.ReadByte(buf, ref iIndex);
+		TcpCipEventArgs args = new TcpCipEventArgs(TcpCipEventType.FITCNotLic, bytStatusCode);
+		CnsHelper.RaiseEvent(CipEvent, this, args);
+
+		return ParseResult.Ok;
+	}
+
+	internal ParseResult ParseFITCRedirect(byte[] buf, ref int iIndex, int iTotalBytes)
+	{
+		Crestron.Net.Utils.Http.Client.FITC.GroupServer fitcGroupServer = new Crestron.Net.Utils.Http.Client.FITC.GroupServer();
+		byte bytSecure = DH.ReadByte(buf, ref iIndex);
+		fitcGroupServer.Port = DH.ReadUInt16(buf, ref iIndex);
+		// The host takes the rest of the packet after the 3-byte header, the secure byte and the
+		// 2-byte port.
+		fitcGroupServer.Host = DH.ReadString(buf, ref iIndex, iTotalBytes - 6);
+		// Only 0x00 means unsecured. Any other value is treated as secure.
+		if (bytSecure == 0x00)
+			fitcGroupServer.Secure = Crestron.Net.Utils.Http.Client.FITC.CLOUD_FITC_SCEURE.CLOUD_FITC_UNSCEURE;
+		else
+			fitcGroupServer.Secure = Crestron.Net.Utils.Http.Client.FITC.CLOUD_FITC_SCEURE.CLOUD_FITC_SCEURE;
+
+		TcpCipEventArgs args = new TcpCipEventArgs(TcpCipEventType.FITCRedirect, 0);
+		args.CustParam = fitcGroupServer;
+
+		CnsHelper.RaiseEvent(CipEvent, this, args);
+
+		return ParseResult.Ok;
+	}
+
 	internal ParseResult ParseCntData(byte[] buf, ref int iIndex, int iTotalBytes,
 		ref TcpCipHeader header, int iCipId)
 	{

@@ -303,7 +303,18 @@ namespace Crestron.Net.Socket
         HeartbeatRequest = 0x0D,
         HeartbeatResponse = 0x0E, 
 
-        ProgramReady = 0x0F
+        ProgramReady = 0x0F,
+
+        CSI = 31,
+
+        FITCRedirect = 32,
+
+        /// <summary>
+        /// More joins asked for than the licence allows.
+        /// </summary>
+        SocketNotLicensed = 33,
+
+        FITC = SocketNotLicensed
     }
 
     /// <summary>
@@ -368,7 +379,11 @@ namespace Crestron.Net.Socket
         Generic_Analog = 0x22,
         Cmd = 0x3B,
         CreateSlaveServer = 0x42,
-        Generic_Serial = 0x43
+        Generic_Serial = 0x43,
+        // Slotted joins: a slot count and slot bytes come before the join (the IPC peer reads 87 to 89).
+        Slotted_Digital = 0x57,
+        Slotted_Analog = 0x58,
+        Slotted_Serial = 0x59
     }
 
 
@@ -525,7 +540,14 @@ namespace Crestron.Net.Socket
         EndofJoinQuery = 28,
         EndofJoinReply = 29,
         UpdateRequestWithEOU = 30,
-        ClearAllWithEOU = 31
+        ClearAllWithEOU = 31,
+        // Reserved join queries a slave sends to its server after a clear-all.
+        ANALOG_TO_SERVER = 32,
+        SERIAL_TO_SERVER = 33,
+        DIGITAL_TO_SERVER = 34,
+        ARRAY_START_TO_SERVER = 35,
+        // A slave passing on the end of the reserved join replies sends the same end marker.
+        END_OF_RESERVED_JOIN_QUERY_REPLY = EndofJoinReply
     }
 
     public enum CntPacketType : byte
@@ -616,7 +638,9 @@ namespace Crestron.Net.Socket
         Xml,
         Data,
         // Repeat digital packets (CntPacketType.Digital39) are parsed under this name.
-        DigitalExt = DigitalRepeat
+        DigitalExt = DigitalRepeat,
+        StringData = Serial,
+        Pulse
     }
 
     #endregion
@@ -654,6 +678,21 @@ namespace Crestron.Net.Socket
         Closed = 4
     }
 
+    public enum SecureMode
+    {
+        None = 0,
+        Basic = 1,
+        Verify = 2,
+        FIPS_140_1 = 3,
+        FIPS_140_2 = 4,
+        FIPS_140_3 = 5,
+        FIPS_140_4 = 6,
+        /// <summary>
+        /// TLS towards a server whose certificate is taken as it comes.
+        /// </summary>
+        SECURE_MODE_AUTO = 7
+    }
+
     public enum SocketEventType : int
     {
         DnsHostNameResolutionFailed = 0,
@@ -676,7 +715,8 @@ namespace Crestron.Net.Socket
         /// connect. AfterCipServerReboot (20000) is where that back-off starts.
         /// </summary>
         Default = 2000,
-        AfterCipServerReboot = 20000
+        AfterCipServerReboot = 20000,
+        CipConnectFailed = 10000
     }
 
     public enum RetrialCount : int

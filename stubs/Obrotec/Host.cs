@@ -1,6 +1,6 @@
 // Stand-in for the camera vendor's device SDK: host identity (Obrotec.AppHostId), Unix socket
 // permissions (Obrotec.Sdk.GrpcUnixSocket) and the USB device proxy gRPC services
-// (Obrotec.Device.Proxy.Usb.*), which here serve no methods.
+// (Obrotec.Device.Proxy.Usb.*), which here serve no methods, and their response-header interceptor.
 using System;
 using System.IO;
 using System.Security.Cryptography;
@@ -75,6 +75,26 @@ namespace Obrotec.Device.Proxy.Usb.Discovery
 
 namespace Obrotec.Device.Proxy.Usb
 {
+    /// <summary>
+    /// Adds a "server" response header (entry assembly name and version) to every unary call.
+    /// </summary>
+    public class GrpcServerHeaderInterceptor : Grpc.Core.Interceptors.Interceptor
+    {
+        private static readonly string ServerHeader = GetServerHeader();
+
+        public override async System.Threading.Tasks.Task<TResponse> UnaryServerHandler<TRequest, TResponse>(TRequest request, ServerCallContext context, UnaryServerMethod<TRequest, TResponse> continuation)
+        {
+            await context.WriteResponseHeadersAsync(new Metadata { { "server", ServerHeader } });
+            return await continuation(request, context);
+        }
+
+        private static string GetServerHeader()
+        {
+            var name = System.Reflection.Assembly.GetEntryAssembly()?.GetName();
+            return name is null ? "unknown" : $"{name.Name}/{name.Version}";
+        }
+    }
+
     [BindServiceMethod(typeof(UsbDeviceGrpcServerV1), nameof(BindService))]
     public class UsbDeviceGrpcServerV1
     {

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Text;
+using Xunit;
 
 namespace ConsoleTools.Tests
 {
@@ -85,12 +86,29 @@ namespace ConsoleTools.Tests
 
         public string Literal(string winPath) => Path.Combine(Dir, winPath);
 
-        public static void Shell(string cmd, params string[] args)
+        // The literal names are asked of test/cat: with MONO_IOMAP in the test host, its own File calls
+        // would read the backslashes as folders.
+        public bool LiteralExists(string winPath) => Shell("test", "-e", Literal(winPath)) == 0;
+
+        public string ReadLiteral(string winPath)
+        {
+            string text;
+            Assert.Equal(0, Shell(out text, "cat", Literal(winPath)));
+            return text;
+        }
+
+        public static int Shell(string cmd, params string[] args) => Shell(out _, cmd, args);
+
+        static int Shell(out string output, string cmd, params string[] args)
         {
             var sb = new StringBuilder();
             foreach (var a in args) sb.Append(" \"" + a + "\"");
-            using (var p = Process.Start(new ProcessStartInfo(cmd, sb.ToString()) { UseShellExecute = false }))
+            using (var p = Process.Start(new ProcessStartInfo(cmd, sb.ToString()) { UseShellExecute = false, RedirectStandardOutput = true }))
+            {
+                output = p.StandardOutput.ReadToEnd();
                 p.WaitForExit();
+                return p.ExitCode;
+            }
         }
 
         public string Log(string name)

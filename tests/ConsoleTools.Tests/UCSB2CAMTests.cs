@@ -93,7 +93,7 @@ namespace ConsoleTools.Tests
                 r.LayWindowsFile(Manifest, text: CcsUpdate("old.example"));
                 r.Run("UCSB2Manifest.exe");
                 string log = System.Text.Encoding.Unicode.GetString(File.ReadAllBytes(Path.Combine(r.Logs, "Maintenance.log")));
-                string manifest = File.ReadAllText(r.Literal(Manifest));
+                string manifest = r.ReadLiteral(Manifest);
                 Assert.Contains("https://" + pcIp + "/cam.puf", manifest);
                 Assert.Contains("https://" + pcIp + "/UC-SB2-CAM-Ax_version.txt", manifest);
                 Assert.Contains("https://old.example/tsw.puf", manifest);

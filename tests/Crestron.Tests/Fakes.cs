@@ -44,7 +44,10 @@ namespace Crestron.Tests
         public string this[string key] => AppSettings.TryGetValue(key, out var value) ? value : string.Empty;
     }
 
-    /// <summary>Documents kept per collection; queries return every stored document of the asked type.</summary>
+    /// <summary>
+    /// Documents kept per collection. A query returns the stored documents of the asked type, only
+    /// those with that id when it names one (id='...').
+    /// </summary>
     public class MemoryDocDB : IDocDB
     {
         public readonly Dictionary<string, List<object>> Collections = new Dictionary<string, List<object>>();
@@ -62,7 +65,10 @@ namespace Crestron.Tests
         public IQueryable<T> Get<T>(string CollectionName, string Query, params object[] parameters)
         {
             Queries.Add(Query);
-            return Get<T>(CollectionName);
+            var id = System.Text.RegularExpressions.Regex.Match(Query ?? "", @"\bid\s*\)?\s*=\s*'([^']*)'", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
+            var all = Get<T>(CollectionName);
+            if (!id.Success) return all;
+            return all.ToList().Where(d => string.Equals((string)Newtonsoft.Json.Linq.JObject.FromObject(d)["id"], id.Groups[1].Value, StringComparison.OrdinalIgnoreCase)).AsQueryable();
         }
 
         public IQueryable<T> Get<T>(string CollectionName)

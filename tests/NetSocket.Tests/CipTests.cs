@@ -1,5 +1,9 @@
+using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Text;
 using Crestron.Net.Socket;
 using Xunit;
@@ -48,6 +52,104 @@ namespace NetSocket.Tests
                 Assert.Equal("back", back.StringValue);
                 Assert.Equal(new List<byte> { 2 }, back.Slots);
             }
+        }
+
+        [Fact]
+        public void PseudoServerSendsSlottedJoins()
+        {
+            int port = Wait.FreePort();
+            var got = new BlockingCollection<Tuple<int, byte, List<byte>, int, string>>();
+            using (Firmware fw = new Firmware(port))
+            using (CnTcpCipClientSocketPseudo client = new CnTcpCipClientSocketPseudo())
+            {
+                client.SocketEvent += (s, a) =>
+                {
+                    if (a.SocketEventType != SocketEventType.Data)
+                        return;
+                    int len = (int)a.CustParam;
+                    int i = a.IntValue;
+                    int type = DH.ReadUInt16(a.Data, ref i);
+                    byte src = DH.ReadByte(a.Data, ref i);
+                    DH.ReadByte(a.Data, ref i);
+                    int end = DH.ReadInt32(a.Data, ref i) + i;
+                    var slots = new List<byte>();
+                    for (int n = DH.ReadByte(a.Data, ref i); n > 0; n--)
+                        slots.Add(DH.ReadByte(a.Data, ref i));
+                    int join = DH.ReadInt32(a.Data, ref i);
+                    string value = type == (int)TcpCipPacketTypePseudo.Slotted_Serial
+                        ? DH.ReadString(a.Data, ref i, DH.ReadInt16(a.Data, ref i)).TrimEnd((char)0)
+                        : DH.ReadInt16(a.Data, ref i).ToString();
+                    // the pseudo header's length must end where the body does
+                    Assert.Equal(end, i);
+                    got.Add(Tuple.Create(type, src, slots, join, value));
+                    a.IntValue = i;
+                    a.ParseResult = ParseResult.Ok;
+                };
+                client.Initialize("127.0.0.1", port);
+                Assert.True(Wait.Until(() => fw.Client != null && client.Connected));
+
+                fw.Client.SendDigital(new List<byte> { 1, 3 }, 40, 1, 5);
+                fw.Client.SendAnalog(new List<byte>(), 41, -2, 5);
+                fw.Client.SendSerial(new List<byte> { 7 }, 42, "slot text", 5);
+                var d = Wait.Take(got, t => t.Item1 == (int)TcpCipPacketTypePseudo.Slotted_Digital);
+                Assert.Equal(5, d.Item2);
+                Assert.Equal(new List<byte> { 1, 3 }, d.Item3);
+                Assert.Equal(40, d.Item4);
+                Assert.Equal("1", d.Item5);
+                var an = Wait.Take(got, t => t.Item1 == (int)TcpCipPacketTypePseudo.Slotted_Analog);
+                Assert.Empty(an.Item3);
+                Assert.Equal(41, an.Item4);
+                Assert.Equal("-2", an.Item5);
+                var sr = Wait.Take(got, t => t.Item1 == (int)TcpCipPacketTypePseudo.Slotted_Serial);
+                Assert.Equal(new List<byte> { 7 }, sr.Item3);
+                Assert.Equal(42, sr.Item4);
+                Assert.Equal("slot text", sr.Item5);
+            }
+        }
+
+        [Fact]
+        public void ServerSetsClientCalendar()
+        {
+            int port = Wait.FreePort();
+            var toServer = new BlockingCollection<TcpCipEventArgs>();
+            using (CnTcpCipServer server = new CnTcpCipServer())
+            using (TcpClient device = new TcpClient())
+            {
+                server.CipEvent += (s, e) => toServer.Add(e);
+                server.Initialize(port);
+                device.Connect(IPAddress.Loopback, port);
+                NetworkStream ns = device.GetStream();
+                ns.ReadTimeout = 10000;
+                int len = 0;
+                byte[] req = CnsPacker.PackCipConnect(0x33, (byte)TcpCipPacketModeFlag.HbDrptRequest, ref len);
+                ns.Write(req, 0, len);
+                Wait.Take(toServer, e => e.CipEventType == TcpCipEventType.Connect);
+
+                server.SendCalendarSetTimeAndDate(0x33, "127.0.0.1", 13, 45, 30, 6, 15, 25);
+                while (true)
+                {
+                    byte[] head = ReadExactly(ns, 3);
+                    int i = 1;
+                    byte[] body = ReadExactly(ns, DH.ReadUInt16(head, ref i));
+                    if (head[0] == (byte)TcpCipPacketType.Data && body.Length > 3 && body[3] == (byte)CntPacketType.Calendar)
+                    {
+                        Assert.Equal(new byte[] { 8, 8, 0x0E, 13, 45, 30, 6, 15, 25 }, body.Skip(2).ToArray());
+                        break;
+                    }
+                }
+            }
+        }
+
+        static byte[] ReadExactly(NetworkStream ns, int n)
+        {
+            byte[] buf = new byte[n];
+            for (int o = 0; o < n; )
+            {
+                int r = ns.Read(buf, o, n - o);
+                if (r <= 0) throw new System.IO.EndOfStreamException();
+                o += r;
+            }
+            return buf;
         }
     }
 }

@@ -3,6 +3,7 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
 using System.Net;
+using System.Net.Sockets;
 using System.Text;
 using System.Linq;
 using System.Threading;
@@ -23,6 +24,14 @@ namespace NetSocket.Tests
 
         public Firmware(int port)
         {
+            // The update port is fixed and lies in the ephemeral range, so another process's socket
+            // can hold it for a while; the library's listener drops a failed bind silently, so wait
+            // until the port can be bound before listening.
+            Wait.Until(() =>
+            {
+                try { TcpListener probe = new TcpListener(IPAddress.Any, port); probe.Start(); probe.Stop(); return true; }
+                catch (SocketException) { return false; }
+            }, 30000);
             Server.SocketEvent += OnEvent;
             Server.Initialize(port);
         }

@@ -19,6 +19,7 @@ namespace VersionCheckers.Tests
             string bin = "/Program Files/ZoomRooms/bin";
             string stub = Mono.Built("stubs/ZoomRooms", "ZoomRooms.exe");
             Assert.Empty(Process.GetProcessesByName("ZoomRooms"));
+            bool madeRoot = !Directory.Exists("/Program Files");
             Directory.CreateDirectory(bin);
             using (var mono = new Mono())
             {
@@ -50,7 +51,8 @@ namespace VersionCheckers.Tests
                     {
                         Thread.Sleep(100);
                     }
-                    Directory.Delete("/Program Files/ZoomRooms", true);
+                    // Left behind, /Program Files would be found by other programs' tests on this machine.
+                    Directory.Delete(madeRoot ? "/Program Files" : "/Program Files/ZoomRooms", true);
                 }
             }
         }

@@ -8,6 +8,7 @@ using Crestron.Utilities.Models;
 using Crestron.Utilities.XIORoomServices.RoomLicensesHelpers.Models;
 using Crestron.Utilities.XIORoomServices.Helpers;
 using Crestron.Utilities.SearchService;
+using SearchServiceHelper = Crestron.Utilities.XIORoomServices.Helpers.SearchServiceHelper;
 
 namespace Crestron.Utilities
 {

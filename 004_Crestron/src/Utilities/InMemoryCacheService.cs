@@ -70,7 +70,8 @@ namespace Crestron.Utilities
             if (cacheObj == null && retrieveDelegate != null)
             {
                 cacheObj = retrieveDelegate.Invoke();
-                InternalcacheOperation(key, cacheObj, expirationInMinute, dependsOnKey);
+                if (cacheObj != null)
+                    InternalcacheOperation(key, cacheObj, expirationInMinute, dependsOnKey);
             }
             // cacheObj is already a T or null, so ChangeType returns it unchanged. Null passes
             // through because T is a reference type.

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
+using Crestron.Utilities.Models.Account;
 
 namespace Crestron.Utilities
 {

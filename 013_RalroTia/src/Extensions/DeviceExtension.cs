@@ -30,12 +30,12 @@ namespace RalroTia.Extensions
         /// An IpMultiCamera model is never treated as USB, even when the device implements
         /// IUsbDevice.
         /// </summary>
-        public static bool IsUsbCamera(this IDevice device) => device is IUsbDevice && device.Model != Device.Model.DeviceModel.IpMultiCamera;
+        public static bool IsUsbCamera(this IDevice device) => device is IUsbDevice && device.Model != Obrotec.Device.Model.DeviceModel.IpMultiCamera;
 
         /// <summary>
         /// Only UsbAdapterDevice instances qualify, again excluding the IpMultiCamera model.
         /// </summary>
-        public static bool IsUsbCameraWithDoa(this IDevice device) => device is UsbAdapterDevice && device.Model != Device.Model.DeviceModel.IpMultiCamera;
+        public static bool IsUsbCameraWithDoa(this IDevice device) => device is UsbAdapterDevice && device.Model != Obrotec.Device.Model.DeviceModel.IpMultiCamera;
 
         public static bool IsSupportedIpCamera(this IDevice device) => device.IsFalconIpDevice() || device.IsDummyCamera();
 
@@ -183,7 +183,7 @@ namespace RalroTia.Extensions
         }
 
         //original is device.Model.ToString(), but new Service portal puts a Obrotec in front.
-        public static string SoftDeviceName(this IDevice device) => device.Model == Device.Model.DeviceModel.IpCamera
+        public static string SoftDeviceName(this IDevice device) => device.Model == Obrotec.Device.Model.DeviceModel.IpCamera
                                                                         ? "Obrotec IP Camera"
                                                                         : $"Obrotec {device.Model}";
 

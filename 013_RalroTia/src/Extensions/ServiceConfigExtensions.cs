@@ -121,7 +121,7 @@ namespace RalroTia.Extensions
       UnixSocketHelper.SetSystemWidePermissionsToSocket(ProgramDataPaths.GetDeviceProxySocketPath());
     }
 
-    public static void ConfigureLog4Net(this ILoggingBuilder builder, ILogger _logger, HostBuilderContext context)
+    public static void ConfigureLog4Net(this ILoggingBuilder builder, Microsoft.Extensions.Logging.ILogger _logger, HostBuilderContext context)
     {
       // A missing LogFilePath stops configuration with KeyNotFoundException. Environment variables
       // in the path, such as %TEMP%, are expanded next.

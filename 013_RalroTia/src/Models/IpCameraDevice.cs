@@ -13,10 +13,10 @@ namespace RalroTia.Models
 
         public static IIpCameraDevice FromDevice(IDevice device)
         {
-            if (device is Sdk.IIpDevice ipDevice)
+            if (device is IIpDevice ipDevice)
                 return new IpCameraDevice(ipDevice, ipDevice.IpAddress);
             // Dummy cameras have no address and get IPAddress.None.
-            if (device is Camera.Service.VideoStreaming.IpDummyCamera dummyIp)
+            if (device is VideoStreaming.IpDummyCamera dummyIp)
                 return new IpCameraDevice(dummyIp, IPAddress.None);
             // Any other device is rejected rather than wrapped without an address.
             throw new ArgumentException("Device is not an IpDevice.", nameof(device));

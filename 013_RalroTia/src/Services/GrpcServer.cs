@@ -2,7 +2,6 @@ using Google.Protobuf.WellKnownTypes;
 using RalroTia.Logging;
 using RalroTia.Proto.V1;
 using Obrotec.Logging;
-using Obrotec.SwdCamera;
 using Microsoft.Extensions.Logging;
 using Grpc.Core;
 using System;
@@ -12,11 +11,12 @@ using System.Threading.Tasks;
 namespace RalroTia.Services;
 
 using LogLevel = Microsoft.Extensions.Logging.LogLevel;
+using Enum = System.Enum;
 
 /// <summary>
 /// grpc interface for configuring the ralrotia features
 /// </summary>
-public sealed class GrpcServer : RalroTia.RalroTiaBase
+public sealed class GrpcServer : Proto.V1.RalroTia.RalroTiaBase
 {
    /// <summary>
    /// Upper bound for the random start delay: 24 * 60 * 60.

@@ -1,7 +1,6 @@
 using Obrotec.Device.Proxy.Usb;
 using Obrotec.Device.Proxy.Usb.Discovery;
 using Obrotec.Device.Proxy.Usb.Transport;
-using Obrotec.SwdCamera;
 
 namespace RalroTia.Services;
 

@@ -73,7 +73,7 @@ public class UsbConnectivityMonitor : IUsbConnectivityMonitor
         _obrotecAnyConnected = false;
         _obrotecNetworkConnected = false;
 
-        _wmiUSBDiscovery.Start(UsbDiscoveryOptions.GenericUsbDevices | UsbDiscoveryOptions.NetworkAdapters);
+        _wmiUSBDiscovery.Start(UsbDiscoveryOptions.ObrotecDevicesOnly);
 
         _logger.LogDebug("{ServiceName} started.", nameof(UsbConnectivityMonitor));
         while (!ct.IsCancellationRequested)
@@ -91,7 +91,7 @@ public class UsbConnectivityMonitor : IUsbConnectivityMonitor
         // A camera counts as present if WMI sees it as a USB device, it sits behind a USB-to-PoE
         // adapter, or the SDK monitors it.
         bool obrotecAnyUsb = _wmiUSBDiscovery.GetConnectedGenericUsbDevices().Any(a => a.Manufacturer == Manufacturer.Obrotec);
-        bool obrotecAnyPoe = _wmiUSBDiscovery.GetConnectedNetworkAdapters().Any(a => a.Model == DeviceModel.AnyObrotecUsbToPoe);
+        bool obrotecAnyPoe = _wmiUSBDiscovery.GetConnectedNetworkAdapters().Any(a => a.Model == DeviceModel.ObrotecUsbToPoe);
         var devices = _sdk.GetMonitoredDevices();
         bool obrotecAnySDK = devices.Any();
         bool obrotecUsbPoeSDK = devices.Any(d => d.Value.IsSupportedIpCamera());
@@ -157,7 +157,7 @@ public class UsbConnectivityMonitor : IUsbConnectivityMonitor
 
         // Create throws on a blank serial, so adapters without one are skipped and the previous
         // adapter stays the association target.
-        if (adapter.Model == DeviceModel.AnyObrotecUsbToPoe && !string.IsNullOrWhiteSpace(adapter.Serial))
+        if (adapter.Model == DeviceModel.ObrotecUsbToPoe && !string.IsNullOrWhiteSpace(adapter.Serial))
         {
             _connectedUsbToPoe = ConnectedUsbToPoe.Create(adapter.Serial);
             // The associated camera is null when nothing was stored for this adapter serial.

@@ -20,6 +20,11 @@ namespace HuddlyDotNetSlave
             return Message.Count();
         }
 
+        public void RemoveAll()
+        {
+            Message.Clear();
+        }
+
         public bool GetValue(string key, out string value)
         {
             value = "n/a";

@@ -18,6 +18,7 @@ using Net.IOTHUB.FCS;
 using Net.IOTHUB.Hydrogen.Devices;
 using Crestron.Net.Utils;
 using Message = Crestron.CynolorMessage.Message;
+using DeviceRegistrationResponse = Net.IOTHUB.FCS.DeviceRegistrationResponse;
 
 namespace Net.IOTHUB.Hydrogen
 {    
@@ -30,6 +31,25 @@ namespace Net.IOTHUB.Hydrogen
     /// </summary>
     public class HydrogenMgr : IDisposable
     {
+        /// <summary>
+        /// Join numbers the host raises towards its controller for cloud changes.
+        /// </summary>
+        public enum Joins
+        {
+            digitalUseDHCP          = 0x443F,
+            digitalUseStaticIP      = 0x4440,
+            serialIPAddress         = 0x4394,
+            serialSubnetMask        = 0x4395,
+            serialDefaultGateway    = 0x4396,
+            serialMacAddress        = 0x439D,
+            serialDnsServer1        = 0x43A4,
+            serialDnsServer2        = 0x43A5,
+            serialDomainName        = 0x80F9,
+            serialHostname          = 0x80FB,
+            serialFirmwareVersion2  = 0x8115,
+            analogReboot            = 27701,
+        }
+
         /// <summary>
         /// The document that cloud changes are merged against, and the body SendFullPayload sends.
         /// </summary>
@@ -2060,7 +2080,7 @@ namespace Net.IOTHUB.Hydrogen
                 Cid = CID,
                 Pri = 1,
                 Sid = 1,
-                Stype = Crestron.CynolorMessage.RequestResponse.PayloadSubTypeEnum.GetState,
+                Stype = Crestron.CynolorMessage.RequestResponse.PayloadSubTypeEnum.DeviceState,
                 Ver = "2.0.0",
             };
 

@@ -171,8 +171,11 @@ namespace Net.IOTHUB.Hydrogen
 												{
 													m_iMsgProcessCount = 0;
 													msqLimitedHit = true;
+													break;
 												}
 											}
+											if (msqLimitedHit)
+												break;
 											continue;
 										}
 										// Each pass takes the oldest of the newest num entries, so

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using Crestron.CynolorMessage;
 using Crestron.Device.Models;
+using Crestron.Component.Models;
 using Newtonsoft.Json;
 
 namespace Net.IOTHUB.Hydrogen.Devices

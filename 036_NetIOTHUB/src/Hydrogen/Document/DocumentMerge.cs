@@ -6,6 +6,23 @@ namespace Net.IOTHUB.Hydrogen.Document
 {
     public static class DocumentMerge
     {       
+        /// <summary>
+        /// Merges through Crestron.Utilities.DocumentMerge and records the outcome for the target
+        /// on the operation's Results. Returns null (default) when the merge failed.
+        /// </summary>
+        public static T Merge<T>(T originalObject, T updatedObject, string targetObject, DeviceOperation.OperationEnum operation, ref DeviceOperation deviceOperation)
+        {
+            T result = Crestron.Utilities.DocumentMerge.Merge<T>(originalObject, updatedObject, targetObject, operation, new DbgTraceLog());
+
+            if (deviceOperation != null)
+            {
+                if (deviceOperation.Results == null)
+                    deviceOperation.Results = new List<Result>();
+                AddResults(deviceOperation.Results, targetObject, result != null);
+            }
+
+            return result;
+        }
       
         /// <summary>
         /// Appends one result per target. Success gives StatusId 0 and SUCCESSFUL; failure gives

@@ -1,7 +1,7 @@
 namespace Net.IOTHUB.Hydrogen.Enums
 {
     /// <summary>
-    /// Informational is the only value and the default, numbered 0.
+    /// Informational is the default, numbered 0.
     /// </summary>
     public enum NotificationType
     {
@@ -9,5 +9,9 @@ namespace Net.IOTHUB.Hydrogen.Enums
         /// Informational
         /// </summary>
         Informational,
+        /// <summary>
+        /// Maintenance, such as a reboot the device is about to make
+        /// </summary>
+        Maintenance,
     }
 }

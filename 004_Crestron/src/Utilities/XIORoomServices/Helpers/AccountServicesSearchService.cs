@@ -12,9 +12,9 @@ namespace Crestron.Utilities.XIORoomServices.Helpers
     {
         private readonly AccountServicesSearchServiceConfig _accountServicesSearchServiceConfig;
         private readonly ISerachIndexDataProvider<IndexedAccountServicesData> _serachIndexDataProvider;
-        private readonly Helpers.ILog _loggerService;
+        private readonly ILog _loggerService;
 
-        public AccountServicesSearchService(AccountServicesSearchServiceConfig accountServicesSearchServiceConfig, Helpers.ILog loggerService)
+        public AccountServicesSearchService(AccountServicesSearchServiceConfig accountServicesSearchServiceConfig, ILog loggerService)
         {
             _accountServicesSearchServiceConfig = accountServicesSearchServiceConfig;
             _loggerService = loggerService;

@@ -9,7 +9,7 @@ using Crestron.Utilities.SearchService;
 using Crestron.Utilities.XIORoomServices.RoomLicensesHelpers.Models;
 using Microsoft.Azure.KeyVault.Models;
 using Newtonsoft.Json.Linq;
-using static Crestron.Utilities.Models.Group;
+using Crestron.Utilities.Models.Group;
 using Account = Crestron.Utilities.CustomAuthorization.Models.Account;
 
 namespace Crestron.Utilities.XIORoomServices.Helpers

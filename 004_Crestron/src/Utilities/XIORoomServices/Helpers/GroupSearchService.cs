@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Threading.Tasks;
+using Crestron.Utilities.SearchService;
 
 namespace Crestron.Utilities.XIORoomServices.Helpers
 {

@@ -10,6 +10,7 @@ namespace Crestron.Utilities.XIORoomServices.RoomLicensesHelpers
     using Newtonsoft.Json;
 
     using Crestron.Utilities.Models.Group;
+    using Crestron.Utilities.SearchService;
     using Crestron.Utilities.XIORoomServices.RoomLicensesHelpers.Models;
 
     public class RoomDetailsProcessor

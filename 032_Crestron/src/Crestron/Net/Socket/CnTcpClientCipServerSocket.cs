@@ -81,7 +81,7 @@ namespace Crestron.Net.Socket
             base.OnConnected();
         }
 
-        internal override bool DoDispatch(object sender, object obj)
+        protected override bool DoDispatch(object sender, object obj)
         {
             return m_cipServerSocket.DoDispatch(sender, obj);
         }

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Crestron.Utilities.Models;
 using Crestron.Utilities.CustomAuthorization.Models;
+using Group = Crestron.Utilities.Models.Group;
 
 namespace Crestron.Utilities.XIORoomServices.Helpers.HotDesk
 {
