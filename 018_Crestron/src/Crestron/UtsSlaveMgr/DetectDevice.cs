@@ -1,5 +1,5 @@
 using Crestron.Net.Utils;
-using Crestron.UtsSlaveMgr.DetectDevices;
+using DetectDevices;
 using HidSharp;
 using System;
 using System.Collections.Generic;
@@ -81,7 +81,7 @@ namespace Crestron.UtsSlaveMgr
           }
 
           // The IP camera caption is listed only while its USB base is also detected.
-          if (s.caption.Contains("Huddly IP Camera") && !DeviceList.IsHuddlyBaseConnected())
+          if (s.caption.Contains("Huddly IP Camera") && !DetectDevices.DeviceList.IsHuddlyBaseConnected())
           {
             DbgTrace.TraceAlways("[DetectDevices] Skipped Huddly IP camera becuase USB Base is not connected");
             continue;

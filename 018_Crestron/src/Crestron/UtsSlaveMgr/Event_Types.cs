@@ -62,6 +62,8 @@ namespace Crestron.UtsSlaveMgr
 
 		AV_BOARD_Setup_LED_Flash_Rate = 301,
 
+		AV_BOARD_LED_Rate = AV_BOARD_Setup_LED_Flash_Rate,
+
 		CCS200_Setup_LED_Flash_Rate = 27211,
 
 		CCS400_IMAGE_MODE = 27701,

@@ -362,7 +362,7 @@ namespace Crestron.UtsSlaveMgr
             {
                 switch (iJoin)
                 {
-                    case Analog.HUDDLY_AUTOZOOM_MODE:
+                    case (int)Analog.HUDDLY_AUTOZOOM_MODE:
                         DbgTrace.TraceAlways("[HuddlyDotNet] Received HUDDLY_AUTOZOOM_MODE {0} - AF:{1} cAF:{2} AZM:{3} cAZM:{4}", iValue, m_iAutoFrame, m_iCurrentAutoFrameMode, m_iAutoZoomMode, m_iCurrentAutoZoomMode);
                         m_iAutoZoomMode = (int)iValue;
                         m_iCurrentAutoZoomMode = (int)iValue;
@@ -381,7 +381,7 @@ namespace Crestron.UtsSlaveMgr
             bool bSetEvent = false;
             try
             {
-                if ((iValue == 1) && (iJoin == Digital.HUDDLY_CAMERA_CONNECTED))
+                if ((iValue == 1) && (iJoin == (int)Digital.HUDDLY_CAMERA_CONNECTED))
                 {
                     DbgTrace.TraceAlways("[HuddlyDotNet] Received HUDDLY_CAMERA_CONNECTED {0} m_bCameraConnected:{1} +++++++++++++++++++++++", iValue, m_bCameraConnected);
 
@@ -403,7 +403,7 @@ namespace Crestron.UtsSlaveMgr
                     bSetEvent = true;
                     DbgTrace.TraceAlways("[HuddlyDotNet] Received HUDDLY_CAMERA_CONNECTED {0} m_bCameraConnected:{1} Complete +++++++++++++++++++++++", iValue, m_bCameraConnected);
                 }
-                else if ((iValue == 0) && (iJoin == Digital.HUDDLY_CAMERA_CONNECTED))
+                else if ((iValue == 0) && (iJoin == (int)Digital.HUDDLY_CAMERA_CONNECTED))
                 {
                     DbgTrace.TraceAlways("[HuddlyDotNet] Received HUDDLY_CAMERA_CONNECTED {0} m_bCameraConnected:{1} -----------------------", iValue, m_bCameraConnected);
                     // The flag is cleared before the helper is killed. The worker thread checks it
@@ -423,7 +423,7 @@ namespace Crestron.UtsSlaveMgr
 
                     DbgTrace.TraceAlways("[HuddlyDotNet] Received HUDDLY_CAMERA_CONNECTED {0} Complete m_bCameraConnected:{1} -----------------------", iValue, m_bCameraConnected);
                 }
-                else if ((iValue == 1) && (iJoin == Digital.HUDDLYIQ_AUTO_FRAME_OFF))
+                else if ((iValue == 1) && (iJoin == (int)Digital.HUDDLYIQ_AUTO_FRAME_OFF))
                 {
                     DbgTrace.TraceAlways("[HuddlyDotNet] Received HUDDLYIQ_AUTO_FRAME_OFF 1 - AF:{0} cAF:{1} AZM:{2} cAZM:{3}", m_iAutoFrame, m_iCurrentAutoFrameMode, m_iAutoZoomMode, m_iCurrentAutoZoomMode);
                     m_iAutoFrame = 0;
@@ -433,7 +433,7 @@ namespace Crestron.UtsSlaveMgr
                     m_iAutoZoomMode = 0;
                     bSetEvent = true;
                 }
-                else if ((iValue == 1) && (iJoin == Digital.HUDDLYIQ_AUTO_FRAME_ON))
+                else if ((iValue == 1) && (iJoin == (int)Digital.HUDDLYIQ_AUTO_FRAME_ON))
                 {
                     DbgTrace.TraceAlways("[HuddlyDotNet] Received HUDDLYIQ_AUTO_FRAME_ON 1 - AF:{0} cAF:{1} AZM:{2} cAZM:{3}", m_iAutoFrame, m_iCurrentAutoFrameMode, m_iAutoZoomMode, m_iCurrentAutoZoomMode);
                     m_iAutoFrame = 1;
@@ -443,7 +443,7 @@ namespace Crestron.UtsSlaveMgr
                     m_iAutoZoomMode = m_iCurrentAutoZoomMode;
                     bSetEvent = true;
                 }
-                else if ((iValue == 1) && (iJoin == Digital.HUDDLY_ROOM_OCCUPANT_COUNT_DISABLED))
+                else if ((iValue == 1) && (iJoin == (int)Digital.HUDDLY_ROOM_OCCUPANT_COUNT_DISABLED))
                 {
                     DbgTrace.TraceAlways("[HuddlyDotNet] Received HUDDLY_ROOM_OCCUPANT_COUNT_DISABLED 1");
                     // The active join is cleared at once. The analog count gets the zero only on
@@ -455,21 +455,21 @@ namespace Crestron.UtsSlaveMgr
                     mThis.m_ipcServer.OnDigitalSlave(Digital.HUDDLY_ROOM_OCCUPANT_COUNT_ACTIVE, 0, SlaveType.HuddlySlave);
 
                 }
-                else if ((iValue == 1) && (iJoin == Digital.HUDDLY_ROOM_OCCUPANT_COUNT_ENABLED))
+                else if ((iValue == 1) && (iJoin == (int)Digital.HUDDLY_ROOM_OCCUPANT_COUNT_ENABLED))
                 {
                     DbgTrace.TraceAlways("[HuddlyDotNet] Received HUDDLY_ROOM_OCCUPANT_COUNT_ENABLED 1");
                     m_iCountingEnable = 1;
                     m_iCurrentCountingEnable = 1;
                     bSetEvent = true;
                 }
-                else if ((iValue == 1) && (iJoin == Digital.HUDDLY_ROOM_OCCUPANT_COUNT_IN_MEETING))
+                else if ((iValue == 1) && (iJoin == (int)Digital.HUDDLY_ROOM_OCCUPANT_COUNT_IN_MEETING))
                 {
                     DbgTrace.TraceAlways("[HuddlyDotNet] Received HUDDLY_ROOM_OCCUPANT_COUNT_IN_MEETING 1");
                     m_iCountingMode = 0;
                     m_iCurrentCountingMode = 0;
                     bSetEvent = true;
                 }
-                else if ((iValue == 1) && (iJoin == Digital.HUDDLY_ROOM_OCCUPANT_COUNT_CONTINUOUS))
+                else if ((iValue == 1) && (iJoin == (int)Digital.HUDDLY_ROOM_OCCUPANT_COUNT_CONTINUOUS))
                 {
                     DbgTrace.TraceAlways("[HuddlyDotNet] Received HUDDLY_ROOM_OCCUPANT_COUNT_CONTINUOUS 1");
                     m_iCountingMode = 1;
@@ -493,11 +493,11 @@ namespace Crestron.UtsSlaveMgr
             {
                 switch (iJoin)
                 {
-                    case Serial.HUDDLY_CURR_CAMERA_NAME:
+                    case (int)Serial.HUDDLY_CURR_CAMERA_NAME:
                         m_strCurCameraName = strValue;
                         break;
 
-                    case Serial.HUDDLY_COLLECT_DEVICE_LOGS:
+                    case (int)Serial.HUDDLY_COLLECT_DEVICE_LOGS:
                         m_sCollectDeviceLogs = strValue;
                         break;
                         

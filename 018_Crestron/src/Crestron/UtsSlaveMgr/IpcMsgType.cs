@@ -8,6 +8,7 @@ namespace Crestron.UtsSlaveMgr
         Cmd = 0x3B,
         CreateSlaveServer = 0x42,
         SlaveUpdateRequest = 0x54,
+        TxDStart = SlaveUpdateRequest,
         /// <summary>
         /// Decimal here: 68 is 0x44, and 87 to 89 are 0x57 to 0x59.
         /// </summary>
@@ -15,5 +16,13 @@ namespace Crestron.UtsSlaveMgr
         Slotted_Digital = 87,
         Slotted_Analog = 88,
         Slotted_Serial = 89,
+    }
+
+    /// <summary>
+    /// Signal type carried in the low byte of the IPC flags word.
+    /// </summary>
+    enum sigTypes : byte
+    {
+        Undefined = 0,
     }
 }

@@ -6,6 +6,7 @@ using Crestron.Net.Utils;
 using Crestron.Net.Utils.Win32;
 using System.Windows.Forms;
 using Microsoft.Win32;
+using Win32 = Crestron.Net.Utils.Win32;
 namespace Crestron.UtsSlaveMgr
 {
     public class IpcServer : IDisposable
@@ -372,7 +373,7 @@ namespace Crestron.UtsSlaveMgr
                             slave = new SlaveSfB(this, m_mainWnd, SlaveType.SfB);
                             break;
                         case SlaveType.MTRStatus:
-                            slave = new SlaveMTRStatus(this, m_mainWnd, SlaveType.MTRStatus);
+                            slave = NewMTRStatus();
                             break;
                         case SlaveType.LogitechSync:
                             slave = new SlaveLogitechSync(this, m_mainWnd, SlaveType.LogitechSync);
@@ -490,6 +491,17 @@ namespace Crestron.UtsSlaveMgr
             {
                 DbgTrace.TraceError("Exception OnCreateSlaveServer, err={0}", ex.Message);
             }
+        }
+
+        /// <summary>
+        /// Kept out of CreateSlaveServer: SlaveMTRStatus holds an EventLogWatcher, and a runtime
+        /// without the event log API fails to load it; that must not keep the other slaves from
+        /// being created.
+        /// </summary>
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        private SlaveServerBase NewMTRStatus()
+        {
+            return new SlaveMTRStatus(this, m_mainWnd, SlaveType.MTRStatus);
         }
 
         internal void RequestSlaveCalibrate(byte[] buf, ref int iIndex, SlaveType type)

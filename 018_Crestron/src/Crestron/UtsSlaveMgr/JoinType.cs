@@ -40,6 +40,8 @@ namespace Crestron.UtsSlaveMgr
         AV_BOARD_DM_Out_EDID_Valid = 0x1e0,                      
         AV_BOARD_DM_Output_Enabled = 0x1e2,
         AV_BOARD_DM_Output_Disabled = 0x1e3,                        
+        AV_BOARD_Input_Enable = AV_BOARD_DM_Output_Enabled,
+        AV_BOARD_Input_Disable = AV_BOARD_DM_Output_Disabled,
         /// <summary>
         /// 0x04 and 0x05 are shared with Rigel joins further down.
         /// </summary>
@@ -87,6 +89,9 @@ namespace Crestron.UtsSlaveMgr
         HDCS_Lync_AV_Call_Not_Auto_Accepted = 0x485e,
         HDCS_Lync_AV_Emergency_Call = 0x485f,
         HDCS_Lync_AV_Not_Emergency_Call = 0x4860,
+        Lync_Hardmute = 0x4861,
+        Lync_Hardvol_Up = 0x4862,
+        Lync_Hardvol_Dn = 0x4863,
         HDCS_Lync_AV_OutgoingVideo_Enabled = 0x4864,
         HDCS_Lync_AV_OutgoingVideo_Disabled = 0x4865,
         /// <summary>
@@ -95,6 +100,8 @@ namespace Crestron.UtsSlaveMgr
         /// </summary>
         HDCS_TS_CIP_Connected = 0x4867,
         HDCS_TS_CIP_Disconnected = 0x487f,
+        Lync_RmtStartV = 0x4869,
+        Lync_RmtStopV = 0x486a,
         /// <summary>
         /// Presets are consecutive: preset n is 0x486b + n, so preset 4 is 0x486f.
         /// </summary>
@@ -132,6 +139,8 @@ namespace Crestron.UtsSlaveMgr
 
         System_Enter_Standby = 0x4615,							
         System_Exit_Standby = 0x463E,
+        Hdcs_Enter_Standby = System_Enter_Standby,
+        Hdcs_Exit_Standby = System_Exit_Standby,
 
         HUDDLYIQ_AUTO_FRAME_OFF = 0x43C6,
 	    HUDDLYIQ_AUTO_FRAME_ON = 0x43C7,
@@ -228,7 +237,12 @@ namespace Crestron.UtsSlaveMgr
     {
         AVBoard = 0x00,
         DMInput = 0x01,
+        /// <summary>
+        /// The board's vestigial slot that always tags with slot 1.
+        /// </summary>
+        ColdPlug = 0x01,
         HDMIInput = 0x02,
+        AnalogInput = 0x03,
         AudioBoard = 0x07,
         VGAInput = 0x10,
         DMOutput = 0x11,
@@ -325,6 +339,7 @@ namespace Crestron.UtsSlaveMgr
         CCS200_HDMI_2_CEC_Send = 0x4e33,
         
         AV_BOARD_CEC_Send = 0x11b,
+        AV_BOARD_CEC_Out = AV_BOARD_CEC_Send,
 
         HDCS_FW_TEST_RUNNER_SCRIPT= 0x8107,
         SYSTEM_UTS_HOSTNAME = 0x80FB,

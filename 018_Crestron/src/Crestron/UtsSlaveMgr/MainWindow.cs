@@ -2,6 +2,7 @@ namespace Crestron.UtsSlaveMgr{
     using Crestron.Net.Utils;
     using Crestron.Net.Utils.SystemInput;
     using Crestron.Net.Utils.Win32;
+    using Crestron.Net.Utils.Win32.SysInput.HID;
     using Crestron.Utilities.Models.ObjectComponents.MtrCurrentState;
     using Newtonsoft.Json;
     using System;
@@ -13,6 +14,7 @@ namespace Crestron.UtsSlaveMgr{
     using System.Security.Principal;
     using System.Timers;
     using System.Windows.Forms;
+    using MouseEventArgs = System.Windows.Forms.MouseEventArgs;
     using Timer = System.Timers.Timer;
 
 

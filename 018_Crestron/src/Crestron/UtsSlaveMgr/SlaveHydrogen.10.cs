@@ -622,9 +622,9 @@ namespace Crestron.UtsSlaveMgr
                     }
                     DbgTrace.TraceAlways(" Mode Type - [" + RegImageType + "]");
 
-                    if (changeDevice.ThirdPartyApplications.Mode == Mode.Teams)
+                    if (changeDevice.ThirdPartyApplications.Mode == Mode.MicrosoftTeams)
                     {
-                        m_HDevice.ThirdPartyApplications.Mode = Mode.Teams;
+                        m_HDevice.ThirdPartyApplications.Mode = Mode.MicrosoftTeams;
                         if (String.Compare(RegImageType, "Teams", true) == 0)
                         {
                             // Order: MSG is cleared in hydrogen.ini, the maintenance notification
@@ -639,9 +639,9 @@ namespace Crestron.UtsSlaveMgr
                             DbgTrace.TraceAlways("Received XiO Mode Switch Status to ZoomRoom");
                         }
                     }
-                    else if (changeDevice.ThirdPartyApplications.Mode == Mode.Skype)
+                    else if (changeDevice.ThirdPartyApplications.Mode == Mode.SkypeRoom)
                     {
-                        m_HDevice.ThirdPartyApplications.Mode = Mode.Skype;
+                        m_HDevice.ThirdPartyApplications.Mode = Mode.SkypeRoom;
                         if (String.Compare(RegImageType, "Zoom", true) == 0)
                         {
                             SetHydrogenString("MSG", "");
@@ -685,7 +685,7 @@ namespace Crestron.UtsSlaveMgr
                 DbgTrace.TraceAlways("[Firmware Upgrade][SendXioFirmwareUpdateRequest]-Sending Xio Firmware Update Request to ConfigServer");
                 System.IO.File.Copy(@"C:\Program Files\Crestron\CCS400\bin\xio_upgrade.ps1", @"C:\Program Files\Crestron\CCS400\UPDATEUSBTEMP\xio_upgrade.ps1", true);
                 Thread.Sleep(1000);
-                HydrogenDeviceSerial(this, new HydrogenDeviceSerialUpdateEventArgs((int)Crestron.UtsSlaveMgr.HydrogenMgr.Joins.serialFirmwareVersion2, "XiOUpgrade"));
+                HydrogenDeviceSerial(this, new HydrogenDeviceSerialUpdateEventArgs((int)HydrogenMgr.Joins.serialFirmwareVersion2, "XiOUpgrade"));
 
                 string ManifestPath = Environment.GetEnvironmentVariable("CRESTRON_USB_UPDATE") + "\\Manifest.json";
 
@@ -708,7 +708,7 @@ namespace Crestron.UtsSlaveMgr
         private void SendXioFirmwareResetUpdateRequest()
         {
             // Overwrites the same join that SendXioFirmwareUpdateRequest set to "XiOUpgrade".
-            HydrogenDeviceSerial(this, new HydrogenDeviceSerialUpdateEventArgs((int)Crestron.UtsSlaveMgr.HydrogenMgr.Joins.serialFirmwareVersion2, " "));
+            HydrogenDeviceSerial(this, new HydrogenDeviceSerialUpdateEventArgs((int)HydrogenMgr.Joins.serialFirmwareVersion2, " "));
         }
 
         /// <summary>

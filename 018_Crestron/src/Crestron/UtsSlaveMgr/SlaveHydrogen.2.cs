@@ -134,21 +134,21 @@ namespace Crestron.UtsSlaveMgr
                 // null. The change handlers catch the resulting exception themselves.
                 switch (e.Type)
                 {
-                    case global::Net.IOTHUB.Hydrogen.Enums.MessageType.DeviceUpdate:
+                    case global::Net.IOTHUB.Hydrogen.Enums.MessageType.FullPayloadApplied:
                         if (_HydrogenMgr != null)
                         {
                             DbgTrace.TraceAlways($"HydrogenMgr sending get Device State request.");
                             _HydrogenMgr.GetDeviceState();
                         }
                         break;
-                    case global::Net.IOTHUB.Hydrogen.Enums.MessageType.RebootDevice:
+                    case global::Net.IOTHUB.Hydrogen.Enums.MessageType.Reboot:
                         if (_HydrogenMgr != null)
                         {
                             DbgTrace.TraceAlways($"Reboot request by Hydrogen.");
                             DelayReboot();
                         }
                         break;
-                    case global::Net.IOTHUB.Hydrogen.Enums.MessageType.RefreshCommand:
+                    case global::Net.IOTHUB.Hydrogen.Enums.MessageType.Refresh:
                         if (_HydrogenMgr != null)
                         {
                             DbgTrace.TraceAlways($"Hydrogen request refresh command.");
@@ -183,14 +183,14 @@ namespace Crestron.UtsSlaveMgr
                             _HydrogenMgr.SendDetails(m_HDevice);
                         }
                         break;
-                    case global::Net.IOTHUB.Hydrogen.Enums.MessageType.NetworkChanges:
+                    case global::Net.IOTHUB.Hydrogen.Enums.MessageType.NetworkChange:
                         {
                             DbgTrace.TraceAlways($"Received NetworkChange from Hydrogen.");
                             Crestron.Device.Models.DeviceList deviceNetwork = e.Device as Crestron.Device.Models.DeviceList;
                             EthernetChange(deviceNetwork);
                             break;
                         }
-                    case global::Net.IOTHUB.Hydrogen.Enums.MessageType.FusionCloud:
+                    case global::Net.IOTHUB.Hydrogen.Enums.MessageType.CloudSettings:
                         {
                             DbgTrace.TraceAlways($"Received CloudSettings from Hydrogen.");
 

@@ -437,21 +437,21 @@ namespace Crestron.UtsSlaveMgr
                 switch (e.eStatus)
                 {
                     
-					case global::Net.IOTHUB.FCS.DeviceRegistrationStatus.ACTIVE_AND_REGISTERED:
+					case global::Net.IOTHUB.FCS.DeviceRegistrationStatus.RegistrationSuccessful:
 						DbgTrace.TraceAlways("SlaveXiO registration, status = {0}", e.eStatus.ToString());
 						SetHydrogenString("IoTHeartbeatInterval", (_HydrogenMgr.IoTHeartbeatInterval * 60).ToString());
 						SetHydrogenString("IOTUrl", _HydrogenMgr.IoTHubUri);
 						break;
-					case global::Net.IOTHUB.FCS.DeviceRegistrationStatus.NOTACTIVATED:
-                    case global::Net.IOTHUB.FCS.DeviceRegistrationStatus.MULTIPLE_EXIST:
-                    case global::Net.IOTHUB.FCS.DeviceRegistrationStatus.SKU_MISMATCH:
-                    case global::Net.IOTHUB.FCS.DeviceRegistrationStatus.ILLEGAL_MAC_ADDRESS:
-					case global::Net.IOTHUB.FCS.DeviceRegistrationStatus.TIMED_OUT:
-					case global::Net.IOTHUB.FCS.DeviceRegistrationStatus.UNABLE_TO_CONNECT:
-					case global::Net.IOTHUB.FCS.DeviceRegistrationStatus.NOT_REGISTERED:
-					case global::Net.IOTHUB.FCS.DeviceRegistrationStatus.INACTIVE:
-					case global::Net.IOTHUB.FCS.DeviceRegistrationStatus.BECOMING_INACTIVE:
-					case global::Net.IOTHUB.FCS.DeviceRegistrationStatus.UNKNOWN_DEVICE:
+					case global::Net.IOTHUB.FCS.DeviceRegistrationStatus.BlockedInIoTHub:
+                    case global::Net.IOTHUB.FCS.DeviceRegistrationStatus.Duplicate_Mac:
+                    case global::Net.IOTHUB.FCS.DeviceRegistrationStatus.UnsupportedDevice:
+                    case global::Net.IOTHUB.FCS.DeviceRegistrationStatus.BadMacID:
+					case global::Net.IOTHUB.FCS.DeviceRegistrationStatus.ThrottlingTimout:
+					case global::Net.IOTHUB.FCS.DeviceRegistrationStatus.RegistrationFailed:
+					case global::Net.IOTHUB.FCS.DeviceRegistrationStatus.BadCid:
+					case global::Net.IOTHUB.FCS.DeviceRegistrationStatus.Device_Invalid:
+					case global::Net.IOTHUB.FCS.DeviceRegistrationStatus.UnsupportedFW:
+					case global::Net.IOTHUB.FCS.DeviceRegistrationStatus.FWListNotAvailable:
 
 						DbgTrace.TraceAlways("SlaveXiO registration, status = {0} - {1}", e.eStatus.ToString(), e.StatusMessage);
 						// A failed or inactive registration clears the heartbeat interval and hub

@@ -52,12 +52,12 @@ namespace Crestron.UtsSlaveMgr
                         + "] UploadLogRetryCount=" + _UploadLogRetryCount.ToString());
                     
                     //create header
-                    Crestron.Net.Utils.Http.Client.Header[] headers = new Crestron.Net.Utils.Http.Client.Header[m_HCustomDevice.LogFile.Headers.Count];
+                    Crestron.Net.Utils.Printf.Header[] headers = new Crestron.Net.Utils.Printf.Header[m_HCustomDevice.LogFile.Headers.Count];
                     int idx = 0;
 
                     foreach (global::Net.IOTHUB.Hydrogen.Header uheader in m_HCustomDevice.LogFile.Headers)
                     {
-                        headers[idx] = new Crestron.Net.Utils.Http.Client.Header();
+                        headers[idx] = new Crestron.Net.Utils.Printf.Header();
                         headers[idx].Name = uheader.Name;
                         headers[idx].Value = uheader.Value;
                         idx++;

@@ -11,6 +11,8 @@ namespace Crestron.UtsSlaveMgr
     using System.Net.NetworkInformation;
     using Crestron.Device.Models;
     using Crestron.Component.Models;
+    using Component = Crestron.Component;
+    using eHydrogenDeviceSerial = EHydrogenDeviceSerial;
     using Crestron.Utilities.Models;
     using Crestron.Utilities.Models.ObjectComponents.UCEngine;
     using Crestron.Utilities.Models.ObjectComponents.MtrStatus;
@@ -343,7 +345,7 @@ namespace Crestron.UtsSlaveMgr
 
                 // This mode is a default. FillDeviceModelDetails can replace it from the registry
                 // mode string.
-                m_HDevice.ThirdPartyApplications.Mode = Component.Models.Mode.Teams;
+                m_HDevice.ThirdPartyApplications.Mode = Component.Models.Mode.MicrosoftTeams;
 
 
                 if (m_HDevice.Ethernet == null)
@@ -706,15 +708,15 @@ namespace Crestron.UtsSlaveMgr
                     ((UCEngine_2_0_0)m_HDevice.UCEngine).IsWindowsUpdateEnabled = WindowsUpdateEnabledStatus();
                     // Teams is the default. Only the two recognised names, compared
                     // case-insensitively, change it. Any other string leaves the default.
-                    m_HDevice.ThirdPartyApplications.Mode = Component.Models.Mode.Teams;
+                    m_HDevice.ThirdPartyApplications.Mode = Component.Models.Mode.MicrosoftTeams;
                     string modeString = RegModeImageString();
                     if (String.Compare("Teams", modeString, true) == 0) // If teams
                     {
-                        m_HDevice.ThirdPartyApplications.Mode = Component.Models.Mode.Teams;
+                        m_HDevice.ThirdPartyApplications.Mode = Component.Models.Mode.MicrosoftTeams;
                     }
                     else if (String.Compare("Zoom", modeString, true) == 0) // If Zoom
                     {
-                        m_HDevice.ThirdPartyApplications.Mode = Component.Models.Mode.Zoom;
+                        m_HDevice.ThirdPartyApplications.Mode = Component.Models.Mode.ZoomRoom;
                     }
                     m_HDevice.ThirdPartyApplications.ModeOptionsName = RegModeNameString();
                     m_HDevice.ThirdPartyApplications.ModeOptionsVersion = RegModeVersionString();

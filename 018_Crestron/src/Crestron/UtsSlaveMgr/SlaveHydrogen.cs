@@ -23,6 +23,7 @@ using System.Management;
 using System.Windows;
 using System.Net.NetworkInformation;
 using Crestron.Utilities.Models.ObjectComponents.UCEngine;
+using LogFile = Net.IOTHUB.Hydrogen.LogFile;
 
 namespace Crestron.UtsSlaveMgr
 {
@@ -274,7 +275,7 @@ namespace Crestron.UtsSlaveMgr
             }
 
             SetHydrogenString("MSG", "");
-            _HydrogenMgr.SendNotification(NotificationType.Information, "Device is rebooting");
+            _HydrogenMgr.SendNotification(NotificationType.Informational, "Device is rebooting");
             if (!_bStartedXiOUpgradeProcess)
                 Restart();
             else

@@ -35,7 +35,7 @@ namespace Crestron.UtsSlaveMgr
 
         private string Ini_DebugSection = "Debug";
         private string Ini_StandbyTestKey = "EnableStandbyTest";
-        private string Ini_File = @"d:\settings\~debug.ini";
+        private string Ini_File = (Environment.GetEnvironmentVariable("CRESTRON_SETTINGS") ?? @"d:\settings") + @"\~debug.ini";
         public SlaveMgr(IpcServer ipcServer, MainWindow mainWindow, SlaveType type) : base(ipcServer, mainWindow, type)
         {
 

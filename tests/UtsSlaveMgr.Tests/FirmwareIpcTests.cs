@@ -1,0 +1,139 @@
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.IO;
+using System.Text;
+using Crestron.Net.Socket;
+using Crestron.Net.Utils;
+using Crestron.UtsSlaveMgr;
+using Xunit;
+
+namespace UtsSlaveMgr.Tests
+{
+    /// <summary>
+    /// Starts the program's main window (which opens the IPC server on the fixed port 49302) and
+    /// plays the firmware against it. The port is fixed by the program, so every test that needs
+    /// it lives in this class.
+    /// </summary>
+    public sealed class FirmwareIpcFixture : IDisposable
+    {
+        public readonly string Root = Path.Combine(Path.GetTempPath(), "usm-" + Guid.NewGuid().ToString("N"));
+        public readonly MainWindow Window;
+        public readonly Firmware Firmware;
+
+        public FirmwareIpcFixture()
+        {
+            Directory.CreateDirectory(Path.Combine(Root, "logs"));
+            Directory.CreateDirectory(Path.Combine(Root, "settings"));
+            Environment.SetEnvironmentVariable("CRESTRON_LOGS", Path.Combine(Root, "logs"));
+            Environment.SetEnvironmentVariable("CRESTRON_SETTINGS", Path.Combine(Root, "settings"));
+            Window = new MainWindow();
+            if (Window.Ipc() == null)
+            {
+                // Mono has no WMI: the start-up USB hub listing throws and MainWindow's single try
+                // skips the IPC server. Start it here the way MainWindow.Initialize does.
+                IpcServer ipc = new IpcServer();
+                MainWindowExtensions.IpcField.SetValue(Window, ipc);
+                ipc.Initialize(Window);
+            }
+            Firmware = new Firmware();
+            Wait.Until(() => Firmware.Connected && Window.FirmwareConnectedForTest());
+        }
+
+        public void Dispose()
+        {
+            Firmware.Dispose();
+            Window.DisposeServers();
+            Window.Dispose();
+            try { Directory.Delete(Root, true); } catch (IOException) { }
+        }
+    }
+
+    internal static class MainWindowExtensions
+    {
+        public static readonly System.Reflection.FieldInfo IpcField =
+            typeof(MainWindow).GetField("m_ipcServer", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+
+        public static IpcServer Ipc(this MainWindow w)
+        {
+            return (IpcServer)IpcField.GetValue(w);
+        }
+
+        public static bool FirmwareConnectedForTest(this MainWindow w)
+        {
+            return w.Ipc().FirmwareConnected();
+        }
+    }
+
+    public partial class FirmwareIpcTests : IClassFixture<FirmwareIpcFixture>
+    {
+        private readonly FirmwareIpcFixture m_fx;
+
+        public FirmwareIpcTests(FirmwareIpcFixture fx)
+        {
+            m_fx = fx;
+        }
+
+        private static CnTcpCipClient Device(int port, BlockingCollection<TcpCipEventArgs> rx)
+        {
+            CnTcpCipClient client = new CnTcpCipClient();
+            client.CipEvent += (s, e) => rx.Add(e);
+            client.Initialize("127.0.0.1", port, 0x03, 1, Encoding.ASCII);
+            Wait.Take(rx, e => e.CipEventType == TcpCipEventType.Connect);
+            return client;
+        }
+
+        [Fact]
+        public void StartupWritesLogAndConnectsFirmware()
+        {
+            Assert.True(m_fx.Window.FirmwareConnectedForTest());
+            Assert.NotEmpty(Directory.GetFiles(Path.Combine(m_fx.Root, "logs"), "*", SearchOption.AllDirectories));
+        }
+
+        [Fact]
+        public void CcsTxSlaveRelaysFirmwareJoinsToDevice()
+        {
+            m_fx.Firmware.CreateSlave((int)SlaveType.CCSTx);
+            var rx = new BlockingCollection<TcpCipEventArgs>();
+            using (CnTcpCipClient device = Wait.Retry(() => Device(49352, rx)))
+            {
+                // The transmitter slave only passes the firmware's joins on; it keeps the base
+                // class's empty inbound handlers.
+                m_fx.Firmware.Digital((int)SlaveType.CCSTx, 7, 1);
+                m_fx.Firmware.Serial((int)SlaveType.CCSTx, 9, "abc");
+                Assert.Equal(1, Wait.Take(rx, e => e.CnsMsg != null && e.CnsMsg.MsgId == 7).CnsMsg.IntValue);
+                Assert.Equal("abc", Wait.Take(rx, e => e.CnsMsg != null && e.CnsMsg.MsgId == 9).CnsMsg.StringValue);
+            }
+        }
+
+        [Fact]
+        public void AvBoardTranslatesCcs200Joins()
+        {
+            m_fx.Firmware.CreateSlave((int)SlaveType.AVBoard);
+            var rx = new BlockingCollection<TcpCipEventArgs>();
+            using (CnTcpCipClient device = Wait.Retry(() => Device(49348, rx)))
+            {
+                // HDMI 1 output enable becomes the board's enable join on the HDMI output 1 slot.
+                m_fx.Firmware.Digital((int)SlaveType.AVBoard, 0x6ac6, 1);
+                CnsMsg m = Wait.Take(rx, e => e.CnsMsg != null && e.CnsMsg.MsgId == 0x1e2).CnsMsg;
+                Assert.Equal(new List<byte> { 0x12 }, m.Slots);
+
+                // An EDID report on the DM output slot reaches the firmware as the CCS200 join.
+                device.SendDigital(1, 0x1e0, 1, new List<byte> { 0x11 });
+                Assert.Equal((int)SlaveType.AVBoard, m_fx.Firmware.Next(0x21, 0x6AC5).Slave);
+            }
+        }
+
+        [Fact]
+        public void TraceCmdSetsTraceLevel()
+        {
+            byte[] p = new byte[6];
+            int i = 0;
+            DH.PackInt16(p, ref i, (int)CmpType.Trace);
+            DH.PackInt32(p, ref i, 4);
+            m_fx.Firmware.Send(0x3B, (int)SlaveType.SlaveMgr, p);
+            var flag = typeof(DbgTrace).GetField("m_flag", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static);
+            Assert.True(Wait.Until(() => ((TraceFlag)flag.GetValue(null) & TraceFlag.Verbose) == TraceFlag.Verbose));
+        }
+    }
+}
