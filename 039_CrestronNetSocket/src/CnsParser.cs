@@ -81,11 +81,14 @@ namespace Crestron.Net.Socket
 		return ParseResult.IncompletePacket;
 	    }
 
+	    int iEnd = iIndex + header.DataLen;
 	    UdpCipParseDelegate parseCallback;
 	    if (m_udpCipParseDelDict.TryGetValue(header.PacketType, out parseCallback))
 	    {
 		parseCallback(data, ref iIndex, header, custObj);
 	    }
+	    // the next packet on a stream starts after the declared body, whatever the callback read
+	    iIndex = iEnd;
 
 	    return ParseResult.Ok;
 	}

@@ -140,6 +140,30 @@ namespace NetSocket.Tests
             }
         }
 
+        [Fact]
+        public void PseudoClientHeartbeatsAreAnsweredUntilServerStops()
+        {
+            int port = Wait.FreePort();
+            var missed = new BlockingCollection<HeartbeatEventArgs>();
+            using (Firmware fw = new Firmware(port))
+            using (CnTcpCipClientSocketPseudo client = new CnTcpCipClientSocketPseudo())
+            {
+                client.HeartbeatInterval = 100;
+                client.HeartbeatEvent += (s, e) => missed.Add(e);
+                client.Initialize("127.0.0.1", port);
+                Assert.True(Wait.Until(() => fw.Client != null && client.Connected));
+
+                System.Threading.Thread.Sleep(1000);
+                Assert.Empty(missed);
+                Assert.InRange(client.MissedHeartbeat, 0, 1);
+                Assert.True(client.Connected);
+
+                // the server goes quiet: the next heartbeat reports the missing answer
+                fw.Client.HeartbeatRequestEvent += s => { };
+                Assert.Equal(HeartbeatEventType.MissedResponse, Wait.Take(missed, e => true).Type);
+            }
+        }
+
         static byte[] ReadExactly(NetworkStream ns, int n)
         {
             byte[] buf = new byte[n];

@@ -1,0 +1,3 @@
+// The test assemblies drive the slaves directly.
+[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("SlaveParts.Tests")]
+[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("Hydrogen.Tests")]
