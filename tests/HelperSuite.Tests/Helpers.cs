@@ -3,6 +3,8 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Threading;
 
 namespace HelperSuite.Tests
@@ -83,9 +85,54 @@ namespace HelperSuite.Tests
             try { return !Process.GetProcessById(pid).HasExited; } catch (ArgumentException) { return false; }
         }
 
+        /// <summary>True when nothing listens on these ports of 127.0.0.1.</summary>
+        public static bool PortsFree(params int[] ports) => ports.All(port =>
+        {
+            var probe = new TcpListener(IPAddress.Loopback, port);
+            try { probe.Start(); return true; }
+            catch (SocketException) { return false; }
+            finally { probe.Stop(); }
+        });
+
+        /// <summary>
+        /// Holds 127.0.0.1:41899 while a test uses the fixed ports 41900/41901, so test runs on the
+        /// same machine take turns; the port is let go when the holder ends, even by a crash.
+        /// </summary>
+        public static IDisposable FixedPortsLock()
+        {
+            var sw = Stopwatch.StartNew();
+            while (true)
+            {
+                var holder = new TcpListener(IPAddress.Loopback, 41899);
+                try { holder.Start(); return new Releaser(holder.Stop); }
+                catch (SocketException) when (sw.ElapsedMilliseconds < 300000) { Thread.Sleep(200); }
+            }
+        }
+
+        sealed class Releaser : IDisposable
+        {
+            readonly Action release;
+            public Releaser(Action release) { this.release = release; }
+            public void Dispose() => release();
+        }
+
+        /// <summary>Ends a process and waits until it is gone, so its ports are free again.</summary>
+        public static void End(Process p)
+        {
+            try { if (!p.HasExited) p.Kill(); } catch { }
+            try { p.WaitForExit(10000); } catch { }
+        }
+
+        public static void End(int pid)
+        {
+            Process p;
+            try { p = Process.GetProcessById(pid); } catch (ArgumentException) { return; }
+            End(p);
+        }
+
         public void Dispose()
         {
-            foreach (var p in started) { try { if (!p.HasExited) p.Kill(); } catch { } }
+            foreach (var p in started) End(p);
             try { Directory.Delete(Dir, true); } catch { }
         }
     }

@@ -77,6 +77,8 @@ namespace HelperSuite.Tests
         [Fact]
         public void UsbManagerReadsTheFirmwareVersionFromTheVersionCheckCommand()
         {
+            // The form sends to the fixed port 41900.
+            using var portsLock = Sandbox.FixedPortsLock();
             var form = new Form1();
             string dir = Path.Combine(Path.GetTempPath(), "hst-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(dir);
@@ -97,6 +99,9 @@ namespace HelperSuite.Tests
             finally
             {
                 form.Dispose();
+                // The form's start queued its (empty) device list for port 41900; its sender waits
+                // up to a second for a reply and would hand the list to a store started meanwhile.
+                Assert.True(((Thread)typeof(Form1).GetField("_RequestResponseServerThread", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form)).Join(10000));
                 Directory.Delete(dir, true);
             }
         }

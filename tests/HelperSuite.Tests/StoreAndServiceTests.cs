@@ -18,8 +18,18 @@ namespace HelperSuite.Tests
     /// 021 UCCresStore, 010 UcUSBManager and 014's service, which starts both: they use the fixed
     /// NetMQ ports 41900/41901, so they run one after another in this class.
     /// </summary>
-    public class StoreAndServiceTests
+    public class StoreAndServiceTests : IDisposable
     {
+        readonly IDisposable portsLock = Sandbox.FixedPortsLock();
+
+        /// <summary>Each test starts only once the previous test's processes and sockets have let go of the ports.</summary>
+        public StoreAndServiceTests()
+        {
+            Assert.True(Sandbox.WaitFor(() => Sandbox.PortsFree(41900, 41901)), "ports 41900/41901 are still held");
+        }
+
+        public void Dispose() => portsLock.Dispose();
+
         static RRMsg Ask(RequestSocket req, RRAction action, RRObjectType type, string payload = "")
         {
             req.SendFrame(JsonConvert.SerializeObject(new RRMsg { requestAction = action, requestResponseType = type, requestPayLoad = payload, transactionID = Guid.NewGuid().ToString() }));
@@ -132,7 +142,7 @@ namespace HelperSuite.Tests
                 File.WriteAllText(Path.Combine(box.Dir, "fw\\CalraNia\\UCManager\\UCManager.exe.config"),
                     "<configuration><runtime><legacyUnhandledExceptionPolicy enabled=\"1\" /></runtime></configuration>");
                 string lockFile = Path.Combine(box.Dir, "svc.lock");
-                box.Start("mono-service", "--no-daemon -l:\"" + lockFile + "\" \"" + Path.Combine(Sandbox.BuiltDir("014_EvveVik"), "EvveVik.exe") + "\"");
+                var service = box.Start("mono-service", "--no-daemon -l:\"" + lockFile + "\" \"" + Path.Combine(Sandbox.BuiltDir("014_EvveVik"), "EvveVik.exe") + "\"");
                 var pids = new List<int>();
                 try
                 {
@@ -165,7 +175,10 @@ namespace HelperSuite.Tests
                 }
                 finally
                 {
-                    foreach (int pid in pids.Distinct().Where(Sandbox.Alive)) { try { Process.GetProcessById(pid).Kill(); } catch { } }
+                    // The service goes first, so it restarts none of the helpers ended after it.
+                    Sandbox.End(service);
+                    pids.AddRange(Regex.Matches(box.Log("UCServiceAgent.log"), @"iProcId=(\d+)").Cast<Match>().Select(m => int.Parse(m.Groups[1].Value)));
+                    foreach (int pid in pids.Distinct()) Sandbox.End(pid);
                 }
             }
         }

@@ -12,6 +12,7 @@ namespace Net.IOTHUB.Hydrogen.Devices
             Put = 0,
             Get = 1,           
             Command = 2,
+            GetState = 14,
         }
   
 
