@@ -383,6 +383,16 @@ namespace Crestron.Net.Socket
 			}
 		}
 
+		internal void StopRetrialTimer()
+		{
+			if (m_retrialTimer != null)
+			{
+				m_retrialTimer.Stop();
+			}
+
+			CnsDbg.TraceLocal("Stop retrial timer");
+		}
+
 		protected void DestroyRetrialTimer()
 		{
 			if (m_retrialTimer != null)

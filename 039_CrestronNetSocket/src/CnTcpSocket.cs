@@ -97,7 +97,7 @@ namespace Crestron.Net.Socket
             m_iRecvBufOffset = 0;
         }
 
-        protected void DisposeSocketStream()
+        protected internal void DisposeSocketStream()
         {
             try
             {
@@ -119,6 +119,17 @@ namespace Crestron.Net.Socket
         }
 
         virtual internal void OnSocketBadSend() { }
+
+        /// <summary>
+        /// Bad send with a wait: the retry timer takes this interval before the socket is
+        /// re-initialised.
+        /// </summary>
+        internal void OnSocketBadSend(RetrialTimerInterval reTrialtime)
+        {
+            if (m_retrialTimer != null)
+                m_retrialTimer.Interval = (int)reTrialtime;
+            OnSocketBadSend();
+        }
 
         public bool Connected
         {

@@ -716,7 +716,11 @@ namespace Crestron.Net.Socket
         /// </summary>
         Default = 2000,
         AfterCipServerReboot = 20000,
-        CipConnectFailed = 10000
+        CipConnectFailed = 10000,
+        WaitForCipConnectResponse = 15000 + 1,
+        WaitForUpdateRequestResp = 11000,
+        ServerReboot = 20000,
+        WaitForProgramReady = 15000
     }
 
     public enum RetrialCount : int
@@ -749,5 +753,11 @@ namespace Crestron.Net.Socket
     public enum HeartbeatEventType : int
     {
         Send, Receive, MissedResponse
+    }
+
+    public enum NetworkProtocol : ushort
+    {
+        Udp = 1,
+        Tcp = 2
     }
 }

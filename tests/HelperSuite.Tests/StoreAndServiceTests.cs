@@ -171,7 +171,10 @@ namespace HelperSuite.Tests
                     Assert.True(Sandbox.WaitFor(() => box.Log("UCServiceAgent.log").Contains("Service stopped")));
                     var latest = Regex.Matches(box.Log("UCServiceAgent.log"), @"iProcId=(\d+)").Cast<Match>().Select(m => int.Parse(m.Groups[1].Value)).ToList();
                     Assert.True(Sandbox.WaitFor(() => !latest.Any(Sandbox.Alive), 5000), "a helper outlived the service");
-                    Assert.DoesNotContain("Exited", box.Log("UCServiceAgent.log").Substring(box.Log("UCServiceAgent.log").IndexOf("Service stopping")));
+                    // UCManager appends to the same log from its own process, so a line of either may be
+                    // overwritten; the first OnStop entry marks where stopping began.
+                    string stopLog = box.Log("UCServiceAgent.log");
+                    Assert.DoesNotContain("Exited", stopLog.Substring(stopLog.IndexOf("[OnStop]")));
                 }
                 finally
                 {

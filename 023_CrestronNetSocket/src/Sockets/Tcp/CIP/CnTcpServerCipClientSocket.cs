@@ -112,7 +112,7 @@ namespace Crestron.Net.Socket.Sockets.Tcp.CIP
         ///2.Connected, data = header if any + incoming msg
         /// </summary>
         /// <param name="obj"></param>
-        internal override bool DoDispatch(object sender, object obj)
+        protected override bool DoDispatch(object sender, object obj)
         {
             // m_cipClientSocket is null after Dispose, so dispatching after disposal throws.
             return m_cipClientSocket.DoDispatch(sender, obj);
