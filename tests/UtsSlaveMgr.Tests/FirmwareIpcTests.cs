@@ -80,6 +80,8 @@ namespace UtsSlaveMgr.Tests
             client.CipEvent += (s, e) => rx.Add(e);
             client.Initialize("127.0.0.1", port, 0x03, 1, Encoding.ASCII);
             Wait.Take(rx, e => e.CipEventType == TcpCipEventType.Connect);
+            // The slave takes the new socket just after the connect reply.
+            System.Threading.Thread.Sleep(500);
             return client;
         }
 
@@ -114,8 +116,15 @@ namespace UtsSlaveMgr.Tests
             using (CnTcpCipClient device = Wait.Retry(() => Device(49348, rx)))
             {
                 // HDMI 1 output enable becomes the board's enable join on the HDMI output 1 slot.
-                m_fx.Firmware.Digital((int)SlaveType.AVBoard, 0x6ac6, 1);
-                CnsMsg m = Wait.Take(rx, e => e.CnsMsg != null && e.CnsMsg.MsgId == 0x1e2).CnsMsg;
+                // The board may be connected before the slave has taken its socket: send again.
+                CnsMsg m = null;
+                for (int i = 0; i < 5 && m == null; i++)
+                {
+                    m_fx.Firmware.Digital((int)SlaveType.AVBoard, 0x6ac6, 1);
+                    try { m = Wait.Take(rx, e => e.CnsMsg != null && e.CnsMsg.MsgId == 0x1e2, 3000).CnsMsg; }
+                    catch (TimeoutException) { }
+                }
+                Assert.NotNull(m);
                 Assert.Equal(new List<byte> { 0x12 }, m.Slots);
 
                 // An EDID report on the DM output slot reaches the firmware as the CCS200 join.
