@@ -172,9 +172,10 @@ namespace HelperSuite.Tests
                     var latest = Regex.Matches(box.Log("UCServiceAgent.log"), @"iProcId=(\d+)").Cast<Match>().Select(m => int.Parse(m.Groups[1].Value)).ToList();
                     Assert.True(Sandbox.WaitFor(() => !latest.Any(Sandbox.Alive), 5000), "a helper outlived the service");
                     // UCManager appends to the same log from its own process, so a line of either may be
-                    // overwritten; the first OnStop entry marks where stopping began.
+                    // overwritten; the first OnStop entry marks where stopping began. A helper that exits
+                    // just then is still logged, but none is started again.
                     string stopLog = box.Log("UCServiceAgent.log");
-                    Assert.DoesNotContain("Exited", stopLog.Substring(stopLog.IndexOf("[OnStop]")));
+                    Assert.DoesNotContain(", iProcId=", stopLog.Substring(stopLog.IndexOf("[OnStop]")));
                 }
                 finally
                 {
