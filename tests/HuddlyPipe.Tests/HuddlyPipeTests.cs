@@ -5,7 +5,6 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using Crestron.UtsSlaveMgr;
-using SlaveParts.Tests;
 using UtsSlaveMgr.Tests;
 using Xunit;
 

@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using Crestron.UtsSlaveMgr;
 using Garlanix.Proto;
-using SlaveParts.Tests;
 using UtsSlaveMgr.Tests;
 using Xunit;
 

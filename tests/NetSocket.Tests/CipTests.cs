@@ -6,6 +6,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using Crestron.Net.Socket;
+using UtsSlaveMgr.Tests;
 using Xunit;
 
 namespace NetSocket.Tests

@@ -8,6 +8,7 @@ using System.Text;
 using System.Linq;
 using System.Threading;
 using Crestron.Net.Socket;
+using UtsSlaveMgr.Tests;
 
 namespace NetSocket.Tests
 {

@@ -5,6 +5,7 @@ using System.Net.Sockets;
 using System.Text;
 using Crestron.Net.Socket;
 using Crestron.Net.Utils.SystemInput;
+using UtsSlaveMgr.Tests;
 using Xunit;
 
 namespace NetSocket.Tests

@@ -10,66 +10,11 @@ using Xunit;
 
 namespace UtsSlaveMgr.Tests
 {
-    /// <summary>
-    /// Starts the program's main window (which opens the IPC server on the fixed port 49302) and
-    /// plays the firmware against it. The port is fixed by the program, so every test that needs
-    /// it lives in this class.
-    /// </summary>
-    public sealed class FirmwareIpcFixture : IDisposable
+    public partial class FirmwareIpcTests : IClassFixture<ProgramFixture>
     {
-        public readonly string Root = Path.Combine(Path.GetTempPath(), "usm-" + Guid.NewGuid().ToString("N"));
-        public readonly MainWindow Window;
-        public readonly Firmware Firmware;
+        private readonly ProgramFixture m_fx;
 
-        public FirmwareIpcFixture()
-        {
-            Directory.CreateDirectory(Path.Combine(Root, "logs"));
-            Directory.CreateDirectory(Path.Combine(Root, "settings"));
-            Environment.SetEnvironmentVariable("CRESTRON_LOGS", Path.Combine(Root, "logs"));
-            Environment.SetEnvironmentVariable("CRESTRON_SETTINGS", Path.Combine(Root, "settings"));
-            Window = new MainWindow();
-            if (Window.Ipc() == null)
-            {
-                // Mono has no WMI: the start-up USB hub listing throws and MainWindow's single try
-                // skips the IPC server. Start it here the way MainWindow.Initialize does.
-                IpcServer ipc = new IpcServer();
-                MainWindowExtensions.IpcField.SetValue(Window, ipc);
-                ipc.Initialize(Window);
-            }
-            Firmware = new Firmware();
-            Wait.Until(() => Firmware.Connected && Window.FirmwareConnectedForTest());
-        }
-
-        public void Dispose()
-        {
-            Firmware.Dispose();
-            Window.DisposeServers();
-            Window.Dispose();
-            try { Directory.Delete(Root, true); } catch (IOException) { }
-        }
-    }
-
-    internal static class MainWindowExtensions
-    {
-        public static readonly System.Reflection.FieldInfo IpcField =
-            typeof(MainWindow).GetField("m_ipcServer", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
-
-        public static IpcServer Ipc(this MainWindow w)
-        {
-            return (IpcServer)IpcField.GetValue(w);
-        }
-
-        public static bool FirmwareConnectedForTest(this MainWindow w)
-        {
-            return w.Ipc().FirmwareConnected();
-        }
-    }
-
-    public partial class FirmwareIpcTests : IClassFixture<FirmwareIpcFixture>
-    {
-        private readonly FirmwareIpcFixture m_fx;
-
-        public FirmwareIpcTests(FirmwareIpcFixture fx)
+        public FirmwareIpcTests(ProgramFixture fx)
         {
             m_fx = fx;
         }
@@ -88,7 +33,7 @@ namespace UtsSlaveMgr.Tests
         [Fact]
         public void StartupWritesLogAndConnectsFirmware()
         {
-            Assert.True(m_fx.Window.FirmwareConnectedForTest());
+            Assert.True(m_fx.Ipc.FirmwareConnected());
             Assert.NotEmpty(Directory.GetFiles(Path.Combine(m_fx.Root, "logs"), "*", SearchOption.AllDirectories));
         }
 

@@ -69,7 +69,7 @@ namespace UtsSlaveMgr.Tests
         {
             m_fx.Firmware.CreateSlave((int)SlaveType.Videobar70Slv);
             var slaves = (System.Collections.IDictionary)typeof(IpcServer)
-                .GetField("m_dictSlaves", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(m_fx.Window.Ipc());
+                .GetField("m_dictSlaves", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(m_fx.Ipc);
             Assert.True(Wait.Until(() => slaves.Contains(SlaveType.Videobar70Slv)));
             object bar = slaves[SlaveType.Videobar70Slv];
             MethodInfo onData = bar.GetType().GetMethod("OnHidData", BindingFlags.NonPublic | BindingFlags.Instance);
@@ -97,7 +97,7 @@ namespace UtsSlaveMgr.Tests
             try
             {
                 Type t = typeof(MainWindow).Assembly.GetType("Crestron.UtsSlaveMgr.SlaveFITC");
-                fitc = (IDisposable)Activator.CreateInstance(t, new object[] { m_fx.Window.Ipc(), m_fx.Window, SlaveType.FITC });
+                fitc = (IDisposable)Activator.CreateInstance(t, new object[] { m_fx.Ipc, m_fx.Window, SlaveType.FITC });
                 Assert.Equal("http://127.0.0.1:9/api/Registration", t.GetMethod("FITCURLString").Invoke(fitc, null));
 
                 // The registration lookup asks WMI for the boot time, which Mono lacks; the test

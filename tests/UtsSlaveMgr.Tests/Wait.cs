@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Concurrent;
+using System.Net;
+using System.Net.Sockets;
 using System.Threading;
 
 namespace UtsSlaveMgr.Tests
@@ -39,6 +41,15 @@ namespace UtsSlaveMgr.Tests
                 try { return action(); }
                 catch (Exception) when (DateTime.Now < end) { Thread.Sleep(200); }
             }
+        }
+
+        public static int FreePort()
+        {
+            TcpListener l = new TcpListener(IPAddress.Loopback, 0);
+            l.Start();
+            int port = ((IPEndPoint)l.LocalEndpoint).Port;
+            l.Stop();
+            return port;
         }
     }
 }

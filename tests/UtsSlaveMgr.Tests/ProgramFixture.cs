@@ -1,14 +1,14 @@
 using System;
 using System.IO;
 using Crestron.UtsSlaveMgr;
-using UtsSlaveMgr.Tests;
 using Xunit;
 
-namespace SlaveParts.Tests
+namespace UtsSlaveMgr.Tests
 {
     /// <summary>
     /// The program's main window with its IPC server on the fixed port 49302, and the firmware side
-    /// connected to it, so the joins a slave sends can be read back.
+    /// connected to it, so the joins a slave sends can be read back. The port is fixed by the program,
+    /// so one such fixture runs at a time.
     /// </summary>
     public sealed class ProgramFixture : IDisposable
     {
