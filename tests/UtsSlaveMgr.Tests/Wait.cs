@@ -43,6 +43,13 @@ namespace UtsSlaveMgr.Tests
             }
         }
 
+        /// <summary>True when nothing accepts connections on this port of 127.0.0.1.</summary>
+        public static bool PortFree(int port)
+        {
+            try { using (new TcpClient("127.0.0.1", port)) return false; }
+            catch (SocketException) { return true; }
+        }
+
         public static int FreePort()
         {
             TcpListener l = new TcpListener(IPAddress.Loopback, 0);
