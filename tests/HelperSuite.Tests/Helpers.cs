@@ -11,6 +11,8 @@ namespace HelperSuite.Tests
 {
     /// <summary>
     /// A temp folder with the CRESTRON_* folders inside it, and the built programs of the tree.
+    /// The programs get the System.Management stand-in through MONO_PATH (Mono's own throws
+    /// NotImplementedException), with the WMI rows of <see cref="WmiData"/>: none until a test writes it.
     /// </summary>
     public sealed class Sandbox : IDisposable
     {
@@ -21,6 +23,7 @@ namespace HelperSuite.Tests
         public string Logs => Path.Combine(Dir, "logs");
         public string Settings => Path.Combine(Dir, "settings");
         public string Firmware => Path.Combine(Dir, "fw");
+        public string WmiData => Path.Combine(Dir, "wmi.json");
         public Dictionary<string, string> Env { get; } = new Dictionary<string, string>();
         readonly List<Process> started = new List<Process>();
 
@@ -37,6 +40,8 @@ namespace HelperSuite.Tests
             Env["CRESTRON_SETTINGS"] = Settings;
             Env["CRESTRON_INTERNAL_SETTINGS"] = Settings;
             Env["CRESTRON_FIRMWARE"] = Firmware;
+            Env["MONO_PATH"] = WmiStandIn;
+            Env["WMI_DATA"] = WmiData;
         }
 
         static string FindRoot()
@@ -47,6 +52,9 @@ namespace HelperSuite.Tests
         }
 
         public static string BuiltDir(string project) => Path.Combine(Root, project, "bin", Configuration, "net48");
+
+        /// <summary>The stand-in's build folder; it stays out of the programs' own folders.</summary>
+        public static string WmiStandIn => BuiltDir("stubs/SystemManagement");
 
         /// <summary>Copies a program's build folder to a folder of the sandbox.</summary>
         public string Deploy(string project, string into)

@@ -10,24 +10,35 @@ using Zero = UCManager::UCSessionZeroManager;
 namespace HelperSuite.Tests
 {
     /// <summary>
-    /// 015 UCManager and 010's version check. Mono has no WMI: UCManager's start is run as a
-    /// program, its network and logon workers here with the events their sources raise.
+    /// 015 UCManager and 010's version check. UCManager runs as a program with the WMI stand-in;
+    /// its network and logon workers run here too, with the events their sources raise.
     /// </summary>
     public class ManagerTests
     {
         [Fact]
-        public void UCManagerStartsItsWorkerThreads()
+        public void UCManagerStaysUpAndLogsItsStartUpListings()
         {
             using (var box = new Sandbox())
             {
-                string dir = box.Deploy("015_UCSessionZeroManager", "UCManager");
-                // The WMI workers fail under Mono; this keeps that from ending the process.
-                File.WriteAllText(Path.Combine(dir, "UCManager.exe.config"),
-                    "<configuration><runtime><legacyUnhandledExceptionPolicy enabled=\"1\" /></runtime></configuration>");
-                box.Start("mono", "\"" + Path.Combine(dir, "UCManager.exe") + "\"");
+                File.WriteAllText(box.WmiData, @"{
+                    ""Win32_OperatingSystem"": [{ ""LastBootUpTime"": ""20261214013000.000000+000"", ""Primary"": true }],
+                    ""Win32_USBHub"": [{ ""DeviceID"": ""USB\\VID_14BE&PID_0086\\1"", ""Name"": ""Flex Hub"" }] }");
+                // The USB worker reads the device catalogue when it starts.
+                File.WriteAllText(Path.Combine(box.Dir, "root", "Packages", "Devices.json"), "{\"USBDevices\":[{\"DeviceName\":\"FlexHub\",\"VID\":\"14BE\",\"PID\":\"0086\"}]}");
+                var manager = box.Start("mono", "\"" + Path.Combine(Sandbox.BuiltDir("015_UCSessionZeroManager"), "UCManager.exe") + "\"");
                 foreach (string worker in new[] { "NetworkMonitor", "USBDeviceMonitor", "LogonMonitor", "ComPortMonitor", "ProcessMonitor", "DisplayMonitor" })
                     Assert.True(Sandbox.WaitFor(() => box.Log("UCServiceAgent.log").Contains("Start " + worker + " Thread")), worker + "\n" + box.Log("UCServiceAgent.log"));
-                Assert.Contains("UCManager Started", box.Log("UCServiceAgent.log"));
+                Assert.True(Sandbox.WaitFor(() => box.Log("UCServiceAgent.log").Contains("End of List of Comm Ports")), box.Log("UCServiceAgent.log"));
+                Assert.False(manager.WaitForExit(3000), "UCManager ended\n" + box.Log("UCServiceAgent.log"));
+
+                string log = box.Log("UCServiceAgent.log");
+                Assert.Contains("UCManager Started", log);
+                Assert.Contains("UpTime:" + new DateTime(2026, 12, 14, 1, 30, 0, DateTimeKind.Utc).ToLocalTime().ToString("HH:mm:ss"), log);
+                Assert.Contains(" USB Name=[Flex Hub] DeviceID=[USB\\VID_14BE&PID_0086\\1", log);
+                Assert.Contains("End of list of USB Devices", log);
+                Assert.Contains("Name=lo ", log);
+                Assert.Contains("EnumDisplays, dp=", log);
+                Assert.DoesNotContain("Exception", log);
             }
         }
 

@@ -104,6 +104,10 @@ namespace HelperSuite.Tests
             {
                 rep.Bind("tcp://127.0.0.1:41900");
                 File.WriteAllText(Path.Combine(box.Dir, "root", "Packages", "Devices.json"), "{\"USBDevices\":[{\"DeviceName\":\"UC-SB2-CAM\",\"VID\":\"14BE\",\"PID\":\"0096\"}]}");
+                // The camera is in the catalogue, the scanner is not.
+                File.WriteAllText(box.WmiData, @"{ ""Win32_PnPEntity"": [
+                    { ""PNPClass"": ""Camera"", ""DeviceID"": ""USB\\VID_14BE&PID_0096&MI_00\\6&1A2B3C&0&0000"", ""Caption"": ""UC-SB2-CAM Camera"", ""Description"": ""USB Video Device"", ""Status"": ""OK"" },
+                    { ""PNPClass"": ""Image"", ""DeviceID"": ""USB\\VID_04A9&PID_1909\\5&22E4"", ""Caption"": ""Scanner"", ""Status"": ""OK"" } ] }");
                 string exe = Path.Combine(box.Deploy("010_UcUSBManager", "UCUSBManager"), "UCUSBManager.exe");
                 box.Start("mono", "\"" + exe + "\"");
                 Assert.True(rep.TryReceiveFrameString(TimeSpan.FromSeconds(60), out string request));
@@ -113,10 +117,15 @@ namespace HelperSuite.Tests
                 Assert.Equal(RRObjectType.USBManagerChildDevicesObject, msg.requestResponseType);
                 Assert.Equal(RRActionLevel.UPDATE, msg.requestResponseActionLevel);
                 Assert.Equal(36, msg.transactionID.Length);
-                // Mono has no WMI, so no camera is found and the list is empty.
-                Assert.Equal("[]", msg.requestPayLoad);
+                var camera = Assert.Single(JArray.Parse(msg.requestPayLoad));
+                Assert.Equal("UC-SB2-CAM", (string)camera["DeviceName"]);
+                Assert.Equal("14BE", (string)camera["VID"]);
+                Assert.Equal("0096", (string)camera["PID"]);
+                Assert.Equal("6&1A2B3C&0&0000", (string)camera["SID"]);
+                Assert.Equal("USB Video Device", (string)camera["Model"]);
+                Assert.Equal("OK", (string)camera["Status"]);
+                Assert.True((bool)camera["Connected"]);
                 Assert.True(Sandbox.WaitFor(() => box.Log("UCServiceAgent_USBDeviceWatcher.log").Contains("Receive Response back")));
-                Assert.Contains("UC-SB2-CAM", box.Log("UCServiceAgent_USBDeviceWatcher.log"));
             }
         }
 
@@ -136,11 +145,8 @@ namespace HelperSuite.Tests
                 }
                 File.WriteAllText(Path.Combine(box.Dir, "root", "Packages", "Devices.json"), "{\"USBDevices\":[]}");
                 // Mono runs the helpers by the service's backslash paths: their dependencies are
-                // found through MONO_PATH, and UCManager's config (its WMI workers fail under Mono
-                // and must not end the process) under the literal name Mono looks for.
-                box.Env["MONO_PATH"] = string.Join(":", new[] { "UCManager", "UCUSBManager", "Cresstore" }.Select(d => Path.Combine(calra, d)));
-                File.WriteAllText(Path.Combine(box.Dir, "fw\\CalraNia\\UCManager\\UCManager.exe.config"),
-                    "<configuration><runtime><legacyUnhandledExceptionPolicy enabled=\"1\" /></runtime></configuration>");
+                // found through MONO_PATH, after the WMI stand-in.
+                box.Env["MONO_PATH"] = string.Join(":", new[] { "UCManager", "UCUSBManager", "Cresstore" }.Select(d => Path.Combine(calra, d)).Prepend(Sandbox.WmiStandIn));
                 string lockFile = Path.Combine(box.Dir, "svc.lock");
                 var service = box.Start("mono-service", "--no-daemon -l:\"" + lockFile + "\" \"" + Path.Combine(Sandbox.BuiltDir("014_EvveVik"), "EvveVik.exe") + "\"");
                 var pids = new List<int>();
@@ -159,10 +165,17 @@ namespace HelperSuite.Tests
                     Assert.True(Sandbox.WaitFor(() => File.Exists(Path.Combine(box.Settings, "UsbManagerList.json"))));
                     Assert.True(Sandbox.WaitFor(() => box.Log("UCServiceAgent.log").Contains("UCManager Started")));
 
+                    // UCManager stays up, so the service never starts it again.
+                    int manager = int.Parse(Regex.Match(log, @"Started UCManager Server, iProcId=(\d+)").Groups[1].Value);
+                    Assert.False(Sandbox.WaitFor(() => !Sandbox.Alive(manager), 3000), "UCManager ended\n" + box.Log("UCServiceAgent.log"));
+                    Assert.Single(Regex.Matches(box.Log("UCServiceAgent.log"), "Started UCManager Server"));
+                    Assert.DoesNotContain("[OnUCManagerServerExited]", box.Log("UCServiceAgent.log"));
+
                     int admin = int.Parse(Regex.Match(box.Log("UCAdminCommandManager.log"), @"pid=(\d+)").Groups[1].Value);
                     Process.GetProcessById(admin).Kill();
                     Assert.True(Sandbox.WaitFor(() => Regex.Matches(box.Log("UCAdminCommandManager.log"), "Started").Count == 2));
-                    Assert.Contains("UCManager Server Exited", box.Log("UCServiceAgent.log"));
+                    // The admin helper's exit is logged under UCManager's name.
+                    Assert.Contains("[OnUCAdminCommandManagerServerExited]UCManager Server Exited", box.Log("UCServiceAgent.log"));
                     pids.AddRange(Regex.Matches(box.Log("UCServiceAgent.log"), @"iProcId=(\d+)").Cast<Match>().Select(m => int.Parse(m.Groups[1].Value)));
                     int again = int.Parse(Regex.Matches(box.Log("UCAdminCommandManager.log"), @"pid=(\d+)")[1].Groups[1].Value);
                     Assert.True(Sandbox.Alive(again));
