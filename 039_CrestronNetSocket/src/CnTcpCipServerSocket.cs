@@ -152,6 +152,7 @@ namespace  Crestron.Net.Socket
                 case TcpCipPacketType.HeartbeatRequest:
                     DH.ReadInt16(buf, ref iIndex); // packet length
                     OnHeartbeat();
+                    OnCipEvent(this, new TcpCipEventArgs(TcpCipEventType.Heartbeat, m_iIpId));
                     break;
                 case TcpCipPacketType.Data:
                     DH.ReadInt16(buf, ref iIndex); // packet length

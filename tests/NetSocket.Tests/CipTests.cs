@@ -56,6 +56,25 @@ namespace NetSocket.Tests
         }
 
         [Fact]
+        public void ServerRaisesClientHeartbeatWithItsDeviceId()
+        {
+            int port = Wait.FreePort();
+            var toServer = new BlockingCollection<TcpCipEventArgs>();
+            using (CnTcpCipServer server = new CnTcpCipServer())
+            using (CnTcpCipClient client = new CnTcpCipClient())
+            {
+                server.CipEvent += (s, e) => toServer.Add(e);
+                server.Initialize(port);
+                client.Initialize("127.0.0.1", port, 0x21, 7, Encoding.ASCII);
+
+                // the client sends heartbeats by itself once connected
+                TcpCipEventArgs hb = Wait.Take(toServer, e => e.CipEventType == TcpCipEventType.Heartbeat);
+                Assert.Equal(0x21, hb.DeviceId);
+                Assert.Equal("127.0.0.1", hb.DeviceAddr);
+            }
+        }
+
+        [Fact]
         public void PseudoServerSendsSlottedJoins()
         {
             int port = Wait.FreePort();
