@@ -22,8 +22,6 @@ namespace HuddlyPipe.Tests
         [Fact]
         public void HelperReportsBecomeJoinsAndFramingJoinReachesHelper()
         {
-            // The program's IPC port is fixed: wait out another run that holds it.
-            Wait.Until(() => !Listening(49302), 180000);
             using (var fx = new ProgramFixture())
             {
                 Type slaveType = typeof(Crestron.UtsSlaveMgr.HuddlyDotNetSlave);
@@ -87,18 +85,6 @@ namespace HuddlyPipe.Tests
                         helper.WaitForExit(5000);
                     }
                 }
-            }
-        }
-
-        private static bool Listening(int port)
-        {
-            try
-            {
-                using (new System.Net.Sockets.TcpClient("127.0.0.1", port)) return true;
-            }
-            catch (System.Net.Sockets.SocketException)
-            {
-                return false;
             }
         }
 

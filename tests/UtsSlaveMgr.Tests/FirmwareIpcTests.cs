@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
-using System.IO;
 using System.Text;
 using Crestron.Net.Socket;
 using Crestron.Net.Utils;
@@ -10,16 +9,20 @@ using Xunit;
 
 namespace UtsSlaveMgr.Tests
 {
-    public partial class FirmwareIpcTests : IClassFixture<ProgramFixture>
+    /// <summary>
+    /// UtsSlaveMgr.exe from its own start, seen from outside: the firmware's socket, the devices'
+    /// sockets, pipes, the log and the settings files.
+    /// </summary>
+    public partial class FirmwareIpcTests : IClassFixture<ProgramProcess>
     {
-        private readonly ProgramFixture m_fx;
+        private readonly ProgramProcess m_fx;
 
-        public FirmwareIpcTests(ProgramFixture fx)
+        public FirmwareIpcTests(ProgramProcess fx)
         {
             m_fx = fx;
         }
 
-        private static CnTcpCipClient Device(int port, BlockingCollection<TcpCipEventArgs> rx)
+        internal static CnTcpCipClient Device(int port, BlockingCollection<TcpCipEventArgs> rx)
         {
             CnTcpCipClient client = new CnTcpCipClient();
             client.CipEvent += (s, e) => rx.Add(e);
@@ -33,8 +36,8 @@ namespace UtsSlaveMgr.Tests
         [Fact]
         public void StartupWritesLogAndConnectsFirmware()
         {
-            Assert.True(m_fx.Ipc.FirmwareConnected());
-            Assert.NotEmpty(Directory.GetFiles(Path.Combine(m_fx.Root, "logs"), "*", SearchOption.AllDirectories));
+            Assert.True(m_fx.Firmware.Connected);
+            Assert.True(Wait.Until(() => m_fx.Log.Contains("Connected by firmware")), "UtsSlaveMgr.log: " + m_fx.Log);
         }
 
         [Fact]
@@ -78,16 +81,37 @@ namespace UtsSlaveMgr.Tests
             }
         }
 
-        [Fact]
-        public void TraceCmdSetsTraceLevel()
+        private void TraceCmd(int level)
         {
             byte[] p = new byte[6];
             int i = 0;
             DH.PackInt16(p, ref i, (int)CmpType.Trace);
-            DH.PackInt32(p, ref i, 4);
+            DH.PackInt32(p, ref i, level);
             m_fx.Firmware.Send(0x3B, (int)SlaveType.SlaveMgr, p);
-            var flag = typeof(DbgTrace).GetField("m_flag", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static);
-            Assert.True(Wait.Until(() => ((TraceFlag)flag.GetValue(null) & TraceFlag.Verbose) == TraceFlag.Verbose));
+        }
+
+        [Fact]
+        public void TraceCmdSetsTraceLevel()
+        {
+            // At error level a join from the firmware is not traced; at verbose level it is.
+            TraceCmd(1);
+            m_fx.Firmware.Digital((int)SlaveType.SlaveMgr, 11, 1);
+            TraceCmd(4);
+            m_fx.Firmware.Digital((int)SlaveType.SlaveMgr, 12, 1);
+            Assert.True(Wait.Until(() => m_fx.Log.Contains("SendDigital From firmware, join=12,")));
+            Assert.DoesNotContain("SendDigital From firmware, join=11,", m_fx.Log);
+        }
+
+        [Fact]
+        public void DeviceClearAllRequestsFirmwareUpdate()
+        {
+            m_fx.Firmware.CreateSlave((int)SlaveType.RigelDock);
+            var rx = new BlockingCollection<TcpCipEventArgs>();
+            using (CnTcpCipClient device = Wait.Retry(() => Device(49354, rx)))
+            {
+                device.SendUpdateRequest(1);
+                Assert.Equal((int)SlaveType.RigelDock, Wait.Take(m_fx.Firmware.Msgs, m => m.Type == 0x54).Slave);
+            }
         }
     }
 }

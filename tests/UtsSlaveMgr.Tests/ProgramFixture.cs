@@ -6,9 +6,10 @@ using Xunit;
 namespace UtsSlaveMgr.Tests
 {
     /// <summary>
-    /// The program's main window with its IPC server on the fixed port 49302, and the firmware side
-    /// connected to it, so the joins a slave sends can be read back. The port is fixed by the program,
-    /// so one such fixture runs at a time.
+    /// The program's main window in the test host, for what needs the process's insides, with the
+    /// IPC server its own start-up opens on the fixed port 49302 (the WMI stand-in lies beside the
+    /// test host) and the firmware side connected to it, so the joins a slave sends can be read
+    /// back. The port is fixed by the program, so one such fixture runs at a time.
     /// </summary>
     public sealed class ProgramFixture : IDisposable
     {
@@ -23,15 +24,15 @@ namespace UtsSlaveMgr.Tests
             Directory.CreateDirectory(Path.Combine(Root, "settings"));
             Environment.SetEnvironmentVariable("CRESTRON_LOGS", Path.Combine(Root, "logs"));
             Environment.SetEnvironmentVariable("CRESTRON_SETTINGS", Path.Combine(Root, "settings"));
+            // The port is fixed by the program: wait out another run that holds it.
+            Wait.Until(() => Wait.PortFree(49302), 180000);
             Window = new MainWindow();
-            var field = typeof(MainWindow).GetField("m_ipcServer", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
-            Ipc = (IpcServer)field.GetValue(Window);
+            Ipc = (IpcServer)typeof(MainWindow).GetField("m_ipcServer", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(Window);
             if (Ipc == null)
             {
-                // Mono has no WMI, so MainWindow's start-up skips the IPC server: start it as it would.
-                Ipc = new IpcServer();
-                field.SetValue(Window, Ipc);
-                Ipc.Initialize(Window);
+                Window.DisposeServers();
+                Window.Dispose();
+                throw new InvalidOperationException("MainWindow.Initialize started no IPC server (is the WMI stand-in System.Management.dll beside the test host?)");
             }
             Firmware = new Firmware();
             Wait.Until(() => Firmware.Connected && Ipc.FirmwareConnected());

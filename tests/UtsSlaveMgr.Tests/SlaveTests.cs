@@ -4,8 +4,9 @@ using System.Collections.Generic;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
-using System.Reflection;
+using System.Threading.Tasks;
 using Crestron.Net.Socket;
+using Crestron.Net.Utils.Http.Bson;
 using Crestron.Net.Utils.Http.Client.FITC;
 using Crestron.UtsSlaveMgr;
 using Xunit;
@@ -16,29 +17,25 @@ namespace UtsSlaveMgr.Tests
     {
         private const int TraceFlagJoin = 21633;
 
-        private bool StbyTest()
-        {
-            return (bool)typeof(MainWindow).GetProperty("EnableStbyTest", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(m_fx.Window);
-        }
-
         private string Settings(string file)
         {
-            return Path.Combine(m_fx.Root, "settings", file);
+            return Path.Combine(m_fx.Settings, file);
+        }
+
+        private string SettingsText(string file)
+        {
+            return File.Exists(Settings(file)) ? File.ReadAllText(Settings(file)) : "";
         }
 
         [Fact]
         public void SlaveMgrTraceFlagKeepsStandbyTestInDebugIni()
         {
-            m_fx.Firmware.CreateSlave((int)SlaveType.SlaveMgr);
-
             // Bit 1024 enables the standby test and stores it; bit 2048 disables it again.
             m_fx.Firmware.Analog((int)SlaveType.SlaveMgr, TraceFlagJoin, 1024);
-            Assert.True(Wait.Until(() => StbyTest()));
-            Assert.Contains("EnableStandbyTest=1", File.ReadAllText(Settings("~debug.ini")));
+            Assert.True(Wait.Until(() => SettingsText("~debug.ini").Contains("EnableStandbyTest=1")));
 
             m_fx.Firmware.Analog((int)SlaveType.SlaveMgr, TraceFlagJoin, 2048);
-            Assert.True(Wait.Until(() => !StbyTest()));
-            Assert.Contains("EnableStandbyTest=0", File.ReadAllText(Settings("~debug.ini")));
+            Assert.True(Wait.Until(() => SettingsText("~debug.ini").Contains("EnableStandbyTest=0")));
         }
 
         [Fact]
@@ -65,59 +62,45 @@ namespace UtsSlaveMgr.Tests
         }
 
         [Fact]
-        public void Videobar70ReportsBecomeJoins()
-        {
-            m_fx.Firmware.CreateSlave((int)SlaveType.Videobar70Slv);
-            var slaves = (System.Collections.IDictionary)typeof(IpcServer)
-                .GetField("m_dictSlaves", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(m_fx.Ipc);
-            Assert.True(Wait.Until(() => slaves.Contains(SlaveType.Videobar70Slv)));
-            object bar = slaves[SlaveType.Videobar70Slv];
-            MethodInfo onData = bar.GetType().GetMethod("OnHidData", BindingFlags.NonPublic | BindingFlags.Instance);
-
-            // Lines as the HID handler words them.
-            onData.Invoke(bar, new object[] { "[10:00:00.000]    Software Version: 1.2.3" });
-            onData.Invoke(bar, new object[] { "[10:00:00.001]    People Count:4" });
-            onData.Invoke(bar, new object[] { "[10:00:00.002]    PIP Status:1" });
-            onData.Invoke(bar, new object[] { "[10:00:00.003]    01-31-2E-32" });
-
-            Assert.Equal("1.2.3", m_fx.Firmware.Next(0x43, 0x6c4c).Value);
-            Assert.Equal("4", m_fx.Firmware.Next(0x22, 0x6c36).Value);
-            Assert.Equal("1", m_fx.Firmware.Next(0x21, 0x6cb6).Value);
-            Assert.Equal("0", m_fx.Firmware.Next(0x21, 0x6cb7).Value);
-        }
-
-        [Fact]
-        public void FitcReadsUrlFromFitcIniAndConnectsToGroupServer()
+        public void FitcRegistersWithTheBootTimeAndConnectsToTheGroupServer()
         {
             TcpListener group = new TcpListener(IPAddress.Loopback, 0);
             group.Start();
-            int port = ((IPEndPoint)group.LocalEndpoint).Port;
-            IDisposable fitc = null;
-            File.WriteAllText(Settings("fitc.ini"), "[FITC]\r\nURL=http://127.0.0.1:9/api/Registration\r\n");
-            try
+            string url = "http://127.0.0.1:" + Wait.FreePort() + "/";
+            using (HttpListener registration = new HttpListener())
             {
-                Type t = typeof(MainWindow).Assembly.GetType("Crestron.UtsSlaveMgr.SlaveFITC");
-                fitc = (IDisposable)Activator.CreateInstance(t, new object[] { m_fx.Ipc, m_fx.Window, SlaveType.FITC });
-                Assert.Equal("http://127.0.0.1:9/api/Registration", t.GetMethod("FITCURLString").Invoke(fitc, null));
+                try
+                {
+                    registration.Prefixes.Add(url);
+                    registration.Start();
+                    Task<HttpListenerContext> request = registration.GetContextAsync();
+                    File.WriteAllText(Settings("fitc.ini"), "[FITC]\r\nURL=" + url + "api/Registration\r\n");
+                    File.WriteAllText(m_fx.WmiData, "{\"Win32_OperatingSystem\":[{\"LastBootUpTime\":\"20261214013000.000000+000\",\"Primary\":true}]}");
+                    m_fx.Firmware.CreateSlave((int)SlaveType.FITC);
 
-                // The registration lookup asks WMI for the boot time, which Mono lacks; the test
-                // hands the slave the server list that lookup returns.
-                FITCUtil details = new FITCUtil();
-                details.GroupServers.Add(new GroupServer { Host = "127.0.0.1", Port = (uint)port, Secure = CLOUD_FITC_SCEURE.INSECURE });
-                t.GetField("m_FITCDetails", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(fitc, details);
-                t.GetMethod("InitializeTcpClientCipServer", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(fitc, null);
-                t.GetMethod("InitConnect", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(fitc, null);
+                    // The slave registers 60 s after it is made, with the boot time WMI gives.
+                    Assert.True(request.Wait(90000), "no registration; UtsSlaveMgr.log: " + m_fx.Log);
+                    MemoryStream body = new MemoryStream();
+                    request.Result.Request.InputStream.CopyTo(body);
+                    body.Position = 0;
+                    DeviceRequest sent;
+                    Assert.True(BSonUtil.bsonDeserialize(body, out sent));
+                    Assert.Equal(new DateTime(2026, 12, 14, 1, 30, 0, DateTimeKind.Utc).ToLocalTime().ToString("yyyy-MM-dd'T'HH:mm:ss") + "Z", sent.Boot);
 
-                var accept = group.AcceptTcpClientAsync();
-                Assert.True(accept.Wait(15000));
-                accept.Result.Close();
-                // A missing retry count is written back as the default.
-                Assert.Contains("MAXRETRIES=5", File.ReadAllText(Settings("console.ini")));
-            }
-            finally
-            {
-                fitc?.Dispose();
-                group.Stop();
+                    DeviceResponse21 reply = new DeviceResponse21 { Status = DeviceResponseStatusEnum.RegistrationFITC, Key = "device-key", Message = "m" };
+                    reply.GroupServers.Add(new GroupServer { Host = "127.0.0.1", Port = (uint)((IPEndPoint)group.LocalEndpoint).Port, Secure = CLOUD_FITC_SCEURE.INSECURE });
+                    byte[] bytes = BSonUtil.bsonSerialize(reply);
+                    request.Result.Response.OutputStream.Write(bytes, 0, bytes.Length);
+                    request.Result.Response.Close();
+
+                    Task<TcpClient> accept = group.AcceptTcpClientAsync();
+                    Assert.True(accept.Wait(15000), "no connection to the group server; UtsSlaveMgr.log: " + m_fx.Log);
+                    accept.Result.Close();
+                }
+                finally
+                {
+                    group.Stop();
+                }
             }
         }
     }

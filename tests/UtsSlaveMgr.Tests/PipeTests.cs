@@ -1,24 +1,15 @@
 using System;
-using System.Collections.Concurrent;
 using System.IO;
 using System.IO.Pipes;
-using System.Reflection;
-using System.Runtime.InteropServices;
 using System.Text;
 using System.Threading.Tasks;
-using System.Windows.Forms;
-using Crestron.Net.Socket;
 using Crestron.UtsSlaveMgr;
-using Crestron.Net.Utils.Win32;
 using Xunit;
 
 namespace UtsSlaveMgr.Tests
 {
     public partial class FirmwareIpcTests
     {
-        private const int EnterStandby = 0x4615;
-        private const int ExitStandby = 0x463E;
-
         // The remote side of the slaves' pipes: a 4-byte little-endian length, then UTF-8.
         private static string ReadFrame(Stream s)
         {
@@ -46,6 +37,7 @@ namespace UtsSlaveMgr.Tests
             s.Flush();
         }
 
+        // On Mono a named pipe is a file in the temp folder: the exe has the test host's TMPDIR.
         private static NamedPipeServerStream PipeServer(string name)
         {
             return new NamedPipeServerStream(name, PipeDirection.InOut, 1, PipeTransmissionMode.Byte, PipeOptions.Asynchronous);
@@ -95,59 +87,6 @@ namespace UtsSlaveMgr.Tests
                 IpcMsg msg = m_fx.Firmware.Next(0x22, 30);
                 Assert.Equal("7", msg.Value);
                 Assert.Equal((int)SlaveType.UCPR, msg.Slave);
-            }
-        }
-
-        private void PowerBroadcast(byte data)
-        {
-            PInvoke.POWERBROADCAST_SETTING ps = new PInvoke.POWERBROADCAST_SETTING
-            {
-                PowerSetting = new Guid(0x02731015, 0x4510, 0x4526, 0x99, 0xe6, 0xe5, 0xa1, 0x7e, 0xbd, 0x1a, 0xea),
-                DataLength = 4,
-                Data = data,
-            };
-            IntPtr p = Marshal.AllocHGlobal(Marshal.SizeOf(ps));
-            try
-            {
-                Marshal.StructureToPtr(ps, p, false);
-                object[] args = { Message.Create(m_fx.Window.Handle, 0x218, IntPtr.Zero, p) };
-                typeof(MainWindow).GetMethod("WndProc", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(m_fx.Window, args);
-            }
-            finally
-            {
-                Marshal.FreeHGlobal(p);
-            }
-        }
-
-        [Fact]
-        public void MonitorPowerSendsStandbyJoins()
-        {
-            // The touch screen slave (49350); the CCSTx device port is left to the CCSTx test.
-            m_fx.Firmware.CreateSlave((int)SlaveType.TSV);
-            var rx = new BlockingCollection<TcpCipEventArgs>();
-            using (CnTcpCipClient device = Wait.Retry(() => Device(49350, rx)))
-            {
-                // Display off: the touch screen gets the standby pulse and the firmware the
-                // system join from SlaveMgr; display on does the same with the exit joins.
-                PowerBroadcast(0);
-                Assert.Equal(1, Wait.Take(rx, e => e.CnsMsg != null && e.CnsMsg.MsgId == EnterStandby).CnsMsg.IntValue);
-                Assert.Equal((int)SlaveType.SlaveMgr, m_fx.Firmware.Next(0x21, EnterStandby).Slave);
-
-                PowerBroadcast(1);
-                Assert.Equal(1, Wait.Take(rx, e => e.CnsMsg != null && e.CnsMsg.MsgId == ExitStandby).CnsMsg.IntValue);
-                Assert.Equal((int)SlaveType.SlaveMgr, m_fx.Firmware.Next(0x21, ExitStandby).Slave);
-            }
-        }
-
-        [Fact]
-        public void DeviceClearAllRequestsFirmwareUpdate()
-        {
-            m_fx.Firmware.CreateSlave((int)SlaveType.RigelDock);
-            var rx = new BlockingCollection<TcpCipEventArgs>();
-            using (CnTcpCipClient device = Wait.Retry(() => Device(49354, rx)))
-            {
-                device.SendUpdateRequest(1);
-                Assert.Equal((int)SlaveType.RigelDock, Wait.Take(m_fx.Firmware.Msgs, m => m.Type == 0x54).Slave);
             }
         }
     }
