@@ -1,7 +1,5 @@
 using System;
 using System.Collections.Concurrent;
-using System.IO;
-using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
@@ -46,22 +44,16 @@ namespace UtsSlaveMgr.Tests
         }
 
         /// <summary>
-        /// True when nothing listens on this port. Where the kernel lists its sockets this asks it
-        /// and connects to nothing: UtsSlaveMgr takes any connection on 49302 for the firmware's,
-        /// and probes from a run waiting for the port break the run that holds it.
+        /// True when nothing listens on this port. It binds rather than connects: UtsSlaveMgr takes
+        /// any connection on 49302 for the firmware's, so a connecting probe breaks the run that
+        /// holds the port.
         /// </summary>
         public static bool PortFree(int port)
         {
-            string[] tables = { "/proc/net/tcp", "/proc/net/tcp6" };
-            if (File.Exists(tables[0]))
-            {
-                // Columns: sl, local address:port (hex), remote, state (0A is LISTEN), ...
-                return !tables.Where(File.Exists).SelectMany(File.ReadLines)
-                    .Select(l => l.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries))
-                    .Any(f => f.Length > 3 && f[1].EndsWith(":" + port.ToString("X4")) && f[3] == "0A");
-            }
-            try { using (new TcpClient("127.0.0.1", port)) return false; }
-            catch (SocketException) { return true; }
+            TcpListener probe = new TcpListener(IPAddress.Any, port);
+            try { probe.Start(); return true; }
+            catch (SocketException) { return false; }
+            finally { probe.Stop(); }
         }
 
         public static int FreePort()
