@@ -78,7 +78,14 @@ namespace HelperSuite.Tests
         public string Log(string name)
         {
             string f = Path.Combine(Logs, name);
-            try { return File.Exists(f) ? File.ReadAllText(f) : ""; } catch (IOException) { return ""; }
+            // Shared for writing: a reader that denies it makes a logger in this process drop its line.
+            try
+            {
+                using (var s = new FileStream(f, FileMode.Open, FileAccess.Read, FileShare.ReadWrite | FileShare.Delete))
+                using (var r = new StreamReader(s))
+                    return r.ReadToEnd();
+            }
+            catch (IOException) { return ""; }
         }
 
         public static bool WaitFor(Func<bool> cond, int ms = 30000)
