@@ -312,12 +312,10 @@ namespace System.Management
         /// <summary>JSON arrays of strings become string[], as WMI's string-array properties are.</summary>
         private static object Value(object json)
         {
-            object[] array = json as object[];
-            if (array == null && json is ArrayList)
-                array = ((ArrayList)json).ToArray();
-            if (array != null && array.All(v => v is string))
-                return array.Cast<string>().ToArray();
-            return array ?? json;
+            ArrayList array = json as ArrayList;
+            if (array == null)
+                return json;
+            return array.Cast<object>().All(v => v is string) ? (object)array.Cast<string>().ToArray() : array.ToArray();
         }
     }
 
