@@ -129,6 +129,44 @@ namespace Crestron.Tests
             Assert.Null(new DSTRemovedTimezonesHelper(new MemoryDocDB(), new DictionaryConfig(), log).GetDSTRemovedTimezone("UTC"));
         }
 
+        private class GatedHub : IEventHubClient
+        {
+            public readonly List<string> Sent = new List<string>();
+            public readonly TaskCompletionSource<bool> Gate = new TaskCompletionSource<bool>();
+
+            public Task Send<T>(string EventHubPartitionKey, T item) => Task.CompletedTask;
+
+            public async Task Send<T>(string Region, string EventHubPartitionKey, T item, string scheduledId = null)
+            {
+                Sent.Add(EventHubPartitionKey + ":" + ((Crestron.Device.Models.Device)(object)item).Action.Operations[0].TargetObject);
+                if (Sent.Count == 1) await Gate.Task;
+            }
+        }
+
+        private static Crestron.Device.Models.Device Pending(Crestron.Device.Models.Device device, params string[] targets)
+        {
+            device.Action = new MergeAction { Operations = targets.Select(t => new DeviceOperation { TargetObject = t }).ToList() };
+            return device;
+        }
+
+        [Fact]
+        public async Task SendDeviceState_TwoDevicesSideBySide_EachComparesByItsOwnCaseSensitivePaths()
+        {
+            var hub = new GatedHub();
+            var config = new DictionaryConfig();
+
+            var first = DeviceComparer.SendDeviceState(
+                new Crestron.Device.Models.Device { cid = "A", Localization = new Localization { Name = "Lobby" }, Bluetooth = new Bluetooth { FriendlyName = "Room" } },
+                Pending(new Crestron.Device.Models.Device { cid = "A", Localization = new Localization { Name = "Hall" }, Bluetooth = new Bluetooth { FriendlyName = "ROOM" } }, "Localization", "Bluetooth"),
+                log, hub, config, null);
+            await DeviceComparer.SendDeviceState(new Crestron.Device.Models.Device { cid = "B", Localization = new Localization { Name = "Lobby" } },
+                Pending(new Crestron.Device.Models.Device { cid = "B", Localization = new Localization { Name = "LOBBY" } }, "Localization"), log, hub, config, null);
+            hub.Gate.SetResult(true);
+            await first;
+
+            Assert.Equal(new[] { "A:Localization", "A:Bluetooth" }, hub.Sent);
+        }
+
         private static DocumentClientException ClientException(HttpStatusCode status)
         {
             var ctor = typeof(DocumentClientException).GetConstructors(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)

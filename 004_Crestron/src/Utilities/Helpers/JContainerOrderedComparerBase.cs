@@ -23,7 +23,7 @@ namespace Crestron.Utilities.Helpers
 
             for (int i = 0, count = Math.Min(x.Count, y.Count); i < count; i++)
             {
-                if ((result = JTokenComparer.Instance.Compare(x[i], y[i])) != 0) return result;
+                if ((result = Owner.Compare(x[i], y[i])) != 0) return result;
             }
 
             // When the shared prefix matches, the shorter container sorts first, e.g. [1] before

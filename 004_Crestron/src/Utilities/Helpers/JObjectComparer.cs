@@ -16,7 +16,7 @@ namespace Crestron.Utilities.Helpers
             // name order, so property order in the document never matters.
             foreach (int propertyResult in x.Properties().Where(p => !p.Name.Contains("_etag")).OrderBy(p => p.Name)
                 .Zip(y.Properties().Where(p => !p.Name.Contains("_etag")).OrderBy(p => p.Name),
-                    (xp, yp) => JTokenComparer.Instance.Compare(xp, yp)))
+                    (xp, yp) => Owner.Compare(xp, yp)))
             {
                 if (propertyResult != 0) return propertyResult;
             }

@@ -15,7 +15,7 @@ namespace Crestron.Utilities.Helpers
             // names match.
             if ((result = x.Name.CompareTo(y.Name)) != 0) return result;
 
-            return JTokenComparer.Instance.Compare(x.Value, y.Value);
+            return Owner.Compare(x.Value, y.Value);
         }
     }
 }

@@ -7,18 +7,12 @@ namespace Crestron.Utilities.Helpers
     /// Orders two <see cref="JToken"/> instances by token type first and then by content, handing
     /// each kind of token to its own comparer (JValueComparer, JPropertyComparer, JArrayComparer,
     /// JObjectComparer, JConstructorComparer). A result of 0 means the tokens are equal.
-    /// The comparer built last becomes <see cref="Instance"/>, which the per-kind comparers use
-    /// for nested tokens and for the case-sensitive paths.
+    /// The per-kind comparers use their owning comparer for nested tokens and for the
+    /// case-sensitive paths.
     /// </summary>
     public class JTokenComparer : IComparer<JToken>
     {
-        private static readonly IComparer<JToken> valueComparer = new JValueComparer();
-        private static readonly IComparer<JToken> propertyComparer = new JPropertyComparer();
-        private static readonly IComparer<JToken> arrayComparer = new JArrayComparer();
-        private static readonly IComparer<JToken> objectComparer = new JObjectComparer();
-        private static readonly IComparer<JToken> constructorComparer = new JConstructorComparer();
-
-        public static JTokenComparer Instance { get; private set; } = new JTokenComparer(null);
+        private readonly IComparer<JToken> valueComparer, propertyComparer, arrayComparer, objectComparer, constructorComparer;
 
         /// <summary>
         /// Paths (JToken.Path) whose string values are compared with case; all others ignore case.
@@ -28,7 +22,11 @@ namespace Crestron.Utilities.Helpers
         public JTokenComparer(ICollection<string> caseSensitivePaths)
         {
             caseSensitivePropertyPaths = caseSensitivePaths ?? new HashSet<string>();
-            Instance = this;
+            valueComparer = new JValueComparer { Owner = this };
+            propertyComparer = new JPropertyComparer { Owner = this };
+            arrayComparer = new JArrayComparer { Owner = this };
+            objectComparer = new JObjectComparer { Owner = this };
+            constructorComparer = new JConstructorComparer { Owner = this };
         }
 
         public int Compare(JToken x, JToken y)
@@ -68,6 +66,8 @@ namespace Crestron.Utilities.Helpers
     internal abstract class JTokenComparerBase<TJToken> : IComparer<JToken>
         where TJToken : JToken
     {
+        internal JTokenComparer Owner { get; set; }
+
         public int Compare(JToken x, JToken y)
         {
             if (ReferenceEquals(x, y)) return 0;

@@ -17,7 +17,7 @@ namespace Crestron.Utilities.Helpers
         {
             // Paths listed in caseSensitivePropertyPaths use the default token comparison, and
             // every other path ignores case for strings.
-            return JTokenComparer.Instance.caseSensitivePropertyPaths.Contains(x.Path) ? Comparer<JToken>.Default.Compare(x, y) : new JValueCaseInsensitiveComparer().Compare(x, y);
+            return Owner.caseSensitivePropertyPaths.Contains(x.Path) ? Comparer<JToken>.Default.Compare(x, y) : new JValueCaseInsensitiveComparer().Compare(x, y);
         }
     }
 
