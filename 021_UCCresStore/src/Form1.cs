@@ -1029,11 +1029,7 @@ namespace UCCresStore
 
                     TagLogger.WriteToLog(Thread.CurrentThread.ManagedThreadId.ToString(), "[Form1][ProcessCameraDevicesList]", "Save last update");
 
-                    if (_CresStore.CameraDevices == null)
-                    {
-                        _CresStore.CameraDevices = JsonConvert.DeserializeObject<Crestron.Utilities.Models.CameraDevices>(requestPayLoad);
-
-                    }
+                    _CresStore.CameraDevices = JsonConvert.DeserializeObject<Crestron.Utilities.Models.CameraDevices>(requestPayLoad);
                 }
             }
             catch (Exception ex)

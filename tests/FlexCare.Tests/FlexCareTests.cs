@@ -2,11 +2,13 @@ using FlexCare.ErrorHandling;
 using FlexCare.Helpers;
 using FlexCare.SqlHelper;
 using FlexCare.VersionInfo;
+using MiveLor.Helpers.AutoUpdate;
 using Microsoft.Win32;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using Xunit;
@@ -108,6 +110,24 @@ namespace FlexCare.Tests
                 Assert.Equal("Active", (string)request.Body["SubscriptionInfo"]["Status"]);
                 Assert.Equal("SUB-SAP1234567-0123456789", (string)request.Body["SubscriptionInfo"]["Id"]);
                 Assert.Equal(1000123, (int)request.Body["CustomerInfo"]["Number"]);
+            }
+        }
+
+        [Fact]
+        public void AutoUpdate_NoNewerVersion_RaisesAbort()
+        {
+            using (var server = new TestServer())
+            {
+                string app = Path.GetFileNameWithoutExtension(AppDomain.CurrentDomain.FriendlyName).Replace(" ", string.Empty).ToLower();
+                server.Replies[app + "/UpdateManifest.json"] = @"{""FileVersion"":""2.1.0.0"",""FileName"":""FlexCare.msi"",""Md5Hash"":""00""}";
+                var update = new AutoUpdate();
+                AuCompleteEventHandle done = null;
+                update.AuDownloadComplete += (s, e) => done = e;
+
+                update.GetManifest(new Version(2, 1, 0, 0), AuCheckMethod.Auto, AppDomain.CurrentDomain, server.BaseUrl);
+
+                Assert.Equal(System.Windows.Forms.DialogResult.Abort, done.DialogResult);
+                Assert.False(done.FileDownloadState);
             }
         }
 

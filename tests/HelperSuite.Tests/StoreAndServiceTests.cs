@@ -80,7 +80,11 @@ namespace HelperSuite.Tests
                     Assert.Equal("Camera", (string)stored["ChildDevice1"]["Type"]);
                     Assert.Equal("OK", (string)stored["ChildDevice1"]["Status"]);
 
-                    Assert.Equal("OK", Ask(req, RRAction.Set, RRObjectType.CameraDevices, "{}").requestPayLoad);
+                    string cameras = "{\"Cameras\":{\"Camera1\":{\"Name\":\"UC-SB2-CAM\",\"IsConnected\":true,\"SoftwareVersion\":\"1.2.3\"}}}";
+                    Assert.Equal("OK", Ask(req, RRAction.Set, RRObjectType.CameraDevices, cameras).requestPayLoad);
+                    var camera = JObject.Parse(Ask(req, RRAction.Get, RRObjectType.CameraDevices).requestPayLoad)["Cameras"]["Camera1"];
+                    Assert.Equal("UC-SB2-CAM", (string)camera["Name"]);
+                    Assert.Equal("1.2.3", (string)camera["SoftwareVersion"]);
 
                     // Every section answers a Get; a Status request is acknowledged, so the
                     // socket goes on answering after it.
@@ -90,7 +94,7 @@ namespace HelperSuite.Tests
                     Assert.StartsWith("Not process", Ask(req, RRAction.None, RRObjectType.None).requestPayLoad);
                 }
                 Assert.Equal(2, JArray.Parse(File.ReadAllText(Path.Combine(box.Settings, "UsbManagerList.json"))).Count);
-                Assert.Equal("{}", File.ReadAllText(Path.Combine(box.Settings, "CameraDevicesManagerList.json")));
+                Assert.Contains("UC-SB2-CAM", File.ReadAllText(Path.Combine(box.Settings, "CameraDevicesManagerList.json")));
                 var store = JObject.Parse(File.ReadAllText(Path.Combine(box.Settings, "CresStoreObject.json")));
                 Assert.Equal("UC-SB2-CAM", (string)store["ChildDevices"]["ChildDeviceList"]["ChildDevice1"]["Model"]);
             }

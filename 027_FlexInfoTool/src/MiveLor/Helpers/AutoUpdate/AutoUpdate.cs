@@ -166,7 +166,17 @@ namespace MiveLor.Helpers.AutoUpdate
                             System.Windows.Forms.MessageBoxIcon.Asterisk
                             );
                     }
+                    else
+                    {
+                        AuCompleteHandle.DialogResult = DialogResult.Abort;
+                        AuDownloadCompleteEvent(AuCompleteHandle);
+                    }
                 }
+            }
+            else if (CheckMethod == AuCheckMethod.Auto)
+            {
+                AuCompleteHandle.DialogResult = DialogResult.Abort;
+                AuDownloadCompleteEvent(AuCompleteHandle);
             }
         }
         public void AuDialogResult(DialogResult Result)
