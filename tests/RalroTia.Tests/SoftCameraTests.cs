@@ -1,19 +1,18 @@
 using System;
 using System.Buffers.Binary;
-using System.Collections.Concurrent;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Runtime.InteropServices;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using Obrotec.Sdk.Models;
-using RalroTia.AudioStreaming;
 using RalroTia.Cameras;
+using RalroTia.Extensions;
 using RalroTia.SwdCamera;
-using RalroTia.SwdCamera.Models;
 using RalroTia.VideoStreaming;
 using RtspClientSharp;
 using Xunit;
@@ -22,42 +21,20 @@ namespace RalroTia.Tests
 {
     /// <summary>
     /// A soft camera between the SDK stand-in's IP camera (stream read from a local RTSP stand-in
-    /// server) and a webcam whose driver side is played by the test.
+    /// server) and its webcam, made by the driver stand-in; the test plays the webcam's client
+    /// through the device's folder under IPDRV_DIR.
     /// </summary>
     public class SoftCameraTests
     {
-        private sealed class TestWebcam : ISwdCameraDevice
-        {
-            public ConcurrentQueue<byte[]> Frames { get; } = new();
-            public ConcurrentQueue<XuReply> XuReplies { get; } = new();
-            public bool IsOpen { get; private set; }
-            public string Path => "test-webcam";
-            public event EventHandler Removing;
-            public event EventHandler<StreamInfo> StreamStateChanged;
-            public event EventHandler<bool> AutoZoomChanged;
-            public event EventHandler<SwdPan> PanChanged;
-            public event EventHandler<SwdTilt> TiltChanged;
-            public event EventHandler<SwdZoom> ZoomChanged;
-            public event EventHandler<DriverXu> XuReceive;
-            public bool? AutoZoom;
-            public void Open() => IsOpen = true;
-            public void Rename(string name) { }
-            public void SetAutoZoom(bool autoZoom) => AutoZoom = autoZoom;
-            public void SetPan(SwdPan pan) { }
-            public void SetTilt(SwdTilt tilt) { }
-            public void SetZoom(SwdZoom zoom) { }
-            public void SendXuReply(XuReply reply) => XuReplies.Enqueue(reply);
-            public void PushFrame(byte[] buffer, uint width, uint height) => Frames.Enqueue(buffer);
-            public void Dispose() => IsOpen = false;
-            public void Start(uint width, uint height) => StreamStateChanged?.Invoke(this, new StreamInfo(StreamState.Started, width, height));
-            public void Pan(int value) => PanChanged?.Invoke(this, new SwdPan(value));
-            public void Xu(DriverXu xu) => XuReceive?.Invoke(this, xu);
-        }
+        [DllImport("libc")]
+        private static extern int setenv(string name, string value, int overwrite);
 
         [Fact]
         public async Task WebcamShowsPlaceholderThenRtspFramesAndPassesPtzAndXuToCamera()
         {
             var dir = TestFolders.NewServiceFolder();
+            // The driver library reads the process environment, which Environment.SetEnvironmentVariable leaves alone.
+            setenv("IPDRV_DIR", dir, 1);
             var placeholder = new byte[] { 0xFF, 0xD8, 1, 0xFF, 0xD9 };
             File.WriteAllBytes(Path.Combine(dir, "CameraFrames", "main_baseconnecting_640x360_001.jpg"), placeholder);
             var frames = new JpegVideoFrameLoader();
@@ -72,33 +49,34 @@ namespace RalroTia.Tests
             var camera = new Obrotec.Sdk.Devices.IpCameraDevice("IPCAM2", IPAddress.Loopback, new FirmwareVersion { MainDevice = SemanticVersion.Parse("1.0.0") });
             using var cts = new CancellationTokenSource();
             var factory = new RtspClientFactory(TimeSpan.FromSeconds(2), TimeSpan.FromSeconds(2), TimeSpan.FromSeconds(1), RtpTransportProtocol.TCP, Models.VideoCodec.MJPEG);
-            var streamer = new IpCameraVideoStreamer(factory, frames, camera.Id, camera.IpAddress, cts.Token);
-            var webcam = new TestWebcam();
-            using var softCamera = new SoftCamera(new RecordingTelemetryHandler(), camera, webcam, streamer, new AudioStreamer(camera.Id, cts.Token), cts.Token);
-            softCamera.Open();
+            using var cameras = new CameraManager(new RecordingTelemetryHandler(), factory, frames, new SwdCameraDriver());
+            cameras.AddSoftCamera(camera.ToIpCameraDevice(), cts.Token);
+            var webcam = Path.Combine(dir, camera.SoftDeviceInstanceId());
+            Assert.Equal("0 0 0 0\nObrotec IP Camera\n", File.ReadAllText(Path.Combine(webcam, "state")));
+            var frame = Path.Combine(webcam, "frame");
+            void Request(string line) => File.AppendAllText(Path.Combine(webcam, "requests"), line + "\n");
 
             // No RTSP server yet: the connecting placeholder is shown.
-            webcam.Start(640, 360);
-            await WaitFor(() => webcam.Frames.Any(f => f.SequenceEqual(placeholder)));
+            Request("start 640 360");
+            await WaitFor(() => File.Exists(frame) && File.ReadAllBytes(frame).SequenceEqual(placeholder));
 
             var live = Encoding.ASCII.GetBytes("live-frame");
             rtsp = new TcpListener(IPAddress.Loopback, Config.RtspPort);
             rtsp.Start();
             _ = ServeOneClient(rtsp, live, cts.Token);
-            await WaitFor(() => webcam.Frames.Any(f => f.SequenceEqual(live)));
+            await WaitFor(() => File.ReadAllBytes(frame).SequenceEqual(live));
+            Assert.EndsWith(" 640x360\n", File.ReadAllText(Path.Combine(webcam, "frames")));
 
             // Framing is off and PTZ supported, so the webcam's pan moves the camera.
-            await WaitFor(() => webcam.AutoZoom == false);
-            webcam.Pan(90);
+            Request("pan 90");
             await WaitFor(() => camera.GetPan().Result.Value == 0.5);
 
-            webcam.Xu(new DriverXu(SoftCamera.SUPPORTED_XU_GUID, 3, XuOperation.Set, 7, new byte[] { 1, 2 }));
-            await WaitFor(() => webcam.XuReplies.Any(r => r.Id == 7));
-            webcam.Xu(new DriverXu(SoftCamera.SUPPORTED_XU_GUID, 3, XuOperation.Get, 8, Array.Empty<byte>()));
-            await WaitFor(() => webcam.XuReplies.Any(r => r.Id == 8));
-            var reply = webcam.XuReplies.Single(r => r.Id == 8);
-            Assert.Equal(DriverStatus.OK, reply.Status);
-            Assert.Equal(new byte[] { 1, 2 }, reply.Data);
+            var replies = Path.Combine(webcam, "xu_replies");
+            Request($"xu {SoftCamera.SUPPORTED_XU_GUID} 3 set 7 0102");
+            await WaitFor(() => File.Exists(replies) && File.ReadAllLines(replies).Length == 1);
+            Request($"xu {SoftCamera.SUPPORTED_XU_GUID} 3 get 8");
+            await WaitFor(() => File.ReadAllLines(replies).Length == 2);
+            Assert.Equal(new[] { "7 0 ", "8 0 0102" }, File.ReadAllLines(replies));
 
             cts.Cancel();
             rtsp.Stop();
