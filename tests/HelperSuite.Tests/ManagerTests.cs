@@ -38,7 +38,9 @@ namespace HelperSuite.Tests
                 Assert.Contains("End of list of USB Devices", log);
                 Assert.Contains("Name=lo ", log);
                 Assert.Contains("EnumDisplays, dp=", log);
-                Assert.DoesNotContain("Exception", log);
+                // Mono has no COM+ event system: the logon worker logs that its SENS subscription failed.
+                Assert.Contains("[LogonEvents]Exception ex=", log);
+                Assert.DoesNotContain("Exception", log.Replace("[LogonEvents]Exception", ""));
             }
         }
 
@@ -62,15 +64,23 @@ namespace HelperSuite.Tests
                     t2.Start(logon);
 
                     Invoke("OnNetworkAddressChanged", null, EventArgs.Empty);
-                    Invoke("OnLogonEvent", null, new Zero.SensLogonEventArgs(Zero.SensLogonEventType.Logon, "room"));
-                    Invoke("OnLogonEvent", null, new Zero.SensLogonEventArgs(Zero.SensLogonEventType.SessionDisconnect, "room"));
+                    // SENS calls the subscriber with the user of whichever session the event is in.
+                    var sens = new Zero.LogonEvents();
+                    sens.LogonEvent += (s, e) => Invoke("OnLogonEvent", s, e);
+                    Zero.ISensLogon2 subscriber = sens;
+                    subscriber.Logon("ROOM\\ann", 2);
+                    subscriber.Logoff("ROOM\\bob", 3);
+                    subscriber.SessionDisconnect("ROOM\\cy", 4);
+                    subscriber.SessionReconnect("ROOM\\dee", 5);
+                    subscriber.PostShell("ROOM\\eve", 6);
 
                     Assert.True(Sandbox.WaitFor(() => box.Log("UCServiceAgent.log").Contains("End of Network Details"), 15000), box.Log("UCServiceAgent.log"));
-                    Assert.True(Sandbox.WaitFor(() => box.Log("UCServiceAgent.log").Contains("Event =SessionDisconnect-User=room")));
+                    Assert.True(Sandbox.WaitFor(() => box.Log("UCServiceAgent.log").Contains("Event =PostShell-User=ROOM\\eve")), box.Log("UCServiceAgent.log"));
                     string log = box.Log("UCServiceAgent.log");
                     Assert.Contains("Got a Network Event", log);
                     Assert.Contains("Name=lo ", log);
-                    Assert.Contains("Event =Logon-User=room", log);
+                    foreach (string line in new[] { "Logon-User=ROOM\\ann", "Logoff-User=ROOM\\bob", "SessionDisconnect-User=ROOM\\cy", "SessionReconnect-User=ROOM\\dee" })
+                        Assert.Contains("Event =" + line, log);
 
                     network.KeepRunning.Cancel();
                     logon.KeepRunning.Cancel();
