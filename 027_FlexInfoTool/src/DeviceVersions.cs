@@ -278,8 +278,8 @@ namespace FlexInfoTool
     }
 
     /// <summary>
-    /// Finds the engine model (ImageSettings registry values) and fills the UC-Engine task with
-    /// what GetUceDeviceInfo gathered.
+    /// Finds the engine model (ImageSettings registry values) and firmware version (Packs\Firmware),
+    /// and fills the UC-Engine task with what GetUceDeviceInfo gathered.
     /// </summary>
     public class UceDeviceInfo
     {
@@ -297,6 +297,7 @@ namespace FlexInfoTool
                 Info.IntelLan = Lan;
             GV.UceModelName = Info.ModelName;
             GV.UceModelType = Info.ModelType;
+            GV.UceFirmwareVerion = Version.TryParse(CrestronAppVersions.CcsVersion(), out Version Fw) ? Fw : null;
             return Info;
         }
 

@@ -152,8 +152,9 @@ namespace FlexInfoTool
                 .GetName()
                 .Version;
 
-            // Four-part version text, for example 1.2.3.4. It is used only in the About box.
+            // Four-part version text, for example 1.2.3.4, shown in the About box and written to VersionInfo.json.
             BuildVersion = $"{version.Major}.{version.Minor}.{version.Build}.{version.Revision}";
+            GV.InfoToolVersion = BuildVersion;
             Devices = GV.DiscoveredDevices;
             Devices.CollectionChanged += Devices_CollectionChanged;
             GV.UploaderWindow = new UploaderSettings();
