@@ -1,8 +1,11 @@
 // Stand-in for the camera vendor's device SDK (Obrotec.Sdk.Devices): in-memory cameras that keep
-// what is set on them (framing, pan/tilt/zoom, extension-unit controls, clock, stream status).
+// what is set on them (framing, pan/tilt/zoom, extension-unit controls, clock, stream status,
+// firmware files applied).
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.IO;
+using System.Linq;
 using System.Net;
 using System.Runtime.CompilerServices;
 using System.Threading;
@@ -89,6 +92,19 @@ namespace Obrotec.Sdk.Devices
         public Task<Result> ReportAudioOutputLevel(int sampleRate, double[] samples, CancellationToken ct = default)
         {
             AudioOutputLevels.Enqueue((sampleRate, samples));
+            return Task.FromResult(Result.Ok());
+        }
+
+        /// <summary>
+        /// Applies a firmware file. Its first line is "model version"; a file for another model, or
+        /// one without that line, fails and leaves the firmware as it was.
+        /// </summary>
+        public Task<Result> UpdateFirmware(string filePath, CancellationToken ct = default)
+        {
+            var header = File.Exists(filePath) ? File.ReadLines(filePath).FirstOrDefault()?.Split(' ') : null;
+            if (header is not { Length: 2 } || header[0] != Model.ToString() || !Version.TryParse(header[1], out _))
+                return Task.FromResult(Result.Fail(StatusCode.ILLEGAL_ARGUMENT_ERROR, $"'{filePath}' is no {Model} firmware."));
+            Firmware = new FirmwareVersion { MainDevice = SemanticVersion.Parse(header[1]) };
             return Task.FromResult(Result.Ok());
         }
 

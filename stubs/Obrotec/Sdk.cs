@@ -1,9 +1,10 @@
 // Stand-in for the camera vendor's device SDK (Obrotec.Sdk): the device interfaces, an SDK that
-// keeps the connected devices and raises connect/disconnect events, and two in-memory cameras
-// (one IP camera, one USB camera) that keep the values set on them.
+// keeps the connected devices, raises connect/disconnect events and finds firmware files in a local
+// store, and two in-memory cameras (one IP camera, one USB camera) that keep the values set on them.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Net;
 using System.Runtime.CompilerServices;
@@ -32,6 +33,7 @@ namespace Obrotec.Sdk
         Task<Result<StreamStatusContainer>> GetStreamStatus(CancellationToken ct = default);
         IAsyncEnumerable<StreamStatusContainer> SubscribeToStreamStatusChange(CancellationToken ct = default);
         Task<Result> ReportAudioOutputLevel(int sampleRate, double[] samples, CancellationToken ct = default);
+        Task<Result> UpdateFirmware(string filePath, CancellationToken ct = default);
     }
 
     public interface IIpDevice : IDevice
@@ -64,6 +66,7 @@ namespace Obrotec.Sdk
         event EventHandler<DeviceConnectionChangeEventArgs> DeviceDisconnected;
         IReadOnlyDictionary<string, IDevice> GetMonitoredDevices();
         Task StartMonitoring(int timeoutMs, CancellationToken ct);
+        Task<Result<(FirmwareVersion Version, string FilePath, FileSource Source)>> GetFirmware(DeviceModel model, FirmwareChannel channel, CancellationToken ct = default);
     }
 
     /// <summary>
@@ -89,6 +92,23 @@ namespace Obrotec.Sdk
                 await Task.Delay(timeoutMs < 0 ? Timeout.Infinite : timeoutMs, ct);
             }
             catch (OperationCanceledException) { }
+        }
+
+        /// <summary>
+        /// The newest firmware for the model in the local firmware store: files named
+        /// model_version.fw in Firmware/channel below the data folder.
+        /// </summary>
+        public Task<Result<(FirmwareVersion Version, string FilePath, FileSource Source)>> GetFirmware(DeviceModel model, FirmwareChannel channel, CancellationToken ct = default)
+        {
+            var folder = Path.Combine(Obrotec.Resources.ProgramDataPaths.GetProgramDataFolder(), "Firmware", channel.ToString());
+            var newest = (Directory.Exists(folder) ? Directory.GetFiles(folder, $"{model}_*.fw") : Array.Empty<string>())
+                .Select(f => (Path: f, Text: Path.GetFileNameWithoutExtension(f)[(model.ToString().Length + 1)..]))
+                .Where(f => Version.TryParse(f.Text, out _))
+                .Select(f => (Version: SemanticVersion.Parse(f.Text), f.Path))
+                .OrderByDescending(f => (f.Version.Major, f.Version.Minor, f.Version.Patch)).FirstOrDefault();
+            return Task.FromResult(newest.Path is null
+                ? Result<(FirmwareVersion, string, FileSource)>.Fail(StatusCode.GENERIC_ERROR, $"No {model} firmware on channel {channel}.")
+                : Result<(FirmwareVersion, string, FileSource)>.Ok((new FirmwareVersion { MainDevice = newest.Version }, newest.Path, FileSource.Local)));
         }
 
         /// <summary>Returns false when the monitor for this kind of device is missing or suspended.</summary>

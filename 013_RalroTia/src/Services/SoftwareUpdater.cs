@@ -22,8 +22,9 @@ public interface ISoftwareUpdater
 
 /// <summary>
 /// Runs the scheduled camera update: on the configured days of week at the configured hour (local
-/// time) plus a random start delay, the configured feature toggles are applied to every connected
-/// camera. An hour of -1 disables the schedule.
+/// time) plus a random start delay, every connected camera gets the firmware of the configured
+/// channel where its own differs, then the configured feature toggles. An hour of -1 disables the
+/// schedule.
 /// </summary>
 public class SoftwareUpdater : ISoftwareUpdater
 {
@@ -52,8 +53,11 @@ public class SoftwareUpdater : ISoftwareUpdater
         _logger.LogDebug("{ServiceName} started.", nameof(SoftwareUpdater));
         while (!ct.IsCancellationRequested && await timer.WaitForNextTickAsync(ct))
         {
-            if (_suspended || DateTime.Now < GetNextUpdateTime())
-                continue;
+            lock (_lock)
+            {
+                if (_suspended || DateTime.Now < _nextUpdateTime)
+                    continue;
+            }
 
             SetNextUpdateTime(GetNextUpdateTime(force: true));
             try
@@ -120,12 +124,11 @@ public class SoftwareUpdater : ISoftwareUpdater
 
     private async Task UpdateDevices(CancellationToken ct)
     {
-        if (!Config.FeatureUpdateEnabled)
-            return;
-
         foreach (var device in _sdk.GetMonitoredDevices().Values.Where(d => d.Manufacturer == Manufacturer.Obrotec))
         {
-            var firmwareVersion = (await device.GetFirmwareVersion(ct)).Value;
+            var firmwareVersion = await UpdateFirmware(device, ct);
+            if (!Config.FeatureUpdateEnabled)
+                continue;
             foreach (var (feature, result) in await ApplyDeviceFeatureToggles(_logger, device, ct))
             {
                 if (result.IsSuccess)
@@ -134,6 +137,35 @@ public class SoftwareUpdater : ISoftwareUpdater
                     _telemetryHandler.Handle(FeatureApplyFailed.Create(device, firmwareVersion, feature.ToString(), result.Message));
             }
         }
+    }
+
+    /// <summary>
+    /// Applies the firmware found for the camera's model on the configured channel when its version
+    /// differs from the camera's. Returns the camera's firmware version afterwards.
+    /// </summary>
+    private async Task<FirmwareVersion> UpdateFirmware(IDevice device, CancellationToken ct)
+    {
+        var current = (await device.GetFirmwareVersion(ct)).Value;
+        var found = await _sdk.GetFirmware(device.Model, Config.FirmwareUpdateChannel, ct);
+        if (!found.IsSuccess)
+        {
+            _logger.LogWarning("No firmware for {DeviceId}. {StatusCode}: {Message}", device.Id, found.StatusCode, found.Message);
+            return current;
+        }
+        var firmware = new FirmwarePathInfo(found.Value.Version, found.Value.FilePath, found.Value.Source);
+        if (current?.ToString() == firmware.Version.ToString())
+            return current;
+
+        _logger.LogInformation("Updating {DeviceId} from {FromVersion} to {ToVersion} ({Source} file {FilePath}).", device.Id, current, firmware.Version, firmware.Source, firmware.FilePath);
+        var result = await device.UpdateFirmware(firmware.FilePath, ct);
+        if (!result.IsSuccess)
+        {
+            _logger.LogWarning("Firmware update failed on {DeviceId}. {StatusCode}: {Message}", device.Id, result.StatusCode, result.Message);
+            _telemetryHandler.Handle(new FirmwareChangeFailed(device.ConnectionType, device.Model, device.Serial, current, firmware.Version, result.Message));
+            return current;
+        }
+        _telemetryHandler.Handle(new FirmwareChanged(device.ConnectionType, device.Model, device.Serial, current, firmware.Version));
+        return firmware.Version;
     }
 
     /// <summary>

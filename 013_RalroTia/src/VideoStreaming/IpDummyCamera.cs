@@ -44,6 +44,7 @@ namespace RalroTia.VideoStreaming
         public Task<Result> SetTime(DateTime utcTime, CancellationToken ct = default) => Task.FromResult(Result.Unavailable(NotReady));
         public Task<Result<StreamStatusContainer>> GetStreamStatus(CancellationToken ct = default) => Task.FromResult(Result<StreamStatusContainer>.Unavailable(NotReady));
         public Task<Result> ReportAudioOutputLevel(int sampleRate, double[] samples, CancellationToken ct = default) => Task.FromResult(Result.Unavailable(NotReady));
+        public Task<Result> UpdateFirmware(string filePath, CancellationToken ct = default) => Task.FromResult(Result.Unavailable(NotReady));
         public Task<Result<double>> GetPan(CancellationToken ct = default) => Task.FromResult(Result<double>.Unavailable(NotReady));
         public Task<Result<double>> GetTilt(CancellationToken ct = default) => Task.FromResult(Result<double>.Unavailable(NotReady));
         public Task<Result<double>> GetZoom(CancellationToken ct = default) => Task.FromResult(Result<double>.Unavailable(NotReady));
