@@ -1,9 +1,13 @@
 // Stands in for the camera-management (Sync) service the slave reaches on wss://127.0.0.1:9506:
 // a TLS WebSocket server that sends pongs, acks, and answers the product, host information,
-// RightSight and firmware update requests from one product it keeps.
+// RightSight and firmware update requests from one product it keeps. It prints each request as
+// "request <json>" and the end of each connection as "connection closed".
+//   LogitechSyncService.exe cert=<pfx> [password=<pw>] [port=9506] [product=<json file>]
+//                           [version=2.4.146] [host=room] [update=1.11.0]
+// product is the Product message in protobuf JSON; without it the product is one Rally. update is
+// the firmware version the product has after a firmware update.
 using System;
-using System.Collections.Concurrent;
-using System.Diagnostics;
+using System.Collections.Generic;
 using System.IO;
 using System.Net;
 using System.Net.Security;
@@ -16,26 +20,47 @@ using System.Threading;
 using Garlanix.Proto;
 using Google.Protobuf;
 
-namespace LogitechSync.Tests
+namespace LogitechSyncService
 {
-    public sealed class SyncService : IDisposable
+    public sealed class SyncService
     {
-        public const int Port = 9506;
-
-        private readonly TcpListener m_listener = new TcpListener(IPAddress.Loopback, Port);
+        private readonly TcpListener m_listener;
         private readonly X509Certificate2 m_cert;
         private readonly object m_lock = new object();
-        private volatile bool m_stop;
+        private readonly Product Product;
+        private readonly HostInformation m_host;
+        private readonly string m_update;
 
-        /// <summary>Every request the slave sent.</summary>
-        public readonly BlockingCollection<Request> Requests = new BlockingCollection<Request>();
-        public int SessionsEnded;
-        public readonly Product Product;
-
-        public SyncService(string certDir)
+        static int Main(string[] args)
         {
-            m_cert = Trust(certDir);
-            Product = new Product
+            var set = new Dictionary<string, string> { { "password", "" }, { "port", "9506" }, { "version", "2.4.146" }, { "host", "room" }, { "update", "1.11.0" } };
+            foreach (string arg in args)
+            {
+                int eq = arg.IndexOf('=');
+                if (eq > 0) set[arg.Substring(0, eq)] = arg.Substring(eq + 1);
+            }
+            if (!set.ContainsKey("cert"))
+            {
+                Console.WriteLine("usage: LogitechSyncService cert=<pfx> [password=<pw>] [port=9506] [product=<json file>] [version=<sync version>] [host=<host name>] [update=<firmware version>]");
+                return 2;
+            }
+            Product product = set.ContainsKey("product") ? JsonParser.Default.Parse<Product>(File.ReadAllText(set["product"])) : null;
+            new SyncService(int.Parse(set["port"]), new X509Certificate2(set["cert"], set["password"]), product,
+                new HostInformation { SyncVersion = set["version"], HostName = set["host"] }, set["update"]);
+            Console.WriteLine("listening on 127.0.0.1:" + set["port"]);
+            Thread.Sleep(Timeout.Infinite);
+            return 0;
+        }
+
+        public SyncService(int port, X509Certificate2 cert, Product product, HostInformation host, string update)
+        {
+            m_listener = new TcpListener(IPAddress.Loopback, port);
+            m_cert = cert;
+            m_host = host;
+            m_update = update;
+            var camera = new Device { Uuid = "cam-1", Name = "Rally Camera", ConnectionState = SyncConnectionState.InUse, IsConnectedToHost = true };
+            camera.Information.Add(new DeviceInfo { Type = DeviceInfo.Types.Type.Self, Pid = 0x881, FirmwareVersion = "1.2" });
+            Product = product ?? new Product
             {
                 Uuid = "usb#vid_046d&pid_0881&mi_00",
                 Model = Product.Types.Model.Rally,
@@ -45,53 +70,15 @@ namespace LogitechSync.Tests
                 ConnectionState = SyncConnectionState.Online,
                 UpdateState = SyncUpdateState.Available,
                 RightSightConfiguration = new RightSightConfiguration { Enabled = true, Status = "OK" },
+                Devices = { camera },
             };
-            var camera = new Device { Uuid = "cam-1", Name = "Rally Camera", ConnectionState = SyncConnectionState.InUse, IsConnectedToHost = true };
-            camera.Information.Add(new DeviceInfo { Type = DeviceInfo.Types.Type.Self, Pid = 0x881, FirmwareVersion = "1.2" });
-            Product.Devices.Add(camera);
             m_listener.Start();
             new Thread(AcceptLoop) { IsBackground = true }.Start();
         }
 
-        /// <summary>
-        /// Makes a self-signed certificate for 127.0.0.1 and puts it in the user trust store of the
-        /// config folder this process and its children use, since the client checks the chain
-        /// against that store.
-        /// </summary>
-        private static X509Certificate2 Trust(string dir)
-        {
-            string config = Path.Combine(dir, ".config");
-            Directory.CreateDirectory(config);
-            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", config);
-            Run("openssl", "req -x509 -newkey rsa:2048 -nodes -days 2 -subj /CN=127.0.0.1 -keyout k.pem -out c.pem"
-                + " -addext subjectAltName=IP:127.0.0.1 -addext basicConstraints=critical,CA:TRUE", dir);
-            Run("openssl", "pkcs12 -export -legacy -in c.pem -inkey k.pem -out c.pfx -passout pass:sync", dir);
-            Run("cert-sync", "--user c.pem", dir);
-            return new X509Certificate2(Path.Combine(dir, "c.pfx"), "sync");
-        }
-
-        private static void Run(string file, string args, string dir)
-        {
-            var psi = new ProcessStartInfo(file, args)
-            {
-                WorkingDirectory = dir,
-                UseShellExecute = false,
-                RedirectStandardOutput = true,
-                RedirectStandardError = true,
-            };
-            psi.EnvironmentVariables["HOME"] = dir;
-            using (Process p = Process.Start(psi))
-            {
-                string output = p.StandardOutput.ReadToEnd() + p.StandardError.ReadToEnd();
-                p.WaitForExit();
-                if (p.ExitCode != 0)
-                    throw new InvalidOperationException(file + " " + args + ": " + output);
-            }
-        }
-
         private void AcceptLoop()
         {
-            while (!m_stop)
+            while (true)
             {
                 TcpClient client;
                 try { client = m_listener.AcceptTcpClient(); }
@@ -113,7 +100,7 @@ namespace LogitechSync.Tests
                     {
                         try
                         {
-                            while (!m_stop && client.Connected)
+                            while (client.Connected)
                             {
                                 Send(ssl, new GarlanixSyncMessage { Pong = new Pong() });
                                 Thread.Sleep(100);
@@ -123,7 +110,7 @@ namespace LogitechSync.Tests
                     }) { IsBackground = true };
                     pongs.Start();
                     byte[] frame;
-                    while (!m_stop && (frame = ReadFrame(ssl)) != null)
+                    while ((frame = ReadFrame(ssl)) != null)
                     {
                         var msg = GarlanixSyncMessage.Parser.ParseFrom(frame);
                         if (msg.MessageCase == GarlanixSyncMessage.MessageOneofCase.Request)
@@ -134,13 +121,13 @@ namespace LogitechSync.Tests
             catch (Exception) { }
             finally
             {
-                Interlocked.Increment(ref SessionsEnded);
+                Console.WriteLine("connection closed");
             }
         }
 
         private void Answer(Stream ssl, Request request)
         {
-            Requests.Add(request);
+            Console.WriteLine("request " + JsonFormatter.Default.Format(request));
             var response = new Response();
             switch (request.PayloadCase)
             {
@@ -153,7 +140,7 @@ namespace LogitechSync.Tests
                 case Request.PayloadOneofCase.ConfigurationRequest:
                     response.ConfigurationResponse = new GarlanixSyncConfigurationResponse
                     {
-                        GetHostInformationResponse = new GetHostInformationResponse { Information = new HostInformation { SyncVersion = "2.4.146", HostName = "room" } },
+                        GetHostInformationResponse = new GetHostInformationResponse { Information = m_host },
                     };
                     break;
                 case Request.PayloadOneofCase.VideoSettingsRequest:
@@ -173,7 +160,7 @@ namespace LogitechSync.Tests
                     lock (m_lock)
                     {
                         Product.UpdateState = SyncUpdateState.Current;
-                        Product.FirmwarePackageVersion = "1.11.0";
+                        Product.FirmwarePackageVersion = m_update;
                     }
                     Send(ssl, new GarlanixSyncMessage { Event = new Event { FirmwareEvent = new FirmwareEvent { FirmwareUpdateCompletedEvent = new FirmwareUpdateCompletedEvent { ProductUuid = Product.Uuid } } } });
                     return;
@@ -271,12 +258,6 @@ namespace LogitechSync.Tests
                 got += r;
             }
             return buf;
-        }
-
-        public void Dispose()
-        {
-            m_stop = true;
-            m_listener.Stop();
         }
     }
 }
