@@ -22,13 +22,12 @@ namespace Hydrogen.Tests
     {
         readonly Slave m_s;
         readonly string m_root;
-        readonly LocalHub m_hub;
-        readonly LocalFcs m_fcs;
+        readonly HubProcess m_hub;
         readonly SlaveHydrogen m_slave;
 
         public SlaveHydrogenTests(Slave s)
         {
-            m_s = s; m_root = s.m_root; m_hub = s.m_hub; m_fcs = s.m_fcs; m_slave = s.m_slave;
+            m_s = s; m_root = s.m_root; m_hub = s.m_hub; m_slave = s.m_slave;
         }
 
         string Ini(string key) => m_s.Ini(key);
@@ -38,8 +37,7 @@ namespace Hydrogen.Tests
         {
             const string HubKey = "c2VjcmV0LWRldmljZS1rZXktZm9yLXRlc3Rz";
             internal readonly string m_root = Path.Combine(Path.GetTempPath(), "hydrogen-" + Guid.NewGuid().ToString("N"));
-            internal readonly LocalHub m_hub = new LocalHub(HubKey);
-            internal readonly LocalFcs m_fcs = new LocalFcs();
+            internal readonly HubProcess m_hub = new HubProcess(HubKey);
             internal readonly SlaveHydrogen m_slave;
 
             public Slave()
@@ -52,10 +50,9 @@ namespace Hydrogen.Tests
                 Environment.SetEnvironmentVariable("CRESTRON_FIRMWARE", Path.Combine(m_root, "fw"));
                 Environment.SetEnvironmentVariable("CRESTRON_USER", Path.Combine(m_root, "user"));
                 Environment.SetEnvironmentVariable("CRESTRON_LOGS", Path.Combine(m_root, "logs"));
-                File.WriteAllText(Path.Combine(m_root, "settings", "hydrogen.ini"), "[Details]\nHUrl=" + m_fcs.Url + "{id}\n");
+                File.WriteAllText(Path.Combine(m_root, "settings", "hydrogen.ini"), "[Details]\nHUrl=" + m_hub.Url + "{id}\n");
                 File.WriteAllText(Path.Combine(m_root, "user", "hwSettings", "hw.dat"), "[HW]\nTSID=7001\n");
                 File.WriteAllText(Path.Combine(m_root, "fw", "UpxTaskMgr.ini"), "[version]\nPackageVersion=2.5.0\n");
-                m_fcs.Response = LocalFcs.Registered(m_hub.HostName, HubKey);
 
                 m_slave = new SlaveHydrogen(null, null, SlaveType.Hydrogen);
                 m_slave.Initialize();
@@ -103,7 +100,6 @@ namespace Hydrogen.Tests
             {
                 m_slave.Disconnect();
                 m_hub.Dispose();
-                m_fcs.Dispose();
                 try { Directory.Delete(m_root, true); } catch (IOException) { }
             }
         }
@@ -112,9 +108,9 @@ namespace Hydrogen.Tests
         public void RegistersThenServesRefreshAndLogUpload()
         {
             // The device is registered under its adapter's MAC and the ini file serial.
-            JObject posted = JObject.Parse(m_fcs.LastBody);
+            JObject posted = JObject.Parse(m_hub.LastBody);
             Assert.EndsWith("_-1", (string)posted["Cid"]);
-            Assert.Equal(m_fcs.LastPath.Substring(m_fcs.LastPath.LastIndexOf('/') + 1), (string)posted["Cid"]);
+            Assert.Equal(m_hub.LastPath.Substring(m_hub.LastPath.LastIndexOf('/') + 1), (string)posted["Cid"]);
             Assert.Contains("7001", (string)posted["SerialNumber"]);
             Assert.Equal((string)posted["Cid"], m_hub.ConnectedDeviceId);
             Assert.Equal("60", Ini("IoTHeartbeatInterval"));
@@ -132,7 +128,7 @@ namespace Hydrogen.Tests
             // A log upload request: the slave asks the firmware for a zip, then PUTs it.
             var put = new TaskCompletionSource<Tuple<string, string, string>>();
             var http = new HttpListener();
-            string url = "http://127.0.0.1:" + LocalFcs.FreePort() + "/logs/";
+            string url = "http://127.0.0.1:" + Wait.FreePort() + "/logs/";
             http.Prefixes.Add(url);
             http.Start();
             Task.Run(async () =>
@@ -186,7 +182,7 @@ namespace Hydrogen.Tests
             var files = new System.Collections.Concurrent.ConcurrentDictionary<string, string>();
             var served = new System.Collections.Concurrent.ConcurrentQueue<string>();
             var http = new HttpListener();
-            string url = "http://127.0.0.1:" + LocalFcs.FreePort() + "/";
+            string url = "http://127.0.0.1:" + Wait.FreePort() + "/";
             http.Prefixes.Add(url);
             http.Start();
             Task.Run(async () =>

@@ -19,8 +19,7 @@ namespace NetIOTHUB.Tests
 
         sealed class Session : IDisposable
         {
-            public readonly LocalHub Hub = new LocalHub(HubKey);
-            public readonly LocalFcs Fcs = new LocalFcs();
+            public readonly HubProcess Hub = new HubProcess(HubKey);
             public readonly HydrogenMgr Mgr;
             public readonly BlockingCollection<FCSRegisterStatusEvent> Registrations = new BlockingCollection<FCSRegisterStatusEvent>();
             public readonly BlockingCollection<HydrogenConnectionStatus> Links = new BlockingCollection<HydrogenConnectionStatus>();
@@ -28,10 +27,10 @@ namespace NetIOTHUB.Tests
 
             public Session(string fcsResponse = null)
             {
-                Fcs.Response = fcsResponse ?? LocalFcs.Registered(Hub.HostName, HubKey);
+                if (fcsResponse != null) Hub.Answer(fcsResponse);
                 Mgr = new HydrogenMgr(new HydrogenDetails
                 {
-                    URL = Fcs.Url + "{id}",
+                    URL = Hub.Url + "{id}",
                     Cid = "00-10-7f-12-34-56_-1",
                     MacAddress = "00.10.7f.12.34.56",
                     Model = "UC-ENGINE",
@@ -59,7 +58,6 @@ namespace NetIOTHUB.Tests
             {
                 Mgr.Dispose();
                 Hub.Dispose();
-                Fcs.Dispose();
             }
         }
 
@@ -70,8 +68,8 @@ namespace NetIOTHUB.Tests
             {
                 s.RegisterAndConnect();
 
-                Assert.Equal("/api/devices/00-10-7f-12-34-56_-1", s.Fcs.LastPath);
-                JObject posted = JObject.Parse(s.Fcs.LastBody);
+                Assert.Equal("/api/devices/00-10-7f-12-34-56_-1", s.Hub.LastPath);
+                JObject posted = JObject.Parse(s.Hub.LastBody);
                 Assert.Equal("00-10-7f-12-34-56_-1", (string)posted["Cid"]);
                 Assert.Equal("UC-ENGINE", (string)posted["Model"]);
                 Assert.True(s.Mgr.IsRegistered);
@@ -95,7 +93,7 @@ namespace NetIOTHUB.Tests
                 Assert.False(s.Mgr.IsRegistered);
                 Assert.False(s.Hub.Connected.Wait(500));
 
-                s.Fcs.Response = null; // HTTP 500
+                s.Hub.Answer(null); // HTTP 500
                 s.Mgr.RegisterDevice().Wait(10000);
                 Assert.True(s.Registrations.TryTake(out reg, 5000));
                 Assert.Equal(DeviceRegistrationStatus.RegistrationFailed, reg.eStatus);

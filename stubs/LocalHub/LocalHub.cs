@@ -1,6 +1,14 @@
+// Stands in for the Hydrogen cloud on this machine: the first-contact service that registers a
+// device and the device hub that the Microsoft.Azure.Devices.Client stand-in links to.
+//   LocalHub.exe <hub port> <first-contact port> <device key, base64>
+// Registration (POST http://127.0.0.1:<first-contact port>/api/devices/<cid>) is answered with this
+// hub and key. One JSON object a line goes to standard output for each registration ("register"),
+// accepted link ("connected"), telemetry message ("event") and direct-method answer
+// ("methodResponse"). Standard input takes "<method> <payload>" to call a direct method on the
+// linked device, and "fcs <answer>" to change the registration answer (none: HTTP 500). The program
+// ends with its input.
 using System;
 using System.Collections.Concurrent;
-using System.Collections.Generic;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
@@ -10,33 +18,65 @@ using System.Threading;
 using System.Threading.Tasks;
 using Newtonsoft.Json.Linq;
 
-namespace Hydrogen.TestHosts
+namespace Hydrogen.Hosts
 {
+    static class Program
+    {
+        static void Main(string[] args)
+        {
+            if (args.Length != 3)
+            {
+                Console.Error.WriteLine("usage: LocalHub.exe <hub port> <first-contact port> <device key, base64>");
+                Environment.Exit(2);
+            }
+            var hub = new LocalHub(int.Parse(args[0]), args[2]);
+            var fcs = new LocalFcs(int.Parse(args[1])) { Response = LocalFcs.Registered(hub.HostName, args[2]) };
+            Print(new JObject { ["op"] = "listening", ["hub"] = hub.HostName, ["fcs"] = fcs.Url });
+            string line;
+            while ((line = Console.ReadLine()) != null)
+            {
+                string[] parts = line.Trim().Split(new[] { ' ' }, 2);
+                if (parts[0].Length == 0) continue;
+                string rest = parts.Length > 1 ? parts[1] : null;
+                if (parts[0] == "fcs")
+                {
+                    fcs.Response = rest;
+                    Print(new JObject { ["op"] = "fcs", ["answer"] = rest });
+                    continue;
+                }
+                try { Print(hub.Invoke(parts[0], rest)); }
+                catch (Exception ex) { Console.Error.WriteLine(ex.Message); }
+            }
+            hub.Dispose();
+            fcs.Dispose();
+        }
+
+        internal static void Print(JObject msg) => Console.Out.WriteLine(msg.ToString(Newtonsoft.Json.Formatting.None));
+    }
+
     /// <summary>
-    /// Test stand-in for the cloud's device hub on 127.0.0.1: accepts the device link of the
-    /// Microsoft.Azure.Devices.Client stand-in, keeps the telemetry it receives and calls direct
+    /// The cloud's device hub on 127.0.0.1: accepts the device link of the
+    /// Microsoft.Azure.Devices.Client stand-in, prints the telemetry it receives and calls direct
     /// methods on the device.
     /// </summary>
     public sealed class LocalHub : IDisposable
     {
-        readonly TcpListener _listener = new TcpListener(IPAddress.Loopback, 0);
+        readonly TcpListener _listener;
         readonly byte[] _key;
         readonly ConcurrentDictionary<string, TaskCompletionSource<JObject>> _pending = new ConcurrentDictionary<string, TaskCompletionSource<JObject>>();
         StreamWriter _writer;
         int _rid;
 
-        public LocalHub(string base64Key)
+        public LocalHub(int port, string base64Key)
         {
             _key = Convert.FromBase64String(base64Key);
+            _listener = new TcpListener(IPAddress.Loopback, port);
             _listener.Start();
             Task.Run(AcceptLoop);
         }
 
         public int Port => ((IPEndPoint)_listener.LocalEndpoint).Port;
         public string HostName => "127.0.0.1:" + Port;
-        public string ConnectedDeviceId { get; private set; }
-        public BlockingCollection<JObject> Events { get; } = new BlockingCollection<JObject>();
-        public ManualResetEventSlim Connected { get; } = new ManualResetEventSlim();
 
         async Task AcceptLoop()
         {
@@ -61,8 +101,7 @@ namespace Hydrogen.TestHosts
                 }
                 lock (this) { _writer = writer; }
                 writer.WriteLine(new JObject { ["op"] = "connected" }.ToString(Newtonsoft.Json.Formatting.None));
-                ConnectedDeviceId = deviceId;
-                Connected.Set();
+                Program.Print(new JObject { ["op"] = "connected", ["deviceId"] = deviceId });
                 _ = Task.Run(() => ReadLoop(reader));
             }
         }
@@ -78,7 +117,7 @@ namespace Hydrogen.TestHosts
                     if ((string)msg["op"] == "event")
                     {
                         msg["text"] = Encoding.UTF8.GetString(Convert.FromBase64String((string)msg["body"]));
-                        Events.Add(msg);
+                        Program.Print(msg);
                     }
                     else if ((string)msg["op"] == "methodResponse" && _pending.TryRemove((string)msg["rid"], out var tcs))
                         tcs.TrySetResult(msg);
@@ -87,8 +126,8 @@ namespace Hydrogen.TestHosts
             catch (Exception) { }
         }
 
-        /// <summary>Calls a direct method; returns (status, payload).</summary>
-        public Tuple<int, string> Invoke(string method, string payload, int timeoutMs = 10000)
+        /// <summary>Calls a direct method; returns the device's answer (status, payload).</summary>
+        public JObject Invoke(string method, string payload, int timeoutMs = 10000)
         {
             string rid = Interlocked.Increment(ref _rid).ToString();
             var tcs = new TaskCompletionSource<JObject>();
@@ -96,22 +135,7 @@ namespace Hydrogen.TestHosts
             lock (this)
                 _writer.WriteLine(new JObject { ["op"] = "method", ["rid"] = rid, ["name"] = method, ["payload"] = payload }.ToString(Newtonsoft.Json.Formatting.None));
             if (!tcs.Task.Wait(timeoutMs)) throw new TimeoutException("no answer to " + method);
-            JObject r = tcs.Task.Result;
-            return Tuple.Create((int)r["status"], (string)r["payload"]);
-        }
-
-        /// <summary>Events received within the wait whose SType property matches.</summary>
-        public List<JObject> Collect(string stype, int count, int timeoutMs)
-        {
-            var list = new List<JObject>();
-            var end = DateTime.UtcNow.AddMilliseconds(timeoutMs);
-            while (list.Count < count)
-            {
-                int left = (int)(end - DateTime.UtcNow).TotalMilliseconds;
-                if (left <= 0 || !Events.TryTake(out var e, left)) break;
-                if ((string)e["properties"]?["SType"] == stype) list.Add(e);
-            }
-            return list;
+            return tcs.Task.Result;
         }
 
         public void Dispose()
@@ -122,32 +146,20 @@ namespace Hydrogen.TestHosts
     }
 
     /// <summary>
-    /// Test stand-in for the first-contact service: answers the registration POST.
+    /// The first-contact service: answers the registration POST.
     /// </summary>
     public sealed class LocalFcs : IDisposable
     {
         readonly HttpListener _http = new HttpListener();
         public string Url { get; }
-        public string LastBody { get; private set; }
-        public string LastPath { get; private set; }
         public string Response { get; set; }
 
-        public LocalFcs()
+        public LocalFcs(int port)
         {
-            int port = FreePort();
             Url = "http://127.0.0.1:" + port + "/api/devices/";
             _http.Prefixes.Add(Url);
             _http.Start();
             Task.Run(Loop);
-        }
-
-        public static int FreePort()
-        {
-            var l = new TcpListener(IPAddress.Loopback, 0);
-            l.Start();
-            int p = ((IPEndPoint)l.LocalEndpoint).Port;
-            l.Stop();
-            return p;
         }
 
         public static string Registered(string hubHost, string key) =>
@@ -165,11 +177,13 @@ namespace Hydrogen.TestHosts
                 HttpListenerContext ctx;
                 try { ctx = await _http.GetContextAsync(); }
                 catch (Exception) { return; }
+                string posted;
                 using (var r = new StreamReader(ctx.Request.InputStream))
-                    LastBody = r.ReadToEnd();
-                LastPath = ctx.Request.Url.AbsolutePath;
-                byte[] body = Encoding.UTF8.GetBytes(Response ?? "");
-                ctx.Response.StatusCode = Response == null ? 500 : 200;
+                    posted = r.ReadToEnd();
+                Program.Print(new JObject { ["op"] = "register", ["path"] = ctx.Request.Url.AbsolutePath, ["body"] = posted });
+                string answer = Response;
+                byte[] body = Encoding.UTF8.GetBytes(answer ?? "");
+                ctx.Response.StatusCode = answer == null ? 500 : 200;
                 ctx.Response.ContentType = "application/json";
                 ctx.Response.OutputStream.Write(body, 0, body.Length);
                 ctx.Response.Close();
