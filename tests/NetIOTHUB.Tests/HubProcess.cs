@@ -3,10 +3,9 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
-using System.Net;
-using System.Net.Sockets;
 using System.Threading;
 using Newtonsoft.Json.Linq;
+using UtsSlaveMgr.Tests;
 
 namespace Hydrogen.TestHosts
 {
@@ -24,7 +23,7 @@ namespace Hydrogen.TestHosts
             string bin = AppContext.BaseDirectory.TrimEnd('/', '\\');
             string config = Path.GetFileName(Path.GetDirectoryName(bin));
             string exe = Path.GetFullPath(Path.Combine(bin, "../../../../../stubs/LocalHub/bin", config, "net48/LocalHub.exe"));
-            _p = Process.Start(new ProcessStartInfo("mono", "\"" + exe + "\" " + FreePort() + " " + FreePort() + " " + base64Key)
+            _p = Process.Start(new ProcessStartInfo("mono", "\"" + exe + "\" " + Wait.FreePort() + " " + Wait.FreePort() + " " + base64Key)
             {
                 UseShellExecute = false, RedirectStandardInput = true, RedirectStandardOutput = true
             });
@@ -38,15 +37,6 @@ namespace Hydrogen.TestHosts
         public BlockingCollection<JObject> Events { get; } = new BlockingCollection<JObject>();
         public string LastBody { get; private set; }
         public string LastPath { get; private set; }
-
-        static int FreePort()
-        {
-            var l = new TcpListener(IPAddress.Loopback, 0);
-            l.Start();
-            int p = ((IPEndPoint)l.LocalEndpoint).Port;
-            l.Stop();
-            return p;
-        }
 
         static JObject Take(BlockingCollection<JObject> q, int ms)
         {
