@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 
@@ -10,9 +11,24 @@ namespace Crestron.Utilities
     {
         public static void NullPropertiesPrivate<T>(T obj, Type type)
         {
+            NullPropertiesPrivate(obj, type, new List<object>());
+        }
+
+        private static void NullPropertiesPrivate<T>(T obj, Type type, List<object> visited)
+        {
             if (obj == null)
             {
                 return;
+            }
+
+            // Each reference-type object is walked only once.
+            if (!obj.GetType().IsValueType)
+            {
+                if (visited.Any(v => ReferenceEquals(v, obj)))
+                {
+                    return;
+                }
+                visited.Add(obj);
             }
 
             // Elements of a collection are walked first, and then the collection's own properties.
@@ -21,7 +37,7 @@ namespace Crestron.Utilities
                 var enumerable = obj as IEnumerable;
                 foreach (var element in enumerable)
                 {
-                    NullPropertiesPrivate(element, type);
+                    NullPropertiesPrivate(element, type, visited);
                 }
             }
 
@@ -56,14 +72,14 @@ namespace Crestron.Utilities
                         {
                             foreach (object element in enumerable)
                             {
-                                NullPropertiesPrivate(element, type);
+                                NullPropertiesPrivate(element, type, visited);
                             }
                         }
                     }
                     else if (value != null && !value.GetType().IsPrimitive && !value.GetType().IsValueType)
                     {
                         // value is an normal object
-                        NullPropertiesPrivate(value, type);
+                        NullPropertiesPrivate(value, type, visited);
                     }
                 }
             }

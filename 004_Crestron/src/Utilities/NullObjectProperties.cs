@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 
@@ -14,8 +15,21 @@ namespace Crestron.Utilities
         /// </summary>
         public static void NullPropertiesPrivate<T>(T obj, Type type, Type exclusionType = null)
         {
+            NullPropertiesPrivate(obj, type, exclusionType, new List<object>());
+        }
+
+        private static void NullPropertiesPrivate<T>(T obj, Type type, Type exclusionType, List<object> visited)
+        {
             if (obj == null)
                 return;
+
+            // Each reference-type object is walked only once.
+            if (!obj.GetType().IsValueType)
+            {
+                if (visited.Any(v => ReferenceEquals(v, obj)))
+                    return;
+                visited.Add(obj);
+            }
 
             // Items of a collection are visited first, and then the collection's own properties
             // are still processed.
@@ -24,7 +38,7 @@ namespace Crestron.Utilities
                 var enumrable = obj as IEnumerable;
                 foreach (var item in enumrable)
                 {
-                    NullPropertiesPrivate(item, type, exclusionType);
+                    NullPropertiesPrivate(item, type, exclusionType, visited);
                 }
             }
 
@@ -57,7 +71,7 @@ namespace Crestron.Utilities
                     {
                         foreach (var item in enumrable)
                         {
-                            NullPropertiesPrivate(item, type, exclusionType);
+                            NullPropertiesPrivate(item, type, exclusionType, visited);
                         }
                     }
                 }
@@ -67,7 +81,7 @@ namespace Crestron.Utilities
                     // Value types are not walked, so marked properties inside structs are left
                     // untouched.
                     if (val != null && val.GetType().IsPrimitive == false && val.GetType().IsValueType == false)
-                        NullPropertiesPrivate(val, type, exclusionType);
+                        NullPropertiesPrivate(val, type, exclusionType, visited);
                 }
             }
         }
