@@ -67,7 +67,9 @@ namespace VerchkUCSB2CAM
                 }
                 catch (System.Threading.AbandonedMutexException)
                 {
-                    Logger.WriteToLog("[FetchUSBDetails] I have timed out acquiring the lock");
+                    // The wait still grants ownership when the previous owner ended without releasing.
+                    lockAcquired = true;
+                    Logger.WriteToLog("[FetchUSBDetails] Acquired a lock abandoned by a previous checker");
                 }
 
                 if (!lockAcquired)
