@@ -108,7 +108,7 @@ namespace Obrotec.Device.Discovery.Usb.Wmi.Models
                    && this.ManufacturerName == other.ManufacturerName
                    && this.Manufacturer == other.Manufacturer
                    && this.Model == other.Model
-                   && this.MacAddress == other.MacAddress
+                   && object.Equals(this.MacAddress, other.MacAddress)
                    && this.CurrentStatus == other.CurrentStatus
                    && this.SpeedMbps == other.SpeedMbps,
            };
