@@ -506,7 +506,7 @@ public sealed class WmiUsbDiscovery : IWmiUsbDiscovery
             if (adapter.Model == DeviceModel.ObrotecUsbToPoe)
             {
                 // Raise the event once no Obrotec USB to PoE adapter is connected anymore
-                if (_networkAdapterStatus.Any(d => UsbDevicePathParser.IsObrotecUsbDevice(d.Key) && d.Value.CurrentStatus.IsHardwareConnected()) == false)
+                if (_networkAdapterStatus.Any(d => UsbDevicePathParser.IsObrotecUsbDevice(d.Key) && d.Value.Model == DeviceModel.ObrotecUsbToPoe && d.Value.CurrentStatus.IsHardwareConnected()) == false)
                 {
                     try
                     {
@@ -609,10 +609,10 @@ public sealed class WmiUsbDiscovery : IWmiUsbDiscovery
             // The last event for the Obrotec USB-to-PoE device may have received a Mac address of all-zero's (meaning 'PhysicalAddress.None'),
             // and an empty device ID. Hence we look up its device ID from previously recorded adapter events.
             // If no record was available for the device, we consider no match as a failed lookup.
-            var candidateIds = _networkAdapterStatus.Select(a => a.Key).Where(a => UsbDevicePathParser.IsObrotecUsbDevice(a));
-            // The lookup takes any stored Obrotec USB key, not only those of the PoE model, and
-            // accepts it only when exactly one exists. With none or several, the ID stays as
-            // returned by GetDeviceId.
+            var candidateIds = _networkAdapterStatus.Where(a => UsbDevicePathParser.IsObrotecUsbDevice(a.Key) && a.Value.Model == DeviceModel.ObrotecUsbToPoe).Select(a => a.Key);
+            // The lookup takes the stored keys of Obrotec USB-to-PoE adapters and accepts one only
+            // when exactly one exists. With none or several, the ID stays as returned by
+            // GetDeviceId.
             if (candidateIds.Count() == 1)
             {
                 result = candidateIds.FirstOrDefault();
