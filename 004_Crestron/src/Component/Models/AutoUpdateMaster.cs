@@ -67,7 +67,7 @@ namespace Crestron.Component.Models {
 		/// <summary>
 		/// Checks for updates immediately.
 		/// </summary>
-		public bool? ForceCheckNow { get; set; } = true;
+		public bool? ForceCheckNow { get; set; }
 
 		/// <summary>
 		/// Device-internal property.
