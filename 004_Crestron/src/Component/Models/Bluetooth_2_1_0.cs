@@ -21,7 +21,7 @@ namespace Crestron.Component.Models
             if (version != null && version.Equals(CurrentVersion))
                 return originalObject;
 
-            Bluetooth_2_0_1 bluetooth = JsonConvert.DeserializeObject<Bluetooth_2_0_1>(base.Upscale(originalObject).ToString());
+            Bluetooth_2_1_0 bluetooth = JsonConvert.DeserializeObject<Bluetooth_2_1_0>(base.Upscale(originalObject).ToString());
             return JObject.Parse(JsonConvert.SerializeObject(bluetooth));
         }
 
