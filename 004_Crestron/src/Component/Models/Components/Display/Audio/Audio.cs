@@ -100,9 +100,9 @@ namespace Crestron.Component.Models.Components.Display.Audio
         public override JObject Downscale(JObject originalObject)
         {
             string version = (string)originalObject.SelectToken("Version");
-            // Compared with string.Compare on the raw strings, not with the VersionComparison
-            // extension used by the other models.
-            if (!string.IsNullOrEmpty(version)&&string.Compare(version, CurrentVersion) >= 0)
+            // Compared part by part as numbers when both strings parse as versions, not with the
+            // VersionComparison extension used by the other models.
+            if (!string.IsNullOrEmpty(version)&&CompareVersions(version, CurrentVersion) >= 0)
             {
                 // Payloads at or after 2.5.0 keep IsMicMuted. Older ones go to the base
                 // conversion, which removes it.
@@ -110,6 +110,16 @@ namespace Crestron.Component.Models.Components.Display.Audio
                 return JObject.FromObject(convertedObject);
             }
             return base.Downscale(originalObject);
+        }
+        private static int CompareVersions(string left, string right)
+        {
+            Version leftVersion;
+            Version rightVersion;
+            if (Version.TryParse(left, out leftVersion) && Version.TryParse(right, out rightVersion))
+            {
+                return leftVersion.CompareTo(rightVersion);
+            }
+            return string.Compare(left, right);
         }
         public override JObject SanitizeDependencies(JObject originalObject)
         {           
