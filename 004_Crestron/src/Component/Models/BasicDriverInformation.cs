@@ -1,6 +1,7 @@
 using Newtonsoft.Json.Converters;
 using Newtonsoft.Json.Linq;
 using Newtonsoft.Json;
+using Crestron.Utilities.VersionComparison;
 
 namespace Crestron.Component.Models
 {
@@ -16,8 +17,8 @@ namespace Crestron.Component.Models
         {
             string version = (string)originalObject.SelectToken("Version");
             // Returns null for a missing, empty or lower Version, so callers must handle a null
-            // result. The check is a plain string comparison against "2.0.0".
-            if (!string.IsNullOrEmpty(version) && string.Compare(version, CurrentVersion) >= 0)
+            // result. The check compares against "2.0.0" part by part as numbers.
+            if (!string.IsNullOrEmpty(version) && version.Compare(CurrentVersion) >= 0)
                 return originalObject;
             else
             {

@@ -21,7 +21,7 @@ namespace Crestron.Component.Models
         public override JObject Upscale(JObject originalObject)
         {
             string version = (string)originalObject.SelectToken("Version");
-            if (version != null && string.Compare(version, CurrentVersion) >= 0)
+            if (!string.IsNullOrEmpty(version) && version.Compare(CurrentVersion) >= 0)
                 return originalObject;
 
             // The base chain runs first. The round-trip then shapes the JSON to the 2.2.0 model.
@@ -32,7 +32,7 @@ namespace Crestron.Component.Models
         public override JObject Downscale(JObject originalObject)
         {
             string version = (string)originalObject.SelectToken("Version");
-            if (!string.IsNullOrEmpty(version) && string.Compare(version, CurrentVersion) >= 0)
+            if (!string.IsNullOrEmpty(version) && version.Compare(CurrentVersion) >= 0)
             {
                 Bluetooth bluetooth = JsonConvert.DeserializeObject<Bluetooth>(originalObject.ToString());
                 return JObject.FromObject(bluetooth);

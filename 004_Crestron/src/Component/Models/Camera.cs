@@ -1,6 +1,7 @@
 using Newtonsoft.Json.Converters;
 using Newtonsoft.Json.Linq;
 using Newtonsoft.Json;
+using Crestron.Utilities.VersionComparison;
 
 namespace Crestron.Component.Models
 {
@@ -22,7 +23,7 @@ namespace Crestron.Component.Models
             string version = (string)originalObject.SelectToken("Version");
             // A missing, empty or older Version yields null, which callers must handle. "2.0.1" or
             // later passes through unchanged.
-            if (!string.IsNullOrEmpty(version) && string.Compare(version, CurrentVersion) >= 0)
+            if (!string.IsNullOrEmpty(version) && version.Compare(CurrentVersion) >= 0)
                 return originalObject;
             else
             {

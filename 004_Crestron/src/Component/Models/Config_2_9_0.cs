@@ -1,4 +1,5 @@
 using Newtonsoft.Json.Linq;
+using Crestron.Utilities.VersionComparison;
 
 namespace Crestron.Component.Models
 {
@@ -10,10 +11,10 @@ namespace Crestron.Component.Models
 
         public override JObject Downscale(JObject originalObject)
         {
-            // This is a plain string.Compare. "2.9.0" and "2.9.1" go through Config. "2.8.0" or a
+            // Compared part by part as numbers. "2.9.0" and "2.9.1" go through Config. "2.8.0" or a
             // missing Version falls back to the 2.8.0 shape.
             var version = (string)originalObject.SelectToken("Version");
-            if (!string.IsNullOrEmpty(version) && string.Compare(version, CurrentVersion) >= 0)
+            if (!string.IsNullOrEmpty(version) && version.Compare(CurrentVersion) >= 0)
             {
                 var newObj = Newtonsoft.Json.JsonConvert.DeserializeObject<Config>(originalObject.ToString());
 

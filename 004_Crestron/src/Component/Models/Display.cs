@@ -4,6 +4,7 @@ using System.ComponentModel;
 using Crestron.Utilities;
 using Newtonsoft.Json.Linq;
 using Newtonsoft.Json;
+using Crestron.Utilities.VersionComparison;
 
 namespace Crestron.Component.Models {
     /// <summary>
@@ -19,10 +20,10 @@ namespace Crestron.Component.Models {
 		public override JObject Upscale(JObject originalObject) {
 			string version = (string)originalObject.SelectToken("Version");
 
-			// Versions are compared as text, character by character. "2.5.0" is below "2.6.0" and
+			// Versions are compared part by part as numbers. "2.5.0" is below "2.6.0" and
 			// is upscaled, while "2.6.0", "2.6.1" or "2.7.0" come back unchanged. A missing
 			// Version is always upscaled.
-			if(version != null && string.Compare(version, this.CurrentVersion) >= 0) return originalObject;
+			if(!string.IsNullOrEmpty(version) && version.Compare(this.CurrentVersion) >= 0) return originalObject;
 
 			var data = JsonConvert.DeserializeObject<Display>(base.Upscale(originalObject).ToString());
 			return JObject.Parse(JsonConvert.SerializeObject(data));
@@ -33,7 +34,7 @@ namespace Crestron.Component.Models {
 
 			// At or above 2.6.0 the document is still re-read as Display, so it returns in this
 			// type's shape rather than as sent. Older documents go to the base.
-			if(version != null && string.Compare(version, this.CurrentVersion) >= 0) {
+			if(!string.IsNullOrEmpty(version) && version.Compare(this.CurrentVersion) >= 0) {
 				var data = JsonConvert.DeserializeObject<Display>(originalObject.ToString());
 				return JObject.Parse(JsonConvert.SerializeObject(data));
 			}

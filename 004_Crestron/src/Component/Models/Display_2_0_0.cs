@@ -6,6 +6,7 @@ using Crestron.Utilities.Models.ObjectComponents.Display.ScreenSaver;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;
+using Crestron.Utilities.VersionComparison;
 
 namespace Crestron.Component.Models
 {
@@ -71,14 +72,14 @@ namespace Crestron.Component.Models
         }
 
         /// <summary>
-        /// End of the downscale chain. A missing or empty Version, or one that sorts below "2.0.0"
+        /// End of the downscale chain. A missing or empty Version, or one below "2.0.0"
         /// (for example "1.9.0"), gives null rather than a document, and callers must handle that
         /// null.
         /// </summary>
         public virtual JObject Downscale(JObject originalObject)
         {
             string version = (string)originalObject.SelectToken("Version");
-            if (!String.IsNullOrEmpty(version) && string.Compare(version, CurrentVersion) >= 0)
+            if (!String.IsNullOrEmpty(version) && version.Compare(CurrentVersion) >= 0)
                 return originalObject;
             return null;
         }

@@ -3,6 +3,7 @@ using Crestron.Utilities;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;
+using Crestron.Utilities.VersionComparison;
 
 namespace Crestron.Component.Models
 {
@@ -26,7 +27,7 @@ namespace Crestron.Component.Models
         public override JObject Upscale(JObject originalObject)
         {
             string version = (string)originalObject.SelectToken("Version");
-            if (version != null && string.Compare(version, CurrentVersion) >= 0)
+            if (!string.IsNullOrEmpty(version) && version.Compare(CurrentVersion) >= 0)
                 return originalObject;
             var display3_0 = JsonConvert.DeserializeObject<Display_2_3_0>(base.Upscale(originalObject).ToString());           
             return JObject.Parse(JsonConvert.SerializeObject(display3_0));
@@ -39,7 +40,7 @@ namespace Crestron.Component.Models
         public override JObject Downscale(JObject originalObject)
         {
             string version = (string)originalObject.SelectToken("Version");
-            if (version != null && string.Compare(version, CurrentVersion) >= 0)
+            if (!string.IsNullOrEmpty(version) && version.Compare(CurrentVersion) >= 0)
             {
                 var Display = JsonConvert.DeserializeObject<Display_2_3_0>(originalObject.ToString());
                 return JObject.Parse(JsonConvert.SerializeObject(Display));                

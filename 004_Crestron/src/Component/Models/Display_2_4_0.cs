@@ -3,6 +3,7 @@ using System;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Crestron.Component.Models.Components.Display.Audio;
+using Crestron.Utilities.VersionComparison;
 
 namespace Crestron.Component.Models
 {
@@ -33,10 +34,9 @@ namespace Crestron.Component.Models
         {
             //Validating version string
             string versionString = (string)originalObject.SelectToken("Version");
-            // string.Compare is a culture-sensitive text comparison, not a version comparison.
-            // "2.10.0" sorts before "2.5.0" and takes the upscale path. A missing Version also
-            // upscales.
-            if (versionString != null && !(string.Compare(versionString, CurrentVersion) < 0))
+            // Compared part by part as numbers, so "2.10.0" ranks above "2.5.0". A missing
+            // Version upscales.
+            if (!string.IsNullOrEmpty(versionString) && !(versionString.Compare(CurrentVersion) < 0))
             {
                 return originalObject;
             }
@@ -60,7 +60,7 @@ namespace Crestron.Component.Models
             string versionString = (string)originalObject.SelectToken("Version");
             // Unlike CcdConfig, a current or newer document is re-read and re-serialized as this
             // type rather than returned as is.
-            if (versionString != null && !(string.Compare(versionString, CurrentVersion) < 0))
+            if (!string.IsNullOrEmpty(versionString) && !(versionString.Compare(CurrentVersion) < 0))
             {
                 Display_2_4_0 tempObj = JsonConvert.DeserializeObject<Display_2_4_0>(originalObject.ToString());
                 return JObject.Parse(JsonConvert.SerializeObject(tempObj));

@@ -1,5 +1,6 @@
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
+using Crestron.Utilities.VersionComparison;
 
 namespace Crestron.Component.Models
 {
@@ -8,14 +9,14 @@ namespace Crestron.Component.Models
         private string CurrentVersion = "2.0.4";
 
         /// <summary>
-        /// Versions at or above 2.0.4 pass through untouched. The check compares the versions as
-        /// plain strings, not as numbers.
+        /// Versions at or above 2.0.4 pass through untouched. The check compares the versions
+        /// part by part as numbers.
         /// </summary>
         public override JObject Upscale(JObject originalObject)
         {
             string originalVersion = (string)originalObject.SelectToken("Version");
 
-            if ((originalVersion != null) && string.Compare(originalVersion, this.CurrentVersion) >= 0)
+            if (!string.IsNullOrEmpty(originalVersion) && originalVersion.Compare(this.CurrentVersion) >= 0)
                 return originalObject;
 
             // Both objects come from the same upscaled JSON. old only feeds the null checks below,
@@ -49,7 +50,7 @@ namespace Crestron.Component.Models
         {
             string originalVersion = (string)originalObject.SelectToken("Version");
 
-            if ((originalVersion != null) && string.Compare(originalVersion, this.CurrentVersion) >= 0)
+            if (!string.IsNullOrEmpty(originalVersion) && originalVersion.Compare(this.CurrentVersion) >= 0)
             {
                 var module = JsonConvert.DeserializeObject<Ethernet>(originalObject.ToString());
                 if (module != null && module.Adapters != null && module.Adapters.Count > 0 && module.Adapters[0].IPv4 != null && module.Adapters[0].IPv4.StaticDns != null)

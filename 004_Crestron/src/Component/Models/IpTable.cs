@@ -1,6 +1,7 @@
 using Crestron.Utilities;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
+using Crestron.Utilities.VersionComparison;
 
 namespace Crestron.Component.Models
 {
@@ -28,7 +29,7 @@ namespace Crestron.Component.Models
         public override JObject Upscale(JObject originalObject)
         {
             string version = (string)originalObject.SelectToken("Version");
-            if(!string.IsNullOrEmpty(version) && string.Compare(version, CurrentVersion) >= 0)
+            if(!string.IsNullOrEmpty(version) && version.Compare(CurrentVersion) >= 0)
             {
                 var ip2_3_0 = JsonConvert.DeserializeObject<IpTable>(originalObject.ToString());
                 return JObject.FromObject(ip2_3_0);
@@ -43,7 +44,7 @@ namespace Crestron.Component.Models
         public override JObject Downscale(JObject originalObject)
         {
             string version = (string)originalObject.SelectToken("Version");
-            if (!string.IsNullOrEmpty(version) && string.Compare(version, CurrentVersion) >= 0)
+            if (!string.IsNullOrEmpty(version) && version.Compare(CurrentVersion) >= 0)
             {
                 var ip2_2_0 = JsonConvert.DeserializeObject<IpTable>(originalObject.ToString());
                 return JObject.FromObject(ip2_2_0);

@@ -1,6 +1,7 @@
 using Crestron.Utilities;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
+using Crestron.Utilities.VersionComparison;
 
 namespace Crestron.Component.Models
 {
@@ -18,7 +19,7 @@ namespace Crestron.Component.Models
 
             // At or above 2.0.1, the document is rebuilt through this type. A missing, empty or
             // older Version goes to 2.0.0.
-            if(!string.IsNullOrEmpty(version) && !(string.Compare(version, CurrentVersion) < 0))
+            if(!string.IsNullOrEmpty(version) && !(version.Compare(CurrentVersion) < 0))
             {
                 IpTable_2_0_1 response = JsonConvert.DeserializeObject<IpTable_2_0_1>(originalObject.ToString());
                 return JObject.FromObject(response);

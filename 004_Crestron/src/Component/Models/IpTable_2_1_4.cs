@@ -20,7 +20,7 @@ namespace Crestron.Component.Models
 
             // At or above 2.1.4, the document is rebuilt through this type, which does not keep
             // the 2.2.0 fields. Older versions go to 2.0.1.
-            if(!string.IsNullOrEmpty(version) && !(string.Compare(version, CurrentVersion) < 0))
+            if(!string.IsNullOrEmpty(version) && !(version.Compare(CurrentVersion) < 0))
             {
                 // do Nothing
                 IpTable_2_1_4 response = JsonConvert.DeserializeObject<IpTable_2_1_4>(originalObject.ToString());

@@ -39,7 +39,7 @@ namespace Crestron.Component.Models
         {
             string version = (string)originalObject.SelectToken("Version");
 
-            if(!string.IsNullOrEmpty(version) && !(string.Compare(version, CurrentVersion) < 0))
+            if(!string.IsNullOrEmpty(version) && !(version.Compare(CurrentVersion) < 0))
             {
                 // do Nothing
                 IpTable_2_2_0 response = JsonConvert.DeserializeObject<IpTable_2_2_0>(originalObject.ToString());

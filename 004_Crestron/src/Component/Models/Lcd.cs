@@ -2,6 +2,7 @@ using Crestron.Component.Models.Components.Display.Lcd.AutoBrightness;
 using Crestron.Component.Models.Components.Display.Lcd.Presets;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
+using Crestron.Utilities.VersionComparison;
 
 namespace Crestron.Component.Models
 {
@@ -28,7 +29,7 @@ namespace Crestron.Component.Models
         public override JObject Downscale(JObject originalObject)
         {
             string version = (string)originalObject.SelectToken("Version");
-            if (!string.IsNullOrEmpty(version) && string.Compare(version, CurrentVersion) >= 0)
+            if (!string.IsNullOrEmpty(version) && version.Compare(CurrentVersion) >= 0)
             {
                 var LcdModel = JsonConvert.DeserializeObject<Lcd>(originalObject.ToString());
                 return JObject.FromObject(LcdModel);

@@ -20,7 +20,9 @@ namespace Crestron.Component.Models
             // Example: "2.7.0" falls below "2.9.0", so MsTeams_2_6_0 produces the output instead.
             var version = (string)originalObject.SelectToken("Version");
             if (!string.IsNullOrEmpty(version)
-                && string.Compare(version, CurrentVersion) >= 0)
+                && (System.Version.TryParse(version, out var parsedVersion)
+                    ? parsedVersion >= new System.Version(CurrentVersion)
+                    : string.Compare(version, CurrentVersion) >= 0))
             {
                 var newObj = JsonConvert.DeserializeObject<MsTeams>(originalObject.ToString());
 

@@ -2,14 +2,15 @@ using Crestron.Utilities;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;
+using Crestron.Utilities.VersionComparison;
 
 namespace Crestron.Component.Models
 {
     public class ParentInfo : DevicePropertyDocument
     {
         /// <summary>
-        /// Compared with the document's Version as text, character by character, not as numbers, so
-        /// it must keep the same dotted form.
+        /// Compared with the document's Version part by part as numbers, so it must keep the same
+        /// dotted form.
         /// </summary>
         private readonly string CurrentVersion = "2.0.0";
 
@@ -38,9 +39,9 @@ namespace Crestron.Component.Models
             // Throws if originalObject is null. A missing Version token yields null.
             string initiatedSettingsVersion = (string)originalObject.SelectToken("Version");
 
-            // A missing or empty Version, or one sorting below "2.0.0", makes the method return
+            // A missing or empty Version, or one below "2.0.0", makes the method return
             // null.
-            if (!string.IsNullOrEmpty(initiatedSettingsVersion) && string.Compare(initiatedSettingsVersion, CurrentVersion) >= 0)
+            if (!string.IsNullOrEmpty(initiatedSettingsVersion) && initiatedSettingsVersion.Compare(CurrentVersion) >= 0)
             {
                 return originalObject;
             }

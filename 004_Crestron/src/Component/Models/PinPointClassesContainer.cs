@@ -8,6 +8,7 @@ using System;
 using Crestron.Utilities.Models.ObjectComponents.RunTimeSettings;
 using Crestron.Utilities.Models.ObjectComponents.PolyComVideoConference;
 using System.Threading.Tasks;
+using Crestron.Utilities.VersionComparison;
 
 namespace Crestron.Component.Models
 {
@@ -203,9 +204,9 @@ namespace Crestron.Component.Models
         public override JObject Upscale(JObject originalObject)
         {
             string version = (string)originalObject.SelectToken("Version");
-            // Documents at 2.4.0 or later by string comparison are only normalized to this shape.
+            // Documents at 2.4.0 or later are only normalized to this shape.
             // A missing Version goes through the 2.1.6 upscale first.
-            if (version != null && (string.Compare(version, CurrentVersion) >= 0))
+            if (!string.IsNullOrEmpty(version) && (version.Compare(CurrentVersion) >= 0))
             {
                 // Reading into the POCO and writing back drops any property this type does not
                 // declare.
@@ -225,7 +226,7 @@ namespace Crestron.Component.Models
             string version = (string)originalObject.SelectToken("Version");
 
             // Unlike Upscale, an empty Version also falls through to the base downscale.
-            if (!String.IsNullOrEmpty(version) && (string.Compare(version, CurrentVersion) >= 0))
+            if (!String.IsNullOrEmpty(version) && (version.Compare(CurrentVersion) >= 0))
             {
                 Programs_2_4_0 poco_2_4_0 = JsonConvert.DeserializeObject<Programs_2_4_0>(originalObject.ToString());
                 return JObject.FromObject(poco_2_4_0);
@@ -332,9 +333,9 @@ namespace Crestron.Component.Models
         public override JObject Downscale(JObject originalObject)
         {
             string version = (string)originalObject.SelectToken("Version");
-            // Documents at 2.1.0 or later by string comparison are returned as the same object,
+            // Documents at 2.1.0 or later are returned as the same object,
             // not copied.
-            if (!String.IsNullOrEmpty(version) && (string.Compare(version, CurrentVersion) >= 0))
+            if (!String.IsNullOrEmpty(version) && (version.Compare(CurrentVersion) >= 0))
             {
                 return originalObject;
             }
@@ -480,7 +481,7 @@ namespace Crestron.Component.Models
         {
             // A null or empty runtime version falls through to the base downscale, and so does any
             // version below 3.2.0.
-            if (!String.IsNullOrEmpty(runtimeVersion) && (string.Compare(runtimeVersion, CurrentVersion) >= 0))
+            if (!String.IsNullOrEmpty(runtimeVersion) && (runtimeVersion.Compare(CurrentVersion) >= 0))
             {
                 var poco_3_2_0 = JsonConvert.DeserializeObject<RunTimeSettings>(originalObject.ToString());
                 return JObject.FromObject(poco_3_2_0);
@@ -530,7 +531,7 @@ namespace Crestron.Component.Models
         {
             // A runtime version of 2.6.0 or higher keeps the 2.6.0 shape. Anything lower, or an
             // empty version, goes to the 2.5.0 downscale.
-            if (!String.IsNullOrEmpty(runtimeVersion) && (string.Compare(runtimeVersion, CurrentVersion) >= 0))
+            if (!String.IsNullOrEmpty(runtimeVersion) && (runtimeVersion.Compare(CurrentVersion) >= 0))
             {
                 var poco_2_6_0 = JsonConvert.DeserializeObject<RunTimeSettings_2_6_0>(originalObject.ToString());
                 return JObject.FromObject(poco_2_6_0);
@@ -588,7 +589,7 @@ namespace Crestron.Component.Models
         {
             // A runtime version at or above 2.4.0 keeps the Backgrounds property. Lower versions
             // are passed down the chain.
-            if (!String.IsNullOrEmpty(runtimeVersion) && (string.Compare(runtimeVersion, CurrentVersion) >= 0))
+            if (!String.IsNullOrEmpty(runtimeVersion) && (runtimeVersion.Compare(CurrentVersion) >= 0))
             {
                 var poco_2_4_0 = JsonConvert.DeserializeObject<RunTimeSettings_2_4_0>(originalObject.ToString());
                 return JObject.FromObject(poco_2_4_0);
@@ -779,7 +780,7 @@ namespace Crestron.Component.Models
         {
             // A runtime version at or above 2.5.0 keeps PinPointUXFontSize. Lower or empty
             // versions go to the 2.4.0 downscale.
-            if (!String.IsNullOrEmpty(runtimeVersion) && (string.Compare(runtimeVersion, CurrentVersion) >= 0))
+            if (!String.IsNullOrEmpty(runtimeVersion) && (runtimeVersion.Compare(CurrentVersion) >= 0))
             {
                 var poco_2_5_0 = JsonConvert.DeserializeObject<RunTimeSettings_2_5_0>(originalObject.ToString());
                 return JObject.FromObject(poco_2_5_0);

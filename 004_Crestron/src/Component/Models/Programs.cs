@@ -3,6 +3,7 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;
 using System.Collections.Generic;
+using Crestron.Utilities.VersionComparison;
 
 namespace Crestron.Component.Models
 {
@@ -10,8 +11,8 @@ namespace Crestron.Component.Models
     public class Programs : Programs_2_4_0
     {
         /// <summary>
-        /// Compared as text with the document's Version. Anything sorting at or above it is treated
-        /// as current.
+        /// Compared part by part as numbers with the document's Version. Anything at or above it is
+        /// treated as current.
         /// </summary>
         private string CurrentVersion = "2.5.0";
 
@@ -24,7 +25,7 @@ namespace Crestron.Component.Models
         {
             string initiatedSettingsVersion = (string)originalObject.SelectToken("Version");
 
-            if (initiatedSettingsVersion != null && string.Compare(initiatedSettingsVersion, CurrentVersion) >= 0)
+            if (!string.IsNullOrEmpty(initiatedSettingsVersion) && initiatedSettingsVersion.Compare(CurrentVersion) >= 0)
             {
                 var currentSettingsObject = JsonConvert.DeserializeObject<Programs>(originalObject.ToString());
                 // Wait blocks until slot assignment finishes, so the returned JSON carries it. A
@@ -46,7 +47,7 @@ namespace Crestron.Component.Models
         {
             string initiatedSettingsVersion = (string)originalObject.SelectToken("Version");
 
-            if (!string.IsNullOrEmpty(initiatedSettingsVersion) && string.Compare(initiatedSettingsVersion, CurrentVersion) >= 0)
+            if (!string.IsNullOrEmpty(initiatedSettingsVersion) && initiatedSettingsVersion.Compare(CurrentVersion) >= 0)
             {
                 var currentSettingsObject = JsonConvert.DeserializeObject<Programs>(originalObject.ToString());
                 return JObject.FromObject(currentSettingsObject);

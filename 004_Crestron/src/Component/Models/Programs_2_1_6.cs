@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
+using Crestron.Utilities.VersionComparison;
 
 
 namespace Crestron.Component.Models
@@ -28,9 +29,8 @@ namespace Crestron.Component.Models
         {
             string initiatedSettingsVersion = (string)originalObject.SelectToken("Version");
 
-            // A null Version goes to the else branch. An empty one does too, because it sorts
-            // before "2.1.6".
-            if (initiatedSettingsVersion != null && string.Compare(initiatedSettingsVersion, CurrentVersion) >= 0)
+            // A null or empty Version goes to the else branch.
+            if (!string.IsNullOrEmpty(initiatedSettingsVersion) && initiatedSettingsVersion.Compare(CurrentVersion) >= 0)
             {
                 var currentSettingsObject = JsonConvert.DeserializeObject<Programs_2_1_6>(originalObject.ToString());
                 if (currentSettingsObject.ProgramInstanceLibrary != null && currentSettingsObject.ProgramInstanceLibrary.Count > 0)
@@ -86,8 +86,8 @@ namespace Crestron.Component.Models
         {
             string initiatedSettingsVersion = (string)originalObject.SelectToken("Version");
 
-            // A null Version goes to the base. An empty one does too, because it sorts lower.
-            if (initiatedSettingsVersion != null && string.Compare(initiatedSettingsVersion, CurrentVersion) >= 0)
+            // A null or empty Version goes to the base.
+            if (!string.IsNullOrEmpty(initiatedSettingsVersion) && initiatedSettingsVersion.Compare(CurrentVersion) >= 0)
             {
                 var currentSettingsObject = JsonConvert.DeserializeObject<Programs_2_1_6>(originalObject.ToString());
                 return JObject.FromObject(currentSettingsObject);

@@ -1,12 +1,13 @@
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
+using Crestron.Utilities.VersionComparison;
 
 namespace Crestron.Component.Models
 {
     public class RunTimeSettings_2_0_3 : RunTimeSettings_2_0_0
     {
         /// <summary>
-        /// Compared as text with the version passed in, not with one read from the JSON.
+        /// Compared part by part as numbers with the version passed in, not with one read from the JSON.
         /// </summary>
         private string CurrentVersion = "2.0.3";
 
@@ -21,7 +22,7 @@ namespace Crestron.Component.Models
         {
             // Even a current version runs the base Upscale. The round trip through this type then
             // adds IsTouchScreenAutoUpdateEnabled, written as null if absent.
-            if (!string.IsNullOrEmpty(settingsVersion) && string.Compare(settingsVersion, CurrentVersion) >= 0)
+            if (!string.IsNullOrEmpty(settingsVersion) && settingsVersion.Compare(CurrentVersion) >= 0)
             {
                 var currentSettingsObject = JsonConvert.DeserializeObject<RunTimeSettings_2_0_3>(base.Upscale(originalObject, settingsVersion).ToString());
                 return JObject.FromObject(currentSettingsObject);
@@ -39,8 +40,8 @@ namespace Crestron.Component.Models
         /// Else returns original response.</returns>
         public override JObject Downscale(JObject originalObject, string runtimeVersion)
         {
-            // A null or empty version, or one sorting below "2.0.3", is handed down to the base.
-            if (!string.IsNullOrEmpty(runtimeVersion) && string.Compare(runtimeVersion, CurrentVersion) >= 0)
+            // A null or empty version, or one below "2.0.3", is handed down to the base.
+            if (!string.IsNullOrEmpty(runtimeVersion) && runtimeVersion.Compare(CurrentVersion) >= 0)
             {
                 var currentSettingsObject = JsonConvert.DeserializeObject<RunTimeSettings_2_0_3>(originalObject.ToString());
                 return JObject.FromObject(currentSettingsObject);

@@ -1,6 +1,7 @@
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
 using Newtonsoft.Json.Linq;
+using Crestron.Utilities.VersionComparison;
 
 namespace Crestron.Component.Models
 {
@@ -50,8 +51,8 @@ namespace Crestron.Component.Models
 
         public override JObject Downscale(JObject originalObject, string runtimeVersion)
         {
-            // Versions sorting at or above "2.3.0" keep this shape. Others go down the base chain.
-            if (!string.IsNullOrEmpty(runtimeVersion) && string.Compare(runtimeVersion, CurrentVersion) >= 0)
+            // Versions at or above "2.3.0" keep this shape. Others go down the base chain.
+            if (!string.IsNullOrEmpty(runtimeVersion) && runtimeVersion.Compare(CurrentVersion) >= 0)
             {
                 var currentSettingsObject = JsonConvert.DeserializeObject<RunTimeSettings_2_3_0>(originalObject.ToString());
                 return JObject.FromObject(currentSettingsObject);

@@ -2,6 +2,7 @@ using System;
 using Crestron.Utilities;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
+using Crestron.Utilities.VersionComparison;
 
 namespace Crestron.Component.Models
 {
@@ -19,8 +20,8 @@ namespace Crestron.Component.Models
         public override JObject Upscale(JObject originalObject)
         {
             var version = (string)originalObject.SelectToken("Version");
-            if (version != null
-                && string.Compare(version, CurrentVersion) >= 0)
+            if (!string.IsNullOrEmpty(version)
+                && version.Compare(CurrentVersion) >= 0)
             {
                 return originalObject;
             }
@@ -35,7 +36,7 @@ namespace Crestron.Component.Models
             // handles it.
             var version = (string)originalObject.SelectToken("Version");
             if (!String.IsNullOrEmpty(version)
-                && string.Compare(version, CurrentVersion) >= 0)
+                && version.Compare(CurrentVersion) >= 0)
             {
                 var newObj = JsonConvert.DeserializeObject<ScreenSaver>(originalObject.ToString());
 

@@ -26,7 +26,7 @@ namespace Crestron.Component.Models
         {
             var version = (string)originalObject.SelectToken("Version");
             if (!string.IsNullOrEmpty(version)
-                && string.Compare(version, CurrentVersion) >= 0)
+                && version.Compare(CurrentVersion) >= 0)
             {
                 var newObj =
                     JsonConvert.DeserializeObject<SystemClock>(originalObject.ToString());

@@ -58,7 +58,7 @@ namespace Crestron.Component.Models
 
             string version = (string)originalObject.SelectToken("Version");
 
-            if(!string.IsNullOrEmpty(version) && !(string.Compare(version, CurrentVersion) < 0))
+            if(!string.IsNullOrEmpty(version) && !(version.Compare(CurrentVersion) < 0))
             {
                 // Rebuilt as this type, so AirMedia, which only WiFi declares, is dropped.
                 WiFi_3_1_0 response = JsonConvert.DeserializeObject<WiFi_3_1_0>(originalObject.ToString());

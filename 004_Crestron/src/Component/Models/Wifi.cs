@@ -51,7 +51,7 @@ namespace Crestron.Component.Models
 
             string version = (string)originalObject.SelectToken("Version");
 
-            if(!string.IsNullOrEmpty(version) && !(string.Compare(version, CurrentVersion) < 0))
+            if(!string.IsNullOrEmpty(version) && !(version.Compare(CurrentVersion) < 0))
             {
                 // Rebuilt as the newest type, so AirMedia is kept.
                 WiFi response = JsonConvert.DeserializeObject<WiFi>(originalObject.ToString());

@@ -1,6 +1,7 @@
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
 using Newtonsoft.Json.Linq;
+using Crestron.Utilities.VersionComparison;
 
 namespace Crestron.Utilities.Models.ObjectComponents.UCEngine
 {
@@ -20,9 +21,9 @@ namespace Crestron.Utilities.Models.ObjectComponents.UCEngine
         public override JObject Upscale(JObject originalObject)
         {
             var currentObject = (string)originalObject.SelectToken(nameof(Version));
-            // Versions at or above "2.2.1" by string comparison return unchanged. Null or lower
+            // Versions at or above "2.2.1" return unchanged. Null, empty or lower
             // ones go through every base level.
-            if (currentObject != null && string.Compare(currentObject, this.CurrentVersion) >= 0){ return originalObject;}
+            if (!string.IsNullOrEmpty(currentObject) && currentObject.Compare(this.CurrentVersion) >= 0){ return originalObject;}
 
             var updatedObject = JsonConvert.DeserializeObject<UCEngine>(base.Upscale(originalObject)
                 .ToString());
@@ -34,7 +35,7 @@ namespace Crestron.Utilities.Models.ObjectComponents.UCEngine
             var currentObject = (string)originalObject.SelectToken(nameof(Version));
             // Below "2.2.1" the next level decides, and a "2.2.0" document loses
             // AdminDesktopActive there.
-            if (!string.IsNullOrEmpty(currentObject) && string.Compare(currentObject, this.CurrentVersion) >= 0)
+            if (!string.IsNullOrEmpty(currentObject) && currentObject.Compare(this.CurrentVersion) >= 0)
             {
                 var updatedObject = JsonConvert.DeserializeObject<UCEngine>(originalObject.ToString());
                 return JObject.FromObject(updatedObject);

@@ -1,6 +1,7 @@
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
 using Newtonsoft.Json.Linq;
+using Crestron.Utilities.VersionComparison;
 
 namespace Crestron.Utilities.Models.ObjectComponents.UCEngine
 {
@@ -26,7 +27,7 @@ namespace Crestron.Utilities.Models.ObjectComponents.UCEngine
             var currentObject = (string)originalObject.SelectToken(nameof(Version));
             // "2.2.0" or higher returns unchanged. Lower versions run the 2.1.0 chain before being
             // re-typed here.
-            if (currentObject != null && string.Compare(currentObject, this.CurrentVersion) >= 0) { return originalObject; }
+            if (!string.IsNullOrEmpty(currentObject) && currentObject.Compare(this.CurrentVersion) >= 0) { return originalObject; }
 
             var updatedObject = JsonConvert.DeserializeObject<UCEngine_2_2_0>(base.Upscale(originalObject)
                 .ToString());
@@ -38,7 +39,7 @@ namespace Crestron.Utilities.Models.ObjectComponents.UCEngine
             var currentObject = (string)originalObject.SelectToken(nameof(Version));
             // When reached with "2.2.0" or above, the document is re-typed here and later members
             // such as AdminDesktopActive are dropped.
-            if (!string.IsNullOrEmpty(currentObject) && string.Compare(currentObject, this.CurrentVersion) >= 0)
+            if (!string.IsNullOrEmpty(currentObject) && currentObject.Compare(this.CurrentVersion) >= 0)
             {
                 var updatedObject = JsonConvert.DeserializeObject<UCEngine_2_2_0>(originalObject.ToString());
                 return JObject.FromObject(updatedObject);

@@ -1,6 +1,7 @@
 using Crestron.Component.Models;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
+using Crestron.Utilities.VersionComparison;
 
 
 namespace Crestron.Utilities.Models.ObjectComponents.UcPresentationBox
@@ -18,9 +19,9 @@ namespace Crestron.Utilities.Models.ObjectComponents.UcPresentationBox
         public override JObject Upscale(JObject originalObject)
         {
             var currentObject = (string)originalObject.SelectToken(nameof(Version));
-            // String comparison: "2.0.1" sorts below "2.0.2" and is upgraded. A missing Version
-            // reads as null and is upgraded too.
-            if (currentObject != null && string.Compare(currentObject, this.CurrentVersion) >= 0){ return originalObject;}
+            // "2.0.1" is below "2.0.2" and is upgraded. A missing or empty Version is upgraded
+            // too.
+            if (!string.IsNullOrEmpty(currentObject) && currentObject.Compare(this.CurrentVersion) >= 0){ return originalObject;}
 
             // Base levels run first. The round trip through this type drops JSON properties it
             // does not declare.
@@ -33,7 +34,7 @@ namespace Crestron.Utilities.Models.ObjectComponents.UcPresentationBox
         {
             var currentObject = (string)originalObject.SelectToken(nameof(Version));
             // An empty or missing Version goes straight to the base levels.
-            if (!string.IsNullOrEmpty(currentObject) && string.Compare(currentObject, this.CurrentVersion) >= 0)
+            if (!string.IsNullOrEmpty(currentObject) && currentObject.Compare(this.CurrentVersion) >= 0)
             {
                 var updatedObject = JsonConvert.DeserializeObject<UcPresentationBox>(originalObject.ToString());
                 return JObject.FromObject(updatedObject);

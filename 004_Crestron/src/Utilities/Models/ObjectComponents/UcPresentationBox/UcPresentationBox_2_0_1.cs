@@ -1,6 +1,7 @@
 using Crestron.Component.Models;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
+using Crestron.Utilities.VersionComparison;
 
 namespace Crestron.Utilities.Models.ObjectComponents.UcPresentationBox
 {
@@ -21,7 +22,7 @@ namespace Crestron.Utilities.Models.ObjectComponents.UcPresentationBox
         {
             var currentObject = (string)originalObject.SelectToken(nameof(Version));
             // Documents at "2.0.1" or above return unchanged. Below it, the base level runs first.
-            if (currentObject != null && string.Compare(currentObject, this.CurrentVersion) >= 0){ return originalObject;}
+            if (!string.IsNullOrEmpty(currentObject) && currentObject.Compare(this.CurrentVersion) >= 0){ return originalObject;}
 
             // The result is re-typed as the newest UcPresentationBox, not this level, so
             // DeviceHardware is kept if present.
@@ -35,7 +36,7 @@ namespace Crestron.Utilities.Models.ObjectComponents.UcPresentationBox
             var currentObject = (string)originalObject.SelectToken(nameof(Version));
             // An empty or missing Version skips this level and falls to 2.0.0, losing
             // SerialNumber.
-            if (!string.IsNullOrEmpty(currentObject) && string.Compare(currentObject, this.CurrentVersion) >= 0)
+            if (!string.IsNullOrEmpty(currentObject) && currentObject.Compare(this.CurrentVersion) >= 0)
             {
                 var updatedObject = JsonConvert.DeserializeObject<UcPresentationBox>(originalObject.ToString());
                 return JObject.FromObject(updatedObject);
