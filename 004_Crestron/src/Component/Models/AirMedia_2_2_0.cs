@@ -36,7 +36,7 @@ namespace Crestron.Component.Models
             {
                 if (version.Compare(CurrentVersion) >= 0)
                 {
-                    AirMedia lastAppicationJsonModel = JsonConvert.DeserializeObject<AirMedia>(originalObject.ToString());
+                    AirMedia_2_2_0 lastAppicationJsonModel = JsonConvert.DeserializeObject<AirMedia_2_2_0>(originalObject.ToString());
                     return JObject.FromObject(lastAppicationJsonModel);
                 }
             }

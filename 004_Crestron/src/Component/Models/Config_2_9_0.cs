@@ -11,12 +11,12 @@ namespace Crestron.Component.Models
 
         public override JObject Downscale(JObject originalObject)
         {
-            // Compared part by part as numbers. "2.9.0" and "2.9.1" go through Config. "2.8.0" or a
-            // missing Version falls back to the 2.8.0 shape.
+            // Compared part by part as numbers. "2.9.0" and "2.9.1" go through Config_2_9_0.
+            // "2.8.0" or a missing Version falls back to the 2.8.0 shape.
             var version = (string)originalObject.SelectToken("Version");
             if (!string.IsNullOrEmpty(version) && version.Compare(CurrentVersion) >= 0)
             {
-                var newObj = Newtonsoft.Json.JsonConvert.DeserializeObject<Config>(originalObject.ToString());
+                var newObj = Newtonsoft.Json.JsonConvert.DeserializeObject<Config_2_9_0>(originalObject.ToString());
 
                 return JObject.FromObject(newObj);
             }

@@ -35,9 +35,9 @@ namespace Crestron.Component.Models
             // A null or empty Version falls through to the base downscale.
             if (!string.IsNullOrEmpty(originalVersion) && CompareVersionsExtension.Compare(originalVersion, CurrentVersion) >= 0)
             {
-                // Documents at 2.8.0 or newer are round-tripped through MsTeams, so only members
+                // Documents at 2.8.0 or newer are round-tripped through MsTeams_2_8_0, so only members
                 // that type declares come back.
-                var typedObject = JsonConvert.DeserializeObject<MsTeams>(originalObject.ToString());
+                var typedObject = JsonConvert.DeserializeObject<MsTeams_2_8_0>(originalObject.ToString());
                 return JObject.FromObject(typedObject);
             }
             return base.Downscale(originalObject);

@@ -52,8 +52,8 @@ namespace Crestron.Component.Models
             // A missing or empty Version, or one below 2.8.0, is handed to the 2.7.0 level.
             if(!string.IsNullOrEmpty(version) && !(version.Compare(CurrentVersion) < 0))
             {
-                // Deserialized as the newest type, so newer fields such as WinZrc are kept.
-                ThirdPartyApplications response = JsonConvert.DeserializeObject<ThirdPartyApplications>(originalObject.ToString());
+                // Deserialized as this level's type, so newer fields such as WinZrc are dropped.
+                ThirdPartyApplications_2_8_0 response = JsonConvert.DeserializeObject<ThirdPartyApplications_2_8_0>(originalObject.ToString());
                 return JObject.FromObject(response);
             }
             else

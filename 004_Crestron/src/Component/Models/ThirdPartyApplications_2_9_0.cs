@@ -50,9 +50,9 @@ namespace Crestron.Component.Models
             // levels.
             if(!string.IsNullOrEmpty(version) && !(version.Compare(CurrentVersion) < 0))
             {
-                // Rebuilt through the newest type, so only properties declared up to that type
+                // Rebuilt through this level's type, so only properties declared up to it
                 // survive.
-                ThirdPartyApplications response = JsonConvert.DeserializeObject<ThirdPartyApplications>(originalObject.ToString());
+                ThirdPartyApplications_2_9_0 response = JsonConvert.DeserializeObject<ThirdPartyApplications_2_9_0>(originalObject.ToString());
                 return JObject.FromObject(response);
             }
             else

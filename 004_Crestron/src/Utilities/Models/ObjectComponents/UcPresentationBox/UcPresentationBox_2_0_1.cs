@@ -38,7 +38,7 @@ namespace Crestron.Utilities.Models.ObjectComponents.UcPresentationBox
             // SerialNumber.
             if (!string.IsNullOrEmpty(currentObject) && currentObject.Compare(this.CurrentVersion) >= 0)
             {
-                var updatedObject = JsonConvert.DeserializeObject<UcPresentationBox>(originalObject.ToString());
+                var updatedObject = JsonConvert.DeserializeObject<UcPresentationBox_2_0_1>(originalObject.ToString());
                 return JObject.FromObject(updatedObject);
             }
 
