@@ -9,9 +9,23 @@ namespace Crestron.Component.Models
     public class Proxy_2_0_2 : DevicePropertyDocument
     {
         /// <summary>
-        /// Used only by Downscale. It is compared as text with the document's Version.
+        /// Used only by Downscale. It is compared component by component with the document's Version.
         /// </summary>
         private string CurrentVersion = "2.0.2";
+
+        private static int CompareVersions(string left, string right)
+        {
+            string[] a = left.Split('.');
+            string[] b = right.Split('.');
+            for (int i = 0; i < Math.Max(a.Length, b.Length); i++)
+            {
+                int x = 0, y = 0;
+                if ((i < a.Length && !int.TryParse(a[i], out x)) || (i < b.Length && !int.TryParse(b[i], out y)))
+                    return string.Compare(left, right);
+                if (x != y) return x.CompareTo(y);
+            }
+            return 0;
+        }
 
         /// <summary>
         /// Is proxy enabled or disabled.
@@ -48,8 +62,8 @@ namespace Crestron.Component.Models
         {
             string initiatedSettingsVersion = (string)originalObject.SelectToken("Version");
 
-            // A missing or empty Version, or one sorting below "2.0.2", yields null.
-            if (!string.IsNullOrEmpty(initiatedSettingsVersion) && string.Compare(initiatedSettingsVersion, CurrentVersion) >= 0)
+            // A missing or empty Version, or one below "2.0.2", yields null.
+            if (!string.IsNullOrEmpty(initiatedSettingsVersion) && CompareVersions(initiatedSettingsVersion, CurrentVersion) >= 0)
             {
                 return originalObject;
             }
