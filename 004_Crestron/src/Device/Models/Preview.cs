@@ -74,12 +74,15 @@ namespace Crestron.Device.Models
                 var imageList = originalObject.SelectToken("ImageList");
                 if (imageList != null && imageList.Type != JTokenType.Null)
                 {
-                    ImageList imagelist = JsonConvert.DeserializeObject<ImageList>(imageList.ToString());
-                    
-                    JObject jObject = imagelist.SanitizeDependencies(JObject.FromObject(imageList));
-
-                    // The sanitized result replaces the original ImageList token.
-                    originalObject["ImageList"] = jObject;
+                    // ImageList is a keyed map, so each entry is sanitized in place.
+                    foreach (var entry in imageList.Children<JProperty>())
+                    {
+                        JObject image = entry.Value as JObject;
+                        if (image != null)
+                        {
+                            new ImageList().SanitizeDependencies(image);
+                        }
+                    }
                 }
                 
             }
