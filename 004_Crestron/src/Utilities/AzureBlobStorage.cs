@@ -342,6 +342,16 @@ namespace Crestron.Utilities
                 if (blobExists)
                 {
                     await newBlobReference.StartCopyAsync(oldBlobReference);
+                    await newBlobReference.FetchAttributesAsync();
+                    while (newBlobReference.CopyState != null && newBlobReference.CopyState.Status == CopyStatus.Pending)
+                    {
+                        await Task.Delay(TimeSpan.FromSeconds(1));
+                        await newBlobReference.FetchAttributesAsync();
+                    }
+
+                    if (newBlobReference.CopyState != null && newBlobReference.CopyState.Status != CopyStatus.Success)
+                        return false;
+
                     await oldBlobReference.DeleteIfExistsAsync();
                 }
 
