@@ -63,7 +63,7 @@ namespace Crestron.Utilities
         /// Serializes the item to JSON and hides it until scheduledDeliveryDate. The delay is
         /// measured against DateTime.UtcNow, so the date is expected in UTC. For example, a date
         /// two hours ahead keeps the message invisible for about two hours. Returns the sent
-        /// message, or null if anything threw.
+        /// message, or null if there is no queue or anything threw.
         /// </summary>
         public async Task<CloudQueueMessage> PushMessageAsync<T>(T item, DateTime scheduledDeliveryDate, bool enforceVisibilityDelayLimitation = false)
         {
@@ -105,9 +105,9 @@ namespace Crestron.Utilities
                 }
                 else
                 {
-                    // With no queue nothing is sent, yet the method still logs success and returns
-                    // the message.
+                    // With no queue nothing is sent, so the method returns null.
                     AzureStorageQueueClientDIResolver.Log.Write("Azure Queue Storage is empty", severity: Severity.Trace);
+                    return null;
                 }
 
                 // GetIds always fills all three keys, possibly with null, so these lookups cannot
@@ -159,6 +159,7 @@ namespace Crestron.Utilities
                 else
                 {
                     AzureStorageQueueClientDIResolver.Log.Write("Azure Queue Storage is empty", severity: Severity.Trace);
+                    return null;
                 }
 
                 Dictionary<string, string> dictionaryIds = GetIds(jObject);
