@@ -82,5 +82,28 @@ namespace Crestron.Tests
             queue.FetchAttributes();
             Assert.Equal(0, queue.ApproximateMessageCount);
         }
+
+        [Fact]
+        public async Task StorageQueue_KeepsAMessageWhoseHandlerFails()
+        {
+            var name = "failing" + Guid.NewGuid().ToString("N");
+            var queue = CloudStorageAccount.Parse(CloudFixture.Storage).CreateCloudQueueClient().GetQueueReference(name);
+            queue.CreateIfNotExists();
+            var config = Settings("AzureStorageConnectionString", CloudFixture.Storage, "storageQueueName", name, "QueueReqOptsServerTimeOut", "30",
+                "RetryInterval", "1", "RetryCount", "1", "TimeToLive", "1", "StorageQueueMessageCount", "10", "TaskDelay", "100", "VisibilityTimeout", "1");
+            var tried = new TaskCompletionSource<bool>();
+            var stop = new CancellationTokenSource();
+            var listening = new AzureQueueStorageMessageHandler(config, log, m => { tried.TrySetResult(true); throw new InvalidOperationException("device busy"); }, stop.Token).Start();
+
+            Assert.NotNull(await new AzureQueueStorageClient(config, log).PushMessageAsync(new { DeviceId = "d1", Action = "Reboot" }, DateTime.UtcNow.AddSeconds(1)));
+            await Task.WhenAny(tried.Task, Task.Delay(10000));
+            await Task.Delay(500);
+            stop.Cancel();
+            Assert.True(await listening);
+
+            Assert.True(tried.Task.IsCompleted);
+            queue.FetchAttributes();
+            Assert.Equal(1, queue.ApproximateMessageCount);
+        }
     }
 }

@@ -105,8 +105,8 @@ namespace Crestron.Utilities
                         AzureQueueStorageDIResolver.Log.Write("Queue Messages information: " + jmsgIdsAndpopReceipts.ToString(), severity: Severity.Trace);
 
                         // The delete runs only after ProcessMessagesAsync returns. Because that
-                        // method catches the handler's exceptions itself, a message is deleted
-                        // even when the handler fails.
+                        // method rethrows the handler's exceptions, a message is not deleted
+                        // when the handler fails.
                         await cloudQueueMessages.ForEachAsync(async (cloudQueueMessage) =>
                         {
                             try
@@ -151,6 +151,7 @@ namespace Crestron.Utilities
             catch (Exception err)
             {
                 AzureQueueStorageDIResolver.Log.WriteException(err);
+                throw;
             }
         }
 
