@@ -70,12 +70,12 @@ namespace Crestron.Utilities
                 ICacheBuilderService cacheBuilder = (cacheEnum != EnumCacheProvider.InMemory) ? new RedisCacheServiceBuilder() :
                     new InMemoryCacheServiceBuilder();
 
-                var cacheconnectionstring = CacheServiceDIResolver.Config.AppSettings.Keys.Contains("cacheConnectionStringKey") ? CacheServiceDIResolver.Config.AppSettings[cacheConnectionStringKey] : null;
+                var cacheconnectionstring = CacheServiceDIResolver.Config.AppSettings.Keys.Contains(cacheConnectionStringKey) ? CacheServiceDIResolver.Config.AppSettings[cacheConnectionStringKey] : null;
 
 
                 // The builder gets the setting named by cacheConnectionStringKey. The in-memory
                 // builder ignores it.
-                return _cacheService = cacheBuilder.BuildCacheService(CacheServiceDIResolver.Config.AppSettings[cacheConnectionStringKey]);
+                return _cacheService = cacheBuilder.BuildCacheService(cacheconnectionstring);
                 #endregion initiate the service
             }
             finally
