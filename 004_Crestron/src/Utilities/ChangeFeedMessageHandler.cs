@@ -203,6 +203,7 @@ namespace Crestron.Utilities
                 feedOptions.StartTime = DateTime.Now - TimeSpan.FromSeconds(ChangeFeedTimeWindow);
 
                 ChangeFeedProcessorOptions feedProcessorOptions = new ChangeFeedProcessorOptions();
+                feedProcessorOptions.StartTime = feedOptions.StartTime;
 
                 // Leases held by this host are renewed every 15 seconds.
                 feedProcessorOptions.LeaseRenewInterval = TimeSpan.FromSeconds(15);
