@@ -53,7 +53,7 @@ namespace Crestron.Utilities.Connection.StatusContext
                 // status converts to anything but Online, the cloud-connector offline context is
                 // returned, whatever the device's own telemetry says.
                 bool isParentGatewayOnline = device.IsParentGatewayOnline(cacheService);
-                logger.Write($"Parent gateway {(isParentGatewayOnline ? "Online" : "Offline")} for {device.cid}", "", "", "", device.cid);
+                logger?.Write($"Parent gateway {(isParentGatewayOnline ? "Online" : "Offline")} for {device.cid}", "", "", "", device.cid);
 
                 if (!isParentGatewayOnline)
                 {
@@ -67,7 +67,7 @@ namespace Crestron.Utilities.Connection.StatusContext
                 var context = AncillaryDeviceContexts.FirstOrDefault(c => c.TestSupport(device, telemetryPayload, logger));
                 if (context == null)
                 {
-                    logger.Write($"Warning - no matching IAncillaryDeviceConnectionStatusContext found for device: {device.cid}. Getting deviceConnectionStatusContext solely based on deviceStatus", "", "", "", device.cid);
+                    logger?.Write($"Warning - no matching IAncillaryDeviceConnectionStatusContext found for device: {device.cid}. Getting deviceConnectionStatusContext solely based on deviceStatus", "", "", "", device.cid);
                     return Get(deviceStatus);
                 }
 

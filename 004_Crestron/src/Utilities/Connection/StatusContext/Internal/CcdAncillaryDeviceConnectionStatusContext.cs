@@ -91,7 +91,7 @@ namespace Crestron.Utilities.Connection.StatusContext.Internal
                     propertiesArePresent = jObject.SelectToken(jPath) != null;
                     if (propertiesArePresent)
                     {
-                        logger.Write("Determined that context is supported from telemetry.", "", "", "", device.cid);
+                        logger?.Write("Determined that context is supported from telemetry.", "", "", "", device.cid);
                         break;
                     }
                 }

@@ -51,7 +51,7 @@ namespace Crestron.Utilities.Connection.StatusContext.Internal
                 isOnline = jObject.SelectToken(DeviceTelemetryJPathIsOnline)?.ToObject<bool>();
 
                 if (isOnline != null)
-                    _logger.Write($"Getting IsConnected from telemetry. Value: {isOnline}", "", "", "", _deviceStatus.Cid);
+                    _logger?.Write($"Getting IsConnected from telemetry. Value: {isOnline}", "", "", "", _deviceStatus.Cid);
             }
 
             // This is reached when there is no payload, or the payload has no IsOnline.
@@ -83,7 +83,7 @@ namespace Crestron.Utilities.Connection.StatusContext.Internal
                 propertiesArePresent = jObject.SelectToken(DeviceTelemetryJPathBasicMonitoring) != null;
 
                 if (propertiesArePresent)
-                    logger.Write("Determined that context is supported from telemetry.", "", "", "", device.cid);
+                    logger?.Write("Determined that context is supported from telemetry.", "", "", "", device.cid);
             }
 
             if (!propertiesArePresent)
