@@ -42,9 +42,9 @@ namespace Crestron.Utilities.Connection.StatusContext.Internal
         /// <returns>The connection status of the device.</returns>
         public ConnectionStatus GetConnectionStatus()
         {
-            // Both fields are set by Initialize. Without this check, a context that was never
+            // The device is set by Initialize. Without this check, a context that was never
             // initialized would quietly report Offline.
-            if (_deviceStatus == null || _device == null)
+            if (_device == null)
             {
                 throw new InvalidOperationException("Initialize must be called before calling this method");
             }
@@ -58,7 +58,7 @@ namespace Crestron.Utilities.Connection.StatusContext.Internal
                 communicationIsConnected = jObject.SelectToken(DeviceTelemetryJPathIsConnected)?.ToObject<bool>();
 
                 if (communicationIsConnected != null)
-                    _logger.Write($"Getting IsConnected from telemetry. Value: {communicationIsConnected}", "", "", "", _deviceStatus.Cid);
+                    _logger?.Write($"Getting IsConnected from telemetry. Value: {communicationIsConnected}", "", "", "", _device.cid);
             }
 
             // The device model is used when there is no payload or the payload lacks the path.

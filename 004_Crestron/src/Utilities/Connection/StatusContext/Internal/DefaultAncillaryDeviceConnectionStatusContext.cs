@@ -35,9 +35,9 @@ namespace Crestron.Utilities.Connection.StatusContext.Internal
         /// <returns>The connection status of the device.</returns>
         public ConnectionStatus GetConnectionStatus()
         {
-            // Both fields are set by Initialize. Without this check, an uninitialized context
+            // The device is set by Initialize. Without this check, an uninitialized context
             // would quietly report Offline.
-            if (_deviceStatus == null || _device == null)
+            if (_device == null)
             {
                 throw new InvalidOperationException("Initialize must be called before calling this method");
             }
@@ -51,7 +51,7 @@ namespace Crestron.Utilities.Connection.StatusContext.Internal
                 isOnline = jObject.SelectToken(DeviceTelemetryJPathIsOnline)?.ToObject<bool>();
 
                 if (isOnline != null)
-                    _logger?.Write($"Getting IsConnected from telemetry. Value: {isOnline}", "", "", "", _deviceStatus.Cid);
+                    _logger?.Write($"Getting IsConnected from telemetry. Value: {isOnline}", "", "", "", _device.cid);
             }
 
             // This is reached when there is no payload, or the payload has no IsOnline.
