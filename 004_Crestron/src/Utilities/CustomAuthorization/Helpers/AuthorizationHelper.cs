@@ -405,7 +405,7 @@ namespace Crestron.Utilities.CustomAuthorization.Helpers
             // "null" in any case. Each result key is a new one-element array holding the key's
             // last name. Array keys compare by reference, so equal names never collide in
             // ToDictionary.
-            var filteredData = inputData.Select(pair => pair).GroupBy(pair => new { LastKeyChar = pair.Key.ToString().ToLower().Last(), pair.Value }).Select(group => group.Last())
+            var filteredData = inputData.Select(pair => pair).GroupBy(pair => new { LastKey = pair.Key.Last().ToLower(), pair.Value }).Select(group => group.Last())
                 .Where(pair => pair.Value != null && pair.Value.ToString() != "" && pair.Value.ToString().ToLower() != "null")
                 .ToDictionary(item => new[] { item.Key.Last() }, item => item.Value);
 
