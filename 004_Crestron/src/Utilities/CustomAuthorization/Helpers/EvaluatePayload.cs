@@ -45,9 +45,9 @@ namespace Crestron.Utilities.CustomAuthorization.Helpers
                 }
 
             // On equal keys, query wins over route, and route over body. Array keys compare by
-            // reference.
-            _dictIncomingData = queryValues.Concat ( from kvp in routeData where !queryValues.ContainsKey ( kvp.Key ) select kvp ).ToDictionary ( x => x.Key, x => x.Value );
-            _dictIncomingData = _dictIncomingData.Concat ( from kvp in dctPayLoadValues where !_dictIncomingData.ContainsKey ( kvp.Key ) select kvp ).ToDictionary ( x => x.Key, x => x.Value );
+            // their segments.
+            _dictIncomingData = queryValues.Concat ( from kvp in routeData where !queryValues.Keys.Any ( k => k.SequenceEqual ( kvp.Key ) ) select kvp ).ToDictionary ( x => x.Key, x => x.Value );
+            _dictIncomingData = _dictIncomingData.Concat ( from kvp in dctPayLoadValues where !_dictIncomingData.Keys.Any ( k => k.SequenceEqual ( kvp.Key ) ) select kvp ).ToDictionary ( x => x.Key, x => x.Value );
             }
 
         // In case of route has id, add id to query parameters to consider as valid request.
