@@ -12,6 +12,7 @@ namespace Crestron.Utilities.CustomAuthorization.Helpers
         public static string SetGroupAccessLevel(dynamic user, string groupId)
         {
             var groupAccess = "";
+            var originalRole = user.Role;
             // Roles are stored as enum names, so a role matches only if its text equals the
             // AllUserRoles member name exactly.
             if (user.Role != Enum.GetName(typeof(AllUserRoles), AllUserRoles.GlobalAdministrator) &&
@@ -21,10 +22,10 @@ namespace Crestron.Utilities.CustomAuthorization.Helpers
                 user.Role = groupAccess;
             }
 
-            if (!string.IsNullOrEmpty(groupAccess) && user.Role == Enum.GetName(typeof(AllUserRoles), AllUserRoles.PartnerStandardUser))
+            if (!string.IsNullOrEmpty(groupAccess) && originalRole == Enum.GetName(typeof(AllUserRoles), AllUserRoles.PartnerStandardUser))
             {
                 if (groupAccess == Enum.GetName(typeof(AllUserRoles), AllUserRoles.Administrator) || groupAccess == Enum.GetName(typeof(AllUserRoles), AllUserRoles.Tech)) {
-                    user.Role = AllUserRoles.Administrator;
+                    user.Role = Enum.GetName(typeof(AllUserRoles), AllUserRoles.Administrator);
                 }
             }
 
