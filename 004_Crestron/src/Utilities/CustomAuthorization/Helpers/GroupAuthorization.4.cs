@@ -88,7 +88,7 @@ namespace Crestron.Utilities.CustomAuthorization.Helpers
             //Now check the user's permission for the group he's part of
             if (groupUser == null)
             {
-                if (CachedGroup.GroupParentId != null)
+                if (CachedGroup != null && CachedGroup.GroupParentId != null)
                 {
                     roleOfUser = GetAccessLevelOfParentGroup(user, CachedGroup);
                 }
