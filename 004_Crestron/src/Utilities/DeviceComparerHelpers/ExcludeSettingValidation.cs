@@ -87,6 +87,10 @@ namespace Crestron.Utilities.DeviceComparerHelpers
                         if (b != null && b.Type != JTokenType.Null)
                         {
                             hasExcludeSettingsOnly = HasOnlyExcludeSettings(b, directExcludeOperations, log);
+                            if (!hasExcludeSettingsOnly)
+                            {
+                                break;
+                            }
                         }
                     }
                 }
