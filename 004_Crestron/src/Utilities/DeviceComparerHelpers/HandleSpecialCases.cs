@@ -150,7 +150,7 @@ namespace Crestron.Utilities.DeviceComparerHelpers
 
         /// <summary>
         /// When the request targets "connecteddevices" with a non-empty list, the whole list is
-        /// replaced by the stored state's list.
+        /// replaced by the stored state's list, if the stored state has one.
         /// </summary>
         public static void SetConnectedDeviceDriver(Device outputDevice, Device deviceState)
         {
@@ -158,7 +158,8 @@ namespace Crestron.Utilities.DeviceComparerHelpers
                  && outputDevice.Action.Operations.Any()
                  && outputDevice.Action.Operations.Exists(x => x.TargetObject != null && x.TargetObject.ToLower() == "connecteddevices")
                  && outputDevice?.ConnectedDevices?.CcdDevices?.DeviceList != null
-                 && outputDevice.ConnectedDevices.CcdDevices.DeviceList.Any())
+                 && outputDevice.ConnectedDevices.CcdDevices.DeviceList.Any()
+                 && deviceState.ConnectedDevices?.CcdDevices?.DeviceList != null)
             {
                 outputDevice.ConnectedDevices.CcdDevices.DeviceList = deviceState.ConnectedDevices.CcdDevices.DeviceList;
             }
