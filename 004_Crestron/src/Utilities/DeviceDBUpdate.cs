@@ -487,7 +487,7 @@ namespace Crestron.Utilities
 
                 // The model is upper-cased before it is compared with the configured model list
                 // and used for conversion.
-                string currentDeviceModel = currentDevice.DeviceInfo.Model.ToUpper();
+                string currentDeviceModel = (currentDevice?.DeviceInfo?.Model ?? "DEVICE").ToUpper();
                 Device existingDevice = docDB.Get<Device>("OutstandingUpdates")
                                     .Where(x => x.cid == cid).ToList().FirstOrDefault();
 
@@ -592,7 +592,7 @@ namespace Crestron.Utilities
                 }
 
                 object convertedOutstandingUpdatesItem = await docDB.UpsertIfNotModified<object>("OutstandingUpdates",
-                      convertDataModel.GetConvertedDevice(JObject.FromObject(OustandingUpdatesItem), device.DeviceInfo.Model.ToUpper()));
+                      convertDataModel.GetConvertedDevice(JObject.FromObject(OustandingUpdatesItem), (device.DeviceInfo?.Model ?? "DEVICE").ToUpper()));
                 log.Write("Recreated OutstandingUpdate in Database", "", "", "", device.cid.ToString(),
                     "", "", "", "", "", "", null, Log.Severity.Trace, MessageDirection.NA);
 
