@@ -45,10 +45,13 @@ namespace Crestron.Utilities.DeviceDBUpdatesHelpers
                                 // The parent of the enforced value is its property. Wrapping that
                                 // property in a new object keeps only the enforced child, e.g.
                                 // {"IsEnabled": true}, in place of the whole subtree.
-                                var subToken = deviceObject.SelectToken(includedSettings.Path).Parent;
-                                JObject objParent = new JObject(subToken);
-                                var objToken = deviceObject.SelectToken(enforceableSetting.Path);
-                                objToken.Replace(objParent);
+                                var subToken = deviceObject.SelectToken(includedSettings.Path)?.Parent;
+                                if (subToken != null)
+                                {
+                                    JObject objParent = new JObject(subToken);
+                                    var objToken = deviceObject.SelectToken(enforceableSetting.Path);
+                                    objToken.Replace(objParent);
+                                }
                             }
                             else
                             {
