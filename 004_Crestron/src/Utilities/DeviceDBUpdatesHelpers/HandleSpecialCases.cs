@@ -228,7 +228,8 @@ namespace Crestron.Utilities.DeviceDBUpdatesHelpers
                 && updatedValue.Action.Operations.Exists(x => (x.TargetObject != null && x.TargetObject.ToLower() == "remotewebconnection"))
                 && updatedValue.RemoteWebConnection != null
                 && updatedValue.RemoteWebConnection.RemoteDevices != null
-                && updatedValue.RemoteWebConnection.RemoteDevices["1"].ModelName.ToLower() == "none"
+                && updatedValue.RemoteWebConnection.RemoteDevices.ContainsKey("1")
+                && updatedValue.RemoteWebConnection.RemoteDevices["1"]?.ModelName?.ToLower() == "none"
                 )
             {
                 mergedSettings.RemoteWebConnection.RemoteDeviceCurrentKeyList = updatedValue.RemoteWebConnection.RemoteDeviceCurrentKeyList;
