@@ -48,7 +48,7 @@ namespace Crestron.Utilities
                 }
                 else
                 {
-                    if (subObject != null) GetProperties(subObject);
+                    if (subObject != null && !subObject.GetType().IsPrimitive && !subObject.GetType().IsValueType) GetProperties(subObject);
                 }
             }
         }
