@@ -314,7 +314,7 @@ namespace Crestron.Utilities
             object innerObj;
             if (currentProperty.Contains("["))
             {
-                int index = Convert.ToInt32(currentProperty.Substring(currentProperty.IndexOf("[") + 1, 1));
+                int index = Convert.ToInt32(currentProperty.Substring(currentProperty.IndexOf("[") + 1, currentProperty.IndexOf("]") - currentProperty.IndexOf("[") - 1));
                 fileds.Remove(currentProperty);
                 currentProperty = currentProperty.Substring(0, currentProperty.IndexOf("["));
                 propInfo = type.GetProperty(currentProperty);
@@ -338,7 +338,7 @@ namespace Crestron.Utilities
             Type type1 = propInfo.PropertyType;
             Type type2 = type1.FullName.GetType();
             string type3 = type1.BaseType.Name;
-            return propInfo.GetValue(obj, null);
+            return innerObj;
         }       
     }
 
