@@ -37,7 +37,7 @@ namespace Crestron.Utilities.DictionaryComparer
                     var allCurrentEntries = GetUnionOfCurrentKeys(originalClientDataList, devicestateClientDataList);
 
                     //1. delete
-                    var deletedEntriesKeys = deviceStateClientData.ClientData.ConnectedClients != null && deviceStateClientData.ClientData.ConnectedClients.Any()
+                    var deletedEntriesKeys = deviceStateClientData?.ClientData?.ConnectedClients != null && deviceStateClientData.ClientData.ConnectedClients.Any()
                            ? deviceStateClientData.ClientData.ConnectedClients
                             .Where(x => x.Value.IsDeleted == true).Select(x => x.Key).ToList()
                            : new List<string>();

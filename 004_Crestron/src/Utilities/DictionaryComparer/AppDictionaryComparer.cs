@@ -27,9 +27,8 @@ namespace Crestron.Utilities.DictionaryComparer
             // app data.
             if (outputDevice != null && deviceState != null && originalDevice != null)
             {
-                // When outputDevice has entries, this must be non-null and hold the matching
-                // TouchPanel or RunTimeSettings.Backgrounds section, because the deleted-key
-                // lookup reads it without null checks.
+                // When this lacks the matching TouchPanel or RunTimeSettings.Backgrounds section,
+                // no key counts as deleted.
                 var deviceStateAppData = deviceState.App;
 
                 if (outputDevice.App?.Config?.RunTimeSettings?.Backgrounds?.CustomBackgroundItems?.Count > 0)
@@ -84,14 +83,14 @@ namespace Crestron.Utilities.DictionaryComparer
             // Deleted keys come only from state entries flagged IsDeleted == true. Entries absent
             // from the state are never reported as deleted.
             if (appDictionary == AppDictionary.Panels)
-                deletedEntriesKeys = deviceStateAppData.Config.TouchPanel.Panels != null &&
+                deletedEntriesKeys = deviceStateAppData?.Config?.TouchPanel?.Panels != null &&
                                      deviceStateAppData.Config.TouchPanel.Panels.Any()
                     ? deviceStateAppData.Config.TouchPanel.Panels.Where(x => x.Value.IsDeleted == true).Select(x => x.Key)
                         .ToList()
                     : new List<string>();
 
             else
-                deletedEntriesKeys = deviceStateAppData.Config.RunTimeSettings.Backgrounds.CustomBackgroundItems != null &&
+                deletedEntriesKeys = deviceStateAppData?.Config?.RunTimeSettings?.Backgrounds?.CustomBackgroundItems != null &&
                                      deviceStateAppData.Config.RunTimeSettings.Backgrounds.CustomBackgroundItems.Any()
                     ? deviceStateAppData.Config.RunTimeSettings.Backgrounds.CustomBackgroundItems
                         .Where(x => x.Value.IsDeleted == true).Select(x => x.Key).ToList()
