@@ -29,7 +29,7 @@ namespace Crestron.Utilities.DictionaryComparer
 
                     // Only entries explicitly flagged IsDeleted == true count as deleted. A null
                     // flag leaves the key live, matching GetCurrentEntriesKeys.
-                    List<string> deletedEntriesKeys = deviceStateEdid.CustomEdidList != null && deviceStateEdid.CustomEdidList.Any() ? deviceStateEdid.CustomEdidList.Where(x => x.Value.IsDeleted == true).Select(x => x.Key).ToList() : new List<string>();
+                    List<string> deletedEntriesKeys = deviceStateEdid != null && deviceStateEdid.CustomEdidList != null && deviceStateEdid.CustomEdidList.Any() ? deviceStateEdid.CustomEdidList.Where(x => x.Value.IsDeleted == true).Select(x => x.Key).ToList() : new List<string>();
                     // This keeps originalEdidList to keys not deleted in the device state before
                     // splitting added from existing keys.
                     if (originalEdidList != null && originalEdidList.Any())
