@@ -41,7 +41,7 @@ namespace Crestron.Utilities.DictionaryComparer
                     List<string> allCurrentEntries = GetUnionOfCurrentKeys(originalImageList, devicestateImageList);
                     // Keys of entries flagged IsDeleted == true in the device state. These never
                     // appear in devicestateImageList, because GetCurrentEntriesKeys skips them.
-                    List<string> deletedEntriesKeys = deviceStateImage.LocalImages != null && deviceStateImage.LocalImages.Any()
+                    List<string> deletedEntriesKeys = deviceStateImage?.LocalImages != null && deviceStateImage.LocalImages.Any()
                         ? deviceStateImage.LocalImages?.Where(x => x.Value.IsDeleted == true)?.Select(x => x.Key)?.ToList()
                         : new List<string>();
                     if (originalImageList != null && originalImageList.Any())
