@@ -39,7 +39,7 @@ namespace Crestron.Utilities.DictionaryComparer
 
                         List<string> allCurrentEntries = GetUnionOfCurrentKeys(originalDeviceIpTableV2EntryKeys, devicestateIpTableV2EntryKeys);
 
-                        List<string> deletedEntriesKeys = deviceStateIpTableV2.Entries != null && deviceStateIpTableV2.Entries.Any() ? deviceStateIpTableV2.Entries.Where(x => x.Value.IsDeleted == true)
+                        List<string> deletedEntriesKeys = deviceStateIpTableV2 != null && deviceStateIpTableV2.Entries != null && deviceStateIpTableV2.Entries.Any() ? deviceStateIpTableV2.Entries.Where(x => x.Value.IsDeleted == true)
                             .Select(x => x.Key).ToList() : new List<string>();
 
                         if (originalDeviceIpTableV2EntryKeys != null && originalDeviceIpTableV2EntryKeys.Any())
