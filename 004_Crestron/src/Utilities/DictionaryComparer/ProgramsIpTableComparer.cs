@@ -37,12 +37,12 @@ namespace Crestron.Utilities.DictionaryComparer
                         var outputDeviceIpTable = outputDeviceSlot.Value != null ? outputDeviceSlot.Value.IpTable : null;
                         Programs_IpTable deviceStateIpTable = null;
                         Programs_IpTable originalDeviceIpTable = null;
-                        if (deviceState.Programs != null && deviceState.Programs.ProgramInstanceLibrary != null && deviceState.Programs.ProgramInstanceLibrary.Count > 0 && deviceState.Programs.ProgramInstanceLibrary[outputDeviceSlot.Key] != null)
+                        if (deviceState.Programs != null && deviceState.Programs.ProgramInstanceLibrary != null && deviceState.Programs.ProgramInstanceLibrary.Count > 0 && deviceState.Programs.ProgramInstanceLibrary.ContainsKey(outputDeviceSlot.Key) && deviceState.Programs.ProgramInstanceLibrary[outputDeviceSlot.Key] != null)
                         {
                             deviceStateIpTable = deviceState.Programs.ProgramInstanceLibrary[outputDeviceSlot.Key].IpTable;
                         }
 
-                        if (originalDevice.Programs != null && originalDevice.Programs.ProgramInstanceLibrary != null && originalDevice.Programs.ProgramInstanceLibrary.Count > 0 && originalDevice.Programs.ProgramInstanceLibrary[outputDeviceSlot.Key] != null)
+                        if (originalDevice.Programs != null && originalDevice.Programs.ProgramInstanceLibrary != null && originalDevice.Programs.ProgramInstanceLibrary.Count > 0 && originalDevice.Programs.ProgramInstanceLibrary.ContainsKey(outputDeviceSlot.Key) && originalDevice.Programs.ProgramInstanceLibrary[outputDeviceSlot.Key] != null)
                         {
                             originalDeviceIpTable = originalDevice.Programs.ProgramInstanceLibrary[outputDeviceSlot.Key].IpTable;
                         }
@@ -67,7 +67,7 @@ namespace Crestron.Utilities.DictionaryComparer
                                 // Get all entries combined
                                 List<string> allCurrentEntries = GetUnionOfCurrentKeys(originalDeviceIpTableEntryKeys, devicestateIpTableEntryKeys);
                                 // Get deleted entries first
-                                List<string> deletedEntriesKeys = (deviceStateIpTable.Entries != null && deviceStateIpTable.Entries.Any()) ?
+                                List<string> deletedEntriesKeys = (deviceStateIpTable != null && deviceStateIpTable.Entries != null && deviceStateIpTable.Entries.Any()) ?
                                                                         deviceStateIpTable.Entries.Where(x => x.Value.IsDeleted == true).Select(x => x.Key).ToList() : new List<string>();
                                 // Remove Deleted entries from originalentries , so as to just have left-out orginal entries + new entries
                                 if (originalDeviceIpTableEntryKeys != null && originalDeviceIpTableEntryKeys.Any())
@@ -285,14 +285,14 @@ namespace Crestron.Utilities.DictionaryComparer
                     {
                         ProgramInstanceObject programInstObj = new ProgramInstanceObject();
                         programInstObj.IpTable = new Programs_IpTable();
-                        // These clear Entries and EntriesCurrentKeyList on the table object held
-                        // by outputDevice itself, not on a copy, so anything that reads that table
-                        // after this call sees both as null.
-                        outputDeviceSlot.outputDeviceIpTable.Entries = null;
-                        outputDeviceSlot.outputDeviceIpTable.EntriesCurrentKeyList = null;
+                        // These clear Entries and EntriesCurrentKeyList on a copy of the table
+                        // held by outputDevice, so the later messages still read its entries.
+                        Programs_IpTable nonDictionaryIpTable = JsonConvert.DeserializeObject<Programs_IpTable>(JsonConvert.SerializeObject(outputDeviceSlot.outputDeviceIpTable));
+                        nonDictionaryIpTable.Entries = null;
+                        nonDictionaryIpTable.EntriesCurrentKeyList = null;
                         // The output table is sent whole, so with its dictionary parts cleared
                         // this message carries only the plain settings such as MaxEntries.
-                        programInstObj.IpTable = outputDeviceSlot.outputDeviceIpTable;
+                        programInstObj.IpTable = nonDictionaryIpTable;
                         programInstanceLibrary[outputDeviceSlot.slot] = programInstObj;
                     }
 
