@@ -170,7 +170,7 @@ namespace Crestron.Utilities
                     var originalDeviceObject = JsonConvert.DeserializeObject<Device>(JsonConvert.SerializeObject(originalObject));
                     // check if outstanding state updates says device should have no remote webconnections and device already has 0 connections
                     // if so null out remote webconnection/devices in merged difference so it isnt requeued for send
-                    if (deviceState.RemoteWebConnection != null && deviceState.RemoteWebConnection.RemoteDevices != null && deviceState.RemoteWebConnection.RemoteDevices.Count() > 0 && deviceState.RemoteWebConnection.RemoteDevices["1"].ModelName == "None"
+                    if (deviceState.RemoteWebConnection != null && deviceState.RemoteWebConnection.RemoteDevices != null && deviceState.RemoteWebConnection.RemoteDevices.Count() > 0 && deviceState.RemoteWebConnection.RemoteDevices.ContainsKey("1") && deviceState.RemoteWebConnection.RemoteDevices["1"].ModelName == "None"
                         && originalDeviceObject.RemoteWebConnection != null && originalDeviceObject.RemoteWebConnection.RemoteDevices != null && originalDeviceObject.RemoteWebConnection.RemoteDevices.Count() == 0)
                     {
                         var modifiedOutstandingUpdates = outstandingUpdatesObject.ToObject<Device>();

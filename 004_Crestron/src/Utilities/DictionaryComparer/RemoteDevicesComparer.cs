@@ -18,6 +18,7 @@ namespace Crestron.Utilities.DictionaryComparer
             // Otherwise the output is sent unchanged apart from the remote connection.
             if (remoteWebConnection != null &&
                 remoteWebConnection.RemoteDevices != null &&
+                remoteWebConnection.RemoteDevices.ContainsKey("1") &&
                 string.Compare(remoteWebConnection.RemoteDevices["1"].ModelName, "None", true) == 0 &&
                 originalDevice.RemoteWebConnection != null &&
                 originalDevice.RemoteWebConnection.RemoteDeviceCurrentKeyList != null &&
