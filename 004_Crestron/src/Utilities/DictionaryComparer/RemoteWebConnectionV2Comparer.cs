@@ -35,7 +35,7 @@ namespace Crestron.Utilities.DictionaryComparer
                     var allCurrentEntries = GetUnionOfCurrentKeys(originalRemoteWebConnectionV2List, devicestateSDDeviceList);
                     // Only entries flagged IsDeleted == true count as deleted. These keys are sent
                     // as-is, without the output-device filter that new and updated keys get.
-                    var deletedEntriesKeys = (deviceStateRemoteWebConnectionV2DvcLst.RemoteDevices != null && deviceStateRemoteWebConnectionV2DvcLst.RemoteDevices.Any()) ? deviceStateRemoteWebConnectionV2DvcLst.RemoteDevices?.Where(x => x.Value.IsDeleted == true)?.Select(x => x.Key)?.ToList() : new List<string>();
+                    var deletedEntriesKeys = (deviceStateRemoteWebConnectionV2DvcLst?.RemoteDevices != null && deviceStateRemoteWebConnectionV2DvcLst.RemoteDevices.Any()) ? deviceStateRemoteWebConnectionV2DvcLst.RemoteDevices?.Where(x => x.Value.IsDeleted == true)?.Select(x => x.Key)?.ToList() : new List<string>();
                     if (originalRemoteWebConnectionV2List != null && originalRemoteWebConnectionV2List.Any())
                         if (deletedEntriesKeys != null && deletedEntriesKeys.Any())
                             originalRemoteWebConnectionV2List.RemoveAll(x => deletedEntriesKeys.Contains(x));
