@@ -42,7 +42,7 @@ namespace Crestron.Utilities.DictionaryComparer
                         // {c}, updated {a}. The delete message then lists {a,c}.
                         List<string> allCurrentEntries = GetUnionOfCurrentKeys(originalDeviceRouterPortmapKeys, devicestateRouterPortmapKeys);
 
-                        List<string> deletedEntriesKeys = deviceStateRouter.PortMap != null && deviceStateRouter.PortMap.Any() ? deviceStateRouter.PortMap.Where(x => x.Value.IsDeleted == true).Select(x => x.Key).ToList() : new List<string>();
+                        List<string> deletedEntriesKeys = deviceStateRouter != null && deviceStateRouter.PortMap != null && deviceStateRouter.PortMap.Any() ? deviceStateRouter.PortMap.Where(x => x.Value.IsDeleted == true).Select(x => x.Key).ToList() : new List<string>();
                         // Removing deleted keys keeps them from being classed as updated.
                         if (originalDeviceRouterPortmapKeys != null && originalDeviceRouterPortmapKeys.Any() && deletedEntriesKeys != null && deletedEntriesKeys.Any())
                             originalDeviceRouterPortmapKeys.RemoveAll(x => deletedEntriesKeys.Contains(x));
