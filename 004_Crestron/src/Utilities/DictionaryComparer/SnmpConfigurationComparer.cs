@@ -47,7 +47,7 @@ namespace Crestron.Utilities.DictionaryComparer
                         // Deleted keys are those the device state marks with IsDeleted set to
                         // true. An absent or empty Managers map gives an empty list.
                         var deletedEntriesKeys =
-                            (deviceStateSnmpManagers.Managers == null ||
+                            (deviceStateSnmpManagers?.Managers == null ||
                              !deviceStateSnmpManagers.Managers.Any())
                                 ? new List<string>()
                                 : deviceStateSnmpManagers.Managers?.Where(x => x.Value.IsDeleted == true)
