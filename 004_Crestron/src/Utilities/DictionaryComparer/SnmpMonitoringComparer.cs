@@ -38,7 +38,7 @@ namespace Crestron.Utilities.DictionaryComparer
                     else if (outputDevice.SnmpMonitoring.OidEntries.Count > 0)
                     {
                         List<string> allCurrentEntries = GetUnionOfCurrentKeys(originalOidEntries, devicestateOidEntries);
-                        List<string> deletedEntriesKeys = deviceStateSnmpMonitoring.OidEntries != null && deviceStateSnmpMonitoring.OidEntries.Any() ?
+                        List<string> deletedEntriesKeys = deviceStateSnmpMonitoring?.OidEntries != null && deviceStateSnmpMonitoring.OidEntries.Any() ?
                             deviceStateSnmpMonitoring.OidEntries?.Where(x => x.Value.IsDeleted == true)?.Select(x => x.Key).ToList() :
                             new List<string>();
                         // Keys marked deleted in the pending state no longer count as existing on
