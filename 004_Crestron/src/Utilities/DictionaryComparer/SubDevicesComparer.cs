@@ -40,7 +40,7 @@ namespace Crestron.Utilities.DictionaryComparer
                     var allCurrentEntries = GetUnionOfCurrentKeys(originalSubDevicesList, devicestateSDDeviceList);
 
                     // This will get all the entries with the IsDeleted property set to true in the deviceState.
-                    var deletedEntriesKeys = deviceStateSubDevicesDvcLst.DeviceList == null || !deviceStateSubDevicesDvcLst.DeviceList.Any() ? new List<string>() :
+                    var deletedEntriesKeys = deviceStateSubDevicesDvcLst?.DeviceList == null || !deviceStateSubDevicesDvcLst.DeviceList.Any() ? new List<string>() :
                     deviceStateSubDevicesDvcLst.DeviceList.Where(x => x.Value.IsDeleted == true).Select(x => x.Key).ToList();
 
                     // Remove the deleted entries from the collection of entries to make sure
