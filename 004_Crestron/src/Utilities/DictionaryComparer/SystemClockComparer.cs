@@ -53,7 +53,7 @@ namespace Crestron.Utilities.DictionaryComparer
                 {
                     // Deleted keys come from the device state, not the output device, and are the
                     // entries flagged IsDeleted.
-                    var deletedEntriesKeys = deviceSystemClock.Ntp?.Servers?.Where(x => x.Value.IsDeleted == true).Select(x => x.Key).ToList() ?? new List<string>();
+                    var deletedEntriesKeys = deviceSystemClock?.Ntp?.Servers?.Where(x => x.Value.IsDeleted == true).Select(x => x.Key).ToList() ?? new List<string>();
 
                     // The union is taken before deleted keys are removed from the original list
                     // below, so it still holds them, and SendDeletedEntries strips them again.
