@@ -30,7 +30,7 @@ namespace Crestron.Utilities.DictionaryComponents.Processors
             {
                 // Only the Iptable property of the device document is projected. Its entries and
                 // key list are then rebuilt from the entry collection.
-                var ipTable = DIResolver.DocDB.Get<IpTable>("Devices", $"select c.Iptable from c where c.cid = '{EscapeQueryValue(cid)}'").AsEnumerable().FirstOrDefault();
+                var ipTable = DIResolver.DocDB.Get<IpTable>("Devices", $"select value c.IpTable from c where c.cid = '{EscapeQueryValue(cid)}'").AsEnumerable().FirstOrDefault() ?? new IpTable();
                 var query = $"select * from c where c.cid = '{EscapeQueryValue(cid)}' and c.PropertyType = '{typeof(ClientIpTableEntry).Name}'";
                 var entries = DictionaryEntries.GetEntries<ClientIpTableEntry>(ConfigurationSettings.DeviceEntriesCollection, query);
                 // Build the dictionary from the list of entries
@@ -401,7 +401,7 @@ namespace Crestron.Utilities.DictionaryComponents.Processors
                 }
                 else
                 {
-                    updatedEntries.AddRange(await AddEntriesInDeviceDB(cid, inputData.EntriesCurrentKeyList, inputData, ConfigurationSettings.DeviceEntriesCollection));
+                    updatedEntries.AddRange(await AddEntriesInDeviceDB(cid, inputData.Entries.Keys.ToList(), inputData, ConfigurationSettings.DeviceEntriesCollection));
                 }
             }
 

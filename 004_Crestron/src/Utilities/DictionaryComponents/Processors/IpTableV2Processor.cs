@@ -34,7 +34,7 @@ namespace Crestron.Utilities.DictionaryComponents.Processors
         /// </summary>
         public IpTableV2 BuildFromDatabase(string cid)
         {
-            IpTableV2 ipTableV2 = DIResolver.DocDB.Get<IpTableV2>("Devices", $"select c.IpTableV2 from c where c.cid = '{EscapeQueryValue(cid)}'").AsEnumerable().FirstOrDefault();
+            IpTableV2 ipTableV2 = DIResolver.DocDB.Get<IpTableV2>("Devices", $"select value c.IpTableV2 from c where c.cid = '{EscapeQueryValue(cid)}'").AsEnumerable().FirstOrDefault() ?? new IpTableV2();
 
             string deviceEntriesQuery = $"select * from c where c.cid = '{EscapeQueryValue(cid)}' and c.PropertyType = '{nameof(EntryObject)}'";
             List<EntryObject> entries = DictionaryEntries.GetEntries<EntryObject>(ConfigurationSettings.DeviceEntriesCollection, query: deviceEntriesQuery);

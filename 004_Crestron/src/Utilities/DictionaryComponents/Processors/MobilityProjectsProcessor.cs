@@ -35,7 +35,7 @@ namespace Crestron.Utilities.DictionaryComponents.Processors
         /// </summary>
         public UiMobilityProjects BuildFromDatabase(string cid)
         {
-            UiMobilityProjects uiMobilityProjectsComponent = DIResolver.DocDB.Get<UiMobilityProjects>("Devices", "select c.UiMobilityProjects from c where c.cid = '" + EscapeQueryValue(cid) + "'").AsEnumerable().FirstOrDefault();
+            UiMobilityProjects uiMobilityProjectsComponent = DIResolver.DocDB.Get<UiMobilityProjects>("Devices", "select value c.UiMobilityProjects from c where c.cid = '" + EscapeQueryValue(cid) + "'").AsEnumerable().FirstOrDefault() ?? new UiMobilityProjects();
             List<MobilityProjectObject> mobilityProjectsList;
             string query = "select * from c where c.cid = '" + EscapeQueryValue(cid) + "' and c.PropertyType = '" + typeof(MobilityProjectObject).Name + "'";
             mobilityProjectsList = DictionaryEntries.GetEntries<MobilityProjectObject>(ConfigurationSettings.DeviceEntriesCollection, query);

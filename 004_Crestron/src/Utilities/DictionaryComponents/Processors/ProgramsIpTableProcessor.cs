@@ -573,9 +573,7 @@ namespace Crestron.Utilities.DictionaryComponents.Processors
                             }
                             else
                             {
-                                // Keys come from the key list here, so each listed key must have
-                                // an entry in Entries.
-                                updatedEntries.AddRange(await AddEntriesInDeviceDB(cid, deviceSlot.Value.IpTable.EntriesCurrentKeyList, deviceSlot.Value.IpTable, ConfigurationSettings.DeviceEntriesCollection, deviceSlot.Key));
+                                updatedEntries.AddRange(await AddEntriesInDeviceDB(cid, deviceSlot.Value.IpTable.Entries.Keys.ToList(), deviceSlot.Value.IpTable, ConfigurationSettings.DeviceEntriesCollection, deviceSlot.Key));
                             }
                         }
 

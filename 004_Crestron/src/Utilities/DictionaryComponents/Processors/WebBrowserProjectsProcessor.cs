@@ -21,7 +21,7 @@ namespace Crestron.Utilities.DictionaryComponents.Processors
         public UiWebBrowserProjects BuildFromDatabase(string cid)
         {
             var retValue = DIResolver.DocDB.Get<UiWebBrowserProjects>("Devices",
-                $"select c.UiWebBrowserProjects from c where c.cid = '{EscapeQueryValue(cid)}'").AsEnumerable().FirstOrDefault();
+                $"select value c.UiWebBrowserProjects from c where c.cid = '{EscapeQueryValue(cid)}'").AsEnumerable().FirstOrDefault() ?? new UiWebBrowserProjects();
 
             var query = "select * from c where c.cid = '" + EscapeQueryValue(cid) + "' and c.PropertyType = '" +
                         typeof(WebBrowserProjectObject).Name + "'";

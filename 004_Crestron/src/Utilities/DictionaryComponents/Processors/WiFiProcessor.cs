@@ -30,7 +30,7 @@ namespace Crestron.Utilities.DictionaryComponents.Processors
         /// <returns></returns>
         public WiFi BuildFromDatabase(string cid)
         {
-            var component = DIResolver.DocDB.Get<WiFi>("Devices", "select c.WiFi from c where c.cid = '" + EscapeQueryValue(cid) + "'").AsEnumerable().FirstOrDefault();
+            var component = DIResolver.DocDB.Get<WiFi>("Devices", "select value c.WiFi from c where c.cid = '" + EscapeQueryValue(cid) + "'").AsEnumerable().FirstOrDefault() ?? new WiFi();
             var entries = DictionaryEntries.GetEntries<AccessPoints>(ConfigurationSettings.DeviceEntriesCollection, "select * from c where c.cid = '" + EscapeQueryValue(cid) + "' and c.PropertyType = '" + typeof(AccessPoints).Name + "'");
             GenericDictionary<string, AccessPoints> accessPoints = new GenericDictionary<string, AccessPoints>();
             foreach (var entry in entries)
@@ -363,9 +363,7 @@ namespace Crestron.Utilities.DictionaryComponents.Processors
                 }
                 else
                 {
-                    // When nothing is stored yet, the keys come from AccessPointsCurrentKeyList
-                    // instead of AccessPoints, and each key is looked up in AccessPoints.
-                    updatedEntries.AddRange(await AddEntriesInDeviceDB(cid, inputData.AccessPointsCurrentKeyList, inputData, ConfigurationSettings.DeviceEntriesCollection));
+                    updatedEntries.AddRange(await AddEntriesInDeviceDB(cid, inputData.AccessPoints.Keys.ToList(), inputData, ConfigurationSettings.DeviceEntriesCollection));
                 }
             }
             // A null key list means no deletions are processed at all. An empty list means every
