@@ -327,7 +327,7 @@ namespace Crestron.Utilities.DictionaryComponents.Processors
                 }
                 else
                 {
-                    updatedEntries.AddRange(await AddEntriesInDeviceDB(cid: cid, newEntriesKeys: inputData.EntriesCurrentKeyList, data: inputData, collectionName: ConfigurationSettings.DeviceEntriesCollection));
+                    updatedEntries.AddRange(await AddEntriesInDeviceDB(cid: cid, newEntriesKeys: inputData.Entries.Keys.ToList(), data: inputData, collectionName: ConfigurationSettings.DeviceEntriesCollection));
                 }
             }
 
