@@ -334,7 +334,7 @@ namespace Crestron.Utilities.DictionaryComponents.Processors
                     updatedProjects.AddRange(await AddEntriesInDeviceDB(cid, newProjectKeys.ToList(), inputData, ConfigurationSettings.DeviceEntriesCollection));
                 }
                 else
-                    updatedProjects.AddRange(await AddEntriesInDeviceDB(cid, inputData.ProjectsCurrentKeys, inputData, ConfigurationSettings.DeviceEntriesCollection));
+                    updatedProjects.AddRange(await AddEntriesInDeviceDB(cid, inputData.Projects.Keys.ToList(), inputData, ConfigurationSettings.DeviceEntriesCollection));
             }
             if (inputData.ProjectsCurrentKeys != null)
             {
