@@ -26,7 +26,7 @@ namespace Crestron.Utilities.DictionaryComponents.Processors
         /// </summary>
         public Router BuildFromDatabase(string cid)
         {
-            Router router = DIResolver.DocDB.Get<Router>("Devices", "select c.Router from c where c.cid = '" + EscapeQueryValue(cid) + "'").AsEnumerable().FirstOrDefault();
+            Router router = DIResolver.DocDB.Get<Router>("Devices", "select value c.Router from c where c.cid = '" + EscapeQueryValue(cid) + "'").AsEnumerable().FirstOrDefault() ?? new Router();
 
             string query = "select * from c where c.cid = '" + EscapeQueryValue(cid) + "' and c.PropertyType = '" + typeof(PortMapObject).Name + "'";
             List<PortMapObject> entries = DictionaryEntries.GetEntries<PortMapObject>(ConfigurationSettings.DeviceEntriesCollection, query);
@@ -351,7 +351,7 @@ namespace Crestron.Utilities.DictionaryComponents.Processors
                 }
                 else
                 {
-                    updatedEntries.AddRange(await AddEntriesInDeviceDB(cid, inputData.PortMapCurrentKeyList, inputData, ConfigurationSettings.DeviceEntriesCollection));
+                    updatedEntries.AddRange(await AddEntriesInDeviceDB(cid, inputData.PortMap.Keys.ToList(), inputData, ConfigurationSettings.DeviceEntriesCollection));
                 }
             }
             // With a null key list, nothing is deleted, even if PortMap is empty.
