@@ -30,7 +30,8 @@ using ConfigurationSettings = Crestron.Utilities.DictionaryComponents.Helpers.Co
         public SystemClock BuildFromDatabase(string cid)
         {
             SystemClock systemClock = new SystemClock { Ntp = new Ntp() };
-            systemClock = DIResolver.DocDB.Get<SystemClock>("Devices", "select c.SystemClock from c where c.cid = '" + EscapeQueryValue(cid) + "'").AsEnumerable().FirstOrDefault();
+            systemClock = DIResolver.DocDB.Get<SystemClock>("Devices", "select value c.SystemClock from c where c.cid = '" + EscapeQueryValue(cid) + "'").AsEnumerable().FirstOrDefault() ?? new SystemClock();
+            systemClock.Ntp = systemClock.Ntp ?? new Ntp();
             List<Servers> serversList;
             var query = $"select * from c where c.cid = '" + EscapeQueryValue(cid) + "' and c.PropertyType = '" + typeof(Servers).Name + "'";
             serversList = DictionaryEntries.GetEntries<Servers>(ConfigurationSettings.DeviceEntriesCollection, query);
@@ -340,6 +341,7 @@ using ConfigurationSettings = Crestron.Utilities.DictionaryComponents.Helpers.Co
                     systemClock = JsonConvert.DeserializeObject<SystemClock>(systemClockObject.ToString());
                 else
                     systemClock = new SystemClock { Ntp = new Ntp() };
+                systemClock.Ntp = systemClock.Ntp ?? new Ntp();
 
                 var deviceEntries = GetEntriesFromDB(cid, ConfigurationSettings.DeviceEntriesCollection);
                 systemClock.Ntp.ServersCurrentKeyList = deviceEntries != null && deviceEntries.Any() ? deviceEntries.Keys.ToList() : null;
