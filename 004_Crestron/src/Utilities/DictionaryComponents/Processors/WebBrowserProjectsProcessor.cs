@@ -359,7 +359,7 @@ namespace Crestron.Utilities.DictionaryComponents.Processors
                 }
                 else
                 {
-                    updatedProjects.AddRange(await AddEntriesInDeviceDB(cid, inputData.ProjectsCurrentKeys, inputData, ConfigurationSettings.DeviceEntriesCollection));
+                    updatedProjects.AddRange(await AddEntriesInDeviceDB(cid, inputData.Projects.Keys.ToList(), inputData, ConfigurationSettings.DeviceEntriesCollection));
                 }
             }
 
