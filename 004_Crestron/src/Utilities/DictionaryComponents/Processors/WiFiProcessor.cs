@@ -747,7 +747,7 @@ namespace Crestron.Utilities.DictionaryComponents.Processors
                 query = "select * from c where c.cid = '" + EscapeQueryValue(cid) + "' and c.PropertyType = '" + typeof(AccessPoints).Name + "' and c.CloudReferenceWifiSsid='" + EscapeQueryValue(deletedEntryKey) + "'";
                 // Keys not in wiFiCurrentKeys are skipped. A key whose entry is gone by the time
                 // of the read is skipped too, and it is not returned.
-                if (wiFiCurrentKeys.Contains(deletedEntryKey))
+                if (wiFiCurrentKeys != null && wiFiCurrentKeys.Contains(deletedEntryKey))
                 {
                     var deletedEntry = DictionaryEntries.GetEntry<AccessPoints>(collection, query);
                     if (deletedEntry != null)
