@@ -254,10 +254,13 @@ namespace Crestron.Utilities
                 Trace.TraceInformation(string.Format("Executing bulk import for importItemsInBatch count {0}", importItemsInBatch.Count()));
 
                 // Repeats the whole batch until the reported imported count reaches the batch
-                // size. enableUpsert makes documents that were already imported in an earlier pass
+                // size, or until a pass imports no more than the pass before it. enableUpsert makes
+                // documents that were already imported in an earlier pass
                 // overwrite themselves instead of conflicting.
+                long previousImported = -1;
                 do
                 {
+                    previousImported = bulkImportResponse?.NumberOfDocumentsImported ?? -1;
                     try
                     {
                         bulkImportResponse = await bulkExecutor.BulkImportAsync(
@@ -270,17 +273,18 @@ namespace Crestron.Utilities
                     }
                     catch (DocumentClientException de)
                     {
-                        // Any failure ends the loop. It is logged and not rethrown, so the
-                        // awaiting caller sees normal completion.
+                        // Any failure ends the loop. It is logged and rethrown, so the
+                        // awaiting caller sees the failure.
                         DocDBDIResolver.Log.Write("Document client exception for bulk import: {0}", de);
-                        break;
+                        throw;
                     }
                     catch (Exception e)
                     {
                         DocDBDIResolver.Log.Write("Document client exception for bulk import: {0}", e);
-                        break;
+                        throw;
                     }
-                } while (bulkImportResponse.NumberOfDocumentsImported < importItemsInBatch.Count);
+                } while (bulkImportResponse.NumberOfDocumentsImported < importItemsInBatch.Count
+                    && bulkImportResponse.NumberOfDocumentsImported > previousImported);
             }, token));
 
             // Wait for the tasks to complete           
@@ -307,9 +311,12 @@ namespace Crestron.Utilities
             {
                 Trace.TraceInformation(string.Format("Executing bulk update for updateItemsInBatch count {0}", updateItemsInBatch.Count()));
                 // Like BulkImport, the whole update batch is resent until the updated count
-                // reaches the item count. Any exception stops the loop and is only logged.
+                // reaches the item count or stops growing. Any exception stops the loop and is
+                // logged and rethrown.
+                long previousUpdated = -1;
                 do
                 {
+                    previousUpdated = bulkUpdateResponse?.NumberOfDocumentsUpdated ?? -1;
                     try
                     {
                         bulkUpdateResponse = await bulkExecutor.BulkUpdateAsync(
@@ -321,14 +328,15 @@ namespace Crestron.Utilities
                     catch (DocumentClientException de)
                     {
                         DocDBDIResolver.Log.Write("Document client exception for bulk update: {0}", de);
-                        break;
+                        throw;
                     }
                     catch (Exception e)
                     {
                         DocDBDIResolver.Log.Write("Document client exception for bulk update: {0}", e);
-                        break;
+                        throw;
                     }
-                } while (bulkUpdateResponse.NumberOfDocumentsUpdated < updateItemsInBatch.Count);
+                } while (bulkUpdateResponse.NumberOfDocumentsUpdated < updateItemsInBatch.Count
+                    && bulkUpdateResponse.NumberOfDocumentsUpdated > previousUpdated);
             }, token));
 
             // Wait for the tasks to complete           
@@ -354,16 +362,18 @@ namespace Crestron.Utilities
             BulkDeleteResponse bulkDeleteResponse = null;
             try
             {
-                // Failures are logged and not rethrown, and the response is not inspected.
+                // Failures are logged and rethrown, and the response is not inspected.
                 bulkDeleteResponse = await bulkExecutor.BulkDeleteAsync(deletedItemsInBatch, deletedItemsInBatch.Count(), token);
             }
             catch (DocumentClientException de)
             {
                 DocDBDIResolver.Log.Write("Document client exception for bulk delete: {0}", de);
+                throw;
             }
             catch (Exception e)
             {
                 DocDBDIResolver.Log.Write("Document client exception for bulk delete: {0}", e);
+                throw;
             }
         }
         /// <summary>
