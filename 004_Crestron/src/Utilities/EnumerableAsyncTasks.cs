@@ -74,6 +74,10 @@ namespace Crestron.Utilities
                 if (exceptions.Any())
                 {
                     semaphoreSlim.Release();
+                    if (semaphoreSlim.CurrentCount == semaphoreSlimInitialCount)
+                    {
+                        tcs.TrySetException(new AggregateException(exceptions));
+                    }
                     return;
                 }
 
@@ -110,6 +114,11 @@ namespace Crestron.Utilities
 
             // Awaiting the finished task rethrows its AggregateException, if it has one.
             await finalTask;
+
+            if (exceptions.Any())
+            {
+                throw new AggregateException(exceptions);
+            }
         }
     }
 }
