@@ -85,7 +85,7 @@ namespace Crestron.Utilities
         }
 
         /// <summary>
-        /// Always returns true, even when registration failed. Failures show only in the log.
+        /// Returns false when registration failed; the failure is also written to the log.
         /// </summary>
         public async Task<bool> Start()
         {
@@ -128,11 +128,13 @@ namespace Crestron.Utilities
                 catch (Exception err)
                 {
                     EventHubDIResolver.Log.WriteException(err);
+                    return false;
                 }
             }
             catch (Exception err)
             {
                 EventHubDIResolver.Log.WriteException(err);
+                return false;
             }
 
             return true;
