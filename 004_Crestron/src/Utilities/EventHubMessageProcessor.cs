@@ -126,6 +126,7 @@ namespace Crestron.Utilities
             catch (Exception err)
             {
                 EventHubDIResolver.Log.WriteException(err);
+                throw;
             }
         }
         /// <summary>
