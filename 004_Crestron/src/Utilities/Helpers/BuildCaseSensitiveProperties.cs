@@ -94,7 +94,7 @@ namespace Crestron.Utilities.Helpers
                 else
                 {
                     //if the property is not a null and not a date time property
-                    if (propertyValue != null && propertyValue.GetType() != typeof(DateTime))
+                    if (propertyValue != null && propertyValue.GetType() != typeof(DateTime) && propertyValue.GetType() != typeof(DateTimeOffset))
                     {
                         // DateTime is not walked into because its Date property returns another
                         // DateTime and the recursion would not end.

@@ -98,7 +98,7 @@ namespace Crestron.Utilities.EncryptPassword.Helpers
                     {
                         //to avoid recursion i have added a check to see primitive types such as int, long, datetime etc and moves to next property where package is null since since it cant have password inside it
                         if (propertyValue == null || propertyValue.GetType().IsPrimitive ||
-                            propertyValue.GetType() == typeof(DateTime)) continue;
+                            propertyValue.GetType() == typeof(DateTime) || propertyValue.GetType() == typeof(DateTimeOffset)) continue;
 
                         MaskPasswordPropertiesPrivate(propertyValue);
                     }
