@@ -38,6 +38,11 @@ namespace Crestron.Utilities.Helpers
             // A dictionary reached directly, such as the top-level object or a value inside
             // another dictionary, adds no path for its keys. The keys only prefix the paths found
             // beneath them.
+            if (obj == null)
+            {
+                return objectsPaths;
+            }
+
             if (obj is IDictionary objDictingnary)
             {
                 int index = -1;
@@ -148,7 +153,7 @@ namespace Crestron.Utilities.Helpers
                 else
                 {
                     //if the property is not a null and not a date time property
-                    if (propertyValue != null && propertyValue.GetType() != typeof(DateTime))
+                    if (propertyValue != null && propertyValue.GetType() != typeof(DateTime) && propertyValue.GetType() != typeof(DateTimeOffset))
                     {
                         // DateTime is not walked into because its Date property returns another
                         // DateTime, which would recurse without end. A null value adds no path.
