@@ -22,7 +22,7 @@ namespace Crestron.Utilities.Helpers
             }
 
             // When every paired property matches, the property counts decide.
-            if ((result = x.Count.CompareTo(y.Count)) != 0) return result;
+            if ((result = x.Properties().Count(p => !p.Name.Contains("_etag")).CompareTo(y.Properties().Count(p => !p.Name.Contains("_etag")))) != 0) return result;
 
             return 0;
         }
