@@ -32,7 +32,7 @@ namespace Crestron.Utilities
 
                         if (objectProperties != null && objectProperties.Count() > 0)
                         {
-                            Parallel.ForEach(objectProperties, p =>
+                            foreach (var p in objectProperties)
                             {
                                 var dependentProperty = p.DependentProperty;
                                 var dependentValue = p.DependentValue;
@@ -63,7 +63,7 @@ namespace Crestron.Utilities
                                 }
 
 
-                            });
+                            }
 
 
                         }
