@@ -247,6 +247,9 @@ namespace Crestron.Utilities
             {
                 _log.WriteException(iotException);
                 _log.Write($"Error bulk registering devices in IoT Hub { iotException.Message}", "", "", "", "", "", "", "", "", "", "", null, Log.Severity.Error);
+                foreach (var id in newRegistrationDevices.Keys)
+                    if (!registrationFailedDevices.ContainsKey(id) && !iotHubRegistrations.Exists(r => r.Item1?.Id == id))
+                        registrationFailedDevices[id] = iotException.Message;
             }
             return iotHubRegistrations;
         }
