@@ -58,7 +58,7 @@ namespace Crestron.Utilities
 
             // Equal tokens end the recursion here. The comparer gets the nearest property name,
             // and array elements reuse their array's name.
-            if (comparer.Compare(source, target, FieldName) == 0) return null;
+            if (comparer == null ? JToken.DeepEquals(source, target) : comparer.Compare(source, target, FieldName) == 0) return null;
             if (target.Type == JTokenType.Object)
             {
                 // A source that is not an object becomes null, so every property of the target
@@ -131,7 +131,7 @@ namespace Crestron.Utilities
 
             //Property was changed.
 
-            if (comparer.Compare(source, target, FieldName) != 0 && target.Type != JTokenType.Null)
+            if ((comparer == null || comparer.Compare(source, target, FieldName) != 0) && target.Type != JTokenType.Null)
             {
                 // A change to null is not reported; only a non-null new value is.
                 return target;
@@ -173,7 +173,7 @@ namespace Crestron.Utilities
 
         private static JToken DiffSourceFields(JToken source, JToken target, string FieldName, JTokenComparer comparer)
         {
-            if (comparer.Compare(source, target, FieldName) == 0) return null;
+            if (comparer == null ? JToken.DeepEquals(source, target) : comparer.Compare(source, target, FieldName) == 0) return null;
             if (target.Type == JTokenType.Object)
             {
                 JObject sourceObj = source as JObject;
@@ -239,7 +239,7 @@ namespace Crestron.Utilities
             }
 
             //Property was changed. This is where the source fields will be returned
-            if (comparer.Compare(source, target, FieldName) != 0 && target.Type != JTokenType.Null)
+            if ((comparer == null || comparer.Compare(source, target, FieldName) != 0) && target.Type != JTokenType.Null)
             {
                 // The old value is returned only when the new value is not null.
                 return source;
