@@ -232,6 +232,7 @@ namespace Crestron.Utilities
             if (!string.IsNullOrEmpty(LicenseId)) keyValuePairs["LicenseId"] = LicenseId;
             if (!string.IsNullOrEmpty(UserId)) keyValuePairs["UserId"] = UserId;
             if (!string.IsNullOrEmpty(DeviceId)) keyValuePairs["DeviceId"] = DeviceId;
+            if (!string.IsNullOrEmpty(PolicyId)) keyValuePairs["PolicyId"] = PolicyId;
             if (!string.IsNullOrEmpty(TagIds)) keyValuePairs["TagIds"] = TagIds;
             if (!string.IsNullOrEmpty(DocumentDBDatabaseName)) keyValuePairs["DocumentDBDatabaseName"] = DocumentDBDatabaseName;
             if (!string.IsNullOrEmpty(DocumentDBCollectionName)) keyValuePairs["DocumentDBCollectionName"] = DocumentDBCollectionName;
@@ -274,7 +275,7 @@ namespace Crestron.Utilities
             }
             catch (Exception)
             {
-                ApplicationName = BuildManager.GetGlobalAsaxType().BaseType.Assembly.FullName;
+                ApplicationName = "Unknown at this time";
             }
 
             return ApplicationName;
