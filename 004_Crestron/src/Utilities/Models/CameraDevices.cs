@@ -27,6 +27,11 @@ namespace Crestron.Utilities.Models
             {
                 var key = kvp.Key;
                 var camIv = kvp.Value;
+                if (camIv == null)
+                {
+                    keysToDelete.Add(key);
+                    continue;
+                }
                 Sanitize(camIv);
                 if (!camIv.Any())
                 {
