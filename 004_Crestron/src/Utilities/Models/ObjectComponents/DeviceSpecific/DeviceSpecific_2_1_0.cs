@@ -8,8 +8,8 @@ namespace Crestron.Utilities.Models.ObjectComponents.DeviceSpecific
         public bool? IsFrontPanelLockoutEnabled { get; set; }
 
         public string NaxAudioSource { get; set; }
-        public string NaxAudioSourceOptionsName { get; }
-        public string NaxAudioSourceOptionsVersion { get; }
+        public string NaxAudioSourceOptionsName { get; set; }
+        public string NaxAudioSourceOptionsVersion { get; set; }
 
         public string NaxActiveAudioSource { get; set; }
         
