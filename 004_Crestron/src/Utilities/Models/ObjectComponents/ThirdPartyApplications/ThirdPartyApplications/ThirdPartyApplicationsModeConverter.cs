@@ -19,10 +19,10 @@ namespace Crestron.Utilities.Models.ObjectComponents.ThirdPartyApplications.Thir
 
         public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer)
         {
-            // Expects a JSON object at the reader. Any other token makes JObject.Load throw.
-            var jsonObejct = JObject.Load(reader);
+            // Loads the token at the reader, which may be the string that WriteJson produced.
+            var jsonObejct = JToken.Load(reader);
             
-            return reader.Value;
+            return jsonObejct.ToObject(objectType);
         }
 
         public override bool CanConvert(Type objectType)
