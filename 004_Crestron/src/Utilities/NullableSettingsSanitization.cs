@@ -38,7 +38,7 @@ namespace Crestron.Utilities
 
                         if (nullableTargetObjectProperties != null && nullableTargetObjectProperties.Count() > 0)
                         {
-                            Parallel.ForEach(nullableTargetObjectProperties, p =>
+                            foreach (var p in nullableTargetObjectProperties)
                             {
                                 var dependentProperty = p.DependentProperty;
                                 var dependentValue = p.DependentValue;
@@ -72,7 +72,7 @@ namespace Crestron.Utilities
                                         }
                                     }
                                 }
-                            });
+                            }
                         }
                     }
                 }
