@@ -205,6 +205,8 @@ namespace Crestron.Utilities
                     if (deviceValue == null)
                         continue;
 
+                    activeValues.Clear();
+
                     // Get the option group
                     var optionGroupName = deviceOptionGroupMetaData.OptionGroupName;
 
@@ -241,7 +243,7 @@ namespace Crestron.Utilities
                         // Get the option group values
                         // order the versions by ascending order and take the versions less than or equal to device option group version, 
                         //which will be applied from smallest to largest
-                        var deviceOptionGroupVersions = deviceOptionGroup.OptionVersions.OrderBy(x => System.Version.Parse(x.Version)).Where(x => string.Compare(deviceOptionGroupVersion, x.Version) >= 0).ToList();
+                        var deviceOptionGroupVersions = deviceOptionGroup.OptionVersions.OrderBy(x => System.Version.Parse(x.Version)).Where(x => System.Version.Parse(deviceOptionGroupVersion) >= System.Version.Parse(x.Version)).ToList();
                         foreach (var optionVersion in deviceOptionGroupVersions)
                         {
                             if (optionVersion.RemovedValues != null)
@@ -300,7 +302,7 @@ namespace Crestron.Utilities
             {
                 // order the versions by ascending order and take the versions less than or equal to device option group version, 
                 //which will be applied from smallest to largest
-                var deviceOptionGroupVersions = deviceOptionGroup.OptionVersions.OrderBy(x => System.Version.Parse(x.Version)).Where(x => string.Compare(deviceOptionGroupVersion, x.Version) >= 0).ToList();
+                var deviceOptionGroupVersions = deviceOptionGroup.OptionVersions.OrderBy(x => System.Version.Parse(x.Version)).Where(x => System.Version.Parse(deviceOptionGroupVersion) >= System.Version.Parse(x.Version)).ToList();
                 foreach (var optionVersion in deviceOptionGroupVersions)
                 {
                     if (optionVersion.RemovedValues != null)
