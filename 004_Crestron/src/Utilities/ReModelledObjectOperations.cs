@@ -46,7 +46,7 @@ namespace Crestron.Utilities
                     component = JObject.Parse(componentObject.ToString());
                     // Ascending order lets a value moved by an earlier version be moved again by a
                     // later one in the same pass.
-                    var updatedObjects = reModelledObject.UpdatedObjects.OrderBy(x => x.Version);
+                    var updatedObjects = reModelledObject.UpdatedObjects.OrderBy(x => x.Version, Comparer<string>.Create(CompareVersions));
                     string objectVersion = (string)component.SelectToken("Version");
                     if(string.IsNullOrEmpty(objectVersion))
                     {
@@ -58,8 +58,8 @@ namespace Crestron.Utilities
                     }
                     foreach (var updatedObject in updatedObjects)
                     {
-                        // Versions are compared as text by String.Compare.
-                        if (string.IsNullOrEmpty(objectVersion) || String.Compare(objectVersion, updatedObject.Version) < 0)
+                        // Versions are compared segment by segment, numerically where both segments are numbers.
+                        if (string.IsNullOrEmpty(objectVersion) || CompareVersions(objectVersion, updatedObject.Version) < 0)
                         {
                             // Grouped by target component, so a component gets one queued
                             // operation even when several fields move into it.
@@ -104,7 +104,7 @@ namespace Crestron.Utilities
             List<ReModelledObjects> reModelledObjects = GetObjectPaths();
             foreach (ReModelledObjects reModelledObject in reModelledObjects)
             {
-                var updatedObjects = reModelledObject.UpdatedObjects.OrderBy(x => x.Version).ToList();
+                var updatedObjects = reModelledObject.UpdatedObjects.OrderByDescending(x => x.Version, Comparer<string>.Create(CompareVersions)).ToList();
 
                 string objectVersion = null;
                 JToken componentObject = originalDeviceObject.SelectToken(reModelledObject.Component);
@@ -118,7 +118,7 @@ namespace Crestron.Utilities
                     }
                     // Only mappings with a greater version are reversed; for example, a device at
                     // "2" undoes "3" and "4" but not "1" or "2".
-                    updatedObjects = updatedObjects.Where(x => String.Compare(objectVersion, x.Version) < 0).ToList();
+                    updatedObjects = updatedObjects.Where(x => CompareVersions(objectVersion, x.Version) < 0).ToList();
                     
                     foreach (var updatedObject in updatedObjects)
                     {
@@ -163,7 +163,7 @@ namespace Crestron.Utilities
                 JToken componentObject = deviceObject.SelectToken(reModelledObject.Component);
                 if (componentObject != null && componentObject.Type != JTokenType.Null)
                 {
-                    var updatedObjects = reModelledObject.UpdatedObjects.OrderBy(x => x.Version);
+                    var updatedObjects = reModelledObject.UpdatedObjects.OrderBy(x => x.Version, Comparer<string>.Create(CompareVersions));
                     foreach (var updatedObject in updatedObjects)
                     {
                         foreach (TransformedObject value in updatedObject.TransformedObjects)
@@ -354,6 +354,20 @@ namespace Crestron.Utilities
             return ReModelledObjectDIResolver.DocDB.Get<ReModelledObjects>(ReModelledObjectDIResolver.Config["DocumentDBCollectionReModelledObjects"], query).ToList();
         }
         private static List<ReModelledObjects> objectPaths = new List<ReModelledObjects>();
+
+        private static int CompareVersions(string a, string b)
+        {
+            string[] aParts = (a ?? string.Empty).Split('.');
+            string[] bParts = (b ?? string.Empty).Split('.');
+            for (int i = 0; i < Math.Min(aParts.Length, bParts.Length); i++)
+            {
+                long aNum, bNum;
+                int result = long.TryParse(aParts[i], out aNum) && long.TryParse(bParts[i], out bNum) ? aNum.CompareTo(bNum) : String.Compare(aParts[i], bParts[i]);
+                if (result != 0)
+                    return result;
+            }
+            return aParts.Length.CompareTo(bParts.Length);
+        }
 
         /// <summary>
         /// Creates any missing parent objects along the path before setting the property. A parent
