@@ -18,7 +18,7 @@ namespace Crestron.Utilities {
 			if (!String.IsNullOrEmpty(primaryCacheConnectionString))
 				_primaryCacheLazyConnection = new Lazy<ConnectionMultiplexer>(() => {
 					return ConnectionMultiplexer.Connect(primaryCacheConnectionString);
-				});
+				}, System.Threading.LazyThreadSafetyMode.PublicationOnly);
 			else
 				log.Write("Missing primaryCacheConnectionString configuration setting. Unable to construct PrimaryCacheConnection");
 			#endregion
@@ -29,7 +29,7 @@ namespace Crestron.Utilities {
 			if (!String.IsNullOrEmpty(failOverCacheConnectionString))
 				_failOverCacheLazyConnection = new Lazy<ConnectionMultiplexer>(() => {
 					return ConnectionMultiplexer.Connect(failOverCacheConnectionString);
-				});
+				}, System.Threading.LazyThreadSafetyMode.PublicationOnly);
 			else
 				log.Write("Missing failOverCacheConnectionString configuration setting. Unable to construct FailOverCacheConnection");
 			#endregion

@@ -22,6 +22,6 @@ namespace Crestron.Utilities {
 		static Lazy<ConnectionMultiplexer> lazyConnection = new Lazy<ConnectionMultiplexer>(() => {
 			redisCacheEndpoint = _config.AppSettings["DeviceDataRedisCacheConnectionString"];
 			return ConnectionMultiplexer.Connect(redisCacheEndpoint);
-		});
+		}, System.Threading.LazyThreadSafetyMode.PublicationOnly);
 	}
 }

@@ -73,9 +73,8 @@ namespace Crestron.Utilities
                 if (cacheObj != null)
                     InternalcacheOperation(key, cacheObj, expirationInMinute, dependsOnKey);
             }
-            // cacheObj is already a T or null, so ChangeType returns it unchanged. Null passes
-            // through because T is a reference type.
-            return (T)Convert.ChangeType(cacheObj, typeof(T));
+            // cacheObj is already a T or null and is returned as is.
+            return cacheObj;
         }
         /// <summary>
         /// If the GetOrAddValueAsync method performs the below operation, given the delegate function is not null.
@@ -110,7 +109,7 @@ namespace Crestron.Utilities
             }
             // Nothing here is awaited asynchronously, so the loader runs on the calling thread and
             // the task completes synchronously.
-            return await Task.FromResult((T)Convert.ChangeType(cacheObj, typeof(T)));
+            return await Task.FromResult(cacheObj);
         }
         /// <summary>
         /// To remove a value from cache.
@@ -206,7 +205,7 @@ namespace Crestron.Utilities
                     CacheServiceDIResolver.Log.Write($"retrieveDelegate returned null for cache key - {key}", Log.Severity.Warning);
                 }
             }
-            return (T)Convert.ChangeType(cacheObj, typeof(T));
+            return cacheObj;
         }
         /// <summary>
         /// To get all cached keys.

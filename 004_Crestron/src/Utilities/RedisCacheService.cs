@@ -26,15 +26,15 @@ namespace Crestron.Utilities
         {
             this._redisConnectionString = redisConnectionString;
             this._redisCacheTimeout = redisCacheTimeout;
-            // Lazy in its default thread-safe mode runs Connect once for concurrent first callers.
-            // If Connect throws, Lazy keeps the exception and rethrows it on every later access.
+            // Lazy in PublicationOnly mode may run Connect for several concurrent first callers and keeps the first result.
+            // If Connect throws, the exception is not kept, so a later access tries to connect again.
             this._lazyConnection = new System.Lazy<ConnectionMultiplexer>(() =>
             {
                 CacheServiceDIResolver.Log.Write($"Connecting Redis Cache)", Log.Severity.Trace);
                 ConnectionMultiplexer connectionMultiplexer = ConnectionMultiplexer.Connect(_redisConnectionString);
                  CacheServiceDIResolver.Log.Write($"connected Redis Cache)", Log.Severity.Trace);
                 return connectionMultiplexer;
-            });
+            }, System.Threading.LazyThreadSafetyMode.PublicationOnly);
         }
 
         /// <summary>
@@ -71,9 +71,8 @@ namespace Crestron.Utilities
         /// <param name="expirationInMinute"></param>
         public void AddOrUpdate<T>(string key, T cacheObj, int? expirationInMinute = null, string dependsOnKey = null)
         {
-            // The value is written with no expiry, so expirationInMinute and the instance timeout
-            // do not apply. The key lasts until it is removed or overwritten.
-            RedisCacheDatabase.StringSet(key, JsonConvert.SerializeObject(cacheObj));
+            // The value expires after expirationInMinute; null minutes use the instance timeout.
+            RedisCacheDatabase.StringSet(key, JsonConvert.SerializeObject(cacheObj), System.TimeSpan.FromMinutes(expirationInMinute ?? this._redisCacheTimeout));
         }
         /// <summary>
         /// To check whether the cache data is already present in the cache
@@ -184,8 +183,8 @@ namespace Crestron.Utilities
                 RedisCacheDatabase.StringSet(key, JsonConvert.SerializeObject(dataObj), System.TimeSpan.FromMinutes(expirTime));
             }
 
-            // A value already of type T comes back from ChangeType unchanged.
-            return dataObj == null ? null : (T)System.Convert.ChangeType(dataObj, typeof(T));
+            // The loaded value is already of type T and is returned as is.
+            return dataObj;
         }
         public async Task<T> GetOrAddValueAsync<T>(string key, System.Func<T> retrieveDelegate = null, int? expirationInMinute = null, string dependsOnKey = null) where T : class
         {
@@ -206,7 +205,7 @@ namespace Crestron.Utilities
                 RedisCacheDatabase.StringSet(key, JsonConvert.SerializeObject(dataObj), System.TimeSpan.FromMinutes(expirTime));
             }
 
-            return dataObj == null ? null : await Task.FromResult((T)System.Convert.ChangeType(dataObj, typeof(T)));
+            return await Task.FromResult(dataObj);
         }
        /// <summary>
        /// To retrieve cache data.
