@@ -96,6 +96,8 @@ namespace Crestron.Utilities
                     {
                         log.WriteException(e);
                         await WaitAndRetry("retryBasedOnExceptionPredicate").ConfigureAwait(false);
+                        if (maxCountExceeded)
+                            throw;
                     }
                     else
                     {
@@ -106,7 +108,7 @@ namespace Crestron.Utilities
             while (!maxCountExceeded);
 
             // After retries run out, this is the last value a call returned, even one the result
-            // predicate rejected, or default(T) if every call threw.
+            // predicate rejected. If the last call threw, its exception propagates instead.
             return result;
 
             Task WaitAndRetry(string predicate)
