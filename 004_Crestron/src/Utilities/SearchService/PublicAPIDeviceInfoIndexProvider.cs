@@ -34,7 +34,7 @@ namespace Crestron.Utilities.SearchService
                 searchCriteria.SelectFields.Add(IndexKey);
                 // Counts untyped JObject documents. The key field is first added to the caller's
                 // SelectFields, which changes the criteria passed in.
-                var result = await SearchServiceHelper.Count<JObject>(searchCriteria, this.SearchIndexClient, this.Log, "Id");
+                var result = await SearchServiceHelper.Count<JObject>(searchCriteria, this.SearchIndexClient, this.Log, IndexKey);
                 return result.TotalSearchCount.Value;
             }
             catch (Exception e)
