@@ -45,6 +45,20 @@ namespace Crestron.Tests
         }
 
         [Fact]
+        public async Task GroupIndexProvider_CountsSearchTextMatchesInAnyField()
+        {
+            var config = new GroupSearchServiceConfig(new DictionaryConfig { AppSettings = { ["GroupSearchServiceIndexName"] = "groups", ["SearchService"] = "search" + Guid.NewGuid().ToString("N"), ["SearchCredentials"] = "key", ["SearchApiUrl"] = "" } }, log);
+            var index = new SearchIndexClient(config.SearchService, config.SearchIndexName, new SearchCredentials("key"));
+            await index.Documents.IndexAsync(IndexBatch.MergeOrUpload(new[]
+            {
+                new { Id = "1", AccountId = "a", GroupName = "Lobby East" },
+                new { Id = "2", AccountId = "a", GroupName = "Board room" }
+            }));
+
+            Assert.Equal(1, await new GroupIndexProvider(log, config).Count(new IndexSearchCriteria { SearchText = "lobby" }));
+        }
+
+        [Fact]
         public async Task RoomLicences_CountExpiredPerServiceType()
         {
             var account = Guid.NewGuid();

@@ -157,8 +157,7 @@ namespace Crestron.Utilities.SearchService
             // Paging in InternalSearchResult replaces this Top of 0 when PageNo and PageSize are
             // both positive.
             criteria.Top = 0;
-            //search nothing since 0 set above, default Id to get returned
-            criteria.IndexSearchCriteria.SearchFields.Add(key);
+            //return no documents since 0 set above; the caller's search fields are used as given
             IndexSearchResult<T> result = await InternalSearchResult<T>(criteria, searchIndexClient, log);
             return result;
         }
@@ -298,9 +297,8 @@ namespace Crestron.Utilities.SearchService
                                 }
                                 else
                                 {
-                                    // Only string and bool are told apart. Any other non-null
-                                    // value, numbers included, is written as a quoted string
-                                    // literal, unlike in Ne below.
+                                    // Strings are quoted; bools and numbers go out unquoted, as
+                                    // in Ne below.
                                     if (value is string)
                                     {
                                         filter += " " + fieldName + " eq " + String.Format("'{0}'", EscapeFilterValue(value));
@@ -311,7 +309,7 @@ namespace Crestron.Utilities.SearchService
                                         filter += " " + fieldName + " eq " + (boolValue ? "true" : "false");
                                     }
                                     else
-                                        filter += " " + fieldName + " eq " + String.Format("'{0}'", EscapeFilterValue(value));
+                                        filter += " " + fieldName + " eq " + FormatNonStringFilterValue(value);
 
                                 }
                                 break;
