@@ -111,6 +111,8 @@ namespace Microsoft.ServiceBus.Messaging
             }
             return Task.CompletedTask;
         }
+
+        public void Close() { }
     }
 
     public class TopicClient : SenderClient

@@ -131,11 +131,18 @@ namespace Crestron.Utilities
             {
                 ServiceBusClientDIResolver.Log.Write($"Doing a delete message from service bus Topic as Sequence Number {sequenceNumber.ToString()}");
                 var client = Microsoft.ServiceBus.Messaging.QueueClient.CreateFromConnectionString(_ConnectionString, QueueName);
-                // Peek returns the first message at or after the given number. The equality check
-                // ensures only that exact message is cancelled.
-                var messageToBeDeleted = client.Peek(sequenceNumber);
-                if (messageToBeDeleted != null && messageToBeDeleted.SequenceNumber == sequenceNumber)
-                    await client.CancelScheduledMessageAsync(messageToBeDeleted.SequenceNumber);
+                try
+                {
+                    // Peek returns the first message at or after the given number. The equality check
+                    // ensures only that exact message is cancelled.
+                    var messageToBeDeleted = client.Peek(sequenceNumber);
+                    if (messageToBeDeleted != null && messageToBeDeleted.SequenceNumber == sequenceNumber)
+                        await client.CancelScheduledMessageAsync(messageToBeDeleted.SequenceNumber);
+                }
+                finally
+                {
+                    client.Close();
+                }
                 ServiceBusClientDIResolver.Log.Write($"Successfully deleted message from service bus Topic as Sequence Number {sequenceNumber.ToString()}");
             }
             catch (Exception err)
