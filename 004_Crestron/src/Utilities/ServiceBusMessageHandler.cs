@@ -110,13 +110,14 @@ namespace Crestron.Utilities
                     MaxConcurrentCalls = 1,  // 1 thread per partion is enough , its not always recommended to tweak this , but we can if event volume per partition geo 1+ events per second , more threads can be made use of.
                     AutoComplete = false    // message should be completed when its properties are processed and re-issued if needed.
                 };
-                // Registers the message pump and returns at once. Start returns true even when
+                // Registers the message pump and returns at once. Start returns false when
                 // registration throws.
                 SubscriptionClient.OnMessageAsync(ProcessMessagesAsync, messageHandlerOptions);
             }
             catch (Exception ex)
             {
                 ServiceBusDIResolver.Log.WriteException(ex);
+                return false;
             }
             return true;
         }
@@ -124,10 +125,10 @@ namespace Crestron.Utilities
         private async Task ProcessMessagesAsync(BrokeredMessage message)
         {
             _brokeredMessage = message;
-            // The message is completed before the callback runs, so it leaves the subscription
-            // whether or not the callback succeeds.
-            await message.CompleteAsync();
+            // The message is completed only after the callback succeeds, so it stays on the
+            // subscription for redelivery if the callback fails.
             await unparsedMessageObject(_brokeredMessage);
+            await message.CompleteAsync();
         }
 
         public async Task Stop()
