@@ -42,7 +42,7 @@ namespace Crestron.Utilities
         {
             // The topic and connection details are read once, at construction, so later changes to
             // these configuration keys do not affect this client.
-            _client = SubscriptionClient.CreateFromConnectionString(configManager["ServiceBusReceiverConnectionString"], configManager["ServiceBusReceiverTopic"], configManager["ServiceBusReceiverConnectionString"]);
+            _client = SubscriptionClient.CreateFromConnectionString(configManager["ServiceBusReceiverConnectionString"], configManager["ServiceBusReceiverTopic"], configManager["ServiceBusReceiverSubscription"]);
         }
     }
 }
