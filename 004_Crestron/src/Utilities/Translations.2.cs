@@ -27,20 +27,19 @@ namespace Crestron.Utilities {
       List<ActivityLog> activityLogs,
       IDictionary<string, TranslationEntry> translateMapping,
       ILog log) {
-      // Results are added as parallel iterations finish, so their order can differ from the input
-      // order.
-      var convertedActivityLog = new List<ActivityLog>();
+      // Each result is stored at the index of its input entry, so the input order is kept.
+      var convertedActivityLog = new List<ActivityLog>(new ActivityLog[activityLogs.Count]);
       // The labels are looked up once here and shared by every entry in the loop.
       var oldValueLabel = translateMapping.TryGetTranslatedPropertyText("oldvaluelabel");
       var newValueLabel = translateMapping.TryGetTranslatedPropertyText("newvaluelabel");
       var settingChanged = translateMapping.TryGetTranslatedPropertyText("SettingChanged");
 
-      Parallel.ForEach(activityLogs, a => {
+      Parallel.ForEach(activityLogs, (a, state, i) => {
         var tempLog = InternalTransLateActivityLog(a, translateMapping, log, oldValueLabel, newValueLabel,
           settingChanged);
-        // List<T> is not thread-safe, so each add from the parallel loop must hold this lock.
+        // List<T> is not thread-safe, so each write from the parallel loop must hold this lock.
         lock (convertedActivityLog) {
-          convertedActivityLog.Add(tempLog);
+          convertedActivityLog[(int)i] = tempLog;
         }
       });
 
