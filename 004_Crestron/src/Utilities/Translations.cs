@@ -166,8 +166,11 @@ namespace Crestron.Utilities
 									case "teams-video-address":
 									case "teams-video-port":
 									case "teams-video-username":
-									case "teams-video-password":
 										activityLog.DisplayedValue = String.Format("{0}:{1} | {2}:{3} | {4}:{5}",changedlabel, DoTheLookup(activityLog.Property), oldvaluelabel, orginalValue, newvaluelabel, updatedValue);
+										break;
+									case "teams-video-password":
+										// Only the setting name is shown; the values are not displayed.
+										activityLog.DisplayedValue = String.Format("{0}:{1}", changedlabel, DoTheLookup(activityLog.Property));
 										break;
 									case "RemoteControl":
 										// Same rule as Status, using keys prefixed with

@@ -180,10 +180,13 @@ namespace Crestron.Utilities
                     case "teams-video-address":
                     case "teams-video-port":
                     case "teams-video-username":
-                    case "teams-video-password":
                         // The label is the translated setting name, prefixed by the settingChanged
                         // text.
                         activity.DisplayedValue = $"{settingChanged}:{translateMapping.TryGetTranslatedPropertyText(activity.Property)} | {oldValueLabel}:{originalValue} | {newValueLabel}:{updatedValue}";
+                        break;
+                    case "teams-video-password":
+                        // Only the setting name is shown; the values are not displayed.
+                        activity.DisplayedValue = $"{settingChanged}:{translateMapping.TryGetTranslatedPropertyText(activity.Property)}";
                         break;
                     case "RemoteControl":
                         // Same rule as Status: the key is "RemoteControl" followed by the value,
