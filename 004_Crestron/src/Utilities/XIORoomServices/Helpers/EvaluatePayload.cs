@@ -49,10 +49,10 @@ namespace Crestron.Utilities.XIORoomServices.Helpers
             // Query values take precedence over route values, and both take precedence over body
             // values.
             _dictIncomingData = queryValues
-                .Concat(routeData.Where(kvp => !queryValues.ContainsKey(kvp.Key)))
+                .Concat(routeData.Where(kvp => !queryValues.Keys.Any(k => k.SequenceEqual(kvp.Key))))
                 .ToDictionary(x => x.Key, x => x.Value);
             _dictIncomingData = _dictIncomingData
-                .Concat(_dictIncomingBodyData.Where(kvp => !_dictIncomingData.ContainsKey(kvp.Key)))
+                .Concat(_dictIncomingBodyData.Where(kvp => !_dictIncomingData.Keys.Any(k => k.SequenceEqual(kvp.Key))))
                 .ToDictionary(x => x.Key, x => x.Value);
         }
 
