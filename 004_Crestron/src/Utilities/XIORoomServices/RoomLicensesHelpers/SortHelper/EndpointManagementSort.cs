@@ -32,7 +32,7 @@ namespace Crestron.Utilities.XIORoomServices.RoomLicensesHelpers.SortHelper
                                 LicenseType = RoomServices.EndpointManagement.ToString()
                             }}
                         });
-            var orderedRooms = sortCriteria.ToLower() == "desc"
+            var orderedRooms = sortCriteria?.ToLower() == "desc"
                             ? sortedRoomRecords.OrderByDescending(e => e.Services[0].ExpirationDate)
                             : sortedRoomRecords.OrderBy(e => e.Services[0].ExpirationDate);
 
