@@ -10,7 +10,7 @@ namespace Crestron.Utilities.XIORoomServices.RoomLicensesHelpers.SortHelper
     {
         public async Task<List<RoomServicesDetails_New>> SortRecords(List<RoomServicesDetails_New> roomServices, List<IndexedAccountServicesInfo> accountServices, string sortCriteria)
         {
-            if(sortCriteria.ToLower() == "desc")
+            if(sortCriteria?.ToLower() == "desc")
                 roomServices = roomServices.OrderByDescending(e => e.TopParentGroupName).ToList();
             else
                 roomServices = roomServices.OrderBy(e => e.TopParentGroupName).ToList();
