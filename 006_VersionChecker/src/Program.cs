@@ -78,6 +78,8 @@ namespace VersionChecker
                             Logger.WriteToLog("Version Checker Status = Running ");
                         }
                     } while (VersionChecker.WaitForExit(1000) == false);
+                    // The untimed wait also waits for the redirected output to be fully read.
+                    VersionChecker.WaitForExit();
                     
                 }
                 Logger.WriteToLog("Version Checker Done ....");

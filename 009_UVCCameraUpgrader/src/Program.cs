@@ -222,6 +222,8 @@ namespace UVCCameraUpgrader
                             Logger.WriteToLog("Upgrader Status = Running ");
                         }
                     } while (!UVCUpgraderApp.WaitForExit(1000));
+                    // The untimed wait also waits for the redirected output to be fully read.
+                    UVCUpgraderApp.WaitForExit();
 
                 }
 

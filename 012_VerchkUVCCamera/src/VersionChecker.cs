@@ -374,6 +374,8 @@ namespace VerchkUVCCamera
                         }
                     }
                     while (!VersionChecker.WaitForExit(250));
+                    // The untimed wait also waits for the redirected output to be fully read.
+                    VersionChecker.WaitForExit();
                 }
 
                 Logger.WriteToLog("Version Checker Done ....");
