@@ -261,7 +261,6 @@ namespace UCSB2CAMUpdate
                         Logger.WriteToLog("[SendMainfestURLAsync] Will try to submit URL=[" + _URL + "]");
                         status = await SendStringValueReport("0A", _URL);
 
-                        status = true;
                     }
                     else
                     {
