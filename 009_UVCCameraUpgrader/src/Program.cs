@@ -175,7 +175,8 @@ namespace UVCCameraUpgrader
 				}
 				catch (System.Threading.AbandonedMutexException)
 				{
-					Logger.WriteToLog("AbandonedMutexException, timed out acquiring the lock");
+					isLocked = true;
+					Logger.WriteToLog("AbandonedMutexException, acquired the abandoned lock");
 				}
 				if (!isLocked)
 				{
