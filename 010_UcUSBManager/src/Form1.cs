@@ -132,8 +132,8 @@ namespace UcUSBManager
         /// </summary>
         private void RequestResponseServerThread(object arg)
         {
-            // The catch sits outside the loop. Any exception while handling a message ends the
-            // thread, and nothing queued after that is sent.
+            // An exception while handling one message is caught inside the loop and logged, so
+            // later queued messages are still sent.
             try
             {
                 string msgstr = string.Empty;
@@ -145,6 +145,8 @@ namespace UcUSBManager
                 {
                     if (RequestResponseQueue.Count() > 0)
                     {
+                        try
+                        {
                         using (var socket = new RequestSocket())
                         {
                             Log(System.Threading.Thread.CurrentThread.ManagedThreadId.ToString(), "[Form1][RequestResponseCommInterfaceThread] RequestResponseQueue Queue size =  " + RequestResponseQueue.Count());
@@ -202,8 +204,11 @@ namespace UcUSBManager
                             socket.Close();
                             continue;
                         }// using
-
-
+                        }
+                        catch (Exception ex)
+                        {
+                            Log(System.Threading.Thread.CurrentThread.ManagedThreadId.ToString(), "[Form1][RequestResponseCommInterfaceThread]  Exception ex=" + ex.Message);
+                        }
                     }// if have any incomingMsg
                     // When the queue is empty this short sleep stops the poll from busy-spinning a
                     // core. New messages can wait about a millisecond before they are picked up.
