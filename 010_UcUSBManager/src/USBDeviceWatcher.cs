@@ -469,8 +469,8 @@ namespace UcUSBManager
             // Runs in one of two modes. While finalList is empty, every matched device is taken as
             // is, the catalogue settings are copied onto it, its firmware is read and its app is
             // started. Once finalList has entries, existing entries only get their Connected flag
-            // updated, and unseen devices are appended as new objects. Apps are started only in
-            // the first mode. If the first pass finds nothing, finalList stays empty and the next
+            // updated, and unseen devices are appended as new objects. Apps are started for each
+            // newly added device. If the first pass finds nothing, finalList stays empty and the next
             // refresh takes the first mode again.
             lock(FinalUSBConnectionListLock)
             {
@@ -596,6 +596,7 @@ namespace UcUSBManager
                                             crestronUSBDevice.VerChkDelay,
                                             crestronUSBDevice.DeviceName
                                         );
+                                        startDeviceApp(newdev.DeviceName, newdev.DeviceApp);
                                         finalList.Add(newdev);
                                     }
                                     else
