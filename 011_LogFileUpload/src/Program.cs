@@ -13,6 +13,7 @@ namespace LogFileUpload
         /// </summary>
         private static int m_percentDone = -1;
         private static ManualResetEvent done = new ManualResetEvent(false);
+        private static Exception m_uploadError;
 
         static int Main(string[] args)
         {
@@ -83,6 +84,13 @@ namespace LogFileUpload
                 // its events on pool threads, so this wait does not stop them from arriving.
                 done.WaitOne();
 
+                if (m_uploadError != null)
+                {
+                    DbgTrace.TraceAlways("Error: log file upload failed: " + m_uploadError.Message);
+                    client.Dispose();
+                    return -1;
+                }
+
                 Console.WriteLine("Upload Complete");
                 client.Dispose();
 
@@ -113,6 +121,7 @@ namespace LogFileUpload
 
         private static void client_UploadFileCompleted(object sender, System.Net.UploadFileCompletedEventArgs e)
         {
+            m_uploadError = e.Error;
             done.Set();
             m_percentDone = 0;
             DbgTrace.TraceAlways("Log file upload complete");
