@@ -278,13 +278,14 @@ namespace VerchkUVCCamera
                 bool mutexWasAquared = false;
                 try
                 {
-                    // If WaitOne throws AbandonedMutexException, the flag stays false and this run
-                    // also exits with code 10.
+                    // If WaitOne throws AbandonedMutexException, the lock is still owned by this
+                    // run, so the flag is set and the check goes on.
                     mutexWasAquared = mutex.WaitOne(15000);
                 }
                 catch (AbandonedMutexException ab)
                 {
                     Logger.WriteToLog("AbandonedMutexException, timed out acquiring the lock");
+                    mutexWasAquared = true;
                 }
                 if (!mutexWasAquared)
                 {
@@ -386,7 +387,14 @@ namespace VerchkUVCCamera
                 // write the package file
                 string jsonStr = JsonConvert.SerializeObject(new Vitem("UVCCamera-" + DeviceTypeRequest, "0000"));
                 Logger.WriteToLog(jsonStr);
-                File.WriteAllText(@"C:\Program Files\Crestron\CCS400\Packages\UVCCamera-" + char.ToUpper(DeviceTypeRequest[0]) + "\\Verchk.json", jsonStr);
+                try
+                {
+                    File.WriteAllText(@"C:\Program Files\Crestron\CCS400\Packages\UVCCamera-" + char.ToUpper(DeviceTypeRequest[0]) + "\\Verchk.json", jsonStr);
+                }
+                catch (Exception writeEx)
+                {
+                    Logger.WriteToLog("Exception writing package file ex=" + writeEx.Message);
+                }
 
                 Logger.WriteToLog("Exception in Main ex=" + ex.Message);               
             }

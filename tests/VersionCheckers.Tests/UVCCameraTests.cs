@@ -74,5 +74,21 @@ namespace VersionCheckers.Tests
                 Assert.Contains("Didn't find device type =[p12] ID =[VID_14BE&PID_0059]", mono.Log("UVCCameraVersionChecker_p12.log"));
             }
         }
+
+        [Fact]
+        public void VersionCheckerEndsNormallyWhenThePackageFolderIsMissing()
+        {
+            using (var mono = new Mono())
+            {
+                // CCS400 is there, its Packages\UVCCamera-P folder is not.
+                mono.Ccs400();
+                Wmi(mono, "VID_14BE&PID_0056");
+
+                var result = mono.Run(Mono.Built("012_VerchkUVCCamera", "VerchkUVCCamera.exe"), "p12");
+
+                Assert.Equal(0, result.Code);
+                Assert.Contains("Release lock", mono.Log("UVCCameraVersionChecker_p12.log"));
+            }
+        }
     }
 }

@@ -170,8 +170,9 @@ namespace Crestron.UtsSlaveMgr
         }
         catch (System.Threading.AbandonedMutexException)
         {
-            // An abandoned mutex is granted to this thread anyway, so it is marked owned and
-            // released below.
+            // An abandoned mutex is granted to this thread anyway, so it is marked owned, the tool
+            // runs and the mutex is released below.
+            flag = true;
             owned = true;
         }
 
