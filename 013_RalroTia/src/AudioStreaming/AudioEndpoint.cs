@@ -104,14 +104,14 @@ namespace RalroTia.AudioStreaming
             var samples = new List<double>();
             for (int i = 0; i < sampleSize && !ct.IsCancellationRequested; i++)
             {
-                // The target is 1000000 / sampleRate ticks ahead, and the remaining ticks are
-                // divided by 1000 to get the delay. Example: sampleRate 10 gives a target 100000
-                // ticks ahead. If sampling took 2000 ticks, the delay is round(98000 / 1000) = 98.
-                var sampleTimeTargetTicks = DateTime.UtcNow.Ticks + (1000000 / sampleRate);
+                // The target is TicksPerSecond / sampleRate ticks ahead, and the remaining ticks are
+                // divided by TicksPerMillisecond to get the delay. Example: sampleRate 10 gives a target
+                // 1000000 ticks ahead. If sampling took 20000 ticks, the delay is round(980000 / 10000) = 98.
+                var sampleTimeTargetTicks = DateTime.UtcNow.Ticks + (TimeSpan.TicksPerSecond / sampleRate);
 
                 samples.Add(GetJointPeakValue());
 
-                var sleepMs = (int)Math.Round((sampleTimeTargetTicks - DateTime.UtcNow.Ticks) / 1000f);
+                var sleepMs = (int)Math.Round((sampleTimeTargetTicks - DateTime.UtcNow.Ticks) / (float)TimeSpan.TicksPerMillisecond);
                 // A value of zero or less means taking the sample used up the target time, so the
                 // next sample starts at once.
                 if (sleepMs > 0)
