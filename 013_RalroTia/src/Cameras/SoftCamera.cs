@@ -340,6 +340,7 @@ public sealed class SoftCamera : IDisposable
             if (driverXu.XuGuid != SUPPORTED_XU_GUID)
             {
                 VideoOutput.SendXuReply(new XuReply(driverXu.Id, SwdCamera.Models.DriverStatus.NotImplemented));
+                return;
             }
             
             if (driverXu.Operation == XuOperation.Set)
