@@ -261,10 +261,10 @@ namespace RalroTia
         {
             get
             {
-                // ProbePublic is always included, and either "only" flag just adds ProbeLinkLocal.
-                // With both defaults true the result is ProbePublic | ProbeLinkLocal.
+                // Either "only" flag restricts probing to ProbeLinkLocal; otherwise ProbePublic is used.
+                // With both defaults true the result is ProbeLinkLocal.
                 var probeLink = DiscoverLinkLocalOnly || DiscoverOnUsbToPoeNetworkOnly ? DiscoveryOptions.ProbeLinkLocal : default;
-                return DiscoveryOptions.ProbePublic | probeLink;
+                return probeLink != default(DiscoveryOptions) ? probeLink : DiscoveryOptions.ProbePublic;
             }
         }
 
