@@ -132,8 +132,10 @@ namespace RalroTia
             // loading throws, the .NET 8 default behaviour stops the host.
             await jpegVideoFrameLoading;
         }
-        public override Task StopAsync(CancellationToken cancellationToken)
+        public override async Task StopAsync(CancellationToken cancellationToken)
         {
+            await base.StopAsync(cancellationToken);
+
             GC.Collect();
             GC.WaitForPendingFinalizers();
 
@@ -141,7 +143,6 @@ namespace RalroTia
             _telemetryClient?.Flush();
 
             _logger.LogInformation("RalroTia stopped.");
-            return Task.CompletedTask;
         }
 
         /// <summary>

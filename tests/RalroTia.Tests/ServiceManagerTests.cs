@@ -86,6 +86,31 @@ namespace RalroTia.Tests
             }
         }
 
+        [Fact]
+        public async Task StopEndsConnectivityMonitoring()
+        {
+            TestFolders.NewServiceFolder();
+            var ipMonitor = new IpDeviceMonitor(new IpDeviceMonitorOptions());
+            IDeviceMonitor[] monitors = { ipMonitor };
+            var sdk = new Sdk(monitors);
+            var wmi = new FakeWmiUsbDiscovery();
+            var telemetry = new RecordingTelemetryHandler();
+            var frames = new JpegVideoFrameLoader();
+            var driver = new SwdCameraDriver();
+            var cameras = new CameraManager(telemetry, new RtspClientFactory(TimeSpan.FromSeconds(1), TimeSpan.FromSeconds(1), TimeSpan.FromSeconds(1), RtpTransportProtocol.TCP, Models.VideoCodec.MJPEG), frames, driver);
+            var manager = new ServiceManager(null, new TelemetryClient(new TelemetryConfiguration()), sdk, monitors,
+                new UsbConnectivityMonitor(sdk, wmi), frames, cameras, new AppTelemetryManager(sdk, telemetry), new SoftwareUpdater(sdk, telemetry), driver);
+
+            await manager.StartAsync(CancellationToken.None);
+            await WaitFor(() => ipMonitor.IsSuspended);
+            await manager.StopAsync(CancellationToken.None);
+
+            // Once stopped, an adapter plugged in no longer resumes IP discovery.
+            wmi.Plug(new FakeAdapter("POE 2"));
+            await Task.Delay(TimeSpan.FromSeconds(4));
+            Assert.True(ipMonitor.IsSuspended);
+        }
+
         private static async Task WaitFor(Func<bool> condition)
         {
             var watch = Stopwatch.StartNew();
