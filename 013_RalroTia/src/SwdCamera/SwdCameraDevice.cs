@@ -21,7 +21,7 @@ namespace RalroTia.SwdCamera
         /// This lock guards CamDev. Driver calls run under the read lock, and clearing the handle
         /// or renaming runs under the write lock.
         /// </summary>
-        private readonly ReaderWriterLockSlim handleLock = new();
+        private readonly ReaderWriterLockSlim handleLock = new(LockRecursionPolicy.SupportsRecursion);
         internal IntPtr CamDev { get; private set; }
         /// <summary>
         /// initialized is set once by Open, and stopped is set once when the event loop ends. Both
@@ -711,24 +711,24 @@ namespace RalroTia.SwdCamera
             uint height
         )
         {
-            // The driver receives one block: the IpDrvFrame header followed directly by the pixel
-            // bytes.
-            nint ptr = GetBuffer(sizeof(IpDrvFrame) + buffer.Length);
-            var frame = (IpDrvFrame*)ptr;
-            frame->Sequence = frameSequence;
-            frame->Width = width;
-            frame->Height = height;
-            frame->Size = (uint)buffer.Length;
-            Marshal.Copy(buffer, 0, ptr + sizeof(IpDrvFrame), buffer.Length);
-
             DriverStatus status;
-            // Only the driver call is inside the read lock. That is enough to keep Dispose from
-            // clearing CamDev during the push.
+            // Filling the buffer and the driver call are inside the read lock. That keeps Dispose
+            // from clearing CamDev or freeing the buffer during the push.
             handleLock.EnterReadLock();
             try
             {
                 if (ShouldAbort("PushFrame"))
                     return;
+
+                // The driver receives one block: the IpDrvFrame header followed directly by the
+                // pixel bytes.
+                nint ptr = GetBuffer(sizeof(IpDrvFrame) + buffer.Length);
+                var frame = (IpDrvFrame*)ptr;
+                frame->Sequence = frameSequence;
+                frame->Width = width;
+                frame->Height = height;
+                frame->Size = (uint)buffer.Length;
+                Marshal.Copy(buffer, 0, ptr + sizeof(IpDrvFrame), buffer.Length);
 
                 status = SwdCameraDriver.IPDRV_PushFrame(CamDev, ptr);
             }
