@@ -124,13 +124,18 @@ namespace UCSessionZeroManager
         }
 
         /// <summary>
-        /// Each call builds new threads and new details objects and overwrites the fields. Stop
-        /// therefore reaches only the threads of the most recent call, and workers from an earlier
-        /// call keep their own details.
+        /// Each call builds new threads and new details objects and overwrites the fields, so a
+        /// call made while the previous set has not been stopped returns without starting another.
         /// </summary>
         void Start()
         {
             Log(Thread.CurrentThread.ManagedThreadId.ToString(), "[Start]", "Starting Monitor");
+
+            if (NetworkMonitorDetails != null && !NetworkMonitorDetails.KeepRunning.IsCancellationRequested)
+            {
+                Log(Thread.CurrentThread.ManagedThreadId.ToString(), "[Start]", "Monitors already running");
+                return;
+            }
 
             try
             {
