@@ -184,8 +184,9 @@ namespace FlexHubUpgrader
                     foreach (DriveInfo d in allDrives)
                     {
                         // VolumeLabel throws IOException for a drive that is not ready, such as an
-                        // empty card reader. That exception ends in the outer catch and exit code
-                        // 1004.
+                        // empty card reader, so such drives are skipped.
+                        if (!d.IsReady)
+                            continue;
                         Logger.WriteToLog("Found Drive=" + d.Name + " Name=" + d.VolumeLabel);
 
                         if (comparer.Compare(flexDrivename, d.VolumeLabel) == 0)
@@ -617,8 +618,8 @@ namespace FlexHubUpgrader
 
         /// <summary>
         /// Only ever sets FlexHubDriveAttach to true and targetLocation to the last matching root.
-        /// With no match, both keep their incoming values. VolumeLabel throws for a drive that is
-        /// not ready, and that exception goes to the caller.
+        /// With no match, both keep their incoming values. Drives that are not ready are skipped,
+        /// since their VolumeLabel throws.
         /// </summary>
         private static void CheckForDrive(ref bool FlexHubDriveAttach, ref string targetLocation, StringComparer comparer, string MassStorageName)
         {
@@ -626,6 +627,8 @@ namespace FlexHubUpgrader
 
             foreach (DriveInfo d in allDrives)
             {
+                if (!d.IsReady)
+                    continue;
                 Logger.WriteToLog("Found Drive=" + d.Name + " Name=" + d.VolumeLabel);
 
                 if (comparer.Compare(MassStorageName, d.VolumeLabel) == 0)
