@@ -64,6 +64,7 @@ namespace HuddlyPipe.Tests
                         saw(0x43, (int)Serial.UCENGINE_CAMERA_NAME, "IQ");
                         saw(0x43, (int)Serial.UCENGINE_CAMERA_FW_VERSION, "1.4.2");
                         saw(0x21, (int)Digital.HUDDLY_L1_GALLERY_VIEW_SUPPORT, "1");
+                        saw(0x43, (int)Serial.HUDDLY_FEATURES_LIST, "Manual, GeniusFraming, GalleryView");
                         saw(0x43, (int)Serial.HUDDLY_CURR_FRM_MODE, "Manual");
 
                         // People count: active at once, the count on the throttle tick.

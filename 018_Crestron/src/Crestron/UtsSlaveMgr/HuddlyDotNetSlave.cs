@@ -1031,31 +1031,31 @@ namespace Crestron.UtsSlaveMgr
                             {
                                 bGalleryViewSupported = true;
                             }
-                            break;
+                            goto case "FramingMode 5";
                         case "FramingMode 1":
                             if (value == "GalleryView")
                             {
                                 bGalleryViewSupported = true;
                             }
-                            break;
+                            goto case "FramingMode 5";
                         case "FramingMode 2":
                             if (value == "GalleryView")
                             {
                                 bGalleryViewSupported = true;
                             }
-                            break;
+                            goto case "FramingMode 5";
                         case "FramingMode 3":
                             if (value == "GalleryView")
                             {
                                 bGalleryViewSupported = true;
                             }
-                            break;
+                            goto case "FramingMode 5";
                         case "FramingMode 4":
                             if (value == "GalleryView")
                             {
                                 bGalleryViewSupported = true;
                             }
-                            break;
+                            goto case "FramingMode 5";
                         case "FramingMode 5":
                             strFeaturesList += value;
                             // A separator follows this value only when at least two entries come
