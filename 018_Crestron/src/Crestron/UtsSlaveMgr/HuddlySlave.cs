@@ -175,15 +175,15 @@ namespace Crestron.UtsSlaveMgr
         public void StartListeningThreadLocked()
         {
             DbgTrace.TraceAlways("Huddly: StartListeningThreadLocked IN");
+            // Only one caller runs StartListeningThread at a time; a concurrent caller returns
+            // at once instead of waiting.
+            if(!m_CanExecute.TryEnter())
+            {
+                DbgTrace.TraceAlways("Huddly: will ignore this call because StartListeningThread is in progress");
+                return;
+            }
             try
             {
-                // Only one caller runs StartListeningThread at a time; a concurrent caller returns
-                // at once instead of waiting.
-                if(!m_CanExecute.TryEnter())
-                {
-                    DbgTrace.TraceAlways("Huddly: will ignore this call because StartListeningThread is in progress");
-                    return;
-                }
                 StartListeningThread();
             }
             finally
@@ -705,14 +705,14 @@ namespace Crestron.UtsSlaveMgr
                 DbgTrace.TraceAlways("Huddly: SendSerial: got new room camera name:{0}", strValue);
                 // CameraStatusReset uses this stored name to decide whether to overwrite the
                 // camera name.
+                string strPrevCameraName = m_strCurCameraName;
                 m_strCurCameraName = strValue;
                 DbgTrace.TraceAlways("Huddly: SendSerial: m_strCurCameraName {0}", m_strCurCameraName);
                 if (happ.IsHuddlyCamera(strValue))
                 {
                     happ.SetCameraName(strValue);
-                    // m_strCurCameraName has already been set to strValue above, so this
-                    // comparison sees the new name on both sides.
-                    if (m_strCurCameraName != strValue)
+                    // Compares the name stored before this call with the new name.
+                    if (strPrevCameraName != strValue)
                     {
                         handleSwitch();
                     }
