@@ -668,27 +668,27 @@ namespace Crestron.UtsSlaveMgr{
 
         private void DrawTarget1(object sender, EventArgs e)
         {
-            ((SlaveServerTSV)m_ipcServer.GetSlave( SlaveType.TSV )).m_calibWnd.OnNewTarget( 160, 100 );
+            ((SlaveServerTSV)m_ipcServer.GetSlave( SlaveType.TSV ))?.m_calibWnd?.OnNewTarget( 160, 100 );
         }
 
         private void EndOK_Click(object sender, EventArgs e)
         {
-            ((SlaveServerTSV)m_ipcServer.GetSlave( SlaveType.TSV )).m_calibWnd.OnCalibSucceeded();
+            ((SlaveServerTSV)m_ipcServer.GetSlave( SlaveType.TSV ))?.m_calibWnd?.OnCalibSucceeded();
         }
 
         private void EndError_Click(object sender, EventArgs e)
         {
-            ((SlaveServerTSV)m_ipcServer.GetSlave( SlaveType.TSV )).m_calibWnd.OnCalibFailed();
+            ((SlaveServerTSV)m_ipcServer.GetSlave( SlaveType.TSV ))?.m_calibWnd?.OnCalibFailed();
         }
 
         private void DrawSecondTarget_Click( object sender, EventArgs e )
         {
-            ((SlaveServerTSV)m_ipcServer.GetSlave( SlaveType.TSV )).m_calibWnd.OnNewTarget( 1120, 100 );
+            ((SlaveServerTSV)m_ipcServer.GetSlave( SlaveType.TSV ))?.m_calibWnd?.OnNewTarget( 1120, 100 );
         }
 
         private void DrawThirdTarget_Click( object sender, EventArgs e )
         {
-            ((SlaveServerTSV)m_ipcServer.GetSlave( SlaveType.TSV )).m_calibWnd.OnNewTarget( 1120, 700 );
+            ((SlaveServerTSV)m_ipcServer.GetSlave( SlaveType.TSV ))?.m_calibWnd?.OnNewTarget( 1120, 700 );
         }
 
         /// <summary>
@@ -697,32 +697,32 @@ namespace Crestron.UtsSlaveMgr{
         /// </summary>
         private void OnMouseDownMute(object sender, MouseEventArgs e)
         {
-            m_ipcServer.GetSlave( SlaveType.Lync ).SendDigital( (int)Digital.Lync_Hardmute, 1 );
+            m_ipcServer.GetSlave( SlaveType.Lync )?.SendDigital( (int)Digital.Lync_Hardmute, 1 );
         }
 
         private void OnMouseUpMute(object sender, MouseEventArgs e)
         {
-            m_ipcServer.GetSlave( SlaveType.Lync ).SendDigital( (int)Digital.Lync_Hardmute, 0 );
+            m_ipcServer.GetSlave( SlaveType.Lync )?.SendDigital( (int)Digital.Lync_Hardmute, 0 );
         }
 
         private void OnMouseDownVolUp(object sender, MouseEventArgs e)
         {
-            m_ipcServer.GetSlave( SlaveType.Lync ).SendDigital( (int)Digital.Lync_Hardvol_Up, 1 );
+            m_ipcServer.GetSlave( SlaveType.Lync )?.SendDigital( (int)Digital.Lync_Hardvol_Up, 1 );
         }
 
         private void OnMouseUpVolUp(object sender, MouseEventArgs e)
         {
-            m_ipcServer.GetSlave( SlaveType.Lync ).SendDigital( (int)Digital.Lync_Hardvol_Up, 0 );
+            m_ipcServer.GetSlave( SlaveType.Lync )?.SendDigital( (int)Digital.Lync_Hardvol_Up, 0 );
         }
 
         private void OnMouseDownVolDown(object sender, MouseEventArgs e)
         {
-            m_ipcServer.GetSlave( SlaveType.Lync ).SendDigital( (int)Digital.Lync_Hardvol_Dn, 1);
+            m_ipcServer.GetSlave( SlaveType.Lync )?.SendDigital( (int)Digital.Lync_Hardvol_Dn, 1);
         }
 
         private void OnMouseUpVolDown(object sender, MouseEventArgs e)
         {
-            m_ipcServer.GetSlave( SlaveType.Lync ).SendDigital( (int)Digital.Lync_Hardvol_Dn, 0);
+            m_ipcServer.GetSlave( SlaveType.Lync )?.SendDigital( (int)Digital.Lync_Hardvol_Dn, 0);
         }
 
 
