@@ -113,9 +113,9 @@ namespace Crestron.UtsSlaveMgr
                             // including its MAC address.
                             if (chgadapter.IPv4 != null)
                             {
-                                if (chgadapter.MACAddress != null && m_HDevice.Ethernet.Adapters[0].MACAddress != chgadapter.MACAddress)
+                                if (chgadapter.MACAddress != null && m_HDevice.Ethernet.Adapters[iadapter].MACAddress != chgadapter.MACAddress)
                                 {
-                                    m_HDevice.Ethernet.Adapters[0].MACAddress = chgadapter.MACAddress;
+                                    m_HDevice.Ethernet.Adapters[iadapter].MACAddress = chgadapter.MACAddress;
                                     HydrogenDeviceSerial(this, new HydrogenDeviceSerialUpdateEventArgs((int)HydrogenMgr.Joins.serialMacAddress, chgadapter.MACAddress));
                                 }
 
@@ -264,7 +264,7 @@ namespace Crestron.UtsSlaveMgr
                                         }
 
                                         //Ip address 
-                                        if (chgadapter.IPv4.StaticAddresses[0].Address != null)
+                                        if (chgadapter.IPv4.StaticAddresses != null && chgadapter.IPv4.StaticAddresses[0].Address != null)
                                         {
                                             m_HDevice.Ethernet.Adapters[iadapter].IPv4.StaticAddresses[0].Address = chgadapter.IPv4.StaticAddresses[0].Address;
                                             if (HydrogenDeviceSerial != null)
@@ -275,7 +275,7 @@ namespace Crestron.UtsSlaveMgr
                                         }
 
                                         //Subnet mask
-                                        if (chgadapter.IPv4.StaticAddresses[0].SubnetMask != null)
+                                        if (chgadapter.IPv4.StaticAddresses != null && chgadapter.IPv4.StaticAddresses[0].SubnetMask != null)
                                         {
                                             m_HDevice.Ethernet.Adapters[iadapter].IPv4.StaticAddresses[0].SubnetMask = chgadapter.IPv4.StaticAddresses[0].SubnetMask;
                                             if (HydrogenDeviceSerial != null)
