@@ -544,7 +544,7 @@ namespace Crestron.UtsSlaveMgr
                         m_HDevice.IpTable.EntriesCurrentKeyList = changeDevice.IpTable.EntriesCurrentKeyList;
                         foreach (string key in changeDevice.IpTable.EntriesCurrentKeyList)
                         {
-                            if (m_HDevice.IpTable.Entries.ContainsKey(key) == true)
+                            if (m_HDevice.IpTable.Entries != null && m_HDevice.IpTable.Entries.ContainsKey(key) == true)
                             {
                                 KeyListCopyDictionay.Add(key, m_HDevice.IpTable.Entries[key]);
                             }
