@@ -71,7 +71,7 @@ namespace Crestron.UtsSlaveMgr
                 // Past 5 * 1024 = 5120 bytes, the current log replaces the single backup and is
                 // deleted, so the append below starts a new file. Only one older file is ever
                 // kept.
-                if (fi2.Length > 5 * 1024)
+                if (fi2.Exists && fi2.Length > 5 * 1024)
                 {
                     String bk_generalLogFileSkype = @"C:\Program Files\Crestron\CCS400\User\Logs\SkypeSettingsBk.log";
                     // File.Delete does not throw for a missing file, so the first rotation works
@@ -83,7 +83,7 @@ namespace Crestron.UtsSlaveMgr
                 }
                 else
                 {
-                    DbgTrace.TraceAlways("[MtrCurrentStateChange] SkypeSettingsBk.log size is {0}.", fi2.Length);
+                    DbgTrace.TraceAlways("[MtrCurrentStateChange] SkypeSettingsBk.log size is {0}.", fi2.Exists ? fi2.Length : 0);
                 }
                 string sNewLine = "\n";
 
