@@ -155,7 +155,7 @@ namespace Crestron.UtsSlaveMgr
                             // If the accessory is not this model type, the cast throws and the
                             // outer catch takes over. In that case no details are sent for the
                             // refresh.
-                            string CameraAccessoryName = ((Crestron.Utilities.Models.ObjectComponents.CameraAccessory.CameraAccessory_2_0_1)m_HDevice.CameraAccessory).CameraName;
+                            string CameraAccessoryName = ((Crestron.Utilities.Models.ObjectComponents.CameraAccessory.CameraAccessory_2_0_1)m_HDevice.CameraAccessory).CameraName ?? string.Empty;
 
                             // With a blank camera name the zoom mode is left as it was, but
                             // details are still sent below.

@@ -231,11 +231,10 @@ namespace Crestron.UtsSlaveMgr
 
 
 						//CameraAccessory.AutoZoom
-						string sName = (m_HDevice.CameraAccessory as Crestron.Utilities.Models.ObjectComponents.CameraAccessory.CameraAccessory_2_0_1).CameraName;
-                        // CameraAccessory must be a CameraAccessory_2_0_1 with a non-null
-                        // CameraName. Otherwise the exception jumps to the outer catch, and
-                        // SendDetails and the delayed-start cleanup below are skipped for this
-                        // connection.
+						string sName = (m_HDevice.CameraAccessory as Crestron.Utilities.Models.ObjectComponents.CameraAccessory.CameraAccessory_2_0_1)?.CameraName ?? string.Empty;
+                        // If CameraAccessory is not a CameraAccessory_2_0_1 or CameraName is
+                        // null, the name is treated as blank, and SendDetails and the
+                        // delayed-start cleanup below still run for this connection.
                         if(sName.Length > 0)
                         {
                             sName = sName.ToUpper();
@@ -472,6 +471,11 @@ namespace Crestron.UtsSlaveMgr
 						}
 						// The log shows the full interval, not the shortened delay the timer uses.
 						DbgTrace.TraceAlways("Resetting Hydrogen Delayed Start to = " + _HydrogenMgr.HttpsRegistrationRetryInterval.ToString());
+						if (m_DelayStartTimer != null)
+						{
+							m_DelayStartTimer.Elapsed -= OnHydrogenDelayedStartTimer;
+							m_DelayStartTimer.Stop();
+						}
 						m_DelayStartTimer = new System.Timers.Timer(nDelay * 60000);
 						m_DelayStartTimer.AutoReset = false;
 						m_DelayStartTimer.Elapsed += OnHydrogenDelayedStartTimer;
