@@ -139,6 +139,9 @@ namespace Hydrogen.Tests
                 ctx.Response.StatusCode = 201;
                 ctx.Response.Close();
             });
+            var asked = new System.Collections.Concurrent.BlockingCollection<string>();
+            EventHandler<HydrogenDeviceSerialUpdateEventArgs> ask = (s, e) => { if (e.iJoin == 33048) asked.Add(e.str); };
+            m_slave.HydrogenDeviceSerial += ask;
             try
             {
                 string req = new JObject
@@ -159,6 +162,9 @@ namespace Hydrogen.Tests
                 var custom = typeof(SlaveHydrogen).GetField("m_HCustomDevice", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(m_slave);
                 string name = ((dynamic)custom).LogFile.LogFileName;
                 Assert.StartsWith("UC_EngineLog_", name);
+                // No presentation box has reported a firmware version: the name goes straight to
+                // the firmware.
+                Assert.Equal(name, Wait.Take(asked, a => true, 5000));
                 File.WriteAllText(Path.Combine(m_root, "fw", name), "zipped logs");
                 m_slave.SendSerial((int)Serial.DIAGNOSTIC_UPLOAD_ADDRESS, "XiODone");
 
@@ -169,6 +175,7 @@ namespace Hydrogen.Tests
             }
             finally
             {
+                m_slave.HydrogenDeviceSerial -= ask;
                 http.Close();
             }
         }

@@ -257,9 +257,9 @@ namespace Crestron.UtsSlaveMgr
                             m_HCustomDevice.LogFile.LogFileName = aNewLogFileName;
                             // A non-empty presentation box firmware version selects
                             // RequestLogsFiles. Otherwise the file name is sent on serial join
-                            // 33048. A failed cast or a null version ends in the outer catch,
-                            // after the request has already been queued.
-                            if (((Crestron.Utilities.Models.ObjectComponents.UcPresentationBox.UcPresentationBox_2_0_0)m_HDevice.UcPresentationBox).FirmwareVersion.Length > 0)
+                            // 33048. A failed cast ends in the outer catch, after the request
+                            // has already been queued.
+                            if (!string.IsNullOrEmpty(((Crestron.Utilities.Models.ObjectComponents.UcPresentationBox.UcPresentationBox_2_0_0)m_HDevice.UcPresentationBox).FirmwareVersion))
                             {
                                 RequestLogsFiles(m_HCustomDevice.LogFile.LogFileName);
                             }
@@ -286,7 +286,7 @@ namespace Crestron.UtsSlaveMgr
                         m_HCustomDevice.LogFile.LogFileName = aNewLogFileName + ".zip";
 
                         _LogFileRequestQueue.Add(changeDevice.LogFile);
-                        if (((Crestron.Utilities.Models.ObjectComponents.UcPresentationBox.UcPresentationBox_2_0_0)m_HDevice.UcPresentationBox).FirmwareVersion.Length > 0)
+                        if (!string.IsNullOrEmpty(((Crestron.Utilities.Models.ObjectComponents.UcPresentationBox.UcPresentationBox_2_0_0)m_HDevice.UcPresentationBox).FirmwareVersion))
                         {
                             RequestLogsFiles(m_HCustomDevice.LogFile.LogFileName);
                         }

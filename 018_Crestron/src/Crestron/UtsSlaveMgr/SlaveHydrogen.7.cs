@@ -211,7 +211,7 @@ namespace Crestron.UtsSlaveMgr
                                 // and sends the name two minutes later. Otherwise the name goes
                                 // straight out on serial join 33048. An exception here is only
                                 // traced, and the finished request has already left the queue.
-                                if (m_HDevice.UcPresentationBox.FirmwareVersion.Length > 0)
+                                if (!string.IsNullOrEmpty(m_HDevice.UcPresentationBox.FirmwareVersion))
                                 {
                                     RequestLogsFiles(m_HCustomDevice.LogFile.LogFileName);
                                 }
@@ -271,7 +271,7 @@ namespace Crestron.UtsSlaveMgr
 
                     // Same choice as on the failure path: pulse and delay when a firmware version
                     // is known, direct serial request otherwise.
-                    if (m_HDevice.UcPresentationBox.FirmwareVersion.Length > 0)
+                    if (!string.IsNullOrEmpty(m_HDevice.UcPresentationBox.FirmwareVersion))
                     {
                         RequestLogsFiles(m_HCustomDevice.LogFile.LogFileName);
                     }
