@@ -586,7 +586,7 @@ namespace Crestron.UtsSlaveMgr
                 }
                 m_HDevice.IpTable.EncryptConnection = oIpTable.IpTablePro.bSSL;
 
-                bRetVal = CompareEntries(oIpTable);
+                bRetVal = CompareEntries(oIpTable) || bRetVal;
 
                 if (m_HDevice.IpTable.Entries != null)
                 {
