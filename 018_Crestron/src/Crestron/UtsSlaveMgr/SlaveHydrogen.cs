@@ -418,8 +418,8 @@ namespace Crestron.UtsSlaveMgr
         /// <summary>
         /// Start sequence: read details, set the cid, refresh the BIOS and pack versions, require a
         /// usable MAC, replace any existing manager, notify the firmware, attach handlers, then
-        /// schedule registration. Any exception is logged, and no retry is scheduled from this
-        /// method.
+        /// schedule registration. Any exception is logged; while no manager exists, another
+        /// attempt is scheduled 60 seconds later.
         /// </summary>
         private void InitializeDelayedEvent()
         {
@@ -526,6 +526,18 @@ namespace Crestron.UtsSlaveMgr
             catch (Exception e)
             {
                 DbgTrace.TraceAlways("Exception SlaveXiO InitializeDelayedEvent, err={0}.", e.Message);
+                if (_HydrogenMgr == null)
+                {
+                    if (m_DelayStartTimer != null)
+                    {
+                        m_DelayStartTimer.Elapsed -= OnHydrogenDelayedStartTimer;
+                        m_DelayStartTimer.Stop();
+                    }
+                    m_DelayStartTimer = new System.Timers.Timer(60 * 1000); // Reset
+                    m_DelayStartTimer.AutoReset = false;
+                    m_DelayStartTimer.Elapsed += OnHydrogenDelayedStartTimer;
+                    m_DelayStartTimer.Start();
+                }
             }
         }
 
