@@ -248,6 +248,7 @@ namespace Crestron.UtsSlaveMgr
             try
             {
                         ArraySegment<byte> dataBuffer = new ArraySegment<byte>(new Byte[4048]);
+                        var msgStream = new System.IO.MemoryStream();
                         // The flag is checked only between receives, so after a disconnect the
                         // thread leaves once ReceiveAsync returns or faults.
                         while (m_bHuddlyCameraConnected)
@@ -255,13 +256,14 @@ namespace Crestron.UtsSlaveMgr
                             Task<WebSocketReceiveResult> response = ws.ReceiveAsync(dataBuffer, CancellationToken.None);
                             response.Wait();
                             WebSocketReceiveResult result = response.Result;
-                            // Only a receive that completes a message is decoded; a receive that
-                            // does not end a message is not parsed.
+                            // The bytes of each receive are collected, and the message is decoded
+                            // once the receive that ends it arrives.
+                            msgStream.Write(dataBuffer.Array, dataBuffer.Offset, result.Count);
                             if (result.EndOfMessage)
                             {
-                                byte[] buffer = new byte[result.Count];
-                                Array.Copy(dataBuffer.Array, dataBuffer.Offset, buffer, 0, buffer.Length);
-                                string msg = Encoding.UTF8.GetString(buffer, 0, result.Count);
+                                byte[] buffer = msgStream.ToArray();
+                                msgStream.SetLength(0);
+                                string msg = Encoding.UTF8.GetString(buffer, 0, buffer.Length);
                                 DbgTrace.TraceVerbose("Huddly: Recd: {0}", msg);
                                 // Stays null when deserialization fails, so that message is
                                 // skipped; unknown type values are ignored too.

@@ -153,6 +153,8 @@ namespace Crestron.UtsSlaveMgr
 
                 var buffer = new ArraySegment<byte>(new byte[4048]);
 
+                var msgStream = new System.IO.MemoryStream();
+
                 int iAckCount = 0;
                 // The flag is only read between receives, and ReceiveAsync has no cancellation, so
                 // a disable command takes effect after the next message arrives. Until the enable
@@ -164,15 +166,16 @@ namespace Crestron.UtsSlaveMgr
                     resultTask.Wait();
 
                     var result = resultTask.Result;
-                    // Only the receive that ends a message is parsed, and only the bytes of that
-                    // receive. Each message therefore has to fit in the 4048-byte buffer, because
-                    // chunks received before the last one are not kept.
+                    // The bytes of each receive are collected, and the message is parsed once the
+                    // receive that ends it arrives, so messages larger than the buffer are kept
+                    // whole.
+                    // The buffer is reused across receives, so the message bytes are copied
+                    // out before parsing.
+                    msgStream.Write(buffer.Array, buffer.Offset, result.Count);
                     if (result.EndOfMessage)
                     {
-                        byte[] barr = new byte[result.Count];
-                        // The buffer is reused across receives, so the message bytes are copied
-                        // out before parsing.
-                        Array.Copy(buffer.Array, buffer.Offset, barr, 0, barr.Length);
+                        byte[] barr = msgStream.ToArray();
+                        msgStream.SetLength(0);
                         var responseMessage = Garlanix.Proto.GarlanixSyncMessage.Parser.ParseFrom(barr);
 
                         switch (responseMessage.MessageCase)
@@ -767,10 +770,10 @@ namespace Crestron.UtsSlaveMgr
                 String responseData = responseMessage.Response.ProductResponse.ToString();
                 // Google.Protobuf formats a message's ToString as JSON, so the response is
                 // compared as JSON with the last one processed. An identical list skips all
-                // reporting.
+                // reporting unless the active camera has changed.
                 var prevObj = JToken.Parse(m_prevProductData);
                 var newObj = JToken.Parse(responseData);
-                if (JToken.DeepEquals(prevObj, newObj))
+                if (!m_bCameraSwitched && JToken.DeepEquals(prevObj, newObj))
                 {
                     DbgTrace.TraceAlways("Garlanix: ParseProductResponseData, new response is same as old response, will not parse.", responseData);
                     return;
