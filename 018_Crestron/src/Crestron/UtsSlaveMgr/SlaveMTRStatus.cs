@@ -46,9 +46,19 @@ namespace Crestron.UtsSlaveMgr
 				// The write lock serializes appends coming from the reader thread and from the
 				// watcher's event callbacks.
 				cacheLock.EnterWriteLock();
-				DateTime now = DateTime.Now;
-				File.AppendAllText(logFile, now.ToString("MM/dd/yyyy HH:mm \t") + msg + "\r\n");
-				cacheLock.ExitWriteLock();
+				try
+				{
+					DateTime now = DateTime.Now;
+					File.AppendAllText(logFile, now.ToString("MM/dd/yyyy HH:mm \t") + msg + "\r\n");
+				}
+				catch (Exception e)
+				{
+					DbgTrace.TraceError("Exception ERROR: \r\n   {0}", e);
+				}
+				finally
+				{
+					cacheLock.ExitWriteLock();
+				}
 			});
 		}
 
