@@ -356,7 +356,11 @@ namespace Crestron.UtsSlaveMgr
                             DbgTrace.TraceAlways("[UCPR]-Setting BYODIsOnAlready = false");
                         }
 
-                        if (item.Key == 27756 && item.Value == 1 && item.Key == 27754 && item.Value == 1)
+                        // USB-A (27754) and USB-C (27756) both disconnected, by their latest values.
+                        int iOtherUsb = item.Key == 27754 ? 27756 : 27754;
+                        int iOtherUsbValue;
+                        if ((item.Key == 27756 || item.Key == 27754) && item.Value == 1
+                            && (Joins.TryGetValue(iOtherUsb, out iOtherUsbValue) || LastJoins.TryGetValue(iOtherUsb, out iOtherUsbValue)) && iOtherUsbValue == 1)
                         {
                             BYODIsOnAlready = false;
                             DbgTrace.TraceAlways("[UCPR]-Setting BYODIsOnAlready = false");
