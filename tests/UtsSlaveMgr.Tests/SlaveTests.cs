@@ -85,7 +85,7 @@ namespace UtsSlaveMgr.Tests
                     body.Position = 0;
                     DeviceRequest sent;
                     Assert.True(BSonUtil.bsonDeserialize(body, out sent));
-                    Assert.Equal(new DateTime(2026, 12, 14, 1, 30, 0, DateTimeKind.Utc).ToLocalTime().ToString("yyyy-MM-dd'T'HH:mm:ss") + "Z", sent.Boot);
+                    Assert.Equal("2026-12-14T01:30:00Z", sent.Boot);
 
                     DeviceResponse21 reply = new DeviceResponse21 { Status = DeviceResponseStatusEnum.RegistrationFITC, Key = "device-key", Message = "m" };
                     reply.GroupServers.Add(new GroupServer { Host = "127.0.0.1", Port = (uint)((IPEndPoint)group.LocalEndpoint).Port, Secure = CLOUD_FITC_SCEURE.INSECURE });

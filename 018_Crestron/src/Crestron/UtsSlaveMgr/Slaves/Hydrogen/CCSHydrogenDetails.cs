@@ -236,7 +236,7 @@ namespace Crestron.UtsSlaveMgr.Slaves.Hydrogen
 				DateTime bootTime = ManagementDateTimeConverter.ToDateTime(WniPART.Properties["LastBootUpTime"].Value.ToString());
 				// Only the first WMI result is used. An empty string comes back when the query
 				// returns nothing.
-				return bootTime.ToString("yyyy-MM-dd'T'HH:mm:ssZ");
+				return bootTime.ToUniversalTime().ToString("yyyy-MM-dd'T'HH:mm:ssZ");
 			}
 			return "";
 		}

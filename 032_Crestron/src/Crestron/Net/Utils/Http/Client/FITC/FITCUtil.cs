@@ -125,11 +125,11 @@ namespace Crestron.Net.Utils.Http.Client.FITC
             System.Management.ManagementObjectSearcher searcher =
                       new System.Management.ManagementObjectSearcher(q);
             // Only the first row is used, and no row gives an empty string. The WMI datetime is
-            // converted to local time and then formatted with a literal trailing Z.
+            // converted to UTC and then formatted with a trailing Z.
             foreach(System.Management.ManagementObject result in searcher.Get())
             {
                 DateTime UpTime = System.Management.ManagementDateTimeConverter.ToDateTime(result.Properties["LastBootUpTime"].Value.ToString());
-                return (UpTime.ToString("yyyy-MM-dd'T'HH:mm:ssZ"));
+                return (UpTime.ToUniversalTime().ToString("yyyy-MM-dd'T'HH:mm:ssZ"));
             }
             return ("");
         }
