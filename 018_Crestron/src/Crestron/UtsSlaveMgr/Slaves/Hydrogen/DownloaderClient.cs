@@ -291,15 +291,15 @@ namespace Crestron.UtsSlaveMgr.Slaves.Hydrogen
 
 				if (m_ProxyUser == string.Empty && m_ProxyPassword == string.Empty && m_ProxyDomain == string.Empty)
 				{
-					WebProxy proxyObject = (WebProxy)WebRequest.GetSystemWebProxy();
+					IWebProxy proxyObject = WebRequest.GetSystemWebProxy();
 					proxyObject.Credentials = CredentialCache.DefaultNetworkCredentials;
-					client.Proxy = new WebProxy(proxyObject.Address, proxyObject.BypassProxyOnLocal, proxyObject.BypassList, proxyObject.Credentials);
+					client.Proxy = proxyObject;
 
 					Log("Using default settings for download");
 				}
 				else
 				{
-					WebProxy proxy = (WebProxy)WebRequest.GetSystemWebProxy();
+					IWebProxy proxy = WebRequest.GetSystemWebProxy();
 					
 					if (m_ProxyDomain == string.Empty)
 					{
