@@ -234,9 +234,9 @@ namespace Crestron.UtsSlaveMgr.Slaves.JabraSlave
                         {
                             DbgTrace.TraceAlways("[JabraSlave] ERROR: No video device found");
                         }
-                        // Inside the loop devs.Count is always above zero, so every device, video
-                        // or not, marks the camera ready and replays the stored mode and speed.
-                        if (devs.Count > 0)
+                        // Once a video-capable device has been stored, the camera is marked ready
+                        // and the stored mode and speed are replayed.
+                        if (m_device != null)
                         {
                             m_bCameraReady = true;
                             DbgTrace.TraceAlways("[JabraSlave] Camera ready now, {0}", m_bCameraReady);
@@ -272,6 +272,10 @@ namespace Crestron.UtsSlaveMgr.Slaves.JabraSlave
             {
                 IDevice device = deviceRemovedEventArgs.Device;
                 DbgTrace.TraceAlways("[JabraSlave] device -detached: {0}", device.Name);
+                if (m_device != null && device != m_device)
+                {
+                    return;
+                }
                 
 
                 ClearAll();
