@@ -161,6 +161,7 @@ namespace LogitechSync.Tests
             Assert.Contains("\"ProductName\":\"Rally\"", state);
             Assert.Contains("\"SyncSoftwareVersion\":\"2.4.146\"", state);
             Assert.Contains("\"SerialNumber\":\"SN1\"", state);
+            Assert.Contains("\"IsFirmwareUpdateAvailable\":true", state);
         }
 
         [Fact]

@@ -512,7 +512,7 @@ namespace Crestron.UtsSlaveMgr.Slaves.LogitechSyncProduct
                 // Only the exact string "True" maps to true; anything else, including "", gives
                 // false.
                 ls.IsRightSightEnabled = (IsRightSightEnabled == "True" ? true : false);
-                ls.IsFirmwareUpdateAvailable = false;
+                ls.IsFirmwareUpdateAvailable = (IsFirmwareUpdateAvailable == "True" ? true : false);
                 ls.UpdateLogitechFirmware = (UpdateLogitechFirmware == "True" ? true : false);
 
                 Utilities.Models.ObjectComponents.LogitechSync.LogitechDevice temp;
