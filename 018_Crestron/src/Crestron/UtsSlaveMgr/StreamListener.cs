@@ -380,13 +380,16 @@ namespace Crestron.UtsSlaveMgr
 			StringBuilder messageBuilder = new StringBuilder();
 			int totalBytesRead = 0;
 			byte[] messageBytes = new byte[4];
+			Decoder decoder = m_encoder.GetDecoder();
+			char[] messageChars = new char[m_encoder.GetMaxCharCount(messageBytes.Length)];
 			do
 			{
 				// Reads arrive in 4-byte chunks and loop until the pipe reports the message
 				// complete. This depends on ReadMode being Message, which is set after each
 				// connect.
 				int bytesRead = m_Stream.Read(messageBytes, 0, messageBytes.Length);
-				messageBuilder.Append(m_encoder.GetString(messageBytes, 0, bytesRead));
+				int charCount = decoder.GetChars(messageBytes, 0, bytesRead, messageChars, 0, m_Stream.IsMessageComplete);
+				messageBuilder.Append(messageChars, 0, charCount);
 				totalBytesRead += bytesRead;
 			} while (!m_Stream.IsMessageComplete);
 
