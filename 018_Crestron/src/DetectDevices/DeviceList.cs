@@ -55,7 +55,7 @@ namespace DetectDevices
 						if (prop?.Name == "Status")
 						{
 							dev.name = prop?.Name.ToString();
-							dev.status = prop?.Value.ToString();
+							dev.status = prop?.Value?.ToString();
 
 							if (dev.status == "OK")
 							{
@@ -64,7 +64,7 @@ namespace DetectDevices
 							}
 							else
 							{
-								Crestron.Net.Utils.DbgTrace.TraceAlways("[DetectDevices] ERROR satus, Detected Caption:{0} Name:{1} Status:{2}", dev.caption, prop?.Name.ToString(), prop?.Value.ToString());
+								Crestron.Net.Utils.DbgTrace.TraceAlways("[DetectDevices] ERROR satus, Detected Caption:{0} Name:{1} Status:{2}", dev.caption, prop?.Name.ToString(), prop?.Value?.ToString());
 								devList.Add(dev);
 							}
 						}
