@@ -61,10 +61,14 @@ namespace DetectDevices
         public void Dispose()
         {
             // Both watchers are stopped before either is disposed.
-            watcherAttach.Stop();
-            watcherRemove.Stop();
-            watcherAttach.Dispose();
-            watcherRemove.Dispose();
+            if (watcherAttach != null)
+                watcherAttach.Stop();
+            if (watcherRemove != null)
+                watcherRemove.Stop();
+            if (watcherAttach != null)
+                watcherAttach.Dispose();
+            if (watcherRemove != null)
+                watcherRemove.Dispose();
         }
 
         private void watcher_EventArrived(object sender, EventArrivedEventArgs e)
