@@ -406,7 +406,7 @@ namespace VerchkUCSB2CAM
                 List<byte> ipList = new List<byte>();
                 for (int i = 1; i <= 4; i++)
                 {
-                    var subHex = Convert.ToByte(hexArray[i], 16);
+                    var subHex = i < hexArray.Length ? Convert.ToByte(hexArray[i], 16) : (byte)0;
                     ipList.Add(subHex);
                 }
                 ip = string.Join(".", ipList);

@@ -287,7 +287,7 @@ public class HidInterfaceHandler
         List<byte> ip = new List<byte>();
         for (int i = 1; i <= 4; i++)
         {
-            byte octet = Convert.ToByte(dataParts[i], 16);
+            byte octet = i < dataParts.Length ? Convert.ToByte(dataParts[i], 16) : (byte)0;
             ip.Add(octet);
         }
 
