@@ -186,7 +186,7 @@ namespace HuddlySlave
                 if (aLine.Contains("Camera::"))
                 {
                     // get camera name and serial number from the sting
-                    if (cameraName.Length == 0 || aLine.Contains(cameraName))
+                    if (cameraName.Length == 0 || aLine.Contains(cameraName) || (cameraName == "L1" && aLine.Contains("IP")))
                     {
                         string[] tokens = aLine.Split('\t');
 
