@@ -1,5 +1,6 @@
 using Crestron.Net.Utils;
 using System;
+using System.Linq;
 using AllProducts; // JSON class definitions
 using Garlanix.Proto; // Protobuf request/response classes
 using Newtonsoft.Json;
@@ -43,7 +44,16 @@ namespace ParseResponses
             AllProducts.ProductsObject productsObject = JsonConvert.DeserializeObject<AllProducts.ProductsObject>(host);
 
             // Safely access nested data
-            AllProducts.Device[] devices = productsObject.getAllProductsResponse.products[0].devices;
+            var products = productsObject?.getAllProductsResponse?.products;
+            if (products == null || !products.Any())
+            {
+                return;
+            }
+            AllProducts.Device[] devices = products.First()?.devices;
+            if (devices == null)
+            {
+                return;
+            }
             foreach (AllProducts.Device device in devices)
             {
                 string message = "";
