@@ -377,6 +377,7 @@ namespace Crestron.Net.Socket
                     switch (ParsePacket(buf, ref iByteProcessed, iTotalByte))
                     {
                     	case ParseResult.Ok:
+                    		if (iByteProcessed <= iBytes) { iByteProcessed = iBytes; return; }
                     		iBytes = iByteProcessed;
                     		break;
                     	// Rewinds to the start of the partial packet so its bytes are kept for the
@@ -404,10 +405,11 @@ namespace Crestron.Net.Socket
         /// <summary>
         /// The default parse hands the whole buffer, from index 0, to Data subscribers. A handler
         /// reports the bytes it consumed by lowering args.IntValue. If the value is left unchanged,
-        /// all bytes count as consumed.
+        /// all bytes count as consumed. Bytes the handler left are kept for the next read.
         /// </summary>
         protected virtual ParseResult ParsePacket(byte[] buf, ref int iByteProcessed, int iTotalByte)
         {            
+            if (iByteProcessed > 0) return ParseResult.IncompletePacket;
             try
             {
                 SocketEventArgs args = new SocketEventArgs(SocketEventType.Data);

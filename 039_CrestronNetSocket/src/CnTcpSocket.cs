@@ -300,6 +300,7 @@ namespace Crestron.Net.Socket
 					switch (result)
 					{
 						case ParseResult.Ok:
+							if (iByteProcessed <= iIndex) { iByteProcessed = iIndex; return; }
 							iIndex = iByteProcessed;
 							break;
 
@@ -325,11 +326,12 @@ namespace Crestron.Net.Socket
 
         /// <summary>
         /// Default: passes the whole buffer to listeners, which may set args.IntValue to the bytes
-        /// they consumed; otherwise all bytes count as consumed. A handler exception gives
-        /// BadPacket, so the buffered bytes are dropped.
+        /// they consumed; otherwise all bytes count as consumed. Bytes they left are kept for the
+        /// next read. A handler exception gives BadPacket, so the buffered bytes are dropped.
         /// </summary>
         virtual protected ParseResult ParsePacket(byte[] buf, ref int iByteProcessed, int iTotalByte)
         {
+            if (iByteProcessed > 0) return ParseResult.IncompletePacket;
             try
             {
                 SocketEventArgs args = new SocketEventArgs(SocketEventType.Data);

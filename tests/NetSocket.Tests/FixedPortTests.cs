@@ -151,6 +151,37 @@ namespace NetSocket.Tests
         }
 
         [Fact]
+        public void ConsoleServerKeepsAPartLineForTheNextRead()
+        {
+            var lines = new BlockingCollection<string>();
+            using (CnTcpConsoleServer server = new CnTcpConsoleServer())
+            using (TcpClient console = new TcpClient())
+            {
+                server.SocketEvent += (s, e) =>
+                {
+                    if (e.SocketEventType != SocketEventType.Data)
+                        return;
+                    // whole lines are taken, the rest is left for later bytes
+                    string text = Encoding.ASCII.GetString(e.Data, 0, e.IntValue);
+                    int used = text.LastIndexOf('\n') + 1;
+                    if (used > 0)
+                        lines.Add(text.Substring(0, used));
+                    e.IntValue = used;
+                };
+                server.Initialize();
+                console.Connect(IPAddress.Loopback, 41795);
+                NetworkStream ns = console.GetStream();
+                byte[] first = Encoding.ASCII.GetBytes("ver\r\nsta");
+                ns.Write(first, 0, first.Length);
+                Assert.Equal("ver\r\n", Wait.Take(lines, l => true));
+
+                byte[] rest = Encoding.ASCII.GetBytes("tus\r\n");
+                ns.Write(rest, 0, rest.Length);
+                Assert.Equal("status\r\n", Wait.Take(lines, l => true));
+            }
+        }
+
+        [Fact]
         public void CipClientReconnectsAfterServerGoesAway()
         {
             var toClient = new BlockingCollection<TcpCipEventArgs>();

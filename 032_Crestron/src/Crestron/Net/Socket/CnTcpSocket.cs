@@ -353,6 +353,7 @@ namespace Crestron.Net.Socket
                     switch (parseResult)
                     {
                         case ParseResult.Ok:
+                            if (iByteProcessed <= iStartIndex) { iByteProcessed = iStartIndex; return; }
                             iStartIndex = iByteProcessed;
                             break;
                         case ParseResult.IncompletePacket:
@@ -379,10 +380,11 @@ namespace Crestron.Net.Socket
         /// <summary>
         /// By default, subscribers get the whole buffer and report how many bytes they used through
         /// IntValue. It is preset to the total, so a subscriber that leaves it alone consumes
-        /// everything.
+        /// everything. Bytes it left are kept for the next read.
         /// </summary>
         protected virtual ParseResult ParsePacket(byte[] buf, ref int iByteProcessed, int iTotalByte)
         {
+            if (iByteProcessed > 0) return ParseResult.IncompletePacket;
             try
             {
                 SocketEventArgs dataArgs = new SocketEventArgs(SocketEventType.Data);
