@@ -289,9 +289,7 @@ namespace Crestron.Net.Socket {
         }
         private void OnKeyStateChanged(object sender, KeyboardEventArgs args)
         {
-            // Unlike the other handlers here, this one passes the listener's sender through
-            // unchanged rather than this.
-            CnsHelper.RaiseEvent(m_keyStateChanged, sender, args);
+            CnsHelper.RaiseEvent(m_keyStateChanged, this, args);
         }
 
         private void OnAutoDiscoveryQueryEvent(object sender, AutoDiscoveryQueryEventArgs args)
