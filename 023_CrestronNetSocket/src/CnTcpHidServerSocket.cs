@@ -41,7 +41,7 @@ namespace Crestron.Net.Socket
 
         private void OnKeyboardEvent(object sender, KeyboardEventArgs args)
         {
-            CnsHelper.RaiseEvent(KeyboardEvent, sender, args);
+            CnsHelper.RaiseEvent(KeyboardEvent, this, args);
         }
 
         private void OnMouseEvent(object arg1, MouseEventArgs arg2)

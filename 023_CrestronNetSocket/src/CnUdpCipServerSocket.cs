@@ -43,7 +43,7 @@ namespace Crestron.Net.Socket
         /// <param name="args"></param>
         private void OnKeyStateChanged(object sender, KeyboardEventArgs args)
         {
-            CnsHelper.RaiseEvent(KeyboardEvent, sender, args);
+            CnsHelper.RaiseEvent(KeyboardEvent, this, args);
         }
 
         private void OnAutoDiscoveryQueryEvent(object sender, AutoDiscoveryQueryEventArgs args)

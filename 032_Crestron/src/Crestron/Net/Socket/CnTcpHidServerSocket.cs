@@ -22,11 +22,11 @@ namespace Crestron.Net.Socket
         }
 
         /// <summary>
-        /// Keyboard handlers receive the parser's sender, while mouse handlers receive this socket.
+        /// Keyboard and mouse handlers receive this socket as sender.
         /// </summary>
         private void OnKeyboardEvent(object sender, KeyboardEventArgs args)
         {
-            CnsHelper.RaiseEvent(this.KeyboardEvent, sender, args);
+            CnsHelper.RaiseEvent(this.KeyboardEvent, this, args);
         }
 
         private void OnMouseEvent(object arg1, MouseEventArgs arg2)

@@ -48,8 +48,7 @@ namespace Crestron.Net.Socket
         /// </summary>
         public CnUdpCipServerSocket()
         {
-            // Each Parser event is forwarded by a handler below. All of them use this instance as
-            // the sender, except the keyboard handler, which keeps the parser's sender.
+            // Each Parser event is forwarded by a handler below, with this instance as the sender.
             Parser.MouseEvent += OnMouseEvent;
             Parser.KeyboardEvent += OnKeyStateChanged;
             Parser.AutoDiscoveryQueryEvent += OnAutoDiscoveryQueryEvent;
@@ -64,7 +63,7 @@ namespace Crestron.Net.Socket
 
         private void OnKeyStateChanged(object sender, KeyboardEventArgs args)
         {
-            CnsHelper.RaiseEvent(KeyboardEvent, sender, args);
+            CnsHelper.RaiseEvent(KeyboardEvent, this, args);
         }
 
         private void OnAutoDiscoveryQueryEvent(object sender, AutoDiscoveryQueryEventArgs args)
