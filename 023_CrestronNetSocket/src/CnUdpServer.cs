@@ -115,7 +115,7 @@ namespace Crestron.Net.Socket
 					{
 						foreach(T sckt in this)
 						{
-							if(((CnSocket)(object)sckt).IpEp == ep) 
+							if(object.Equals(((CnSocket)(object)sckt).IpEp, ep)) 
 							{
 								return sckt;
 							}

@@ -109,7 +109,7 @@ namespace Crestron.Net.Socket
                         foreach (T local in this)
                         {
                             CnSocket existing = (object)local as CnSocket;
-                            if (existing.IpEp == ep)
+                            if (object.Equals(existing.IpEp, ep))
                             {
                                 return local;
                             }
