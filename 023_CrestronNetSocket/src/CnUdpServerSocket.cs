@@ -111,13 +111,25 @@ namespace Crestron.Net.Socket
 				OnData(data, ep);
 				data = null;
 				// Receive is re-armed only after OnData returns, so datagrams are handled one at a
-				// time. Any exception before this line ends the receive loop for good, for example
-				// ObjectDisposedException after Close.
+				// time. A socket error re-arms it below; any other exception before this line ends
+				// the receive loop for good, for example ObjectDisposedException after Close.
 				BeginReceive();
 			}
 			catch (ObjectDisposedException ex)
 			{
 				DbgTrace.TraceError("Failed to retrieve udp data - System.ObjectDisposedException, err={0}", ex.Message.ToString());
+			}
+			catch (SocketException ex)
+			{
+				DbgTrace.TraceError("Failed to retrieve udp data - System.Net.Sockets.SocketException, err={0}", ex.Message.ToString());
+				try
+				{
+					BeginReceive();
+				}
+				catch (Exception exRearm)
+				{
+					DbgTrace.TraceError("Failed to restart udp receive, err={0}", exRearm.Message.ToString());
+				}
 			}
 			catch (Exception ex)
 			{

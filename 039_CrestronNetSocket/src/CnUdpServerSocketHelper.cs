@@ -47,6 +47,18 @@ namespace Crestron.Net.Socket
             {
                 CnsDbg.TraceAlways(TraceEventType.Error, "Failed to retrieve udp data - System.ObjectDisposedException, err={0}", ex.Message.ToString());
             }
+            catch (SocketException ex)
+            {
+                CnsDbg.TraceAlways(TraceEventType.Error, "Failed to retrieve udp data - System.Net.Sockets.SocketException, err={0}", ex.Message.ToString());
+                try
+                {
+                    BeginReceive();
+                }
+                catch (Exception exRearm)
+                {
+                    CnsDbg.TraceAlways(TraceEventType.Error, "Failed to restart udp receive, err={0}", exRearm.Message.ToString());
+                }
+            }
             catch (Exception ex)
             {
                 CnsDbg.TraceAlways(TraceEventType.Error, "Failed to retrieve udp data - System.Exception, err={0}", ex.Message.ToString());

@@ -112,14 +112,28 @@ namespace Crestron.Net.Socket
                 OnData(data, ep);
                 data = null;
 
-                // The next receive is posted only after this datagram has been handled. Any
-                // exception from EndReceive, such as a closed client, ends the loop.
+                // The next receive is posted only after this datagram has been handled. A socket
+                // error re-arms it below; any other exception from EndReceive, such as a closed
+                // client, ends the loop.
                 BeginReceive();
             }
             catch (ObjectDisposedException ex)
             {
                 DbgTrace.TraceError("Failed to retrieve udp data - System.ObjectDisposedException, err={0}",
                     new object[] { ex.Message.ToString() });
+            }
+            catch (SocketException ex)
+            {
+                DbgTrace.TraceError("Failed to retrieve udp data - System.Net.Sockets.SocketException, err={0}",
+                    new object[] { ex.Message.ToString() });
+                try
+                {
+                    BeginReceive();
+                }
+                catch (Exception exRearm)
+                {
+                    DbgTrace.TraceError("Failed to restart udp receive, err={0}", new object[] { exRearm.Message.ToString() });
+                }
             }
             catch (Exception ex)
             {
