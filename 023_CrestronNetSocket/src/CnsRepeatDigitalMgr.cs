@@ -115,6 +115,7 @@ namespace Crestron.Net.Socket
 					for (int i = 0; i < m_rpdtJoins.Count; i++)
 					{
 						RepeatDigitalInfo rptDigitalForRemove = m_rpdtJoins[i];
+						rptDigitalForRemove.TimerEventCount++;
 
 						if (rptDigitalForRemove.TimerEventCount >= 4)
 						{

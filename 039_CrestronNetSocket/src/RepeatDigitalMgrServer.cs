@@ -44,6 +44,7 @@ namespace Crestron.Net.Socket
                     for (int i = 0; i < m_rpdtJoins.Count; i++)
                     {
                         RepeatDigitalInfo rpdt = m_rpdtJoins[i] as RepeatDigitalInfo;
+                        rpdt.TimerEventCount++;
                         if (rpdt.TimerEventCount >= 4)
                         {
                             if (lstRemovedJoins == null)

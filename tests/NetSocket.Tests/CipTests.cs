@@ -161,6 +161,34 @@ namespace NetSocket.Tests
         }
 
         [Fact]
+        public void ServerReleasesAHeldJoinWhoseRepeatsStop()
+        {
+            int port = Wait.FreePort();
+            var toServer = new BlockingCollection<TcpCipEventArgs>();
+            using (CnTcpCipServer server = new CnTcpCipServer())
+            using (TcpClient device = new TcpClient())
+            {
+                server.CipEvent += (s, e) => toServer.Add(e);
+                server.Initialize(port);
+                device.Connect(IPAddress.Loopback, port);
+                NetworkStream ns = device.GetStream();
+                int len = 0;
+                byte[] req = CnsPacker.PackCipConnect(0x33, (byte)TcpCipPacketModeFlag.HbDrptRequest, ref len);
+                ns.Write(req, 0, len);
+                Wait.Take(toServer, e => e.CipEventType == TcpCipEventType.Connect);
+
+                // one held press, then the device goes quiet without its release
+                len = 0;
+                byte[] press = CnsPacker.PackDigital(0, 12, 1, null, ref len, CntPacketType.RepeatDigital);
+                ns.Write(press, 0, len);
+                Assert.Equal(1, Wait.Take(toServer, e => e.CnsMsg != null && e.CnsMsg.MsgId == 12).CnsMsg.IntValue);
+                CnsMsg release = Wait.Take(toServer, e => e.CnsMsg != null && e.CnsMsg.MsgId == 12).CnsMsg;
+                Assert.Equal(CnsMsgType.Digital, release.MsgType);
+                Assert.Equal(0, release.IntValue);
+            }
+        }
+
+        [Fact]
         public void PseudoClientHeartbeatsAreAnsweredUntilServerStops()
         {
             int port = Wait.FreePort();

@@ -44,6 +44,7 @@ namespace Crestron.Net.Socket {
                     for (int i = 0; i < m_rpdtJoins.Count; i++)
                     {
                         RepeatDigitalInfo info = m_rpdtJoins[i];
+                        info.TimerEventCount++;
                         // An entry whose TimerEventCount has reached 4 without being reset by a
                         // repeated press is treated as released.
                         if (info.TimerEventCount >= 4)
