@@ -308,6 +308,7 @@ namespace CCSEngineManifestUpdater
             // The name after the last '/' of the old URL is used as a search pattern, so only
             // matching files in manifestPath itself are found.
             string pufToDelete = targetDevice.filesToUpdate[0].FileUrl.Substring(targetDevice.filesToUpdate[0].FileUrl.LastIndexOf("/") + 1);
+            if (string.Equals(pufToDelete, pufFilename, StringComparison.OrdinalIgnoreCase)) return;
             foreach (string file in Directory.GetFiles(manifestPath, pufToDelete))
             {
                 WriteToLog("Deleting existing .puf file: " + pufToDelete);

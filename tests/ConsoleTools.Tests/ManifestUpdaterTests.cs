@@ -38,6 +38,21 @@ namespace ConsoleTools.Tests
         }
 
         [Fact]
+        public void SamePufUnderAnotherHost_KeepsThePuf()
+        {
+            string host = Dns.GetHostName();
+            using (var r = new ProgramRunner())
+            {
+                File.WriteAllText(Path.Combine(r.Dir, "ccsupdate.txt"),
+                    "[{\"DeviceModel\":\"MERCURY\",\"filesToUpdate\":[{\"FileUrl\":\"https://oldpc/m.puf\",\"FileHashUrl\":\"https://oldpc/MERCURY_version.txt\",\"FileType\":\"firmware\"}]}]");
+                File.WriteAllText(Path.Combine(r.Dir, "m.puf"), "new");
+                Assert.Equal(0, r.Run("CCSEngineManifestUpdater.exe", "-f", r.Dir, "-d", "MERCURY", "-p", "m.puf", "-v", "2"));
+                Assert.Equal("https://" + host + "/m.puf", (string)Read(r)[0]["filesToUpdate"][0]["FileUrl"]);
+                Assert.True(File.Exists(Path.Combine(r.Dir, "m.puf")));
+            }
+        }
+
+        [Fact]
         public void HostnameMode_RewritesEveryHost()
         {
             using (var r = new ProgramRunner())
