@@ -145,7 +145,8 @@ namespace VerchkHD300
                 bLocked = m.WaitOne(15000);
                 }
                 catch (AbandonedMutexException e) {
-                    Logger.WriteToLog("I have timed out acquiring the lock");
+                    bLocked = true;
+                    Logger.WriteToLog("Previous holder abandoned the lock; lock acquired");
                 }
 
                 if (!bLocked)
