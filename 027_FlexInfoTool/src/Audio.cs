@@ -28,7 +28,7 @@ namespace FlexInfoTool
                     // Device Microphone
                     AudioDeviceInfo Info = new AudioDeviceInfo { };
                     // Only the first DeviceList entry that contains the key is used.
-                    Match DeviceMic = Regex.Match(ConnectedDevices.DeviceList.Where(c => c.Contains("defaultCommunicationMicrophone")).FirstOrDefault(), patern);
+                    Match DeviceMic = Regex.Match(ConnectedDevices.DeviceList.Where(c => c.Contains("defaultCommunicationMicrophone")).FirstOrDefault() ?? string.Empty, patern);
                     if (DeviceMic.Success)
                     {
                         Info = Newtonsoft.Json.JsonConvert.DeserializeObject<AudioDeviceInfo>(DeviceMic.Value);
@@ -38,7 +38,7 @@ namespace FlexInfoTool
                         JAudioDevices.Microphone = null;
 
                     // Device Speaker (Communications)
-                    Match Speaker = Regex.Match(ConnectedDevices.DeviceList.Where(c => c.Contains("defaultCommunicationSpeaker")).FirstOrDefault(), patern);
+                    Match Speaker = Regex.Match(ConnectedDevices.DeviceList.Where(c => c.Contains("defaultCommunicationSpeaker")).FirstOrDefault() ?? string.Empty, patern);
                     if (Speaker.Success)
                     {
                         Info = Newtonsoft.Json.JsonConvert.DeserializeObject<AudioDeviceInfo>(Speaker.Value);
@@ -48,7 +48,7 @@ namespace FlexInfoTool
                         JAudioDevices.ConfSpeaker = null;
 
                     // Device Speaker (Default)
-                    Match DefaultSpkr = Regex.Match(ConnectedDevices.DeviceList.Where(c => c.Contains("defaultSpeaker")).FirstOrDefault(), patern);
+                    Match DefaultSpkr = Regex.Match(ConnectedDevices.DeviceList.Where(c => c.Contains("defaultSpeaker")).FirstOrDefault() ?? string.Empty, patern);
                     if (DefaultSpkr.Success)
                     {
                         Info = Newtonsoft.Json.JsonConvert.DeserializeObject<AudioDeviceInfo>(DefaultSpkr.Value);
