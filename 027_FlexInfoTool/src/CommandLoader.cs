@@ -50,9 +50,9 @@ namespace FlexInfoTool
 
         public Command(string Cmd, int Timeout)
         {
+            this.Timeout = Timeout;
             this.Cmd = Cmd;
             this.Enabled = true;
-            this.Timeout = 5000;
         }
 
         public List<Command> GetSublist()
@@ -341,10 +341,10 @@ namespace FlexInfoTool
                     foreach (JObject a in Instance["CommandList"])
                     {
                         Command cmd = new Command();
-                        cmd.Cmd = a["Cmd"].ToString();
                         // Timeout is required for every command. A missing or non-numeric value
                         // throws and stops the load, so only the commands read before it remain.
                         cmd.Timeout = int.Parse(a["Timeout"].ToString());
+                        cmd.Cmd = a["Cmd"].ToString();
                         // Enabled is optional and stays true when it is absent.
                         if (a["Enabled"] != null)
                             cmd.Enabled = bool.Parse(a["Enabled"].ToString());
@@ -402,8 +402,8 @@ namespace FlexInfoTool
                     foreach (JObject a in Instance["CommandList"])
                     {
                         Command cmd = new Command();
-                        cmd.Cmd = a["Cmd"].ToString();
                         cmd.Timeout = int.Parse(a["Timeout"].ToString());
+                        cmd.Cmd = a["Cmd"].ToString();
 
                         if (a["Enabled"] != null)
                             cmd.Enabled = bool.Parse(a["Enabled"].ToString());
