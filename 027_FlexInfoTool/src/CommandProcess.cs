@@ -28,6 +28,7 @@ namespace FlexInfoTool
                 // Closing standard input right away gives the child end-of-input, so a child that
                 // reads input cannot wait forever.
                 prc.StandardInput.Close();
+                prc.StandardOutput.ReadToEnd();
                 prc.WaitForExit();
             }
             catch (Exception ex)

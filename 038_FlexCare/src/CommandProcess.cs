@@ -29,6 +29,7 @@ namespace FlexCare
             // waiting forever.
             prc.StandardInput.Flush();
             prc.StandardInput.Close();
+            prc.StandardOutput.ReadToEnd();
             prc.WaitForExit();
         }
 

@@ -45,6 +45,20 @@ namespace FlexInfoTool.Tests
         }
     }
 
+    public class CommandProcessTests
+    {
+        [Fact]
+        public void CrestronCommandWithLongOutputRunsToItsEnd()
+        {
+            var Cmd = new CommandProcess();
+            string Error = null;
+            Cmd.CmdError += (s, e) => Error = e.Message;
+            var Run = System.Threading.Tasks.Task.Run(() => Cmd.StartCrestronCommand("/bin/sh", "-c \"head -c 200000 /dev/zero\""));
+            Assert.True(Run.Wait(30000));
+            Assert.Null(Error);
+        }
+    }
+
     public class DiscoveryTests
     {
         [Fact]
