@@ -127,7 +127,7 @@ namespace FlexInfoTool
                         LogList.Add(new Logs
                         {
                             Source = Path.Combine(GlobalVars.CrestronLogs_CCS400, "User"),
-                            Destination = DestinationPath,
+                            Destination = Path.Combine(DestinationPath, "User"),
                             CopyOpt = new CopyOptions
                             {
                                 FileFilter = "*.*",
@@ -141,7 +141,7 @@ namespace FlexInfoTool
                         LogList.Add(new Logs
                         {
                             Source = Path.Combine(GlobalVars.CrestronLogs_CCS400, "Internal"),
-                            Destination = DestinationPath,
+                            Destination = Path.Combine(DestinationPath, "Internal"),
                             CopyOpt = new CopyOptions
                             {
                                 FileFilter = "*.*",
@@ -254,8 +254,8 @@ namespace FlexInfoTool
         }
 
         /// <summary>
-        /// Builds User and Internal\Settings jobs for one log root, both mirroring into the same
-        /// destination.
+        /// Builds User and Internal\Settings jobs for one log root, each mirroring into its own
+        /// folder below the destination.
         /// </summary>
         internal List<Logs> BuildLogList(string DestinationPath, string SourcePath)
         {
@@ -265,7 +265,7 @@ namespace FlexInfoTool
                 new Logs
                 {
                     Source = Path.Combine(SourcePath, "User"),
-                    Destination = DestinationPath,
+                    Destination = Path.Combine(DestinationPath, "User"),
                     CopyOpt = new CopyOptions
                     {
                         FileFilter = "*.*",
@@ -279,7 +279,7 @@ namespace FlexInfoTool
                 new Logs
                 {
                     Source = Path.Combine(SourcePath, "Internal", "Settings"),
-                    Destination = DestinationPath,
+                    Destination = Path.Combine(DestinationPath, "Internal", "Settings"),
                     CopyOpt = new CopyOptions
                     {
                         FileFilter = "*.*",
