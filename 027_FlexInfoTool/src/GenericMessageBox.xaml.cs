@@ -18,7 +18,7 @@ namespace FlexInfoTool
 		private void btnOK_Click(object sender, RoutedEventArgs e)
 		{
 			// Setting DialogResult requires the window to be shown with ShowDialog. Every button
-			// sets true, so ShowDialog returns true whichever button closes it.
+			// except No sets true; No and the window's own close button give false.
 			DialogResult = true;
 			this.Close();
 		}
@@ -31,7 +31,7 @@ namespace FlexInfoTool
 
 		private void btnNo_Click(object sender, RoutedEventArgs e)
 		{
-			DialogResult = true;
+			DialogResult = false;
 			this.Close();
 		}
 	}
