@@ -68,7 +68,9 @@ namespace FlexInfoTool
                 string[] CrestronSetupExe;
                 string CrestronSetupExeFile = string.Empty;
 
-                CrestronSetupExe = Directory.GetFiles((Path.Combine(GlobalVars.CrestronLogs_CCS400, "bin")), @"CrestronSetup.exe", SearchOption.AllDirectories);
+                CrestronSetupExe = Directory.Exists(Path.Combine(GlobalVars.CrestronLogs_CCS400, "bin"))
+                    ? Directory.GetFiles((Path.Combine(GlobalVars.CrestronLogs_CCS400, "bin")), @"CrestronSetup.exe", SearchOption.AllDirectories)
+                    : new string[0];
                 foreach (string _exeFile in CrestronSetupExe)
                 {
                     if (_exeFile.Contains("CrestronSetup"))

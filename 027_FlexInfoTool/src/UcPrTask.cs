@@ -43,9 +43,10 @@ namespace FlexInfoTool
         /// </summary>
         public void GetUcPrDumpLog()
         {
-            // Searched on the caller's thread; a missing bin folder throws here before any
-            // progress is shown.
-            var searchFiles = Directory.GetFiles(Path.Combine(GlobalVars.CrestronLogs_CCS400, "bin"), "CrestronSetup.exe", SearchOption.AllDirectories);
+            // Searched on the caller's thread; a missing bin folder gives no file to run.
+            var searchFiles = Directory.Exists(Path.Combine(GlobalVars.CrestronLogs_CCS400, "bin"))
+                ? Directory.GetFiles(Path.Combine(GlobalVars.CrestronLogs_CCS400, "bin"), "CrestronSetup.exe", SearchOption.AllDirectories)
+                : new string[0];
             string foundfile = string.Empty;
 
             string DumpLogFile = Path.Combine(GlobalVars.CrestronLogs_CCS400, "User", "Logs", "UC-PRDump.log");
