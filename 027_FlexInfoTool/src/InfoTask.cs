@@ -719,6 +719,8 @@ namespace FlexInfoTool {
                 if (!GotPlogs) {
                     PlogThread = new Thread(DownloadPlogs);
                     PlogThread.Start();
+                } else {
+                    SetComplete(true);
                 }
             } else {
                 SetComplete(true);
