@@ -1234,13 +1234,16 @@ namespace FlexInfoTool
                 GV.ErrorPresent = false;
             }
 
-            // The final zip is built on its own thread. File display and the uploader proceed
-            // without waiting for it.
-            var archtask = new Thread(() => { UceDevices.CreateFinalZip(); });
+            // The final zip is built on its own thread. File display proceeds without waiting for
+            // it; the uploader is shown once the zip is built.
+            var archtask = new Thread(() =>
+            {
+                UceDevices.CreateFinalZip();
+                Dispatcher.Invoke(() => { LaunchUploader(); });
+            });
             archtask.Start();
 
             UceDevices.DisplayFinalFiles();
-            Dispatcher.Invoke(() => { LaunchUploader(); });
         }
 
         private void LaunchUploader()
