@@ -59,6 +59,7 @@ namespace FlexInfoTool
                 if (File.Exists(destZip))
                     LogComplete = true;
             });
+            cmdStart.IsBackground = true;
             cmdStart.Start();
 
             //Show GUI update progress while the process starts
