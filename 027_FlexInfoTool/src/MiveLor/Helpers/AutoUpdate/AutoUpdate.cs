@@ -194,6 +194,11 @@ namespace MiveLor.Helpers.AutoUpdate
                     FileDownloader.DownloadFile(fileUrl,
                         InstallerDownloadFile, 1000);
                 }
+                else
+                {
+                    AuCompleteHandle.FileDownloadState = false;
+                    SetDialogComplete("Update download failed.\r\n\r\nInstaller file could not be found.");
+                }
             }
             if (Result == DialogResult.OK)
             {
@@ -218,6 +223,11 @@ namespace MiveLor.Helpers.AutoUpdate
                     SetDialogComplete(Message);
                 }
                 AuCompleteHandle.FileDownloadState = CheckDownloadFile();
+            }
+            else
+            {
+                AuCompleteHandle.FileDownloadState = false;
+                SetDialogComplete("Update download failed.");
             }
         }
 
