@@ -79,10 +79,6 @@ namespace MiveLor.Helpers.CredentialCheck
                 {
                     OnError?.Invoke(this, new ErrorEventArgs(ex, "SSH Error"));
                 }
-                finally
-                {
-                    OnConnection.Invoke(this, new ConnectEventArgs(client.IsConnected));
-                }
             });
             conn.Start();
             await conn;
