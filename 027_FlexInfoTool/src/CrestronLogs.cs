@@ -237,9 +237,9 @@ namespace FlexInfoTool
                         GV.TempDirectory.Add(DestinationPath);
                     }
 
-                    // Polls once a second until the zip is on disk, so GetLogs never sees
-                    // LogFileReady before the file exists.
-                    while (!File.Exists(DestinationZip))
+                    // Polls once a second until the zip is on disk or the wait in GetLogs reaches
+                    // its timeout, so GetLogs never sees LogFileReady before the file exists.
+                    while (!File.Exists(DestinationZip) && Progress.Value < Progress.Max)
                     {
                         Thread.Sleep(1000);
                     }

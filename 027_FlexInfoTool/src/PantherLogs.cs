@@ -125,9 +125,10 @@ namespace FlexInfoTool
                 GV.TempDirectory.Add(DestinationPath);
             }
 
-            // Blocks this handler until the zip exists. FileReady is set only after that, and that
-            // is what ends the wait loop in GetPantherLogs.
-            while (File.Exists(DestinationZip) != true)
+            // Blocks this handler until the zip exists or the wait in GetPantherLogs reaches its
+            // time-out. FileReady is set only after that, and that is what ends the wait loop in
+            // GetPantherLogs.
+            while (File.Exists(DestinationZip) != true && Progress.Value < Progress.Max)
             {
                 Thread.Sleep(1000);
             }

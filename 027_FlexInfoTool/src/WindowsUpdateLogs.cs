@@ -228,9 +228,9 @@ namespace FlexInfoTool
                         Zip.ZipFromDirectory(DestinationPath, DestinationZip);
                         GV.TempDirectory.Add(DestinationPath);
                     }
-                    // Holds the handler until the zip file exists, so LogFileReady is set only
-                    // once it is on disk.
-                    while (!File.Exists(DestinationZip))
+                    // Holds the handler until the zip file exists or the wait reaches its
+                    // timeout, so the wait never sees LogFileReady before the file is on disk.
+                    while (!File.Exists(DestinationZip) && Progress.Value < Progress.Max)
                     {
                         System.Threading.Thread.Sleep(1000);
                     }
