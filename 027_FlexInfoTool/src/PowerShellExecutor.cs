@@ -272,8 +272,8 @@ namespace FlexInfoTool
         }        
 
         /// <summary>
-        /// Unlike the other methods, elevation here sets Unrestricted at CurrentUser scope, which
-        /// outlasts this process. Errors are not reported. If the script writes nothing, the
+        /// As in the other methods, elevation here sets Bypass at Process scope only, which does
+        /// not outlast this process. Errors are not reported. If the script writes nothing, the
         /// returned object is the Get-ExecutionPolicy result.
         /// </summary>
         public PSObject ExecuteSynchronously_Script(string Script, bool ElevatePermissions)
@@ -282,7 +282,7 @@ namespace FlexInfoTool
             {
                 if (ElevatePermissions)
                 {
-                    string RunTimeScript = "Set-ExecutionPolicy -Scope CurrentUser -ExecutionPolicy Unrestricted; Get-ExecutionPolicy; " + Script;
+                    string RunTimeScript = "Set-ExecutionPolicy -Scope Process -ExecutionPolicy Bypass; Get-ExecutionPolicy; " + Script;
                     ps.AddScript(RunTimeScript);
                 }
                 else

@@ -245,10 +245,10 @@ namespace FlexCare.Helpers
             {
                 if (ElevatePermissions)
                 {
-                    // CurrentUser scope keeps the Unrestricted policy for the current user after
-                    // this process ends, unlike the Process scope used elsewhere. If the script
-                    // writes nothing, the returned item is the Get-ExecutionPolicy result.
-                    string sc = "Set-ExecutionPolicy -Scope CurrentUser -ExecutionPolicy Unrestricted; Get-ExecutionPolicy; " + Script;
+                    // As elsewhere, Bypass is set at Process scope only and does not outlast this
+                    // process. If the script writes nothing, the returned item is the
+                    // Get-ExecutionPolicy result.
+                    string sc = "Set-ExecutionPolicy -Scope Process -ExecutionPolicy Bypass; Get-ExecutionPolicy; " + Script;
                     powerShellInstance.AddScript(sc);
                 }
                 else
