@@ -193,6 +193,8 @@ namespace FlexInfoTool
                     {
                         if (this.OnError != null)
                             this.OnError(this, new ErrorEventArgs(Ex, "Error Authenticating as Client"));
+                        this.Disconnect();
+                        return;
                     }
                     //Starts the RX thread for the client
                     this.RxThread = new Thread(new ThreadStart(() => { this.ClientRead(this.ClientRxCallback); }));
@@ -278,6 +280,11 @@ namespace FlexInfoTool
                 {
                     //Reads all available data from device
                     int Data = this.SslClientStream.Read(ReadLine, 0, 8192);
+                    if (Data == 0)
+                    {
+                        this.Disconnect();
+                        break;
+                    }
                     //Converts read line to string
                     string Output = new string(ReadLine.Take(Data).Select(b => (char)b).ToArray());
                     //Initiates callback for output
@@ -285,7 +292,8 @@ namespace FlexInfoTool
                 }
                 catch
                 {
-
+                    this.Disconnect();
+                    break;
                 }
             }
         }
