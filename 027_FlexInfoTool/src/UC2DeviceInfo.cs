@@ -173,16 +173,24 @@ namespace FlexInfoTool
             if (HttpOutput != string.Empty)
             {
                 //Perform reverse DNS lookup on found device.
-                IPHostEntry GetDeviceHost = Dns.GetHostEntry(IpAddress);
+                try
+                {
+                    IPHostEntry GetDeviceHost = Dns.GetHostEntry(IpAddress);
 
-                int pos = GetDeviceHost.HostName.IndexOf(".");
-                if (pos > 0)
-                {
-                    HostName = GetDeviceHost.HostName.Substring(0, pos);
+                    int pos = GetDeviceHost.HostName.IndexOf(".");
+                    if (pos > 0)
+                    {
+                        HostName = GetDeviceHost.HostName.Substring(0, pos);
+                    }
+                    else
+                    {
+                        HostName = GetDeviceHost.HostName;
+                    }
                 }
-                else
+                catch (System.Net.Sockets.SocketException e)
                 {
-                    HostName = GetDeviceHost.HostName;
+                    Console.WriteLine(e.Message);
+                    HostName = "Unknown";
                 }
 
                 //Match HTTP return info and convert to string below.
@@ -226,11 +234,11 @@ namespace FlexInfoTool
         {
             try
             {
-                //Replace SSL Certificate with 'TRUE' for validation
-                ServicePointManager.ServerCertificateValidationCallback = new RemoteCertificateValidationCallback((sender, cert, chain, sslPolicyErrors) => { return true; });
-
                 //Create web request
                 var HttpWebRequest = WebRequest.Create(string.Format("http://{0}/manager?action=productinfo", IpAddress)) as HttpWebRequest;
+
+                //Replace SSL Certificate with 'TRUE' for validation
+                HttpWebRequest.ServerCertificateValidationCallback = new RemoteCertificateValidationCallback((sender, cert, chain, sslPolicyErrors) => { return true; });
                 HttpWebRequest.Method = "GET";
                 HttpWebRequest.Timeout = 5000;
 
