@@ -154,6 +154,7 @@ namespace FlexInfoTool
         {
             List<UploaderFile> MissingFiles = new List<UploaderFile>();
             UploaderMetaData UMD = new UploaderMetaData();
+            string zipName = null;
 
             try
             {
@@ -200,7 +201,7 @@ namespace FlexInfoTool
                 string MetaDataJson = JsonConvert.SerializeObject(UMD.GetMetaData(), Formatting.Indented);
 
                 // create zip file to be sent
-                string zipName = Path.Combine(GV.GetTempDirectory(), $"SessionFiles_{DateTime.Now:yyyy-MM-dd_HH.mm.ss}.zip");
+                zipName = Path.Combine(GV.GetTempDirectory(), $"SessionFiles_{DateTime.Now:yyyy-MM-dd_HH.mm.ss}.zip");
                 // Create mode needs a file that does not exist yet. The name is timestamped to the
                 // second, and the staging zip is deleted after every attempt.
                 using (ZipArchive Archive = ZipFile.Open(zipName, ZipArchiveMode.Create))
@@ -342,9 +343,20 @@ namespace FlexInfoTool
                     MessageBox.Show("The following files were not found and were not uploaded:\r\n\r\n" + Msg, "Missing files were not included");
                 }
             }
-            catch
+            catch (Exception ex)
             {
-                // ignored
+                MessageBox.Show(ex.Message + "\r\n\r\n" + ex.StackTrace, ex.GetType().ToString());
+                try
+                {
+                    if (zipName != null)
+                    {
+                        File.Delete(zipName);
+                    }
+                }
+                catch
+                {
+                    // ignored
+                }
             }
             finally
             {
@@ -391,9 +403,9 @@ namespace FlexInfoTool
             {
                 foreach (string Filename in ofd.FileNames)
                 {
-                    // A path already in the list is re-enabled rather than added twice. Paths are
-                    // matched by exact, case-sensitive string comparison.
-                    UploaderFile TestFile = GV.FlexLogFiles.Where(K => K.Filename == Filename).FirstOrDefault();
+                    // A path already in the list, or its copy in ResultsLocation, is re-enabled
+                    // rather than added twice. Paths are matched by exact, case-sensitive string comparison.
+                    UploaderFile TestFile = GV.FlexLogFiles.Where(K => K.Filename == Filename || K.Filename == Path.Combine(GV.ResultsLocation, Path.GetFileName(Filename))).FirstOrDefault();
                     if (TestFile == null)
                     {
                         string NFilename = CopyFile_LogFolder(Filename);
@@ -562,7 +574,7 @@ namespace FlexInfoTool
                                 // file's name. Any other body yields an empty result.
                                 if (Response.Contains(fi.Name))
                                 {
-                                    return "File Upload Complete";
+                                    return GV.UploaderUrl("https://uploader.crestron.com") + "/download.php?file=" + CalcMd5(Filename);
                                 }
                                 return string.Empty;
                             }
@@ -572,7 +584,7 @@ namespace FlexInfoTool
             }
             catch
             {
-                // ignored
+                throw;
             }
             finally
             {
