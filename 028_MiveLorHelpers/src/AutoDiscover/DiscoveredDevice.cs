@@ -404,7 +404,7 @@ namespace MiveLor.Helpers.AutoDiscover
 
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            return MacAddress?.GetHashCode() ?? Hostname?.GetHashCode() ?? 0;
         }
     }
 
