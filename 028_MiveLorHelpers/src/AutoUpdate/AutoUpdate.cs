@@ -24,7 +24,7 @@ namespace MiveLor.Helpers.AutoUpdate
 
         private void SetInstallerLocation(string DownloadFileName, string DownloadFileHash, AppDomain Application)
         {
-            ExeCurrentDir = Path.Combine(Directory.GetCurrentDirectory(), Path.GetFileName(Application.FriendlyName));
+            ExeCurrentDir = Path.Combine(Application.BaseDirectory, Path.GetFileName(Application.FriendlyName));
             InstallerDownloadDir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Path.GetFileNameWithoutExtension(Application.FriendlyName))).FullName;
             InstallerDownloadFile = Path.Combine(InstallerDownloadDir, DownloadFileName);
             InstallerDownloadHash = DownloadFileHash;
@@ -73,6 +73,11 @@ namespace MiveLor.Helpers.AutoUpdate
                     FileDownloader.OnDownloadProgress += FileDownloader_OnDownloadProgress;
                     FileDownloader.DownloadFile(DownloadFileUrl, InstallerDownloadFile, 1000);
                 }
+                else
+                {
+                    AuCompleteHandle.FileDownloadState = false;
+                    SetDialogNotAvailable("Update file could not be reached.\r\n\r\nPlease try again later.");
+                }
             }
 
             if (Result == DialogResult.OK)
@@ -98,6 +103,11 @@ namespace MiveLor.Helpers.AutoUpdate
                 }
 
                 AuCompleteHandle.FileDownloadState = CheckDownloadFile();
+            }
+            else
+            {
+                AuCompleteHandle.FileDownloadState = false;
+                SetDialogNotAvailable("Update download failed.\r\n\r\nPlease try again later.");
             }
         }
 

@@ -51,7 +51,7 @@ namespace MiveLor.Helpers.AutoUpdate
 
         private void SetInstallerLocation(string DownloadFileName, string DownloadFileHash, AppDomain Application)
         {
-            ExeCurrentDir = Path.Combine(Directory.GetCurrentDirectory(), Path.GetFileName(Application.FriendlyName));
+            ExeCurrentDir = Path.Combine(Application.BaseDirectory, Path.GetFileName(Application.FriendlyName));
             InstallerDownloadDir =
                 Directory.CreateDirectory(
                     Path.Combine(Path.GetTempPath(),
