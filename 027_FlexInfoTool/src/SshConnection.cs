@@ -70,8 +70,6 @@ namespace FlexInfoTool {
                 } catch (Exception e) {
                     OnError?.Invoke(this,
                         new ErrorEventArgs(e, "SSH Error", Host));
-                    OnConnection.Invoke(this,
-                        new ConnectEventArgs(myClient.IsConnected));
                     return;
                 }
             });

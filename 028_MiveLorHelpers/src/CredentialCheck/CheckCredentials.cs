@@ -76,10 +76,6 @@ namespace MiveLor.Helpers.CredentialCheck
                 {
                     OnError?.Invoke(this, new ErrorEventArgs(ex, "SSH Error"));
                 }
-                finally
-                {
-                    OnConnection.Invoke(this, new ConnectEventArgs(client.IsConnected));
-                }
             });
 
             conn.Start();
