@@ -212,7 +212,10 @@ namespace Crestron.Net.Utils
                     DbgTrace.TraceError("[StartFile] - error creating directory in cache: {0}", ex.Message);
                 }
             }
-            fileOut = System.IO.File.OpenWrite(GetCachePath(filepath));
+            else
+            {
+                fileOut = System.IO.File.OpenWrite(GetCachePath(filepath));
+            }
             receiptMode = CBReceiptMode.RequestedFile;
         }
 
@@ -313,7 +316,7 @@ namespace Crestron.Net.Utils
                 }
                 case CBReceiptMode.RequestedFile:
                 {
-                    fileOut.Close();
+                    fileOut?.Close();
                     if (CBInterface.FileReady != null)
                     {
                         CBInterface.FileReady.Invoke();
