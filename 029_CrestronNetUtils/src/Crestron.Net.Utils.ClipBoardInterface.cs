@@ -78,6 +78,8 @@ namespace Crestron.Net.Utils
 
         private string topLevelCBDir; // directory of files with full name of smallest directory (ie c:\Users\someone\ instead of c:\)
 
+        private readonly HashSet<string> copiedNames = new HashSet<string>(StringComparer.OrdinalIgnoreCase); // relative names of files sent in the last file list
+
         /// <summary>
         /// While true, FlushQueue never suspends at chunk boundaries; the drop is guarded by
         /// fileSendTimeout instead.
@@ -471,7 +473,17 @@ namespace Crestron.Net.Utils
                 DbgTrace.TraceVerbose("[SetCBText] - text: {0}", text);
                 // Clipboard calls need an STA thread, so a dedicated one is started and joined,
                 // which makes the call synchronous for the caller.
-                Thread task = new Thread(new ThreadStart(() => { Clipboard.SetText(text); }));
+                Thread task = new Thread(new ThreadStart(() =>
+                {
+                    try
+                    {
+                        Clipboard.SetText(text);
+                    }
+                    catch (Exception threadEx)
+                    {
+                        DbgTrace.TraceError("[setCBText] - error: {0}", threadEx.Message);
+                    }
+                }));
 
                 // Paused around the write so that setting our own text does not raise CBChanged.
                 observer.Invoke(this.pauseObserver);
@@ -493,7 +505,17 @@ namespace Crestron.Net.Utils
         {
             try
             {
-                Thread task = new Thread(new ThreadStart(() => { Clipboard.Clear(); }));
+                Thread task = new Thread(new ThreadStart(() =>
+                {
+                    try
+                    {
+                        Clipboard.Clear();
+                    }
+                    catch (Exception threadEx)
+                    {
+                        DbgTrace.TraceAlways("[ClearCB] - error: {0}", threadEx.Message);
+                    }
+                }));
 
                 observer.Invoke(this.pauseObserver);
                 task.SetApartmentState(ApartmentState.STA);
@@ -553,11 +575,26 @@ namespace Crestron.Net.Utils
                 }
 
                 observer.Invoke(this.pauseObserver);
-                Thread task = new Thread(new ThreadStart(() => { Clipboard.SetFileDropList(files); }));
+                Exception threadEx = null;
+                Thread task = new Thread(new ThreadStart(() =>
+                {
+                    try
+                    {
+                        Clipboard.SetFileDropList(files);
+                    }
+                    catch (Exception ex)
+                    {
+                        threadEx = ex;
+                    }
+                }));
                 task.SetApartmentState(ApartmentState.STA);
                 task.Start();
                 task.Join();
                 observer.Invoke(this.startObserver);
+                if (threadEx != null)
+                {
+                    throw threadEx;
+                }
             }
             catch(Exception ex)
             {
@@ -777,6 +814,7 @@ namespace Crestron.Net.Utils
                     this.PrepareForFullSend();
                     // Files written after this moment are refused by BeginRequestedFileSend.
                     this.lastCopy = DateTime.Now;
+                    lock (copiedNames) { copiedNames.Clear(); }
                 }
                 catch(Exception ex)
                 {
@@ -869,6 +907,7 @@ namespace Crestron.Net.Utils
             fullName += fSplit.Last();
             FileInfo f = new FileInfo(filePath);
 
+            lock (copiedNames) { copiedNames.Add(fullName); }
             QueueString(fullName + "\n" + f.Length + "\n");
         }
 
@@ -894,6 +933,13 @@ namespace Crestron.Net.Utils
 
             try
             {
+                bool listed;
+                lock (copiedNames) { listed = copiedNames.Contains(fileName); }
+                if (!listed)
+                {
+                    DbgTrace.TraceError("[BeginRequestedFileSend] - requested file was not in the copied list, not sending: {0}", fileName);
+                    return;
+                }
                 if (!IsInsideDirectory(topLevelCBDir, topLevelCBDir + fileName))
                 {
                     DbgTrace.TraceError("[BeginRequestedFileSend] - requested file lies outside the copied directory, not sending: {0}", fileName);

@@ -388,30 +388,38 @@ namespace Crestron.UtsSlaveMgr
                 // complete when checked below.
                 Thread thread = new Thread(() =>
                 {
-                    // Text is checked first, so when the clipboard holds both text and files only
-                    // the text is sent.
-                    if (Clipboard.ContainsText() == true)
+                    try
                     {
-                        UCPRData = new CRData();
-                        String clipboardStr = Clipboard.GetText();
-                        UCPRData.MsgDic.Add("CBPlainText", clipboardStr);
-                    }
-                    else if (Clipboard.ContainsFileDropList() == true)
-                    {
-                        String fileString = "";
-                        var cbItemList = Clipboard.GetFileDropList();
-                        foreach (var curNode in cbItemList)
+                        // Text is checked first, so when the clipboard holds both text and files
+                        // only the text is sent.
+                        if (Clipboard.ContainsText() == true)
                         {
-                            // Every path is followed by a comma, including the last. For example,
-                            // two files give "C:\a.txt,C:\b.txt,".
-                            fileString += curNode + ",";
+                            UCPRData = new CRData();
+                            String clipboardStr = Clipboard.GetText();
+                            UCPRData.MsgDic.Add("CBPlainText", clipboardStr);
                         }
-                        UCPRData = new CRData();
-                        UCPRData.MsgDic.Add("CBFileDrop", fileString);
+                        else if (Clipboard.ContainsFileDropList() == true)
+                        {
+                            String fileString = "";
+                            var cbItemList = Clipboard.GetFileDropList();
+                            foreach (var curNode in cbItemList)
+                            {
+                                // Every path is followed by a comma, including the last. For
+                                // example, two files give "C:\a.txt,C:\b.txt,".
+                                fileString += curNode + ",";
+                            }
+                            UCPRData = new CRData();
+                            UCPRData.MsgDic.Add("CBFileDrop", fileString);
+                        }
+                        else
+                        {
+                            DbgTrace.TraceAlways("[SendClipboardDescription] - Clipboard did not contain a valid format, could not send");
+                        }
                     }
-                    else
+                    catch (Exception threadEx)
                     {
-                        DbgTrace.TraceAlways("[SendClipboardDescription] - Clipboard did not contain a valid format, could not send");
+                        DbgTrace.TraceError("[SendClipboardDescription] - error: {0}", threadEx.Message);
+                        UCPRData = null;
                     }
                 });
 
@@ -521,13 +529,20 @@ namespace Crestron.UtsSlaveMgr
                 {
                     Thread thread = new Thread(() =>
                        {
-                      if (files != null)
+                      try
                       {
-                          Clipboard.SetFileDropList(files);
+                          if (files != null)
+                          {
+                              Clipboard.SetFileDropList(files);
+                          }
+                          else
+                          {
+                            Clipboard.Clear();
+                          }
                       }
-                      else
+                      catch (Exception threadEx)
                       {
-                        Clipboard.Clear();
+                          DbgTrace.TraceError("[CleanupAfterPaste] - error: {0}", threadEx.Message);
                       }
                     });
     
