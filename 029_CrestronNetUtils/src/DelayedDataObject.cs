@@ -155,7 +155,7 @@ namespace Crestron.Net.Utils
                     DbgTrace.TraceVerbose("[GetFileContents] - file contents requested, requesting file " + fileName);
 
                     m_OnRenderRequest(this, new FileRequestArgs(FileNumber));
-                    await  fileReadyTCSs[FileNumber].Task;
+                    await  fileReadyTCSs[FileNumber].Task.ConfigureAwait(false);
 
                     if (fileReadyTCSs[FileNumber].Task.Result)
                     {
