@@ -9,7 +9,7 @@ namespace Crestron.Net.Utils
         public static string GetHashSha256(string text)
         {
             var bytes = Encoding.UTF8.GetBytes(text);
-            var hashstring = new SHA512Managed();
+            var hashstring = new SHA256Managed();
             return Convert.ToBase64String(hashstring.ComputeHash(bytes));
         }
     }

@@ -353,10 +353,10 @@ namespace NetUtils.Tests
     public class FileUtilTests
     {
         [Fact]
-        public void HashIsBase64OfSha512()
+        public void HashIsBase64OfSha256()
         {
-            byte[] expected = Enumerable.Range(0, 64).Select(i => Convert.ToByte(
-                "ddaf35a193617abacc417349ae20413112e6fa4e89a97ea20a9eeee64b55d39a2192992a274fc1a836ba3c23a3feebbd454d4423643ce80e2a9ac94fa54ca49f".Substring(i * 2, 2), 16)).ToArray();
+            byte[] expected = Enumerable.Range(0, 32).Select(i => Convert.ToByte(
+                "ba7816bf8f01cfea414140de5dae2223b00361a396177a9cb410ff61f20015ad".Substring(i * 2, 2), 16)).ToArray();
             Assert.Equal(Convert.ToBase64String(expected), HashUtil.GetHashSha256("abc"));
         }
 
