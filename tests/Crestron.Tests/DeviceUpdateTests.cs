@@ -67,5 +67,19 @@ namespace Crestron.Tests
             Assert.Equal(id.ToString(), (string)pending["id"]);
             Assert.Empty(pending["Action"]["Operations"]);
         }
+
+        [Fact]
+        public async Task ReCreatePendingDocument_ForADeviceWithoutAModel_IsStillWritten()
+        {
+            config.AppSettings["FWupdateAllowedDisabledModels"] = "TSW";
+            var convert = new ConvertDataModel(config, db);
+            db.Add("OutstandingUpdates", new Device { id = Guid.NewGuid(), cid = "c1" });
+
+            Assert.True(await DeviceDBUpdate.ReCreateOutstandingUpdate("c1", config, log, db, convert));
+            Assert.True(await DeviceDBUpdate.ReCreateDeviceOutstandingUpdate(new Device { cid = "c2" }, config, log, db, convert));
+
+            Assert.Equal(new[] { "c1", "c2" }, Docs("OutstandingUpdates").Select(d => (string)d["cid"]));
+            Assert.All(Docs("OutstandingUpdates"), d => Assert.Empty(d["Action"]["Operations"]));
+        }
     }
 }
