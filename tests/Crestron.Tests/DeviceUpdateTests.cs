@@ -4,6 +4,8 @@ using System.Linq;
 using System.Threading.Tasks;
 using Crestron.Component.Models;
 using Crestron.Utilities;
+using Crestron.Utilities.DeviceDBUpdatesHelpers;
+using Crestron.Utilities.Models.EnforcableSettings;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -80,6 +82,23 @@ namespace Crestron.Tests
 
             Assert.Equal(new[] { "c1", "c2" }, Docs("OutstandingUpdates").Select(d => (string)d["cid"]));
             Assert.All(Docs("OutstandingUpdates"), d => Assert.Empty(d["Action"]["Operations"]));
+        }
+
+        [Fact]
+        public async Task MergeEnforcedSettings_KeepsOnlyEnforcedChildren_WhenAnotherSectionIsMissing()
+        {
+            var device = new Device { cid = "c1", Bluetooth = new Bluetooth { FriendlyName = "Room", BeaconingMode = "On" } };
+            var settings = new[]
+            {
+                new EnforceableSetting { Path = "AirMedia", Enforced = false },
+                new EnforceableSetting { Path = "AirMedia.IsEnabled", Enforced = true },
+                new EnforceableSetting { Path = "Bluetooth", Enforced = false },
+                new EnforceableSetting { Path = "Bluetooth.FriendlyName", Enforced = true },
+            };
+
+            var merged = await EnforcedSettingsMerge.MergeEnforcedSettings("c1", JObject.FromObject(device), settings, null, log);
+
+            Assert.True(JToken.DeepEquals(JObject.Parse("{\"FriendlyName\":\"Room\"}"), merged["Bluetooth"]));
         }
     }
 }
