@@ -167,6 +167,20 @@ namespace Crestron.Tests
             Assert.Equal(new[] { "A:Localization", "A:Bluetooth" }, hub.Sent);
         }
 
+        [Fact]
+        public async Task SendDeviceState_FullAppSet_IsSentWhenTheDesiredStateHasNoPanels()
+        {
+            var hub = new GatedHub();
+            hub.Gate.SetResult(true);
+            var original = new Crestron.Device.Models.Device { cid = "A", App = new App { Config = new Settings { DeviceAppModel = "Old", TouchPanel = new TouchPanel { Panels = new Dictionary<string, Crestron.Utilities.Models.ObjectComponents.TouchPanel.Panels> { ["1"] = new Crestron.Utilities.Models.ObjectComponents.TouchPanel.Panels { Model = "TSW", Ipid = 3 } } } } } };
+            var desired = Pending(new Crestron.Device.Models.Device { cid = "A", App = new App { Config = new Settings { DeviceAppModel = "New" } } }, "App");
+            desired.Action.Operations[0].Operation = DeviceOperation.OperationEnum.SetFull;
+
+            await DeviceComparer.SendDeviceState(original, desired, log, hub, new DictionaryConfig(), null);
+
+            Assert.Equal(new[] { "A:App" }, hub.Sent);
+        }
+
         private static DocumentClientException ClientException(HttpStatusCode status)
         {
             var ctor = typeof(DocumentClientException).GetConstructors(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)
