@@ -88,6 +88,26 @@ namespace Crestron.Tests
             Assert.Equal("s", item.Secret);
         }
 
+        public class ReadonlyNode
+        {
+            [DeviceReadonly] public string Status { get; set; }
+            public ReadonlyNode Parent { get; set; }
+            public List<ReadonlyNode> Children { get; set; }
+        }
+
+        [Fact]
+        public void NullPropertiesPrivate_WalksAChildThatPointsBackToItsParentOnce()
+        {
+            var parent = new ReadonlyNode { Status = "on", Children = new List<ReadonlyNode>() };
+            parent.Children.Add(new ReadonlyNode { Status = "child", Parent = parent });
+
+            NullObjectProperties.NullPropertiesPrivate(parent, typeof(DeviceReadonlyAttribute));
+
+            Assert.Null(parent.Status);
+            Assert.Null(parent.Children[0].Status);
+            Assert.Same(parent, parent.Children[0].Parent);
+        }
+
         [Fact]
         public void GetDatabseClasses_FindsTheDocumentTypes()
         {
