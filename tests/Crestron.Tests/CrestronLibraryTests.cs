@@ -56,6 +56,18 @@ namespace Crestron.Tests
         }
 
         [Fact]
+        public void TranslateActivityLog_ShowsAChangedTeamsPasswordWithoutItsValues()
+        {
+            var mapping = new System.Collections.Generic.Dictionary<string, TranslationEntry> { ["teams-video-password"] = new TranslationEntry { label = "Teams password" } };
+            var activity = new ActivityLog { Property = "teams-video-password", OriginalValue = "old-secret", UpdatedValue = "new-secret" };
+
+            var shown = new Translations().TranslateActivityLog(activity, mapping, new ListLog()).DisplayedValue;
+
+            Assert.Contains("Teams password", shown);
+            Assert.DoesNotContain("secret", shown);
+        }
+
+        [Fact]
         public void VersionCompare_OrdersNumerically()
         {
             Assert.True("2.10.0".Compare("2.9.0") > 0);
