@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using Crestron.Component.Models;
 using Crestron.Utilities;
 using Crestron.Utilities.EncryptPassword.Helpers;
@@ -72,6 +73,29 @@ namespace Crestron.Tests
         {
             Assert.True("2.10.0".Compare("2.9.0") > 0);
             Assert.Equal(0, "2.1.3".Compare("2.1.3"));
+        }
+
+        private static OptionVersion Adds(string version, string code)
+            => new OptionVersion { Version = version, AddedValues = new List<OptionValue> { new OptionValue { Code = code, Value = code } } };
+
+        [Fact]
+        public void GetUnsupportedOptionPaths_ChecksEachGroupAgainstItsOwnValuesUpToTheDeviceVersion()
+        {
+            var db = new MemoryDocDB();
+            OptionGroupDIResolver.OptionGroupDB = db;
+            db.Add("OptionGroups", new DeviceModelOptionGroups { id = "tsw", DocumentType = nameof(DeviceModelOptionGroups), DeviceModel = "TSW", OptionGroupsMetaData = new List<OptionGroupsMetaData>
+            {
+                new OptionGroupsMetaData { ObjectPath = "SystemClock.TimeZone", OptionGroupName = "TimeZones" },
+                new OptionGroupsMetaData { ObjectPath = "Localization.Language", OptionGroupName = "Languages" }
+            } });
+            db.Add("OptionGroups", new OptionGroup { id = "tz", OptionGroupName = "TimeZones", OptionGroupPath = "SystemClock.TimeZone", OptionVersionPath = "SystemClock.TimeZoneOptionsVersion",
+                OptionVersions = new List<OptionVersion> { Adds("1.9", "Europe/Paris"), Adds("1.10", "Asia/Tokyo") } });
+            db.Add("OptionGroups", new OptionGroup { id = "lang", OptionGroupName = "Languages", OptionGroupPath = "Localization.Language", OptionVersionPath = "Localization.LanguageOptionsVersion",
+                OptionVersions = new List<OptionVersion> { Adds("1.0", "en") } });
+            var original = JObject.Parse("{\"SystemClock\":{\"TimeZone\":\"Asia/Tokyo\",\"TimeZoneOptionsVersion\":\"1.10\"},\"Localization\":{\"Language\":\"en\",\"LanguageOptionsVersion\":\"1.0\"}}");
+            var update = JObject.Parse("{\"SystemClock\":{\"TimeZone\":\"Europe/Paris\"},\"Localization\":{\"Language\":\"Europe/Paris\"}}");
+
+            Assert.Equal(new[] { "Localization.Language" }, OptionGroupOperations.GetUnsupportedOptionPaths("TSW", update, original));
         }
     }
 }
