@@ -2,11 +2,14 @@ using System;
 using System.Collections.Generic;
 using Crestron.Component.Models;
 using Crestron.Utilities;
+using Crestron.Utilities.ReModelledObject;
+using Crestron.Utilities.ReModelledObject.Models;
 using Crestron.Utilities.EncryptPassword.Helpers;
 using Crestron.Utilities.Helpers;
 using Crestron.Utilities.VersionComparison;
 using Newtonsoft.Json.Linq;
 using Xunit;
+using ReModelledComponent = Crestron.Utilities.ReModelledObject.Models.Component;
 
 namespace Crestron.Tests
 {
@@ -96,6 +99,30 @@ namespace Crestron.Tests
             var update = JObject.Parse("{\"SystemClock\":{\"TimeZone\":\"Europe/Paris\"},\"Localization\":{\"Language\":\"Europe/Paris\"}}");
 
             Assert.Equal(new[] { "Localization.Language" }, OptionGroupOperations.GetUnsupportedOptionPaths("TSW", update, original));
+        }
+
+        private static UpdatedObject Moves(string version, string oldPath, string newPath)
+            => new UpdatedObject { Version = version, TransformedObjects = new List<TransformedObject> { new TransformedObject { OldPath = oldPath, NewObject = new ReModelledComponent { ComponentName = "Localization", Path = newPath } } } };
+
+        [Fact]
+        public void DownscaleReModelledObjects_UndoesNewerMovesFromTheNewestBackToTheDeviceLayout()
+        {
+            var db = new MemoryDocDB();
+            db.Add("ReModelledObjects", new ReModelledObjects { Component = "Localization", UpdatedObjects = new List<UpdatedObject>
+            {
+                Moves("2.10.0", "Localization.Name", "Localization.Latitude"),
+                Moves("2.11.0", "Localization.Latitude", "Localization.Longitude")
+            } });
+            ReModelledObjectDIResolver.Config = new DictionaryConfig { AppSettings = { ["DocumentDBCollectionReModelledObjects"] = "ReModelledObjects" } };
+            ReModelledObjectDIResolver.DocDB = db;
+            var original = JObject.Parse("{\"cid\":\"c1\",\"Localization\":{\"Version\":\"2.9.0\"}}");
+            var update = JObject.Parse("{\"cid\":\"c1\",\"Localization\":{\"Longitude\":\"Lobby\"}}");
+
+            var result = ReModelledObjectOperations.DownscaleReModelledObjects(update, original);
+
+            Assert.Equal("Lobby", (string)result["Localization"]["Name"]);
+            Assert.Null((string)result["Localization"]["Latitude"]);
+            Assert.Null((string)result["Localization"]["Longitude"]);
         }
     }
 }
