@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
 using Crestron.Component.Models;
 using Crestron.Utilities;
 using Crestron.Utilities.ReModelledObject;
@@ -123,6 +125,14 @@ namespace Crestron.Tests
             Assert.Equal("Lobby", (string)result["Localization"]["Name"]);
             Assert.Null((string)result["Localization"]["Latitude"]);
             Assert.Null((string)result["Localization"]["Longitude"]);
+        }
+
+        [Fact]
+        public async Task ForEachAsync_FailsWhenAnItemFails_EvenWhileOthersWaitForASlot()
+        {
+            var error = await Assert.ThrowsAsync<AggregateException>(() => new[] { 1, 2, 3 }.ForEachAsync(i => { if (i == 1) throw new InvalidOperationException("item 1"); }, 1));
+
+            Assert.Equal("item 1", error.InnerExceptions.Single().Message);
         }
     }
 }
