@@ -50,6 +50,16 @@ namespace Crestron.Tests
         }
 
         [Fact]
+        public void MsTeams_DownscaleKeepsTheWaitTimeForATwoDigitMinorVersion()
+        {
+            var doc = JObject.Parse("{\"Version\":\"2.10.0\",\"PhoneLock\":true,\"PhoneLockWaitTimeMinutes\":5}");
+
+            var result = new MsTeams().Downscale(doc);
+
+            Assert.Equal(5f, (float)result["PhoneLockWaitTimeMinutes"]);
+        }
+
+        [Fact]
         public void MaskProperties_MasksPasswordsOnACopy()
         {
             var r25 = new R25 { Password = "secret", Username = "admin" };
