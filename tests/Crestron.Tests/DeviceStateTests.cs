@@ -136,6 +136,19 @@ namespace Crestron.Tests
         }
 
         [Fact]
+        public void PreviewSanitization_ClearsEachUnavailableImageOfTheList()
+        {
+            var preview = JObject.Parse("{\"IsPreviewOutputEnabled\":false,\"ImageList\":{\"1\":{\"IsImageAvailable\":false,\"Name\":\"a.png\",\"Width\":640},\"2\":{\"IsImageAvailable\":true,\"Name\":\"b.png\"}}}");
+
+            var result = new Crestron.Device.Models.Preview().SanitizeDependencies(preview);
+
+            Assert.Equal(new[] { "1", "2" }, ((JObject)result["ImageList"]).Properties().Select(p => p.Name));
+            Assert.Equal(JTokenType.Null, result["ImageList"]["1"]["Name"].Type);
+            Assert.Equal(JTokenType.Null, result["ImageList"]["1"]["Width"].Type);
+            Assert.Equal("b.png", (string)result["ImageList"]["2"]["Name"]);
+        }
+
+        [Fact]
         public void DSTRemovedTimezonesHelper_LoadsFromTheReferenceCollection()
         {
             var db = new MemoryDocDB();
