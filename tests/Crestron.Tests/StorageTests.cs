@@ -8,6 +8,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using Crestron.Utilities;
 using Microsoft.WindowsAzure.Storage;
+using Microsoft.WindowsAzure.Storage.Queue;
 using Xunit;
 
 namespace Crestron.Tests
@@ -52,14 +53,20 @@ namespace Crestron.Tests
             Assert.True(await blobs.DeleteBlobContainerAsync(container));
         }
 
+        /// <summary>Makes a fresh queue on the server and the settings that point the queue jobs at it.</summary>
+        private static DictionaryConfig NewQueue(string prefix, out CloudQueue queue)
+        {
+            var name = prefix + Guid.NewGuid().ToString("N");
+            queue = CloudStorageAccount.Parse(CloudFixture.Storage).CreateCloudQueueClient().GetQueueReference(name);
+            queue.CreateIfNotExists();
+            return Settings("AzureStorageConnectionString", CloudFixture.Storage, "storageQueueName", name, "QueueReqOptsServerTimeOut", "30",
+                "RetryInterval", "1", "RetryCount", "1", "TimeToLive", "1", "StorageQueueMessageCount", "10", "TaskDelay", "100", "VisibilityTimeout", "1");
+        }
+
         [Fact]
         public async Task StorageQueue_DeliversPushedAndUpdatedMessagesWhenDue_AndNotDeletedOnes()
         {
-            var name = "actions" + Guid.NewGuid().ToString("N");
-            var queue = CloudStorageAccount.Parse(CloudFixture.Storage).CreateCloudQueueClient().GetQueueReference(name);
-            queue.CreateIfNotExists();
-            var config = Settings("AzureStorageConnectionString", CloudFixture.Storage, "storageQueueName", name, "QueueReqOptsServerTimeOut", "30",
-                "RetryInterval", "1", "RetryCount", "1", "TimeToLive", "1", "StorageQueueMessageCount", "10", "TaskDelay", "100", "VisibilityTimeout", "1");
+            var config = NewQueue("actions", out var queue);
             var client = new AzureQueueStorageClient(config, log);
             var received = new ConcurrentQueue<string>();
             var stop = new CancellationTokenSource();
@@ -86,11 +93,7 @@ namespace Crestron.Tests
         [Fact]
         public async Task StorageQueue_KeepsAMessageWhoseHandlerFails()
         {
-            var name = "failing" + Guid.NewGuid().ToString("N");
-            var queue = CloudStorageAccount.Parse(CloudFixture.Storage).CreateCloudQueueClient().GetQueueReference(name);
-            queue.CreateIfNotExists();
-            var config = Settings("AzureStorageConnectionString", CloudFixture.Storage, "storageQueueName", name, "QueueReqOptsServerTimeOut", "30",
-                "RetryInterval", "1", "RetryCount", "1", "TimeToLive", "1", "StorageQueueMessageCount", "10", "TaskDelay", "100", "VisibilityTimeout", "1");
+            var config = NewQueue("failing", out var queue);
             var tried = new TaskCompletionSource<bool>();
             var stop = new CancellationTokenSource();
             var listening = new AzureQueueStorageMessageHandler(config, log, m => { tried.TrySetResult(true); throw new InvalidOperationException("device busy"); }, stop.Token).Start();
