@@ -1,4 +1,5 @@
 using Crestron.Utilities;
+using Crestron.Utilities.VersionComparison;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
@@ -20,9 +21,7 @@ namespace Crestron.Component.Models
             // Example: "2.7.0" falls below "2.9.0", so MsTeams_2_6_0 produces the output instead.
             var version = (string)originalObject.SelectToken("Version");
             if (!string.IsNullOrEmpty(version)
-                && (System.Version.TryParse(version, out var parsedVersion)
-                    ? parsedVersion >= new System.Version(CurrentVersion)
-                    : string.Compare(version, CurrentVersion) >= 0))
+                && version.Compare(CurrentVersion) >= 0)
             {
                 var newObj = JsonConvert.DeserializeObject<MsTeams>(originalObject.ToString());
 

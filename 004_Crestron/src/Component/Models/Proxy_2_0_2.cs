@@ -1,4 +1,5 @@
 using Crestron.Utilities;
+using Crestron.Utilities.VersionComparison;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;
@@ -12,20 +13,6 @@ namespace Crestron.Component.Models
         /// Used only by Downscale. It is compared component by component with the document's Version.
         /// </summary>
         private string CurrentVersion = "2.0.2";
-
-        private static int CompareVersions(string left, string right)
-        {
-            string[] a = left.Split('.');
-            string[] b = right.Split('.');
-            for (int i = 0; i < Math.Max(a.Length, b.Length); i++)
-            {
-                int x = 0, y = 0;
-                if ((i < a.Length && !int.TryParse(a[i], out x)) || (i < b.Length && !int.TryParse(b[i], out y)))
-                    return string.Compare(left, right);
-                if (x != y) return x.CompareTo(y);
-            }
-            return 0;
-        }
 
         /// <summary>
         /// Is proxy enabled or disabled.
@@ -63,7 +50,7 @@ namespace Crestron.Component.Models
             string initiatedSettingsVersion = (string)originalObject.SelectToken("Version");
 
             // A missing or empty Version, or one below "2.0.2", yields null.
-            if (!string.IsNullOrEmpty(initiatedSettingsVersion) && CompareVersions(initiatedSettingsVersion, CurrentVersion) >= 0)
+            if (!string.IsNullOrEmpty(initiatedSettingsVersion) && initiatedSettingsVersion.Compare(CurrentVersion) >= 0)
             {
                 return originalObject;
             }

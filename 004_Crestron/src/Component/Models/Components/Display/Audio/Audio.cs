@@ -1,4 +1,5 @@
 using System;
+using Crestron.Utilities.VersionComparison;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
 using Newtonsoft.Json.Linq;
@@ -100,9 +101,8 @@ namespace Crestron.Component.Models.Components.Display.Audio
         public override JObject Downscale(JObject originalObject)
         {
             string version = (string)originalObject.SelectToken("Version");
-            // Compared part by part as numbers when both strings parse as versions, not with the
-            // VersionComparison extension used by the other models.
-            if (!string.IsNullOrEmpty(version)&&CompareVersions(version, CurrentVersion) >= 0)
+            // Compared part by part as numbers with the VersionComparison extension, as in the other models.
+            if (!string.IsNullOrEmpty(version)&&version.Compare(CurrentVersion) >= 0)
             {
                 // Payloads at or after 2.5.0 keep IsMicMuted. Older ones go to the base
                 // conversion, which removes it.
@@ -110,16 +110,6 @@ namespace Crestron.Component.Models.Components.Display.Audio
                 return JObject.FromObject(convertedObject);
             }
             return base.Downscale(originalObject);
-        }
-        private static int CompareVersions(string left, string right)
-        {
-            Version leftVersion;
-            Version rightVersion;
-            if (Version.TryParse(left, out leftVersion) && Version.TryParse(right, out rightVersion))
-            {
-                return leftVersion.CompareTo(rightVersion);
-            }
-            return string.Compare(left, right);
         }
         public override JObject SanitizeDependencies(JObject originalObject)
         {           
