@@ -75,6 +75,20 @@ namespace NetUtils.Tests
         }
 
         [Fact]
+        public void AsyncDownloadReportsThatItStarted()
+        {
+            using (TestServer server = new TestServer())
+            using (TempDir dir = new TempDir())
+            {
+                server.Reply = r => Encoding.ASCII.GetBytes("async payload");
+                ManualResetEvent done = new ManualResetEvent(false);
+                Assert.True(new HTTPClient().HttpDownload(server.Url + "packs", "a.bin", dir.File("a.bin"), (s, e) => done.Set(), null));
+                Assert.True(done.WaitOne(20000));
+                Assert.Equal("async payload", File.ReadAllText(dir.File("a.bin")));
+            }
+        }
+
+        [Fact]
         public void SyncUploadPutsTheFileWithTheHeaders()
         {
             using (TestServer server = new TestServer())

@@ -112,7 +112,7 @@ namespace Crestron.Net.Utils.Http.Client
                 if (AsyncCompletedHandler != null) client.DownloadFileCompleted += AsyncCompletedHandler; ;
                 if (DownloadProgressChangedEvent != null) client.DownloadProgressChanged += DownloadProgressChangedEvent;
                 client.DownloadFileAsync(uri, localLocation);
-                Status = false;
+                Status = true;
 
             }
             catch (WebException e)
@@ -163,12 +163,12 @@ namespace Crestron.Net.Utils.Http.Client
                 Uri uri = new Uri(url + '/' + filename);
                 if (certValidate)
                 {
-                    ServicePointManager.ServerCertificateValidationCallback += new RemoteCertificateValidationCallback(ValidateRemoteCertificate);
+                    ServicePointManager.ServerCertificateValidationCallback = new RemoteCertificateValidationCallback(ValidateRemoteCertificate);
                     ServicePointManager.SecurityProtocol = SecurityProtocolType.SystemDefault;
                 }
                 else
                 {
-                    ServicePointManager.ServerCertificateValidationCallback += new RemoteCertificateValidationCallback(NoValidateRemoteCertificate);
+                    ServicePointManager.ServerCertificateValidationCallback = new RemoteCertificateValidationCallback(NoValidateRemoteCertificate);
                     ServicePointManager.SecurityProtocol = SecurityProtocolType.SystemDefault;
                 }
 
@@ -232,12 +232,12 @@ namespace Crestron.Net.Utils.Http.Client
                 }
                 if (certValidate)
                 {
-                    ServicePointManager.ServerCertificateValidationCallback += new RemoteCertificateValidationCallback(ValidateRemoteCertificate);
+                    ServicePointManager.ServerCertificateValidationCallback = new RemoteCertificateValidationCallback(ValidateRemoteCertificate);
                     ServicePointManager.SecurityProtocol = SecurityProtocolType.SystemDefault;
                 }
                 else
                 {
-                    ServicePointManager.ServerCertificateValidationCallback += new RemoteCertificateValidationCallback(NoValidateRemoteCertificate);
+                    ServicePointManager.ServerCertificateValidationCallback = new RemoteCertificateValidationCallback(NoValidateRemoteCertificate);
                     ServicePointManager.SecurityProtocol = SecurityProtocolType.SystemDefault;
                 }
 
@@ -311,12 +311,12 @@ namespace Crestron.Net.Utils.Http.Client
                 }
                 if (certValidate)
                 {
-                    ServicePointManager.ServerCertificateValidationCallback += new RemoteCertificateValidationCallback(ValidateRemoteCertificate);
+                    ServicePointManager.ServerCertificateValidationCallback = new RemoteCertificateValidationCallback(ValidateRemoteCertificate);
                     ServicePointManager.SecurityProtocol = SecurityProtocolType.SystemDefault;
                 }
                 else
                 {
-                    ServicePointManager.ServerCertificateValidationCallback += new RemoteCertificateValidationCallback(NoValidateRemoteCertificate);
+                    ServicePointManager.ServerCertificateValidationCallback = new RemoteCertificateValidationCallback(NoValidateRemoteCertificate);
                     ServicePointManager.SecurityProtocol = SecurityProtocolType.SystemDefault;
                 }
 
@@ -383,12 +383,12 @@ namespace Crestron.Net.Utils.Http.Client
                 }
                 if (certValidate)
                 {
-                    ServicePointManager.ServerCertificateValidationCallback += new RemoteCertificateValidationCallback(ValidateRemoteCertificate);
+                    ServicePointManager.ServerCertificateValidationCallback = new RemoteCertificateValidationCallback(ValidateRemoteCertificate);
                     ServicePointManager.SecurityProtocol = SecurityProtocolType.SystemDefault;
                 }
                 else
                 {
-                    ServicePointManager.ServerCertificateValidationCallback += new RemoteCertificateValidationCallback(NoValidateRemoteCertificate);
+                    ServicePointManager.ServerCertificateValidationCallback = new RemoteCertificateValidationCallback(NoValidateRemoteCertificate);
                     ServicePointManager.SecurityProtocol = SecurityProtocolType.SystemDefault;
                 }
 
@@ -442,12 +442,12 @@ namespace Crestron.Net.Utils.Http.Client
             {
                 if (certValidate)
                 {
-                    ServicePointManager.ServerCertificateValidationCallback += new RemoteCertificateValidationCallback(ValidateRemoteCertificate);
+                    ServicePointManager.ServerCertificateValidationCallback = new RemoteCertificateValidationCallback(ValidateRemoteCertificate);
                     ServicePointManager.SecurityProtocol = SecurityProtocolType.SystemDefault;
                 }
                 else
                 {
-                    ServicePointManager.ServerCertificateValidationCallback += new RemoteCertificateValidationCallback(NoValidateRemoteCertificate);
+                    ServicePointManager.ServerCertificateValidationCallback = new RemoteCertificateValidationCallback(NoValidateRemoteCertificate);
                     ServicePointManager.SecurityProtocol = SecurityProtocolType.SystemDefault;
                 }
                 using (WebClient client = new WebClient())
@@ -487,12 +487,12 @@ namespace Crestron.Net.Utils.Http.Client
 
                 if (certValidate)
                 {
-                    ServicePointManager.ServerCertificateValidationCallback += new RemoteCertificateValidationCallback(ValidateRemoteCertificate);
+                    ServicePointManager.ServerCertificateValidationCallback = new RemoteCertificateValidationCallback(ValidateRemoteCertificate);
                     ServicePointManager.SecurityProtocol = SecurityProtocolType.SystemDefault;
                 }
                 else
                 {
-                    ServicePointManager.ServerCertificateValidationCallback += new RemoteCertificateValidationCallback(NoValidateRemoteCertificate);
+                    ServicePointManager.ServerCertificateValidationCallback = new RemoteCertificateValidationCallback(NoValidateRemoteCertificate);
                     ServicePointManager.SecurityProtocol = SecurityProtocolType.SystemDefault;
                 }
                 using (WebClient client = new WebClient())
@@ -547,17 +547,15 @@ namespace Crestron.Net.Utils.Http.Client
             {
                 if (certValidate)
                 {
-                    ServicePointManager.ServerCertificateValidationCallback += new RemoteCertificateValidationCallback(ValidateRemoteCertificate);
+                    ServicePointManager.ServerCertificateValidationCallback = new RemoteCertificateValidationCallback(ValidateRemoteCertificate);
                     ServicePointManager.SecurityProtocol = SecurityProtocolType.SystemDefault;
                 }
                 else
                 {
-                    ServicePointManager.ServerCertificateValidationCallback += new RemoteCertificateValidationCallback(NoValidateRemoteCertificate);
+                    ServicePointManager.ServerCertificateValidationCallback = new RemoteCertificateValidationCallback(NoValidateRemoteCertificate);
                     ServicePointManager.SecurityProtocol = SecurityProtocolType.SystemDefault;
                 }
-                Console.ReadLine();
                 WebClient client = new WebClient();
-                Console.ReadLine();
                 byte[] data = Encoding.ASCII.GetBytes(msg);
                 client.Headers.Add("Content-Type", "application/x-www-form-urlencoded");
                 byte[] responseArray = client.UploadData(url, data);
@@ -584,12 +582,12 @@ namespace Crestron.Net.Utils.Http.Client
             {
                 if (certValidate)
                 {
-                    ServicePointManager.ServerCertificateValidationCallback += new RemoteCertificateValidationCallback(ValidateRemoteCertificate);
+                    ServicePointManager.ServerCertificateValidationCallback = new RemoteCertificateValidationCallback(ValidateRemoteCertificate);
                     ServicePointManager.SecurityProtocol = SecurityProtocolType.SystemDefault;
                 }
                 else
                 {
-                    ServicePointManager.ServerCertificateValidationCallback += new RemoteCertificateValidationCallback(NoValidateRemoteCertificate);
+                    ServicePointManager.ServerCertificateValidationCallback = new RemoteCertificateValidationCallback(NoValidateRemoteCertificate);
                     ServicePointManager.SecurityProtocol = SecurityProtocolType.SystemDefault;
                 }
 
@@ -645,12 +643,12 @@ namespace Crestron.Net.Utils.Http.Client
             string strRsp = null;
             if (certValidate)
             {
-                ServicePointManager.ServerCertificateValidationCallback += new RemoteCertificateValidationCallback(ValidateRemoteCertificate);
+                ServicePointManager.ServerCertificateValidationCallback = new RemoteCertificateValidationCallback(ValidateRemoteCertificate);
                 ServicePointManager.SecurityProtocol = SecurityProtocolType.SystemDefault;
             }
             else
             {
-                ServicePointManager.ServerCertificateValidationCallback += new RemoteCertificateValidationCallback(NoValidateRemoteCertificate);
+                ServicePointManager.ServerCertificateValidationCallback = new RemoteCertificateValidationCallback(NoValidateRemoteCertificate);
                 ServicePointManager.SecurityProtocol = SecurityProtocolType.SystemDefault;
             }
             if (RequestType.CompareTo("GET") == 0)
@@ -663,12 +661,12 @@ namespace Crestron.Net.Utils.Http.Client
 
                     if (certValidate)
                     {
-                        ServicePointManager.ServerCertificateValidationCallback += new RemoteCertificateValidationCallback(ValidateRemoteCertificate);
+                        ServicePointManager.ServerCertificateValidationCallback = new RemoteCertificateValidationCallback(ValidateRemoteCertificate);
                         ServicePointManager.SecurityProtocol = SecurityProtocolType.SystemDefault;
                     }
                     else
                     {
-                        ServicePointManager.ServerCertificateValidationCallback += new RemoteCertificateValidationCallback(NoValidateRemoteCertificate);
+                        ServicePointManager.ServerCertificateValidationCallback = new RemoteCertificateValidationCallback(NoValidateRemoteCertificate);
                         ServicePointManager.SecurityProtocol = SecurityProtocolType.SystemDefault;
                     }
                     using (WebClient client = new WebClient())

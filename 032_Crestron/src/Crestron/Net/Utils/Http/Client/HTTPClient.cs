@@ -198,7 +198,7 @@ namespace Crestron.Net.Utils.Http.Client
                 if (DownloadProgressChangedEvent != null)
                     client.DownloadProgressChanged += DownloadProgressChangedEvent;
                 client.DownloadFileAsync(u, localLocation);
-                bRet = false;
+                bRet = true;
             }
             catch (System.Net.WebException ex)
             {
