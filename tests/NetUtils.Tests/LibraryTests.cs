@@ -208,6 +208,27 @@ namespace NetUtils.Tests
                 server.Stop();
             }
         }
+
+        [Fact]
+        public void RestWebServerAnswersOtherMethods()
+        {
+            string url = "http://127.0.0.1:" + TestServer.FreePort() + "/";
+            RESTWebServer server = new RESTWebServer(url, Path.GetTempPath());
+            server.StartAsync();
+            try
+            {
+                Thread.Sleep(300);
+                HttpWebRequest req = (HttpWebRequest)WebRequest.Create(url + "api");
+                req.Method = "HEAD";
+                req.Timeout = 10000;
+                WebException ex = Assert.Throws<WebException>(() => req.GetResponse());
+                Assert.Equal(HttpStatusCode.MethodNotAllowed, ((HttpWebResponse)ex.Response).StatusCode);
+            }
+            finally
+            {
+                server.Stop();
+            }
+        }
     }
 
     public class FitcTests

@@ -44,6 +44,11 @@ namespace Crestron.Net.Utils.Http.Server
                 {
                     ProcessRequestDelete(ref listenerContext);
                 }
+                else
+                {
+                    ((HttpListenerContext)listenerContext).Response.StatusCode = (int)HttpStatusCode.MethodNotAllowed;
+                    ((HttpListenerContext)listenerContext).Response.Close();
+                }
             }
             catch (Exception exp)
             {
