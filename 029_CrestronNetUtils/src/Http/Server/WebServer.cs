@@ -181,7 +181,7 @@ namespace Crestron.Net.Utils.Http.Server
                 {
                     count = binaryReader.Read(readBuffer, 0, 2048);
                     fileStream.Write(readBuffer, 0, count);
-                } while (count == 2048);
+                } while (count > 0);
 
                 fileStream.Close();
                 binaryReader.Close();
@@ -290,6 +290,7 @@ namespace Crestron.Net.Utils.Http.Server
                 {
                     s.Write(msg, 0, msg.Length);
                 }
+                success = true;
             }
             catch (DirectoryNotFoundException exp)
             {
@@ -344,13 +345,6 @@ namespace Crestron.Net.Utils.Http.Server
             }
             else
             {
-                httpListenerContext.Response.StatusCode = 200;
-                httpListenerContext.Response.ContentType = "text/html";
-                using (StreamWriter writer = new StreamWriter(httpListenerContext.Response.OutputStream, Encoding.UTF8))
-                {
-                    writer.WriteLine("File Uploaded");
-                }
-
                 httpListenerContext.Response.Close();
             }
         }
