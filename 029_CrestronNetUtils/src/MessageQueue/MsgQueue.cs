@@ -86,7 +86,7 @@ namespace Crestron.Net.Utils.MessageQueue
             {
                 lock (m_syncObjThreadAlive)
                 {
-                    if (m_threadMsg != null)
+                    if (m_threadMsg != null && m_threadKeepAliveTimer.Enabled)
                     {
                         m_threadKeepAliveTimer.Stop();
                         m_threadMsg.Abort();
@@ -159,6 +159,10 @@ namespace Crestron.Net.Utils.MessageQueue
                 m_threadKeepAliveTimer.Start();
                 sw.Start();
                 DispatchMsg(msg);
+                lock (m_syncObjThreadAlive)
+                {
+                    m_threadKeepAliveTimer.Stop();
+                }
             }
             catch (ThreadAbortException exp)
             {
