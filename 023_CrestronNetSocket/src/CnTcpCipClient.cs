@@ -226,24 +226,31 @@ namespace Crestron.Net.Socket
 
         public void SendUpdateRequest(int iDeviceId)
         {
-            // The device id must have a socket. GetSocket returns null otherwise, and these four
-            // methods then throw NullReferenceException.
-            GetSocket(iDeviceId).CipSocket.SendUpdateRequest();
+            // An unknown device id sends nothing.
+            CnTcpCipClientSocket cnSocket = GetSocket(iDeviceId);
+            if (cnSocket != null)
+                cnSocket.CipSocket.SendUpdateRequest();
         }
 
         public void SendUpdateRequestEOU(int iDeviceId)
         {
-            GetSocket(iDeviceId).CipSocket.SendUpdateRequestEOU();
+            CnTcpCipClientSocket cnSocket = GetSocket(iDeviceId);
+            if (cnSocket != null)
+                cnSocket.CipSocket.SendUpdateRequestEOU();
         }
 
         public void SendSelectiveUpdateRequest(int iDeviceId)
         {
-            GetSocket(iDeviceId).CipSocket.SendSelectiveUpdateRequest();
+            CnTcpCipClientSocket cnSocket = GetSocket(iDeviceId);
+            if (cnSocket != null)
+                cnSocket.CipSocket.SendSelectiveUpdateRequest();
         }
 
         public void SendEndofJoinQueryResponse(int iDeviceId)
         {
-            GetSocket(iDeviceId).CipSocket.SendEndofJoinQueryResponse();
+            CnTcpCipClientSocket cnSocket = GetSocket(iDeviceId);
+            if (cnSocket != null)
+                cnSocket.CipSocket.SendEndofJoinQueryResponse();
         }
         /// <summary>
         /// Send one join cms message to given client

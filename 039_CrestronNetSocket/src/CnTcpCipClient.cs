@@ -217,10 +217,10 @@ namespace Crestron.Net.Socket
         /// </summary>
         public void SendUpdateRequest(int iDeviceId)
         {
-            // These request senders do not check for null: an unknown device ID throws
-            // NullReferenceException to the caller, unlike SendJoin.
+            // As in SendJoin, an unknown device ID sends nothing.
             CnTcpCipClientSocket socket = GetSocket(iDeviceId);
-            socket.SendUpdateRequest();
+            if (socket != null)
+                socket.SendUpdateRequest();
         }
 
         /// <summary>
@@ -230,7 +230,8 @@ namespace Crestron.Net.Socket
         public void SendUpdateRequestEOU(int iDeviceId)
         {
             CnTcpCipClientSocket socket = GetSocket(iDeviceId);
-            socket.SendUpdateRequestEOU();
+            if (socket != null)
+                socket.SendUpdateRequestEOU();
         }
 
         /// <summary>
@@ -239,7 +240,8 @@ namespace Crestron.Net.Socket
         public void SendSelectiveUpdateRequest(int iDeviceId)
         {
             CnTcpCipClientSocket socket = GetSocket(iDeviceId);
-            socket.SendSelectiveUpdateRequest();
+            if (socket != null)
+                socket.SendSelectiveUpdateRequest();
         }
 
         /// <summary>
@@ -248,7 +250,8 @@ namespace Crestron.Net.Socket
         public void SendEndofJoinQueryResponse(int iDeviceId)
         {
             CnTcpCipClientSocket socket = GetSocket(iDeviceId);
-            socket.SendEndofJoinQueryResponse();
+            if (socket != null)
+                socket.SendEndofJoinQueryResponse();
         }
 
         /// <summary>

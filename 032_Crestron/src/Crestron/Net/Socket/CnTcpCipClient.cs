@@ -279,25 +279,29 @@ namespace Crestron.Net.Socket
 		{
 			// These request methods target the first socket found for the device id.
 			CnTcpCipClientSocket socket = this.GetSocket(iDeviceId);
-			socket.CipSocket.SendUpdateRequest();
+			if (socket != null)
+				socket.CipSocket.SendUpdateRequest();
 		}
 
         public void SendUpdateRequestEOU(int iDeviceId)
         {
             CnTcpCipClientSocket socket = this.GetSocket(iDeviceId);
-            socket.CipSocket.SendUpdateRequestEOU();
+            if (socket != null)
+                socket.CipSocket.SendUpdateRequestEOU();
         }
 
         public void SendSelectiveUpdateRequest(int iDeviceId)
         {
             CnTcpCipClientSocket socket = this.GetSocket(iDeviceId);
-            socket.CipSocket.SendSelectiveUpdateRequest();
+            if (socket != null)
+                socket.CipSocket.SendSelectiveUpdateRequest();
         }
 
 		public void SendEndofJoinQueryResponse(int iDeviceId)
 		{
 			CnTcpCipClientSocket socket = this.GetSocket(iDeviceId);
-			socket.CipSocket.SendEndofJoinQueryResponse();
+			if (socket != null)
+				socket.CipSocket.SendEndofJoinQueryResponse();
 		}
 
 		public void SendJoin(CnsMsg msg, int iDeviceId)
