@@ -48,8 +48,8 @@ namespace Crestron.Net.Socket
                         ref iIndex, ref header, iTotalBytes);
                     break;
                 case TcpCipPacketType.HeartbeatResponse:
-                    // Each response cancels one outstanding heartbeat.
-                    m_iMissedHeartbeat--;
+                    // A response clears the count of unanswered heartbeats.
+                    m_iMissedHeartbeat = 0;
                     break;
             }
             // 

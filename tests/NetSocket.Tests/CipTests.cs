@@ -212,6 +212,28 @@ namespace NetSocket.Tests
             }
         }
 
+        [Fact]
+        public void PseudoClientStopsReportingAMissedHeartbeatOnceAnswered()
+        {
+            int port = Wait.FreePort();
+            var missed = new BlockingCollection<HeartbeatEventArgs>();
+            using (Firmware fw = new Firmware(port))
+            using (CnTcpCipClientSocketPseudo client = new CnTcpCipClientSocketPseudo())
+            {
+                client.HeartbeatInterval = 100;
+                client.HeartbeatEvent += (s, e) => missed.Add(e);
+                client.Initialize("127.0.0.1", port);
+                Assert.True(Wait.Until(() => fw.Client != null && client.Connected));
+
+                // one heartbeat goes unanswered, the later ones are answered again
+                int n = 0;
+                fw.Client.HeartbeatRequestEvent += s => { if (n++ > 0) fw.Client.SendHeartbeatResponse(); };
+                Wait.Take(missed, e => true);
+                System.Threading.Thread.Sleep(1000);
+                Assert.InRange(missed.Count, 0, 1);
+            }
+        }
+
         static byte[] ReadExactly(NetworkStream ns, int n)
         {
             byte[] buf = new byte[n];

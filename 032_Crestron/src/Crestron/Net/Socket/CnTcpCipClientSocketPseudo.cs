@@ -56,8 +56,8 @@ namespace Crestron.Net.Socket
                     break;
 
                 case TcpCipPacketType.HeartbeatResponse:
-                    // Each response cancels one send counted in SendHeartbeat.
-                    base.m_iMissedHeartbeat--;
+                    // A response clears the count of sends kept in SendHeartbeat.
+                    base.m_iMissedHeartbeat = 0;
                     break;
             }
             iIndex = (num + 1) + 2 + header.PacketLen;
