@@ -76,9 +76,9 @@ namespace Crestron.Net.Socket
                 {
                     foreach (CnTcpCipServerSocket toCompare in this)
                     {
-                        // The existing socket's IpId is compared with args.DeviceId, on the same
-                        // host as the sender.
-                        if (toCompare.IpHost == socket.IpHost && toCompare.CipSocket.IpId == args.DeviceId)
+                        // An existing socket other than the sender, on the same host, whose IpId
+                        // equals args.DeviceId.
+                        if (!object.ReferenceEquals(toCompare, socket) && toCompare.IpHost == socket.IpHost && toCompare.CipSocket.IpId == args.DeviceId)
                         {
                             Remove(toCompare);
                             toCompare.Dispose();

@@ -100,7 +100,7 @@ namespace Crestron.Net.Socket
                 {
                     foreach (CnTcpCipServerSocket serverSocket in this)
                     {
-                        if (serverSocket.IpHost == socket.IpHost)
+                        if (!object.ReferenceEquals(serverSocket, socket) && serverSocket.IpHost == socket.IpHost)
                         {
                             if (serverSocket.CipSocket.IpId == args.DeviceId)
                             {
