@@ -95,6 +95,10 @@ namespace Crestron.Net.Socket
             serverSocket.SessionSecureMode = m_secureMode;
             serverSocket.Port = m_listener.Port;
             serverSocket.OnConnected(tcpClient);
+            if ((tcpClient.Client == null) || !tcpClient.Client.Connected)
+            {
+                return;
+            }
             args.CustParam = serverSocket;
             base.OnConnected(serverSocket, args);
         }

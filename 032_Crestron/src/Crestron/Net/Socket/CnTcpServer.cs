@@ -65,6 +65,10 @@ namespace Crestron.Net.Socket
             serverSocket.SessionSecureMode = this.m_secureMode;
             serverSocket.Port = this.m_listener.Port;
             serverSocket.OnConnected(client);
+            if ((client.Client == null) || !client.Client.Connected)
+            {
+                return;
+            }
             // Base listeners receive the wrapping socket, both as sender and in CustParam, instead
             // of the raw TcpClient.
             args.CustParam = serverSocket;
