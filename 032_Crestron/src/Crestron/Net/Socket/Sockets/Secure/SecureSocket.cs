@@ -76,7 +76,7 @@ namespace Crestron.Net.Socket.Sockets.Secure
 
 			try
 			{
-				m_parent.SecureStream.AuthenticateAsServer(new X509Certificate2(strCertificate, CSecureConfig.GetCertViewKey()), false, SslProtocols.Tls, true);
+				m_parent.SecureStream.AuthenticateAsServer(new X509Certificate2(strCertificate, CSecureConfig.GetCertViewKey()), false, SslProtocols.Tls | SslProtocols.Tls11 | SslProtocols.Tls12, true);
 			}
 			catch (ObjectDisposedException obEx)
 			{
@@ -198,6 +198,11 @@ namespace Crestron.Net.Socket.Sockets.Secure
 				}
 				
 				LoadServerCertifcate();
+
+				if (!m_parent.SecureStream.IsAuthenticated)
+				{
+					return false;
+				}
 			}
 
 			return true;
