@@ -36,7 +36,7 @@ namespace Crestron.Net.Utils
             {
                 int pos = strEmail.IndexOf('@');
                 string user = strEmail.Substring(0, pos);
-                int end = strEmail.IndexOf(".com", StringComparison.CurrentCultureIgnoreCase);
+                int end = strEmail.EndsWith(".com", StringComparison.CurrentCultureIgnoreCase) ? strEmail.Length - 4 : strEmail.Length;
                 // just use the domain name without .com
                 string domain = strEmail.Substring(pos + 1, end - pos - 1);
 

@@ -38,7 +38,7 @@ namespace Crestron.Net.Utils
                 int iPos = strEmail.IndexOf('@');
                 string strPreAtMark = strEmail.Substring(0, iPos);
 
-                int iComPos = strEmail.IndexOf(".com", StringComparison.CurrentCultureIgnoreCase );
+                int iComPos = strEmail.EndsWith(".com", StringComparison.CurrentCultureIgnoreCase ) ? strEmail.Length - 4 : strEmail.Length;
                 string strPostAtMark = strEmail.Substring(iPos + 1, iComPos - iPos - 1);
 
                 return AuthenticateAD( strPostAtMark, strPreAtMark, strPwd);
