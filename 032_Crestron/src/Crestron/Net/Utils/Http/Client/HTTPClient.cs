@@ -255,12 +255,12 @@ namespace Crestron.Net.Utils.Http.Client
                 //set up the websrequest global parameters
                 if (certValidate)
                 {
-                    ServicePointManager.ServerCertificateValidationCallback += new RemoteCertificateValidationCallback(ValidateRemoteCertificate);
+                    ServicePointManager.ServerCertificateValidationCallback = new RemoteCertificateValidationCallback(ValidateRemoteCertificate);
                     ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls;
                 }
                 else
                 {
-                    ServicePointManager.ServerCertificateValidationCallback += new RemoteCertificateValidationCallback(NoValidateRemoteCertificate);
+                    ServicePointManager.ServerCertificateValidationCallback = new RemoteCertificateValidationCallback(NoValidateRemoteCertificate);
                     ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls;
                 }
 
@@ -326,12 +326,12 @@ namespace Crestron.Net.Utils.Http.Client
                 //set up the websrequest global parameters
                 if (certValidate)
                 {
-                    ServicePointManager.ServerCertificateValidationCallback += new RemoteCertificateValidationCallback(ValidateRemoteCertificate);
+                    ServicePointManager.ServerCertificateValidationCallback = new RemoteCertificateValidationCallback(ValidateRemoteCertificate);
                     ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls;
                 }
                 else
                 {
-                    ServicePointManager.ServerCertificateValidationCallback += new RemoteCertificateValidationCallback(NoValidateRemoteCertificate);
+                    ServicePointManager.ServerCertificateValidationCallback = new RemoteCertificateValidationCallback(NoValidateRemoteCertificate);
                     ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls;
                 }
 
@@ -382,12 +382,12 @@ namespace Crestron.Net.Utils.Http.Client
 	        {
                 if (certValidate)
                 {
-                    ServicePointManager.ServerCertificateValidationCallback += new RemoteCertificateValidationCallback(ValidateRemoteCertificate);
+                    ServicePointManager.ServerCertificateValidationCallback = new RemoteCertificateValidationCallback(ValidateRemoteCertificate);
                     ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls;
                 }
                 else
                 {
-                    ServicePointManager.ServerCertificateValidationCallback += new RemoteCertificateValidationCallback(NoValidateRemoteCertificate);
+                    ServicePointManager.ServerCertificateValidationCallback = new RemoteCertificateValidationCallback(NoValidateRemoteCertificate);
                     ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls;
                 }
 
@@ -427,12 +427,12 @@ namespace Crestron.Net.Utils.Http.Client
 
                 if (certValidate)
                 {
-                    ServicePointManager.ServerCertificateValidationCallback += new RemoteCertificateValidationCallback(ValidateRemoteCertificate);
+                    ServicePointManager.ServerCertificateValidationCallback = new RemoteCertificateValidationCallback(ValidateRemoteCertificate);
                     ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls;
                 }
                 else
                 {
-                    ServicePointManager.ServerCertificateValidationCallback += new RemoteCertificateValidationCallback(NoValidateRemoteCertificate);
+                    ServicePointManager.ServerCertificateValidationCallback = new RemoteCertificateValidationCallback(NoValidateRemoteCertificate);
                     ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls;
                 }
 
@@ -485,19 +485,17 @@ namespace Crestron.Net.Utils.Http.Client
             {
                 if (certValidate)
                 {
-                    ServicePointManager.ServerCertificateValidationCallback += new RemoteCertificateValidationCallback(ValidateRemoteCertificate);
+                    ServicePointManager.ServerCertificateValidationCallback = new RemoteCertificateValidationCallback(ValidateRemoteCertificate);
                     ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls;
                 }
                 else
                 {
-                    ServicePointManager.ServerCertificateValidationCallback += new RemoteCertificateValidationCallback(NoValidateRemoteCertificate);
+                    ServicePointManager.ServerCertificateValidationCallback = new RemoteCertificateValidationCallback(NoValidateRemoteCertificate);
                     ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls;
                 }
 
-                Console.ReadLine();
                 //client
                 WebClient wCli = new WebClient();
-                Console.ReadLine();
 
 
                 byte[] bytes = System.Text.Encoding.ASCII.GetBytes(msg);
@@ -532,12 +530,12 @@ namespace Crestron.Net.Utils.Http.Client
             {
                 if (certValidate)
                 {
-                    ServicePointManager.ServerCertificateValidationCallback += new RemoteCertificateValidationCallback(ValidateRemoteCertificate);
+                    ServicePointManager.ServerCertificateValidationCallback = new RemoteCertificateValidationCallback(ValidateRemoteCertificate);
                     ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls;
                 }
                 else
                 {
-                    ServicePointManager.ServerCertificateValidationCallback += new RemoteCertificateValidationCallback(NoValidateRemoteCertificate);
+                    ServicePointManager.ServerCertificateValidationCallback = new RemoteCertificateValidationCallback(NoValidateRemoteCertificate);
                     ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls;
                 }
 
@@ -600,12 +598,12 @@ namespace Crestron.Net.Utils.Http.Client
             string newString = null;
             if (certValidate)
             {
-                ServicePointManager.ServerCertificateValidationCallback += new RemoteCertificateValidationCallback(ValidateRemoteCertificate);
+                ServicePointManager.ServerCertificateValidationCallback = new RemoteCertificateValidationCallback(ValidateRemoteCertificate);
                 ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls;
             }
             else
             {
-                ServicePointManager.ServerCertificateValidationCallback += new RemoteCertificateValidationCallback(NoValidateRemoteCertificate);
+                ServicePointManager.ServerCertificateValidationCallback = new RemoteCertificateValidationCallback(NoValidateRemoteCertificate);
                 ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls;
             }
 
@@ -618,12 +616,12 @@ namespace Crestron.Net.Utils.Http.Client
 
                     if (certValidate)
                     {
-                        ServicePointManager.ServerCertificateValidationCallback += new RemoteCertificateValidationCallback(ValidateRemoteCertificate);
+                        ServicePointManager.ServerCertificateValidationCallback = new RemoteCertificateValidationCallback(ValidateRemoteCertificate);
                         ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls;
                     }
                     else
                     {
-                        ServicePointManager.ServerCertificateValidationCallback += new RemoteCertificateValidationCallback(NoValidateRemoteCertificate);
+                        ServicePointManager.ServerCertificateValidationCallback = new RemoteCertificateValidationCallback(NoValidateRemoteCertificate);
                         ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls;
                     }
 
