@@ -109,7 +109,7 @@ namespace Crestron.Net.Utils.MessageQueue
                     {
                         m_threadMsg = Thread.CurrentThread;
                     }
-                    else
+                    else if (m_threadMsg == Thread.CurrentThread)
                     {
                         m_threadMsg = null;
                     }

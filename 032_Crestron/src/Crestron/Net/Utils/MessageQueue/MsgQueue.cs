@@ -141,6 +141,7 @@ namespace Crestron.Net.Utils.MessageQueue
         private int m_iMsgBufCount;
         private bool m_bExiting;
         private bool m_bDispatchingMsg;
+        private bool m_bInDispatch;
 
         // Main message processing thread.
         private Thread m_threadMsg;
@@ -180,10 +181,11 @@ namespace Crestron.Net.Utils.MessageQueue
             {
                 lock (m_syncObjThreadAlive)
                 {
-                    if (m_threadMsg != null)
+                    if (m_threadMsg != null && m_bInDispatch)
                     {
                         // The timer is stopped first because AutoReset would otherwise fire again
                         // while the abort unwinds.
+                        m_bInDispatch = false;
                         m_threadKeepAliveTimer.Stop();
                         m_threadMsg.Abort();
                     }
@@ -208,7 +210,7 @@ namespace Crestron.Net.Utils.MessageQueue
                         // ProcessMsgs clears it before the thread goes back to the pool.
                         m_threadMsg = Thread.CurrentThread;
                     }
-                    else
+                    else if (m_threadMsg == Thread.CurrentThread)
                     {
                         m_threadMsg = null;
                     }
@@ -265,7 +267,17 @@ namespace Crestron.Net.Utils.MessageQueue
                 m_threadKeepAliveTimer.Start();
                 stopwatch.Start();
 
+                lock (m_syncObjThreadAlive)
+                {
+                    m_bInDispatch = true;
+                }
+
                 DispatchMsg(msg);
+
+                lock (m_syncObjThreadAlive)
+                {
+                    m_bInDispatch = false;
+                }
             }
             catch (ThreadAbortException tae)
             {
