@@ -204,7 +204,7 @@ namespace UtsWebUpgrader.Comm
                 // Handlers are attached to this call's client only. An existing file at
                 // localLocation is overwritten.
                 client.DownloadFileAsync(OrgUri, localLocation);
-                fRetVal = false;
+                fRetVal = true;
                 
             }
             catch (System.Net.WebException webException)
