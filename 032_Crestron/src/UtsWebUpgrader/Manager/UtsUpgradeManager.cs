@@ -329,7 +329,7 @@ namespace UtsWebUpgrader.Manager
 
                     // UTS development server : try to read an experimental registry setting
                     string stringLocation = "HKEY_LOCAL_MACHINE\\SOFTWARE\\Microsoft\\LyncRoom\\Update\\";
-                    int pvalue = (int)Registry.GetValue(stringLocation, @"UpdateFromInternalHttp", 0);
+                    int pvalue = (Registry.GetValue(stringLocation, @"UpdateFromInternalHttp", 0) as int?) ?? 0;
 
                     if (pvalue > 0)
                     {
@@ -860,6 +860,10 @@ namespace UtsWebUpgrader.Manager
                 //===========================================================
                 String sFailFilePath = String.Empty;
                 sFailFilePath = System.Environment.GetEnvironmentVariable("CRESTRON_FIRMWARE_UPDATE");
+                if (sFailFilePath == null)
+                {
+                    sFailFilePath = @"D:\UPDATETEMP\";
+                }
                 sFailFilePath += @"\";
                 sFailFilePath += @"fail.dat";
 
@@ -881,6 +885,10 @@ namespace UtsWebUpgrader.Manager
                     //===========================================================
                     String sFinishFilePath = String.Empty;
                     sFinishFilePath = System.Environment.GetEnvironmentVariable("CRESTRON_FIRMWARE_UPDATE");
+                    if (sFinishFilePath == null)
+                    {
+                        sFinishFilePath = @"D:\UPDATETEMP\";
+                    }
                     sFinishFilePath += @"\";
                     sFinishFilePath += @"finish.dat";
 
