@@ -5,6 +5,7 @@ namespace HuddlyDotNetSrv
     public static class ConsoleLogger
     {
         private static StreamWriter logFile;
+        private static TextWriter originalOut;
 
         /// <summary>
         /// Appends to filePath. Everything written through Console, including CSaveMessages
@@ -12,13 +13,14 @@ namespace HuddlyDotNetSrv
         /// </summary>
         public static void StartLogging(string filePath)
         {
+            originalOut = Console.Out;
             logFile = new StreamWriter(filePath, true);
             Console.SetOut(logFile);
         }
 
         public static void StopLogging()
         {
-            Console.SetOut(Console.Out);
+            Console.SetOut(originalOut);
             // Must follow StartLogging; otherwise logFile is null.
             logFile.Dispose();
         }
