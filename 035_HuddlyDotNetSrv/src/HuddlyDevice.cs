@@ -69,6 +69,7 @@ namespace HuddlyDotNetSrv
         {
             try
             {
+                mre.Reset();
                 RaiseDetectionEvent("Start monitoring...");
                 using var sp = SetupServiceProvider();
                 using var huddlySdk = sp.GetRequiredService<ISdk>();
@@ -99,6 +100,7 @@ namespace HuddlyDotNetSrv
 
                 RaiseDetectionEvent("Stop monitoring...");
                 m_bQuitCounting = true;
+                mre.Set();
 
             }
             catch (Exception ex)
