@@ -1,11 +1,14 @@
 using System;
 using System.Collections.Concurrent;
+using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
+using Crestron.Component.Models;
 using Crestron.Device.Models;
 using Hydrogen.TestHosts;
 using Net.IOTHUB.FCS;
 using Net.IOTHUB.Hydrogen;
+using Net.IOTHUB.Hydrogen.Devices;
 using Net.IOTHUB.Hydrogen.Enums;
 using Net.IOTHUB.Hydrogen.Events;
 using Newtonsoft.Json.Linq;
@@ -98,6 +101,36 @@ namespace NetIOTHUB.Tests
                 Assert.True(s.Registrations.TryTake(out reg, 5000));
                 Assert.Equal(DeviceRegistrationStatus.RegistrationFailed, reg.eStatus);
             }
+        }
+
+        [Fact]
+        public void UnreadableRegistrationAnswerWaitsToRetryAndCancelEndsIt()
+        {
+            using (var s = new Session("{}"))
+            {
+                var registering = s.Mgr.RegisterDevice();
+                Assert.False(registering.Wait(2000));
+                s.Mgr.CancelFCSRegistration();
+                Assert.True(registering.Wait(5000));
+                Assert.False(s.Mgr.IsRegistered);
+            }
+        }
+
+        [Fact]
+        public void EachOperationOfACloudChangeRaisesItsOwnUpdate()
+        {
+            var mgr = new HydrogenMgr(new HydrogenDetails());
+            var types = new List<MessageType>();
+            mgr.HydrogenDeviceUpdateEvent += (s, e) => types.Add(e.Type);
+            var ops = new List<DeviceOperation>
+            {
+                new DeviceOperation { TargetObject = "CameraAccessory", Operation = DeviceOperation.OperationEnum.SetPartial },
+                new DeviceOperation { TargetObject = "IpTable", Operation = DeviceOperation.OperationEnum.SetPartial }
+            };
+            var change = JObject.Parse("{\"CameraAccessory\":{\"Version\":\"1\"},\"IpTable\":{\"Version\":\"1\"}}").ToObject<Device>();
+
+            Assert.True(mgr.ProcessTelemetryDeviceCommand(new TelemetryDevice { Device = change, Action = new MergeAction { Operations = ops } }));
+            Assert.Equal(new List<MessageType> { MessageType.CameraAccessory, MessageType.IpTable }, types);
         }
 
         [Fact]

@@ -221,8 +221,9 @@ namespace Net.IOTHUB.Hydrogen
 
                 HydrogenFirstContactClient fcsClient = new HydrogenFirstContactClient(_HydrogenRegisterDetails.URL);
 
-                // The loop repeats only when CreateAsync returns null, and then at once with no
-                // wait between tries. A response without a key ends the call with that response's
+                // The loop repeats only when CreateAsync returns null, after waiting
+                // HttpsRegistrationRetryInterval minutes, and stops if CancelFCSRegistration is
+                // called. A response without a key ends the call with that response's
                 // status. An exception ends it as RegistrationFailed. Neither of these retries
                 // here. The retry interval from the response is only stored for the caller to use.
                 do
@@ -265,6 +266,14 @@ namespace Net.IOTHUB.Hydrogen
 
                         IsRegistered = false;
                         FSCRegistrationStatusEvent(this, new FCSRegisterStatusEvent(Net.IOTHUB.FCS.DeviceRegistrationStatus.RegistrationFailed, ex.Message));
+                        return;
+                    }
+
+                    await Task.Delay(TimeSpan.FromMinutes(HttpsRegistrationRetryInterval), _FCSRegisterationCancellationToken.Token).ContinueWith(t => { });
+                    if (_FCSRegisterationCancellationToken.IsCancellationRequested)
+                    {
+                        DbgTrace.TraceAlways("First Contact registration cancelled.");
+                        IsRegistered = false;
                         return;
                     }
 
@@ -494,6 +503,14 @@ namespace Net.IOTHUB.Hydrogen
 
                         IsRegistered = false;
                         FSCRegistrationStatusEvent(this, new FCSRegisterStatusEvent(Net.IOTHUB.FCS.DeviceRegistrationStatus.RegistrationFailed, ex.Message));
+                        return;
+                    }
+
+                    await Task.Delay(TimeSpan.FromMinutes(HttpsRegistrationRetryInterval), cancellationToken.Token).ContinueWith(t => { });
+                    if (cancellationToken.IsCancellationRequested)
+                    {
+                        DbgTrace.TraceAlways("First Contact registration cancelled.");
+                        IsRegistered = false;
                         return;
                     }
                 }
@@ -2683,7 +2700,11 @@ namespace Net.IOTHUB.Hydrogen
                                         Pri     = 1,
                                         Sid     = 1,
                                         Device  = _MergedDevice,
-                                        Action  = a
+                                        Action  = new MergeAction()
+                                        {
+                                            Version    = a.Version,
+                                            Operations = new List<DeviceOperation>() { o2 }
+                                        }
                                     };
 
                                     // The update event is raised before any reply, so a subscriber
