@@ -157,11 +157,11 @@ namespace Net.IOTHUB.Hydrogen
 										{
 											break;
 										}
-										// When fewer messages are queued than the limit, all of
-										// them are sent oldest-first.
-										if (m_iMaxMsgCount > m_msgList.Count)
+										// When fewer messages are queued than the remaining limit,
+										// all of them are sent oldest-first.
+										if ((m_iMaxMsgCount - m_iMsgProcessCount) > m_msgList.Count)
 										{
-											for (j = 0; j < m_msgList.Count; j++)
+											while (m_msgList.Count > 0)
 											{
 												obj = m_msgList[0];
 												m_msgList.RemoveAt(0);
