@@ -37,9 +37,11 @@ namespace FlexCare {
                 }
                 Claim ret;
                 isAdmin = IsAdmin(out ret);
-                // Without administrator rights no MainWindow is created.
+                // Without administrator rights no MainWindow is created and the application shuts down.
                 if (isAdmin) {
                     MainWindow mainWindow = new MainWindow();
+                } else {
+                    App.Current.Shutdown();
                 }
 
                 mutex.ReleaseMutex();
@@ -60,8 +62,8 @@ namespace FlexCare {
                 List<Claim> list = new List<Claim>(principal.UserClaims);
 
                 // S-1-5-32-544 is the well-known SID of the built-in Administrators group. A claim
-                // holding it marks the user as an administrator.
-                Claim admin = list.Find(p => p.Value.Contains("S-1-5-32-544"));
+                // of type GroupSid holding it marks the user as an administrator.
+                Claim admin = list.Find(p => p.Type == ClaimTypes.GroupSid && p.Value.Contains("S-1-5-32-544"));
                 C = admin;
                 return admin != null;
             } else {
