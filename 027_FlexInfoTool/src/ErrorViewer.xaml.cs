@@ -69,14 +69,14 @@ namespace FlexInfoTool
             ErrorLog = T.ErrorLog;
             ErrorCount = ErrorLog.ErrorList.Count;
             // Shows the first error only when there is at least one. With none, the window closes
-            // from inside its constructor.
+            // once it has loaded.
             if (ErrorLog.NumberOfErrors >= CurrentErrorNumber)
             {
                 CurrentError = ErrorLog.ErrorList[CurrentErrorNumber-1];
             }
             else
             {
-                Close();
+                Loaded += (s, a) => Close();
             }
         }
 
@@ -93,7 +93,7 @@ namespace FlexInfoTool
             }
             else
             {
-                Close();
+                Loaded += (s, a) => Close();
             }
         }
 

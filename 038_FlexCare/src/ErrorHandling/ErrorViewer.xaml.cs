@@ -72,7 +72,7 @@ namespace FlexCare.ErrorHandling
             }
             else
             {
-                this.Close();
+                this.Loaded += (s, a) => this.Close();
             }
         }
 
