@@ -27,9 +27,10 @@ namespace FlexCare.ErrorHandling
 
         private void ShowLogs()
         {
+            txtLogs.Text = string.Empty;
             foreach (var s in GV.GeneralLogger)
             {
-                txtLogs.Text = s;
+                txtLogs.Text += s + System.Environment.NewLine;
             }
         }
     }
