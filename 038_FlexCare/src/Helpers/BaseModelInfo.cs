@@ -591,7 +591,7 @@ namespace FlexCare.Helpers
                             // matches a soundbar named "sb-1". Only the serial is copied.
                             if (GV.FlexCareSavedDevices?.Any(a => a.Model?.ToLowerInvariant().Contains(modelInfo.ModelName.ToLowerInvariant()) ?? false) ?? false)
                             {
-                                var dev = GV.FlexCareSavedDevices.First(a => a.Model.ToLowerInvariant().Contains(modelInfo.ModelName.ToLowerInvariant()));
+                                var dev = GV.FlexCareSavedDevices.First(a => a.Model?.ToLowerInvariant().Contains(modelInfo.ModelName.ToLowerInvariant()) ?? false);
                                 modelInfo.SerialNumber = dev.SerialNumber;
                             }
                         }
