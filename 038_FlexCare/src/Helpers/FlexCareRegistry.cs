@@ -274,9 +274,9 @@ namespace FlexCare.Helpers
             FlexCareLocalDevice flexCareLocalDevice = null;
             if (KeyExists(Registry.LocalMachine, baseKey))
             {
-                // This opens the 64-bit view, while KeyExists and the writers use
+                // This opens the default view, the same one KeyExists and the writers use through
                 // Registry.LocalMachine, which follows the bitness of the process.
-                using (RegistryKey reg = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry64))
+                using (RegistryKey reg = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Default))
                 {
                     using (RegistryKey baseKeyReg = reg.OpenSubKey(baseKey))
                     {
@@ -319,7 +319,7 @@ namespace FlexCare.Helpers
             {
                 if (KeyExists(Registry.LocalMachine, baseKey))
                 {
-                    using (RegistryKey reg = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry64))
+                    using (RegistryKey reg = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Default))
                     {
                         using (RegistryKey baseKeyReg = reg.OpenSubKey(baseKey))
                         {
