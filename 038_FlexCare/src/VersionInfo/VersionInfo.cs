@@ -390,7 +390,7 @@ namespace FlexCare.VersionInfo
             string oString = string.Empty;
 
             foreach (ManagementObject objMO in objMOS.Get())
-                oString = objMO.GetPropertyValue("MACAddress").ToString() ?? null;
+                oString = objMO.GetPropertyValue("MACAddress")?.ToString() ?? oString;
 
 
             return oString.Replace(":", string.Empty);
