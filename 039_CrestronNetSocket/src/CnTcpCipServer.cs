@@ -328,7 +328,7 @@ namespace Crestron.Net.Socket
             if (socket != null)
             {
                 CnsDbg.TraceAlways(TraceEventType.Information, "SendReservedAnalogQuery to client id={0}, hotst={1}", iIpId, strHost);
-                socket.SendReservedJoinQuery(CntCmdType.MultiDigitalJoinQuery, joins);
+                socket.SendReservedJoinQuery(CntCmdType.MultiAnalogJoinQuery, joins);
             }
         }
 
@@ -345,7 +345,7 @@ namespace Crestron.Net.Socket
             if (socket != null)
             {
                 CnsDbg.TraceAlways(TraceEventType.Information, "SendReservedSerialQuery to client id={0}, hotst={1}", iIpId, strHost);
-                socket.SendReservedJoinQuery(CntCmdType.MultiDigitalJoinQuery, joins);
+                socket.SendReservedJoinQuery(CntCmdType.MultiSerialJoinQuery, joins);
             }
         }
 

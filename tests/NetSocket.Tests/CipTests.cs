@@ -161,6 +161,43 @@ namespace NetSocket.Tests
         }
 
         [Fact]
+        public void ServerQueriesReservedJoinsOfTheAskedKind()
+        {
+            int port = Wait.FreePort();
+            var toServer = new BlockingCollection<TcpCipEventArgs>();
+            using (CnTcpCipServer server = new CnTcpCipServer())
+            using (TcpClient device = new TcpClient())
+            {
+                server.CipEvent += (s, e) => toServer.Add(e);
+                server.Initialize(port);
+                device.Connect(IPAddress.Loopback, port);
+                NetworkStream ns = device.GetStream();
+                ns.ReadTimeout = 10000;
+                int len = 0;
+                byte[] req = CnsPacker.PackCipConnect(0x33, (byte)TcpCipPacketModeFlag.HbDrptRequest, ref len);
+                ns.Write(req, 0, len);
+                len = 0;
+                byte[] hb = CnsPacker.PackHeartbeat(0, ref len);
+                ns.Write(hb, 0, len);
+                Wait.Take(toServer, e => e.CipEventType == TcpCipEventType.Heartbeat);
+
+                server.SendReservedAnalogQuery(0x33, "127.0.0.1", null);
+                server.SendReservedSerialQuery(0x33, "127.0.0.1", null);
+                var kinds = new List<int>();
+                while (kinds.Count < 2)
+                {
+                    byte[] head = ReadExactly(ns, 3);
+                    int i = 1;
+                    byte[] body = ReadExactly(ns, DH.ReadUInt16(head, ref i));
+                    if (head[0] == (byte)TcpCipPacketType.Data && body.Length > 4 && body[3] == (byte)CntPacketType.Command
+                        && body[4] >= (int)CntCmdType.MultiDigitalJoinQuery && body[4] <= (int)CntCmdType.MultiSerialJoinQuery)
+                        kinds.Add(body[4]);
+                }
+                Assert.Equal(new List<int> { (int)CntCmdType.MultiAnalogJoinQuery, (int)CntCmdType.MultiSerialJoinQuery }, kinds);
+            }
+        }
+
+        [Fact]
         public void ServerReleasesAHeldJoinWhoseRepeatsStop()
         {
             int port = Wait.FreePort();
