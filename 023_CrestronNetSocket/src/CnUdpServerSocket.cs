@@ -51,8 +51,8 @@ namespace Crestron.Net.Socket
 				m_ipEpBroadcast = new IPEndPoint(IPAddress.Broadcast, iPort);
 
 				IPEndPoint ipep = new IPEndPoint(IPAddress.Any, iPort);
-				// Throws SocketException if the port is already bound. The exception is caught
-				// below and logged, so m_udpClient stays null and receiving never starts.
+				// Throws SocketException if the port is already bound. The exception is logged
+				// below and rethrown; m_udpClient stays null and receiving never starts.
 				m_udpClient = new UdpClient(ipep);
 				m_ipEp = ipep;
 				// Needed for sends to m_ipEpBroadcast. Without it, the socket refuses broadcast
@@ -69,6 +69,7 @@ namespace Crestron.Net.Socket
 			catch (Exception ex)
 			{
 				DbgTrace.TraceError("Failed to Start UDP Listen, err={0}", ex.Message.ToString());
+				throw;
 			}    
 		}
 

@@ -93,7 +93,7 @@ namespace Crestron.Net.Socket
             {
                 CnsDbg.TraceAlways(TraceEventType.Error, "Failed to Start UDP Listen, err={0}",
                     e.Message.ToString());
-
+                throw;
             }
         }
 

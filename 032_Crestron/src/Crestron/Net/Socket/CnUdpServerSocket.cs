@@ -70,6 +70,7 @@ namespace Crestron.Net.Socket
             catch (Exception ex)
             {
                 DbgTrace.TraceError("Failed to Start UDP Listen, err={0}", new object[] { ex.Message.ToString() });
+                throw;
             }
         }
 
