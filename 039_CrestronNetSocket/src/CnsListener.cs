@@ -56,6 +56,7 @@ namespace Crestron.Net.Socket
 			catch (Exception ex)
 			{
                 CnsDbg.TraceAlways(TraceEventType.Error, "Failed to Start tcp Listener, err={0}", ex.Message.ToString());
+                throw;
 			}
 		}
 		//==================================================================================

@@ -20,5 +20,24 @@ namespace NetSocket.Tests
                 Assert.Throws<SocketException>(() => server.Initialize(port));
             }
         }
+
+        [Fact]
+        public void TcpServerOnATakenPortTellsTheCaller()
+        {
+            TcpListener other = new TcpListener(IPAddress.Any, 0);
+            other.Start();
+            try
+            {
+                using (CnTcpConsoleServer server = new CnTcpConsoleServer())
+                {
+                    int port = ((IPEndPoint)other.LocalEndpoint).Port;
+                    Assert.Throws<SocketException>(() => server.Initialize(port));
+                }
+            }
+            finally
+            {
+                other.Stop();
+            }
+        }
     }
 }
