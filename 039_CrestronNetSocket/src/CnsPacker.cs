@@ -402,6 +402,7 @@ namespace Crestron.Net.Socket
         {
             TcpCipEventArgs args = new TcpCipEventArgs(TcpCipEventType.SelectiveClearAll, iIpId);
             CnsMsg e = new CnsMsg(CnsMsgType.Serial);
+            args.CnsMsg = e;
             args.CnsMsg.StringValue = strValue;
             return args;
         }
