@@ -29,7 +29,7 @@ namespace Crestron.Net.Utils.DebugHelper
       FileStream stream = null;
       try
       {
-        string path = Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase);
+        string path = Path.GetDirectoryName(new Uri(Assembly.GetExecutingAssembly().GetName().CodeBase).LocalPath);
         string fileName = path + "\\" + m_strCfg;
         XmlSerializer ser = new XmlSerializer(typeof(Trace));
         stream = File.Open(fileName, FileMode.Open, FileAccess.Read);
