@@ -269,13 +269,8 @@ namespace Net.IOTHUB.Hydrogen
                         return;
                     }
 
-                    await Task.Delay(TimeSpan.FromMinutes(HttpsRegistrationRetryInterval), _FCSRegisterationCancellationToken.Token).ContinueWith(t => { });
-                    if (_FCSRegisterationCancellationToken.IsCancellationRequested)
-                    {
-                        DbgTrace.TraceAlways("First Contact registration cancelled.");
-                        IsRegistered = false;
+                    if (await FCSRetryWaitCancelled(_FCSRegisterationCancellationToken))
                         return;
-                    }
 
                 } while (FCSResponse == null || FCSResponse.Key == null);
 
@@ -455,6 +450,20 @@ namespace Net.IOTHUB.Hydrogen
         #region "Internal private code"
 
         /// <summary>
+        /// Waits HttpsRegistrationRetryInterval minutes before the next First Contact try. True, with
+        /// IsRegistered cleared, when the registration was cancelled meanwhile.
+        /// </summary>
+        private async Task<bool> FCSRetryWaitCancelled(CancellationTokenSource cancellation)
+        {
+            await Task.Delay(TimeSpan.FromMinutes(HttpsRegistrationRetryInterval), cancellation.Token).ContinueWith(t => { });
+            if (!cancellation.IsCancellationRequested)
+                return false;
+            DbgTrace.TraceAlways("First Contact registration cancelled.");
+            IsRegistered = false;
+            return true;
+        }
+
+        /// <summary>
         /// Same flow as RegisterDevice() with the details set by RegisterDevice(HydrogenDetails).
         /// It does not reset IsRegistered or the intervals first. Its outer catch logs without
         /// raising FSCRegistrationStatusEvent.
@@ -506,13 +515,8 @@ namespace Net.IOTHUB.Hydrogen
                         return;
                     }
 
-                    await Task.Delay(TimeSpan.FromMinutes(HttpsRegistrationRetryInterval), cancellationToken.Token).ContinueWith(t => { });
-                    if (cancellationToken.IsCancellationRequested)
-                    {
-                        DbgTrace.TraceAlways("First Contact registration cancelled.");
-                        IsRegistered = false;
+                    if (await FCSRetryWaitCancelled(cancellationToken))
                         return;
-                    }
                 }
                 while (FCSResponse == null || FCSResponse.Key == null);
                 
