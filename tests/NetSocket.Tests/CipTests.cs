@@ -135,23 +135,14 @@ namespace NetSocket.Tests
             using (CnTcpCipServer server = new CnTcpCipServer())
             using (TcpClient device = new TcpClient())
             {
-                server.CipEvent += (s, e) => toServer.Add(e);
-                server.Initialize(port);
-                device.Connect(IPAddress.Loopback, port);
-                NetworkStream ns = device.GetStream();
-                ns.ReadTimeout = 10000;
-                int len = 0;
-                byte[] req = CnsPacker.PackCipConnect(0x33, (byte)TcpCipPacketModeFlag.HbDrptRequest, ref len);
-                ns.Write(req, 0, len);
+                NetworkStream ns = ConnectDevice(server, device, port, toServer);
                 Wait.Take(toServer, e => e.CipEventType == TcpCipEventType.Connect);
 
                 server.SendCalendarSetTimeAndDate(0x33, "127.0.0.1", 13, 45, 30, 6, 15, 25);
                 while (true)
                 {
-                    byte[] head = ReadExactly(ns, 3);
-                    int i = 1;
-                    byte[] body = ReadExactly(ns, DH.ReadUInt16(head, ref i));
-                    if (head[0] == (byte)TcpCipPacketType.Data && body.Length > 3 && body[3] == (byte)CntPacketType.Calendar)
+                    byte[] body = NextDataBody(ns);
+                    if (body.Length > 3 && body[3] == (byte)CntPacketType.Calendar)
                     {
                         Assert.Equal(new byte[] { 8, 8, 0x0E, 13, 45, 30, 6, 15, 25 }, body.Skip(2).ToArray());
                         break;
@@ -168,15 +159,8 @@ namespace NetSocket.Tests
             using (CnTcpCipServer server = new CnTcpCipServer())
             using (TcpClient device = new TcpClient())
             {
-                server.CipEvent += (s, e) => toServer.Add(e);
-                server.Initialize(port);
-                device.Connect(IPAddress.Loopback, port);
-                NetworkStream ns = device.GetStream();
-                ns.ReadTimeout = 10000;
+                NetworkStream ns = ConnectDevice(server, device, port, toServer);
                 int len = 0;
-                byte[] req = CnsPacker.PackCipConnect(0x33, (byte)TcpCipPacketModeFlag.HbDrptRequest, ref len);
-                ns.Write(req, 0, len);
-                len = 0;
                 byte[] hb = CnsPacker.PackHeartbeat(0, ref len);
                 ns.Write(hb, 0, len);
                 Wait.Take(toServer, e => e.CipEventType == TcpCipEventType.Heartbeat);
@@ -186,10 +170,8 @@ namespace NetSocket.Tests
                 var kinds = new List<int>();
                 while (kinds.Count < 2)
                 {
-                    byte[] head = ReadExactly(ns, 3);
-                    int i = 1;
-                    byte[] body = ReadExactly(ns, DH.ReadUInt16(head, ref i));
-                    if (head[0] == (byte)TcpCipPacketType.Data && body.Length > 4 && body[3] == (byte)CntPacketType.Command
+                    byte[] body = NextDataBody(ns);
+                    if (body.Length > 4 && body[3] == (byte)CntPacketType.Command
                         && body[4] >= (int)CntCmdType.MultiDigitalJoinQuery && body[4] <= (int)CntCmdType.MultiSerialJoinQuery)
                         kinds.Add(body[4]);
                 }
@@ -205,17 +187,11 @@ namespace NetSocket.Tests
             using (CnTcpCipServer server = new CnTcpCipServer())
             using (TcpClient device = new TcpClient())
             {
-                server.CipEvent += (s, e) => toServer.Add(e);
-                server.Initialize(port);
-                device.Connect(IPAddress.Loopback, port);
-                NetworkStream ns = device.GetStream();
-                int len = 0;
-                byte[] req = CnsPacker.PackCipConnect(0x33, (byte)TcpCipPacketModeFlag.HbDrptRequest, ref len);
-                ns.Write(req, 0, len);
+                NetworkStream ns = ConnectDevice(server, device, port, toServer);
                 Wait.Take(toServer, e => e.CipEventType == TcpCipEventType.Connect);
 
                 // one held press, then the device goes quiet without its release
-                len = 0;
+                int len = 0;
                 byte[] press = CnsPacker.PackDigital(0, 12, 1, null, ref len, CntPacketType.RepeatDigital);
                 ns.Write(press, 0, len);
                 Assert.Equal(1, Wait.Take(toServer, e => e.CnsMsg != null && e.CnsMsg.MsgId == 12).CnsMsg.IntValue);
@@ -268,6 +244,33 @@ namespace NetSocket.Tests
                 Wait.Take(missed, e => true);
                 System.Threading.Thread.Sleep(1000);
                 Assert.InRange(missed.Count, 0, 1);
+            }
+        }
+
+        /// <summary>A device on the loopback connects to the server with IP id 0x33; the server's events go to toServer.</summary>
+        static NetworkStream ConnectDevice(CnTcpCipServer server, TcpClient device, int port, BlockingCollection<TcpCipEventArgs> toServer)
+        {
+            server.CipEvent += (s, e) => toServer.Add(e);
+            server.Initialize(port);
+            device.Connect(IPAddress.Loopback, port);
+            NetworkStream ns = device.GetStream();
+            ns.ReadTimeout = 10000;
+            int len = 0;
+            byte[] req = CnsPacker.PackCipConnect(0x33, (byte)TcpCipPacketModeFlag.HbDrptRequest, ref len);
+            ns.Write(req, 0, len);
+            return ns;
+        }
+
+        /// <summary>The body of the next data packet the server sends; other packets are skipped.</summary>
+        static byte[] NextDataBody(NetworkStream ns)
+        {
+            while (true)
+            {
+                byte[] head = ReadExactly(ns, 3);
+                int i = 1;
+                byte[] body = ReadExactly(ns, DH.ReadUInt16(head, ref i));
+                if (head[0] == (byte)TcpCipPacketType.Data)
+                    return body;
             }
         }
 
