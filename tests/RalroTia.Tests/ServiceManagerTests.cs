@@ -36,12 +36,7 @@ namespace RalroTia.Tests
             IDeviceMonitor[] monitors = { ipMonitor, usbMonitor };
             var sdk = new Sdk(monitors);
             var wmi = new FakeWmiUsbDiscovery();
-            var telemetry = new RecordingTelemetryHandler();
-            var frames = new JpegVideoFrameLoader();
-            var driver = new SwdCameraDriver();
-            var cameras = new CameraManager(telemetry, new RtspClientFactory(TimeSpan.FromSeconds(1), TimeSpan.FromSeconds(1), TimeSpan.FromSeconds(1), RtpTransportProtocol.TCP, Models.VideoCodec.MJPEG), frames, driver);
-            var manager = new ServiceManager(null, new TelemetryClient(new TelemetryConfiguration()), sdk, monitors,
-                new UsbConnectivityMonitor(sdk, wmi), frames, cameras, new AppTelemetryManager(sdk, telemetry), new SoftwareUpdater(sdk, telemetry), driver);
+            var manager = NewManager(sdk, monitors, wmi, out var cameras);
 
             using var cts = new CancellationTokenSource();
             await manager.StartAsync(cts.Token);
@@ -94,12 +89,7 @@ namespace RalroTia.Tests
             IDeviceMonitor[] monitors = { ipMonitor };
             var sdk = new Sdk(monitors);
             var wmi = new FakeWmiUsbDiscovery();
-            var telemetry = new RecordingTelemetryHandler();
-            var frames = new JpegVideoFrameLoader();
-            var driver = new SwdCameraDriver();
-            var cameras = new CameraManager(telemetry, new RtspClientFactory(TimeSpan.FromSeconds(1), TimeSpan.FromSeconds(1), TimeSpan.FromSeconds(1), RtpTransportProtocol.TCP, Models.VideoCodec.MJPEG), frames, driver);
-            var manager = new ServiceManager(null, new TelemetryClient(new TelemetryConfiguration()), sdk, monitors,
-                new UsbConnectivityMonitor(sdk, wmi), frames, cameras, new AppTelemetryManager(sdk, telemetry), new SoftwareUpdater(sdk, telemetry), driver);
+            var manager = NewManager(sdk, monitors, wmi, out _);
 
             await manager.StartAsync(CancellationToken.None);
             await WaitFor(() => ipMonitor.IsSuspended);
@@ -109,6 +99,17 @@ namespace RalroTia.Tests
             wmi.Plug(new FakeAdapter("POE 2"));
             await Task.Delay(TimeSpan.FromSeconds(4));
             Assert.True(ipMonitor.IsSuspended);
+        }
+
+        /// <summary>The service's manager over the given SDK, monitors and WMI, with the rest made as the tests need it.</summary>
+        private static ServiceManager NewManager(Sdk sdk, IDeviceMonitor[] monitors, FakeWmiUsbDiscovery wmi, out CameraManager cameras)
+        {
+            var telemetry = new RecordingTelemetryHandler();
+            var frames = new JpegVideoFrameLoader();
+            var driver = new SwdCameraDriver();
+            cameras = new CameraManager(telemetry, new RtspClientFactory(TimeSpan.FromSeconds(1), TimeSpan.FromSeconds(1), TimeSpan.FromSeconds(1), RtpTransportProtocol.TCP, Models.VideoCodec.MJPEG), frames, driver);
+            return new ServiceManager(null, new TelemetryClient(new TelemetryConfiguration()), sdk, monitors,
+                new UsbConnectivityMonitor(sdk, wmi), frames, cameras, new AppTelemetryManager(sdk, telemetry), new SoftwareUpdater(sdk, telemetry), driver);
         }
 
         private static async Task WaitFor(Func<bool> condition)
