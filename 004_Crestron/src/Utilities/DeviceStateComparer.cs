@@ -245,10 +245,10 @@ namespace Crestron.Utilities
 
                                     JObject deviceSettingsParserObject = JObject.Parse(JsonConvert.SerializeObject(deviceSettingsParser));
 
-                                    ((JContainer)(existingDeviceSettingsObject.SelectToken(deviceOperation.TargetObject) as JObject)).Merge(deviceSettingsParserObject);
+                                    (existingDeviceSettingsObject.SelectToken(deviceOperation.TargetObject) as JObject).Merge(deviceSettingsParserObject);
                                 }
 
-                                ((JContainer)originalObjectToken).Merge(updatedObject, mergeSettings);
+                                originalObjectToken.Merge(updatedObject, mergeSettings);
                                 // Merge with MergeArrayHandling.Merge pairs array items by index,
                                 // so [a,b,c] merged with [x] gives [x,b,c].
                                 // MergeNullValueHandling.Ignore means a null in the update never

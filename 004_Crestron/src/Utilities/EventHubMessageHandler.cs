@@ -147,19 +147,19 @@ namespace Crestron.Utilities
                 if (host != null)
                 {
                     EventHubDIResolver.Log.Write($"Received Stop for owner: {host.HostName}",
-                        "", "", "", "", "", "", "", "", "", "", (NameValueCollection)null, Log.Severity.Warning);
+                        "", "", "", "", "", "", "", "", "", "", null, Log.Severity.Warning);
                     // Unregistering closes each partition processor with reason Shutdown, which
                     // skips the final checkpoint in CloseAsync.
                     await host.UnregisterEventProcessorAsync();
                 }
                 else
                     EventHubDIResolver.Log.Write("EventProcessorHost stop method is invoked and host object is null",
-                        "", "", "", "", "", "", "", "", "", "", (NameValueCollection)null, Log.Severity.Warning);
+                        "", "", "", "", "", "", "", "", "", "", null, Log.Severity.Warning);
             }
             catch (Exception err)
             {
                 EventHubDIResolver.Log.Write($"Error: Event Hub Stopped {host.HostName}.",
-                    "", "", "", "", "", "", "", "", "", "", (NameValueCollection)null, Log.Severity.Error);
+                    "", "", "", "", "", "", "", "", "", "", null, Log.Severity.Error);
                 EventHubDIResolver.Log.WriteException(err);
             }
         }
@@ -167,7 +167,7 @@ namespace Crestron.Utilities
         private static void OptionsOnExceptionReceived(object sender, ExceptionReceivedEventArgs exceptionReceivedEventArgs)
         {
             EventHubDIResolver.Log.Write($"Error: Received exception, action: {exceptionReceivedEventArgs.Action}, message： {exceptionReceivedEventArgs.Exception.Message}.",
-                "", "", "", "", "", "", "", "", "", "", (NameValueCollection)null, Log.Severity.Error);
+                "", "", "", "", "", "", "", "", "", "", null, Log.Severity.Error);
             EventHubDIResolver.Log.WriteException(exceptionReceivedEventArgs.Exception);
         }
 

@@ -107,7 +107,7 @@ namespace Crestron.Utilities
                     {
                         EventHubDIResolver.Log.Write($"Event Hub message not in window - time (utc): {DateTime.UtcNow.ToString("yyyy-MM-dd HH:mm:ss")}, enqueued time: {message.EnqueuedTimeUtc.ToString("yyyy-MM-dd HH:mm:ss")}, sequence number: {message.SequenceNumber.ToString()}, offset: {message.Offset}, partition Id: {context.Lease.PartitionId}, partition Key: {message.PartitionKey}");
                         EventHubDIResolver.Log.Write($"Bypassing incoming message on partition: {context.Lease.PartitionId}. Enqueued time out of window (15 minutes). Date/time: {eventDataMessage.ToString("yyyy-MM-dd hh:mm:ss")}",
-                            "", "", "", "", "", "", "", "", "", "", (NameValueCollection)null, Log.Severity.Warning);
+                            "", "", "", "", "", "", "", "", "", "", null, Log.Severity.Warning);
                     }
                 }
 
@@ -139,7 +139,7 @@ namespace Crestron.Utilities
         {
             EventHubDIResolver.Log.Write(
                 $"Error: {DateTime.Now.ToString()} > Close called for processor with PartitionId '{context.Lease.PartitionId}' and Owner: {context.Lease.Owner ?? string.Empty} with reason '{reason}'.",
-                "", "", "", "", "", "", "", "", "", "", (NameValueCollection)null, Log.Severity.Error);
+                "", "", "", "", "", "", "", "", "", "", null, Log.Severity.Error);
             // State is set before ProcessorClosed is raised, so subscribers already see IsClosed
             // and CloseReason.
             IsClosed = true;

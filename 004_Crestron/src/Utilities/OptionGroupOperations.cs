@@ -61,7 +61,7 @@ namespace Crestron.Utilities
             string defaultOptionGroup = "AndroidTimeZones";
 
             // The device must contain DeviceInfo.Model. A missing token makes ToString fail here.
-            var deviceModel = ((JToken)device).SelectToken("DeviceInfo.Model").ToString();
+            var deviceModel = device.SelectToken("DeviceInfo.Model").ToString();
             // Reads the cache loaded by Initialize, so documents changed since then are not seen.
             // GetDeviceModelOptions queries the database on every call instead.
             DeviceModelOptionGroups deviceOptionGroupMetaDatas = optionGroupRepository.Where(w => w.DocumentType == typeof(DeviceModelOptionGroups).Name
@@ -92,14 +92,14 @@ namespace Crestron.Utilities
             var deviceOptionGroupVersionPath = deviceOptionGroup.OptionVersionPath; ;
 
             //If device option group value is null, first version (smallest) will be the default.
-            var deviceOptionGroupValue = ((JToken)device).SelectToken(deviceOptionGroupPath)?.ToString();
+            var deviceOptionGroupValue = device.SelectToken(deviceOptionGroupPath)?.ToString();
 
             // The version is read only when the device holds a value at the group path. Otherwise
             // the null version selects the smallest version in GetOptionGroupValues.
             if (deviceOptionGroupValue == null)
                 deviceOptionGroupVersionValue = null;
             else
-                deviceOptionGroupVersionValue = ((JToken)device).SelectToken(deviceOptionGroupVersionPath)?.ToString();
+                deviceOptionGroupVersionValue = device.SelectToken(deviceOptionGroupVersionPath)?.ToString();
 
 
             var optionGroupValues = GetOptionGroupValues(deviceOptionGroupVersionValue, deviceOptionGroup);
@@ -199,7 +199,7 @@ namespace Crestron.Utilities
                     var deviceValuePath = deviceOptionGroupMetaData.ObjectPath;
 
                     // If the value is not being assigned to request
-                    var deviceValue = ((JToken)updatedDevice).SelectToken(deviceValuePath)?.ToString();
+                    var deviceValue = updatedDevice.SelectToken(deviceValuePath)?.ToString();
                     // A path the update does not set is not checked, so it is never reported as
                     // unsupported.
                     if (deviceValue == null)
@@ -217,14 +217,14 @@ namespace Crestron.Utilities
 
 
                     // Get the device value and version for device option from the device instance (valuePath, versionPath)
-                    var deviceOptionGroupValue = ((JToken)originalDevice).SelectToken(deviceOptionGroupPath)?.ToString();
+                    var deviceOptionGroupValue = originalDevice.SelectToken(deviceOptionGroupPath)?.ToString();
                     var deviceOptionGroupVersion = (string)null;
 
                     // If a device instance option path value is null, first version will be the default.
                     if (string.IsNullOrEmpty(deviceOptionGroupValue))
                         deviceOptionGroupVersion = null;
                     else
-                        deviceOptionGroupVersion = ((JToken)originalDevice).SelectToken(deviceOptionGroupVersionPath)?.ToString();
+                        deviceOptionGroupVersion = originalDevice.SelectToken(deviceOptionGroupVersionPath)?.ToString();
 
                     // Incase device instance version path is null then
                     // version will be the default (first) version with added options.

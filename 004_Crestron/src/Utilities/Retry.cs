@@ -42,13 +42,13 @@ namespace Crestron.Utilities
                     throw;
                 }
 
-                Log.Write("Retry operation " + retry + " of " + RetryCount, "", "", "", "", "", "", "", "", "", "", (System.Collections.Specialized.NameValueCollection)null, Crestron.Utilities.Log.Severity.Trace);
+                Log.Write("Retry operation " + retry + " of " + RetryCount, "", "", "", "", "", "", "", "", "", "", null, Crestron.Utilities.Log.Severity.Trace);
                 // The delay also runs after the last failed attempt, before giving up.
                 await Task.Delay(RetryInterval);
 
             } while (error && retry++ < RetryCount);
 
-            Log.Write("Exceeded operation retry count. Operation failed to complete", "", "", "", "", "", "", "", "", "", "", (System.Collections.Specialized.NameValueCollection)null, Crestron.Utilities.Log.Severity.Error);
+            Log.Write("Exceeded operation retry count. Operation failed to complete", "", "", "", "", "", "", "", "", "", "", null, Crestron.Utilities.Log.Severity.Error);
             // Callers cannot tell this apart from a successful call that returned default(T).
             return default(T);
         }

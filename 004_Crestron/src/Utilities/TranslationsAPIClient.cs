@@ -219,7 +219,7 @@ namespace Crestron.Utilities
                                 // An unknown TargetObject is logged, and DisplayedValue is then
                                 // just "Programmed " with nothing after it.
                                 default:
-                                    log.Write($"Error: Unsupported property, Target Object: {activity.Property}, {activity.TargetObject}", "", "", "", "", "", "", "", "", "", "", (NameValueCollection)null, Log.Severity.Error);
+                                    log.Write($"Error: Unsupported property, Target Object: {activity.Property}, {activity.TargetObject}", "", "", "", "", "", "", "", "", "", "", null, Log.Severity.Error);
                                     break;
                             }
                             activity.DisplayedValue = msg.ToString();

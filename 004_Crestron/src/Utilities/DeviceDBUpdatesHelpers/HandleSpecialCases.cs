@@ -265,7 +265,7 @@ namespace Crestron.Utilities.DeviceDBUpdatesHelpers
                 {
                     JObject deviceObject = JObject.FromObject(mergedSettings);
                     JToken subDeviceObject = deviceObject.SelectToken("AvioV2");
-                    var Deviceavio = (JObject)mergedSettings?.AvioV2.SanitizeSpecialCaseEdid((JObject)subDeviceObject);
+                    var Deviceavio = mergedSettings?.AvioV2.SanitizeSpecialCaseEdid((JObject)subDeviceObject);
                     mergedSettings.AvioV2 = JsonConvert.DeserializeObject<AvioV2>(Deviceavio.ToString());
                 }
                 

@@ -37,7 +37,7 @@ namespace Crestron.Utilities.DictionaryComponents.Helpers
             filters.DbCollection = dbCollection;
             
             // For keys a and b'c this gives ('a','b\'c'). An empty key list gives ().
-            var formattedKeyIds = $"({string.Join(",", keyIds.Select(k => QuoteLiteral(Convert.ToString((object)k))))})";
+            var formattedKeyIds = $"({string.Join(",", keyIds.Select(k => QuoteLiteral(Convert.ToString(k))))})";
 
             filters.QueryFields.Add(new QueryField("cid", QuoteLiteral(cid),new OperatorMapping() { Condition = Operator.Equal }));
             filters.QueryFields.Add(new QueryField("Model.Key", formattedKeyIds, new OperatorMapping() { Condition = Operator.In}));
