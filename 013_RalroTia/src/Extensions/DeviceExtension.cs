@@ -100,7 +100,7 @@ namespace RalroTia.Extensions
 
             // Only IP devices are moved here. USB devices always get NotSupported.
             return device is IIpDevice ip
-                    ? await ((IPtz)ip).SetPan(pan.Value, ct)
+                    ? await ip.SetPan(pan.Value, ct)
                     : Result.NotSupported($"{device.GetType().Name} not supported.");
         }
 
@@ -110,7 +110,7 @@ namespace RalroTia.Extensions
             if (!tilt.HasValue) return Result.NotSupported("Tilt not supported.");
 
             return device is IIpDevice ip
-                ? await ((IPtz)ip).SetTilt(tilt.Value, ct)
+                ? await ip.SetTilt(tilt.Value, ct)
                 : Result.NotSupported($"{device.GetType().Name} not supported.");
         }
 
@@ -120,7 +120,7 @@ namespace RalroTia.Extensions
             if (!zoom.HasValue) return Result.NotSupported("Zoom not supported.");
 
             return device is IIpDevice ip
-                ? await ((IPtz)ip).SetZoom(zoom.Value, ct)
+                ? await ip.SetZoom(zoom.Value, ct)
                 : Result.NotSupported($"{device.GetType().Name} not supported.");
         }
 
@@ -293,7 +293,7 @@ namespace RalroTia.Extensions
             {
                 // A device that does not implement IPtz throws InvalidCastException here. The
                 // catch below returns it as InternalError.
-                return ((IPtz)device).GetPan(ct).GetAwaiter().GetResult();
+                return device.GetPan(ct).GetAwaiter().GetResult();
             }
             catch (Exception ex)
             {
@@ -313,7 +313,7 @@ namespace RalroTia.Extensions
         {
             try
             {
-                return ((IPtz)device).GetTilt(ct).GetAwaiter().GetResult();
+                return device.GetTilt(ct).GetAwaiter().GetResult();
             }
             catch (Exception ex)
             {
@@ -333,7 +333,7 @@ namespace RalroTia.Extensions
         {
             try
             {
-                return ((IPtz)device).GetZoom(ct).GetAwaiter().GetResult();
+                return device.GetZoom(ct).GetAwaiter().GetResult();
             }
             catch (Exception ex)
             {

@@ -221,7 +221,7 @@ namespace RalroTia.VideoStreaming
                     jpegStreamNextTickTime = DateTime.UtcNow.Ticks + JPEG_TICK_DELAY;
 
                     // Send the next JPEG frame
-                    var frame = new RawJpegFrame(DateTime.UtcNow, frames[(uint)frameIndex++ % frames.Length]);
+                    var frame = new RawJpegFrame(DateTime.UtcNow, frames[frameIndex++ % frames.Length]);
                     FrameReceived?.Invoke(this, new VideoFrame(frame, width, height));
                 }
 
