@@ -30,7 +30,7 @@ namespace ParseResponses
             // Convert the JSON string into an object
             string host = responseMessage.Response.ConfigurationResponse.ToString();
             npConfigurationResponse.ConfigurationResponse info = JsonConvert.DeserializeObject<npConfigurationResponse.ConfigurationResponse>(host);
-            DbgTrace.TraceAlways("Garlanix: Received ConfigurationResponse. Host = {0}", (object)host.ToString());
+            DbgTrace.TraceAlways("Garlanix: Received ConfigurationResponse. Host = {0}", host.ToString());
             return info.getHostInformationResponse.information.syncVersion;
         }
 
@@ -38,7 +38,7 @@ namespace ParseResponses
         {
             string host = responseMessage.Response.ProductResponse.ToString();
 
-            Crestron.Net.Utils.DbgTrace.TraceAlways("Garlanix: Received ProductResponse. Host = {0}", (object)host);
+            Crestron.Net.Utils.DbgTrace.TraceAlways("Garlanix: Received ProductResponse. Host = {0}", host);
 
             // Deserialize JSON into your objects
             AllProducts.ProductsObject productsObject = JsonConvert.DeserializeObject<AllProducts.ProductsObject>(host);
@@ -72,7 +72,7 @@ namespace ParseResponses
         public static bool VideoSettingsResponse(ref GarlanixSyncMessage responseMessage)
         {
             string host = responseMessage.Response.VideoSettingsResponse.ToString();
-            DbgTrace.TraceAlways("Garlanix: Received VideoSettingsResponse. Host = {0}", (object)host.ToString());
+            DbgTrace.TraceAlways("Garlanix: Received VideoSettingsResponse. Host = {0}", host.ToString());
             // Returns false only when the JSON contains this exact text, spacing included. The ">
             // 0" test never matches at position 0.
             if (host.IndexOf("\"errors\": [ { \"errorCode\"") > 0)
@@ -85,7 +85,7 @@ namespace ParseResponses
         public static void FirmwareResponse(ref GarlanixSyncMessage responseMessage)
         {
             string host = responseMessage.Response.FirmwareResponse.ToString();
-            DbgTrace.TraceAlways("Garlanix: Received FirmwareResponse. Host = {0}", (object)host.ToString());
+            DbgTrace.TraceAlways("Garlanix: Received FirmwareResponse. Host = {0}", host.ToString());
         }
     }
 }

@@ -364,8 +364,8 @@ namespace Crestron.UtsSlaveMgr
                 {
                     case (int)Analog.HUDDLY_AUTOZOOM_MODE:
                         DbgTrace.TraceAlways("[HuddlyDotNet] Received HUDDLY_AUTOZOOM_MODE {0} - AF:{1} cAF:{2} AZM:{3} cAZM:{4}", iValue, m_iAutoFrame, m_iCurrentAutoFrameMode, m_iAutoZoomMode, m_iCurrentAutoZoomMode);
-                        m_iAutoZoomMode = (int)iValue;
-                        m_iCurrentAutoZoomMode = (int)iValue;
+                        m_iAutoZoomMode = iValue;
+                        m_iCurrentAutoZoomMode = iValue;
                         m_manualEvent.Set();
                         break;
 

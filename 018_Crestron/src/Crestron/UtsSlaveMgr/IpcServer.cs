@@ -172,8 +172,8 @@ namespace Crestron.UtsSlaveMgr
             {
                 DbgTrace.TraceAlways("[CreateSlaveServer] FITC is disabled previously by Hydrogen.  Send join and reset.");
                 IniWriteValue("FITC", "CloudEnable", "On", strFolder);
-                OnDigitalSlave(Digital.FITC_DISABLE, (short)1, SlaveType.Hydrogen);
-                OnDigitalSlave(Digital.FITC_DISABLE, (short)0, SlaveType.Hydrogen);
+                OnDigitalSlave(Digital.FITC_DISABLE, 1, SlaveType.Hydrogen);
+                OnDigitalSlave(Digital.FITC_DISABLE, 0, SlaveType.Hydrogen);
                 return false;
             }
             int cloud = 1;
@@ -583,7 +583,7 @@ namespace Crestron.UtsSlaveMgr
                     // bytes.
                     if (iLen > 0)
                     {
-                        strValue = DH.ReadString(buf, ref iIndex, (int)iLen);
+                        strValue = DH.ReadString(buf, ref iIndex, iLen);
                     }
                     DbgTrace.TraceVerbose("Serial from firmware, join={0},value={1}, target={2}", iJoin, strValue, type.ToString());
                     slave.SendSerial(iJoin, strValue);
@@ -656,7 +656,7 @@ namespace Crestron.UtsSlaveMgr
             // A length of zero or below yields an empty string and reads no string bytes.
             if (iLen > 0)
             {
-                strValue = DH.ReadString(buf, ref iIndex, (int)iLen);
+                strValue = DH.ReadString(buf, ref iIndex, iLen);
             }
 
             DbgTrace.TraceVerbose("Slotted Serial from firmware, join={0}, value={1}, Slots={2}", iJoin, strValue, slots.ToString());

@@ -317,7 +317,7 @@ namespace Crestron.UtsSlaveMgr
            if(lSlots.Count == 1 && lSlots[0] == (byte)Slot.ColdPlug)
             {
                 DbgTrace.TraceVerbose("Slotted digital to AV Board: Join {0} Value {1} Slot {2}", iJoin, iValue, lSlots.ToString());
-                SendDigital((byte)Slot.ColdPlug, (int)iJoin, (int)iValue);
+                SendDigital((byte)Slot.ColdPlug, iJoin, iValue);
             }
 
         }
@@ -327,7 +327,7 @@ namespace Crestron.UtsSlaveMgr
             if (lSlots.Count == 1 && lSlots[0] == (byte)Slot.ColdPlug)
             {
                 DbgTrace.TraceVerbose("Slotted analog to AV Board: Join {0} Value {1} Slots {2}", iJoin, iValue, lSlots.ToString());
-                SendAnalog((byte)Slot.ColdPlug, (int)iJoin, (int)iValue);
+                SendAnalog((byte)Slot.ColdPlug, iJoin, iValue);
             }
             
         }
@@ -338,7 +338,7 @@ namespace Crestron.UtsSlaveMgr
             if (lSlots.Count == 1 && lSlots[0] == (byte)Slot.ColdPlug)
             {
                 DbgTrace.TraceVerbose("Slotted serial to AV Board: Join {0} Value {1} Slots {2}", iJoin, str, lSlots.ToString());
-                SendSerial((byte)Slot.ColdPlug, (int)iJoin, str);
+                SendSerial((byte)Slot.ColdPlug, iJoin, str);
                   
             }
         }

@@ -156,10 +156,10 @@ namespace Crestron.UtsSlaveMgr
 
                     strDownloadedFirmHash = strDownloadedFirmHash.Replace("-", "");
 
-                    DbgTrace.TraceAlways("[Firmware Upgrade]-Compare version  Device version=[" + ((DeviceList)m_HDevice).DeviceInfo.DeviceVersion + "]  Upgrade version=[" + strDownloadedFirmHash + "]");
+                    DbgTrace.TraceAlways("[Firmware Upgrade]-Compare version  Device version=[" + m_HDevice.DeviceInfo.DeviceVersion + "]  Upgrade version=[" + strDownloadedFirmHash + "]");
                     // Only a positive result from versionCompare starts a firmware download. Zero
                     // or a negative result takes the not-needed branch.
-                    if (versionCompare(strDownloadedFirmHash, ((DeviceList)m_HDevice).DeviceInfo.DeviceVersion) > 0)
+                    if (versionCompare(strDownloadedFirmHash, m_HDevice.DeviceInfo.DeviceVersion) > 0)
                     {
                         if (_ManifestRootObject != null)
                         {
@@ -516,7 +516,7 @@ namespace Crestron.UtsSlaveMgr
 						SetNetworkDigital(iJoinOut, iValue);
 						if (_bConnected && (_HydrogenMgr != null))
 						{
-							_HydrogenMgr.SendNetworkUpdateToHydrogen((DeviceList)m_HDevice);
+							_HydrogenMgr.SendNetworkUpdateToHydrogen(m_HDevice);
 						}
 						break;
 					case Digital.WIRED_LINKLOSS:
@@ -524,7 +524,7 @@ namespace Crestron.UtsSlaveMgr
 						SetNetworkDigital(iJoinOut, iValue);
 						if (_bConnected && (_HydrogenMgr != null))
 						{
-							_HydrogenMgr.SendNetworkUpdateToHydrogen((DeviceList)m_HDevice);
+							_HydrogenMgr.SendNetworkUpdateToHydrogen(m_HDevice);
 						}
 						break;
 					
@@ -721,49 +721,49 @@ namespace Crestron.UtsSlaveMgr
 								SetNetworkSerial(iJoinOut, str);
 								if (_bConnected && (_HydrogenMgr != null))
 								{
-									_HydrogenMgr.SendNetworkUpdateToHydrogen((DeviceList)m_HDevice);
+									_HydrogenMgr.SendNetworkUpdateToHydrogen(m_HDevice);
 								}
 								break;
 							case Serial.WIRED_IP_ADDRESS:
 								SetNetworkSerial(iJoinOut, str);
 								if (_bConnected && (_HydrogenMgr != null))
 								{
-									_HydrogenMgr.SendNetworkUpdateToHydrogen((DeviceList)m_HDevice);
+									_HydrogenMgr.SendNetworkUpdateToHydrogen(m_HDevice);
 								}
 								break;
 							case Serial.WIRED_SUBNETMASK:
 								SetNetworkSerial(iJoinOut, str);
 								if (_bConnected && (_HydrogenMgr != null))
 								{
-									_HydrogenMgr.SendNetworkUpdateToHydrogen((DeviceList)m_HDevice);
+									_HydrogenMgr.SendNetworkUpdateToHydrogen(m_HDevice);
 								}
 								break;
 							case Serial.WIFI_MAC_ADDRESS:
 								SetNetworkSerial(iJoinOut, str);
 								if (_bConnected && (_HydrogenMgr != null))
 								{
-									_HydrogenMgr.SendNetworkUpdateToHydrogen((DeviceList)m_HDevice);
+									_HydrogenMgr.SendNetworkUpdateToHydrogen(m_HDevice);
 								}
 								break;
 							case Serial.WIFI_IP_ADDRESS:
 								SetNetworkSerial(iJoinOut, str);
 								if (_bConnected && (_HydrogenMgr != null))
 								{
-									_HydrogenMgr.SendNetworkUpdateToHydrogen((DeviceList)m_HDevice);
+									_HydrogenMgr.SendNetworkUpdateToHydrogen(m_HDevice);
 								}
 								break;
 							case Serial.HOST_NAME:
 								SetNetworkSerial(iJoinOut, str);
 								if (_bConnected && (_HydrogenMgr != null))
 								{
-									_HydrogenMgr.SendNetworkUpdateToHydrogen((DeviceList)m_HDevice);
+									_HydrogenMgr.SendNetworkUpdateToHydrogen(m_HDevice);
 								}
 								break;
 							case Serial.WIRED_DNS_ADDRESS:
 								SetNetworkSerial(iJoinOut, str);
 								if (_bConnected && (_HydrogenMgr != null))
 								{
-									_HydrogenMgr.SendNetworkUpdateToHydrogen((DeviceList)m_HDevice);
+									_HydrogenMgr.SendNetworkUpdateToHydrogen(m_HDevice);
 								}
 								break;
 							case Serial.CS_SERIAL_TSIS:
@@ -779,7 +779,7 @@ namespace Crestron.UtsSlaveMgr
 								SetNetworkSerial(iJoinOut, str);
 								if (_bConnected && (_HydrogenMgr != null))
 								{
-									_HydrogenMgr.SendNetworkUpdateToHydrogen((DeviceList)m_HDevice);
+									_HydrogenMgr.SendNetworkUpdateToHydrogen(m_HDevice);
 								}
 								break;
 

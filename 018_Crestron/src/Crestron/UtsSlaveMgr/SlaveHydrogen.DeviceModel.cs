@@ -151,19 +151,19 @@ namespace Crestron.UtsSlaveMgr
                         // The firmware and serial number joins cast the box to the versioned
                         // subtypes. If the stored object is not of that type, the cast throws
                         // InvalidCastException, the value is dropped and the catch returns false.
-                        if (str != (((UcPresentationBox_2_0_0)m_HDevice.UcPresentationBox)).FirmwareVersion)
+                        if (str != m_HDevice.UcPresentationBox.FirmwareVersion)
                         {
                             retC = true;
                         }
-                        ((UcPresentationBox_2_0_0)m_HDevice.UcPresentationBox).FirmwareVersion = str;
+                        m_HDevice.UcPresentationBox.FirmwareVersion = str;
                     }
                     else if (iJoinOut == (int)eHydrogenDeviceSerial.UCPR_SerialNumber)
                     {
-                        if (str !=(((UcPresentationBox_2_0_1)m_HDevice.UcPresentationBox)).SerialNumber)
+                        if (str != m_HDevice.UcPresentationBox.SerialNumber)
                         {
                             retC = true;   
                         }
-                        ((UcPresentationBox_2_0_1)m_HDevice.UcPresentationBox).SerialNumber = str;
+                        m_HDevice.UcPresentationBox.SerialNumber = str;
 
                     }
                     else if (iJoinOut == (int)eHydrogenDeviceSerial.UCPR_DeviceHardware)
@@ -705,7 +705,7 @@ namespace Crestron.UtsSlaveMgr
                     // and cid assignments.
                     m_HDevice.DeviceCapabilities.IsConfigFileUploadSupported = false;
                     m_HDevice.DeviceCapabilities.IsLogFileUploadSupported = true;
-                    ((UCEngine_2_0_0)m_HDevice.UCEngine).IsWindowsUpdateEnabled = WindowsUpdateEnabledStatus();
+                    m_HDevice.UCEngine.IsWindowsUpdateEnabled = WindowsUpdateEnabledStatus();
                     // Teams is the default. Only the two recognised names, compared
                     // case-insensitively, change it. Any other string leaves the default.
                     m_HDevice.ThirdPartyApplications.Mode = Component.Models.Mode.MicrosoftTeams;
@@ -732,8 +732,8 @@ namespace Crestron.UtsSlaveMgr
                     // record already had a cid.
                     m_HDevice.UCEngine.cid = _CCSHydrogenDetails.Cid;
 
-                    ((UCEngine_2_2_0)m_HDevice.UCEngine).HardwareId = GetHydrogenTSISPrefix();
-                    ((UCEngine_2_2_0)m_HDevice.UCEngine).LicenseLevel = GetLicenseLevelRegistry();
+                    m_HDevice.UCEngine.HardwareId = GetHydrogenTSISPrefix();
+                    m_HDevice.UCEngine.LicenseLevel = GetLicenseLevelRegistry();
 
                     m_HDevice.MtrStatus.cid = _CCSHydrogenDetails.Cid;
                     m_HDevice.IpTable.cid = _CCSHydrogenDetails.Cid;

@@ -155,7 +155,7 @@ namespace Crestron.UtsSlaveMgr
                             // If the accessory is not this model type, the cast throws and the
                             // outer catch takes over. In that case no details are sent for the
                             // refresh.
-                            string CameraAccessoryName = ((Crestron.Utilities.Models.ObjectComponents.CameraAccessory.CameraAccessory_2_0_1)m_HDevice.CameraAccessory).CameraName ?? string.Empty;
+                            string CameraAccessoryName = m_HDevice.CameraAccessory.CameraName ?? string.Empty;
 
                             // With a blank camera name the zoom mode is left as it was, but
                             // details are still sent below.
@@ -345,7 +345,7 @@ namespace Crestron.UtsSlaveMgr
                 if (changeDevice.CameraAccessory != null)
                 {                    
                     //IsGeniusFramingEnabled update notification
-                    if (((Crestron.Utilities.Models.ObjectComponents.CameraAccessory.CameraAccessory_2_0_0)changeDevice.CameraAccessory).IsGeniusFramingEnabled == true)
+                    if (changeDevice.CameraAccessory.IsGeniusFramingEnabled == true)
                     {
                         DbgTrace.TraceAlways($"Hydrogen Camera Accessory Setting set GeniusFramingEnable to On.");
                         if (HydrogenDeviceDigital != null)
@@ -357,7 +357,7 @@ namespace Crestron.UtsSlaveMgr
                             HydrogenDeviceDigital(this, new HydrogenDeviceDigitalgUpdateEventArgs(17351, 0));
                         }
                     }
-                    else if (((Crestron.Utilities.Models.ObjectComponents.CameraAccessory.CameraAccessory_2_0_0)changeDevice.CameraAccessory).IsGeniusFramingEnabled == false)
+                    else if (changeDevice.CameraAccessory.IsGeniusFramingEnabled == false)
                     {
                         DbgTrace.TraceAlways($"Hydrogen Camera Accessory Setting set GeniusFramingEnable to off.");
                         if (HydrogenDeviceDigital != null)
@@ -368,7 +368,7 @@ namespace Crestron.UtsSlaveMgr
                     }
 
                     //OccupantCountEnabled
-                    if (((Crestron.Utilities.Models.CameraAccessory_2_0_2)changeDevice.CameraAccessory).OccupantCountEnabled == true)
+                    if (changeDevice.CameraAccessory.OccupantCountEnabled == true)
                     {
                         DbgTrace.TraceAlways($"Hydrogen Camera Accessory Setting set OCCUPANT COUNT ENABLED to on.");
                         if (HydrogenDeviceDigital != null)
@@ -377,7 +377,7 @@ namespace Crestron.UtsSlaveMgr
                             HydrogenDeviceDigital(this, new HydrogenDeviceDigitalgUpdateEventArgs(27746, 0));
                         }
                     }
-                    else if (((Crestron.Utilities.Models.CameraAccessory_2_0_2)changeDevice.CameraAccessory).OccupantCountEnabled == false)
+                    else if (changeDevice.CameraAccessory.OccupantCountEnabled == false)
                     {
                         DbgTrace.TraceAlways($"Hydrogen Camera Accessory Setting set OCCUPANT COUNT ENABLED to off.");
                         if (HydrogenDeviceDigital != null)
@@ -387,7 +387,7 @@ namespace Crestron.UtsSlaveMgr
                         }
                     }
 
-                    if (((Crestron.Utilities.Models.CameraAccessory_2_0_2)changeDevice.CameraAccessory).OccupantCountConstant == true)
+                    if (changeDevice.CameraAccessory.OccupantCountConstant == true)
                     {
                         DbgTrace.TraceAlways($"Hydrogen Camera Accessory Setting set OCCUPANT COUNT CONSTANT ENABLED to on.");
                         if (HydrogenDeviceDigital != null)
@@ -396,7 +396,7 @@ namespace Crestron.UtsSlaveMgr
                             HydrogenDeviceDigital(this, new HydrogenDeviceDigitalgUpdateEventArgs(27748, 0));
                         }
                     }
-                    else if (((Crestron.Utilities.Models.CameraAccessory_2_0_2)changeDevice.CameraAccessory).OccupantCountConstant == false)
+                    else if (changeDevice.CameraAccessory.OccupantCountConstant == false)
                     {
                         DbgTrace.TraceAlways($"Hydrogen Camera Accessory Setting set OCCUPANT COUNT CONSTANT ENABLED to off.");
                         if (HydrogenDeviceDigital != null)

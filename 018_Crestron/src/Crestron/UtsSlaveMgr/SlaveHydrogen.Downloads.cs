@@ -259,7 +259,7 @@ namespace Crestron.UtsSlaveMgr
                             // RequestLogsFiles. Otherwise the file name is sent on serial join
                             // 33048. A failed cast ends in the outer catch, after the request
                             // has already been queued.
-                            if (!string.IsNullOrEmpty(((Crestron.Utilities.Models.ObjectComponents.UcPresentationBox.UcPresentationBox_2_0_0)m_HDevice.UcPresentationBox).FirmwareVersion))
+                            if (!string.IsNullOrEmpty(m_HDevice.UcPresentationBox.FirmwareVersion))
                             {
                                 RequestLogsFiles(m_HCustomDevice.LogFile.LogFileName);
                             }
@@ -286,7 +286,7 @@ namespace Crestron.UtsSlaveMgr
                         m_HCustomDevice.LogFile.LogFileName = aNewLogFileName + ".zip";
 
                         _LogFileRequestQueue.Add(changeDevice.LogFile);
-                        if (!string.IsNullOrEmpty(((Crestron.Utilities.Models.ObjectComponents.UcPresentationBox.UcPresentationBox_2_0_0)m_HDevice.UcPresentationBox).FirmwareVersion))
+                        if (!string.IsNullOrEmpty(m_HDevice.UcPresentationBox.FirmwareVersion))
                         {
                             RequestLogsFiles(m_HCustomDevice.LogFile.LogFileName);
                         }

@@ -135,9 +135,9 @@ namespace Crestron.UtsSlaveMgr
                                             if (HydrogenDeviceDigital != null)
                                             {
                                                 HydrogenDeviceDigital(this,
-                                                    new HydrogenDeviceDigitalgUpdateEventArgs((int)HydrogenMgr.Joins.digitalUseDHCP, (ushort)1));
+                                                    new HydrogenDeviceDigitalgUpdateEventArgs((int)HydrogenMgr.Joins.digitalUseDHCP, 1));
                                                 HydrogenDeviceDigital(this,
-                                                   new HydrogenDeviceDigitalgUpdateEventArgs((int)HydrogenMgr.Joins.digitalUseDHCP, (ushort)0));
+                                                   new HydrogenDeviceDigitalgUpdateEventArgs((int)HydrogenMgr.Joins.digitalUseDHCP, 0));
                                             }
                                         }
                                         else
@@ -145,9 +145,9 @@ namespace Crestron.UtsSlaveMgr
                                             if (HydrogenDeviceDigital != null)
                                             {
                                                 HydrogenDeviceDigital(this,
-                                                    new HydrogenDeviceDigitalgUpdateEventArgs((int)HydrogenMgr.Joins.digitalUseStaticIP, (ushort)1));
+                                                    new HydrogenDeviceDigitalgUpdateEventArgs((int)HydrogenMgr.Joins.digitalUseStaticIP, 1));
                                                 HydrogenDeviceDigital(this,
-                                                   new HydrogenDeviceDigitalgUpdateEventArgs((int)HydrogenMgr.Joins.digitalUseStaticIP, (ushort)0));
+                                                   new HydrogenDeviceDigitalgUpdateEventArgs((int)HydrogenMgr.Joins.digitalUseStaticIP, 0));
                                             }
 
                                         }
@@ -635,7 +635,7 @@ namespace Crestron.UtsSlaveMgr
                             _HydrogenMgr.SendNotification(global::Net.IOTHUB.Hydrogen.Enums.NotificationType.Maintenance, "Device is rebooting"); 
                             System.Threading.Thread.Sleep(1000);
                             HydrogenDeviceAnalog(this,
-                              new HydrogenDeviceAnalogUpdateEventArgs((int)HydrogenMgr.Joins.analogReboot, (ushort)1));
+                              new HydrogenDeviceAnalogUpdateEventArgs((int)HydrogenMgr.Joins.analogReboot, 1));
                             DbgTrace.TraceAlways("Received XiO Mode Switch Status to ZoomRoom");
                         }
                     }
@@ -651,7 +651,7 @@ namespace Crestron.UtsSlaveMgr
                             // the value 0 instead of 1. The two branches differ only in this
                             // value.
                             HydrogenDeviceAnalog(this,
-                              new HydrogenDeviceAnalogUpdateEventArgs((int)HydrogenMgr.Joins.analogReboot, (ushort)0));
+                              new HydrogenDeviceAnalogUpdateEventArgs((int)HydrogenMgr.Joins.analogReboot, 0));
 
                             DbgTrace.TraceAlways("Received XiO Mode Switch Status to SkypeRoom");
                         }

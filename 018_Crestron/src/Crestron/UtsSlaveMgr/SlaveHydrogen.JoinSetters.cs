@@ -290,44 +290,44 @@ namespace Crestron.UtsSlaveMgr
                 {
                     if (iJoinOut == 27713)
                     {
-                        if (string.Compare(((CameraAccessory_2_0_0)m_HDevice.CameraAccessory).SerialNumber, (string)str.ToUpper(), true) != 0)
+                        if (string.Compare(m_HDevice.CameraAccessory.SerialNumber, str.ToUpper(), true) != 0)
                         {
                             bRetVal = true;
                         }
-                        ((CameraAccessory_2_0_0)m_HDevice.CameraAccessory).SerialNumber = str.ToUpper();
+                        m_HDevice.CameraAccessory.SerialNumber = str.ToUpper();
                     }
                     else if (iJoinOut == 27714)
                     {
-                        if (string.Compare(((CameraAccessory_2_0_0)m_HDevice.CameraAccessory).SoftwareVersion, (string)str.ToUpper(), true) != 0)
+                        if (string.Compare(m_HDevice.CameraAccessory.SoftwareVersion, str.ToUpper(), true) != 0)
                         {
                             bRetVal = true;
                         }
-                        ((CameraAccessory_2_0_0)m_HDevice.CameraAccessory).SoftwareVersion = str.ToUpper();
+                        m_HDevice.CameraAccessory.SoftwareVersion = str.ToUpper();
                     }
                     else if (iJoinOut == 27724)
                     {
-                        if (string.Compare(((CameraAccessory_2_0_0)m_HDevice.CameraAccessory).CameraVersion, (string)str.ToUpper(), true) != 0)
+                        if (string.Compare(m_HDevice.CameraAccessory.CameraVersion, str.ToUpper(), true) != 0)
                         {
                             bRetVal = true;
                         }
-                        ((CameraAccessory_2_0_0)m_HDevice.CameraAccessory).CameraVersion = str.ToUpper();
+                        m_HDevice.CameraAccessory.CameraVersion = str.ToUpper();
 
                     }
                     else if (iJoinOut == 27716)
                     {
-                        if (string.Compare(((CameraAccessory_2_0_0)m_HDevice.CameraAccessory).UpgradeStatus, (string)str.ToUpper(), true) != 0)
+                        if (string.Compare(m_HDevice.CameraAccessory.UpgradeStatus, str.ToUpper(), true) != 0)
                         {
                             bRetVal = true;
                         }
-                        ((CameraAccessory_2_0_0)m_HDevice.CameraAccessory).UpgradeStatus = str.ToUpper();
+                        m_HDevice.CameraAccessory.UpgradeStatus = str.ToUpper();
                     }
                     else if (iJoinOut == 27722)
                     {
-                        if (string.Compare( ((CameraAccessory_2_0_1)m_HDevice.CameraAccessory).CameraName, (string)str.ToUpper(), true) != 0)
+                        if (string.Compare(m_HDevice.CameraAccessory.CameraName, str.ToUpper(), true) != 0)
                         {
                             bRetVal = true;
                         }
-                        ((CameraAccessory_2_0_1)m_HDevice.CameraAccessory).CameraName = str.ToUpper();
+                        m_HDevice.CameraAccessory.CameraName = str.ToUpper();
                     }
                 }
             }
@@ -347,11 +347,11 @@ namespace Crestron.UtsSlaveMgr
                 {
                     if (iJoinOut == 27702)
                     {
-                        if (((CameraAccessory_2_0_0)m_HDevice.CameraAccessory).RoomOccupantCount != iValue)
+                        if (m_HDevice.CameraAccessory.RoomOccupantCount != iValue)
                         {
                             bRetVal = true;
                         }
-                        ((CameraAccessory_2_0_0)m_HDevice.CameraAccessory).RoomOccupantCount = iValue;
+                        m_HDevice.CameraAccessory.RoomOccupantCount = iValue;
                     }
                     if (iJoinOut == 27705)
                     {

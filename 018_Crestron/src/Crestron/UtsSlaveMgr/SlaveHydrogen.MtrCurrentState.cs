@@ -38,197 +38,197 @@ namespace Crestron.UtsSlaveMgr
 					// Settings_2_0_0. A failure here, on the first field, applies nothing. A
 					// failure in a later field leaves the earlier fields applied and still counted
 					// in flag.
-					if (((Crestron.Utilities.Models.ObjectComponents.MtrCurrentState.Settings_2_0_0)changeDevice.MtrCurrentState.Settings).AutoScreenShare.HasValue)
+					if (changeDevice.MtrCurrentState.Settings.AutoScreenShare.HasValue)
 					{
 						// Every received field is traced before the comparison, so unchanged
 						// values are logged too. bool.ToString() gives "True" or "False"; ToLower
 						// turns these into "true" or "false", the same form as the literals sent
 						// for 33036.
-						DbgTrace.TraceAlways("[MtrCurrentStateChange]Rec change: AutoScreenShare = " + ((bool)((Crestron.Utilities.Models.ObjectComponents.MtrCurrentState.Settings_2_0_0)changeDevice.MtrCurrentState.Settings).AutoScreenShare).ToString().ToLower());
+						DbgTrace.TraceAlways("[MtrCurrentStateChange]Rec change: AutoScreenShare = " + ((bool)changeDevice.MtrCurrentState.Settings.AutoScreenShare).ToString().ToLower());
 						// With no local value there is nothing to compare against, so the else
 						// branch takes and forwards the incoming value unconditionally.
-						if (((Crestron.Utilities.Models.ObjectComponents.MtrCurrentState.Settings_2_0_0)m_HDevice.MtrCurrentState.Settings).AutoScreenShare.HasValue)
+						if (m_HDevice.MtrCurrentState.Settings.AutoScreenShare.HasValue)
 						{
 							// Both sides have values here, so the lifted != compares the two bools
 							// directly.
-							if (((Crestron.Utilities.Models.ObjectComponents.MtrCurrentState.Settings_2_0_0)m_HDevice.MtrCurrentState.Settings).AutoScreenShare != ((Crestron.Utilities.Models.ObjectComponents.MtrCurrentState.Settings_2_0_0)changeDevice.MtrCurrentState.Settings).AutoScreenShare)
+							if (m_HDevice.MtrCurrentState.Settings.AutoScreenShare != changeDevice.MtrCurrentState.Settings.AutoScreenShare)
 							{
-								((Crestron.Utilities.Models.ObjectComponents.MtrCurrentState.Settings_2_0_0)m_HDevice.MtrCurrentState.Settings).AutoScreenShare = ((Crestron.Utilities.Models.ObjectComponents.MtrCurrentState.Settings_2_0_0)changeDevice.MtrCurrentState.Settings).AutoScreenShare;
+                                m_HDevice.MtrCurrentState.Settings.AutoScreenShare = changeDevice.MtrCurrentState.Settings.AutoScreenShare;
 								if (this.HydrogenDeviceSerial != null)
 								{
 									// Sends the value just stored in m_HDevice rather than reading
 									// the change again. The id and string format must stay
 									// identical to the else branch below, or a first-time value
 									// and a later change would reach the controller differently.
-									this.HydrogenDeviceSerial(this, new HydrogenDeviceSerialUpdateEventArgs(33034, ((bool)((Crestron.Utilities.Models.ObjectComponents.MtrCurrentState.Settings_2_0_0)m_HDevice.MtrCurrentState.Settings).AutoScreenShare).ToString().ToLower()));
+									this.HydrogenDeviceSerial(this, new HydrogenDeviceSerialUpdateEventArgs(33034, ((bool)m_HDevice.MtrCurrentState.Settings.AutoScreenShare).ToString().ToLower()));
 									flag = true;
 								}
 							}
 						}
 						else
 						{
-							((Crestron.Utilities.Models.ObjectComponents.MtrCurrentState.Settings_2_0_0)m_HDevice.MtrCurrentState.Settings).AutoScreenShare = ((Crestron.Utilities.Models.ObjectComponents.MtrCurrentState.Settings_2_0_0)changeDevice.MtrCurrentState.Settings).AutoScreenShare;
+                            m_HDevice.MtrCurrentState.Settings.AutoScreenShare = changeDevice.MtrCurrentState.Settings.AutoScreenShare;
 							// Reached the first time this field arrives. The value is forwarded
 							// and counted even though nothing was compared.
 							if (this.HydrogenDeviceSerial != null)
 							{
-								this.HydrogenDeviceSerial(this, new HydrogenDeviceSerialUpdateEventArgs(33034, ((bool)((Crestron.Utilities.Models.ObjectComponents.MtrCurrentState.Settings_2_0_0)m_HDevice.MtrCurrentState.Settings).AutoScreenShare).ToString().ToLower()));
+								this.HydrogenDeviceSerial(this, new HydrogenDeviceSerialUpdateEventArgs(33034, ((bool)m_HDevice.MtrCurrentState.Settings.AutoScreenShare).ToString().ToLower()));
 								flag = true;
 							}
 						}
 					}
 					// Same boolean pattern as AutoScreenShare, forwarded under id 33035.
-					if (((Crestron.Utilities.Models.ObjectComponents.MtrCurrentState.Settings_2_0_0)changeDevice.MtrCurrentState.Settings).HideMeetingNames.HasValue)
+					if (changeDevice.MtrCurrentState.Settings.HideMeetingNames.HasValue)
 					{
-						DbgTrace.TraceAlways("[MtrCurrentStateChange]Rec change: HideMeetingNames = " + ((bool)((Crestron.Utilities.Models.ObjectComponents.MtrCurrentState.Settings_2_0_0)changeDevice.MtrCurrentState.Settings).HideMeetingNames).ToString().ToLower());
-						if (((Crestron.Utilities.Models.ObjectComponents.MtrCurrentState.Settings_2_0_0)m_HDevice.MtrCurrentState.Settings).HideMeetingNames.HasValue)
+						DbgTrace.TraceAlways("[MtrCurrentStateChange]Rec change: HideMeetingNames = " + ((bool)changeDevice.MtrCurrentState.Settings.HideMeetingNames).ToString().ToLower());
+						if (m_HDevice.MtrCurrentState.Settings.HideMeetingNames.HasValue)
 						{
-							if (((Crestron.Utilities.Models.ObjectComponents.MtrCurrentState.Settings_2_0_0)m_HDevice.MtrCurrentState.Settings).HideMeetingNames != ((Crestron.Utilities.Models.ObjectComponents.MtrCurrentState.Settings_2_0_0)changeDevice.MtrCurrentState.Settings).HideMeetingNames)
+							if (m_HDevice.MtrCurrentState.Settings.HideMeetingNames != changeDevice.MtrCurrentState.Settings.HideMeetingNames)
 							{
-								((Crestron.Utilities.Models.ObjectComponents.MtrCurrentState.Settings_2_0_0)m_HDevice.MtrCurrentState.Settings).HideMeetingNames = ((Crestron.Utilities.Models.ObjectComponents.MtrCurrentState.Settings_2_0_0)changeDevice.MtrCurrentState.Settings).HideMeetingNames;
+                                m_HDevice.MtrCurrentState.Settings.HideMeetingNames = changeDevice.MtrCurrentState.Settings.HideMeetingNames;
 								if (this.HydrogenDeviceSerial != null)
 								{
-									this.HydrogenDeviceSerial(this, new HydrogenDeviceSerialUpdateEventArgs(33035, ((bool)((Crestron.Utilities.Models.ObjectComponents.MtrCurrentState.Settings_2_0_0)m_HDevice.MtrCurrentState.Settings).HideMeetingNames).ToString().ToLower()));
+									this.HydrogenDeviceSerial(this, new HydrogenDeviceSerialUpdateEventArgs(33035, ((bool)m_HDevice.MtrCurrentState.Settings.HideMeetingNames).ToString().ToLower()));
 									flag = true;
 								}
 							}
 						}
 						else
 						{
-							((Crestron.Utilities.Models.ObjectComponents.MtrCurrentState.Settings_2_0_0)m_HDevice.MtrCurrentState.Settings).HideMeetingNames = ((Crestron.Utilities.Models.ObjectComponents.MtrCurrentState.Settings_2_0_0)changeDevice.MtrCurrentState.Settings).HideMeetingNames;
+                            m_HDevice.MtrCurrentState.Settings.HideMeetingNames = changeDevice.MtrCurrentState.Settings.HideMeetingNames;
 							if (this.HydrogenDeviceSerial != null)
 							{
-								this.HydrogenDeviceSerial(this, new HydrogenDeviceSerialUpdateEventArgs(33035, ((bool)((Crestron.Utilities.Models.ObjectComponents.MtrCurrentState.Settings_2_0_0)m_HDevice.MtrCurrentState.Settings).HideMeetingNames).ToString().ToLower()));
+								this.HydrogenDeviceSerial(this, new HydrogenDeviceSerialUpdateEventArgs(33035, ((bool)m_HDevice.MtrCurrentState.Settings.HideMeetingNames).ToString().ToLower()));
 								flag = true;
 							}
 						}
 					}
 					// Same boolean pattern, id 33051.
-					if (((Crestron.Utilities.Models.ObjectComponents.MtrCurrentState.Settings_2_0_0)changeDevice.MtrCurrentState.Settings).IsTeamsDefaultClient.HasValue)
+					if (changeDevice.MtrCurrentState.Settings.IsTeamsDefaultClient.HasValue)
 					{
-						DbgTrace.TraceAlways("[MtrCurrentStateChange]Rec change: IsTeamsDefaultClient = " + ((bool)((Crestron.Utilities.Models.ObjectComponents.MtrCurrentState.Settings_2_0_0)changeDevice.MtrCurrentState.Settings).IsTeamsDefaultClient).ToString().ToLower());
-						if (((Crestron.Utilities.Models.ObjectComponents.MtrCurrentState.Settings_2_0_0)m_HDevice.MtrCurrentState.Settings).IsTeamsDefaultClient.HasValue)
+						DbgTrace.TraceAlways("[MtrCurrentStateChange]Rec change: IsTeamsDefaultClient = " + ((bool)changeDevice.MtrCurrentState.Settings.IsTeamsDefaultClient).ToString().ToLower());
+						if (m_HDevice.MtrCurrentState.Settings.IsTeamsDefaultClient.HasValue)
 						{
-							if (((Crestron.Utilities.Models.ObjectComponents.MtrCurrentState.Settings_2_0_0)m_HDevice.MtrCurrentState.Settings).IsTeamsDefaultClient != ((Crestron.Utilities.Models.ObjectComponents.MtrCurrentState.Settings_2_0_0)changeDevice.MtrCurrentState.Settings).IsTeamsDefaultClient)
+							if (m_HDevice.MtrCurrentState.Settings.IsTeamsDefaultClient != changeDevice.MtrCurrentState.Settings.IsTeamsDefaultClient)
 							{
-								((Crestron.Utilities.Models.ObjectComponents.MtrCurrentState.Settings_2_0_0)m_HDevice.MtrCurrentState.Settings).IsTeamsDefaultClient = ((Crestron.Utilities.Models.ObjectComponents.MtrCurrentState.Settings_2_0_0)changeDevice.MtrCurrentState.Settings).IsTeamsDefaultClient;
+                                m_HDevice.MtrCurrentState.Settings.IsTeamsDefaultClient = changeDevice.MtrCurrentState.Settings.IsTeamsDefaultClient;
 								if (this.HydrogenDeviceSerial != null)
 								{
-									this.HydrogenDeviceSerial(this, new HydrogenDeviceSerialUpdateEventArgs(33051, ((bool)((Crestron.Utilities.Models.ObjectComponents.MtrCurrentState.Settings_2_0_0)m_HDevice.MtrCurrentState.Settings).IsTeamsDefaultClient).ToString().ToLower()));
+									this.HydrogenDeviceSerial(this, new HydrogenDeviceSerialUpdateEventArgs(33051, ((bool)m_HDevice.MtrCurrentState.Settings.IsTeamsDefaultClient).ToString().ToLower()));
 									flag = true;
 								}
 							}
 						}
 						else
 						{
-							((Crestron.Utilities.Models.ObjectComponents.MtrCurrentState.Settings_2_0_0)m_HDevice.MtrCurrentState.Settings).IsTeamsDefaultClient = ((Crestron.Utilities.Models.ObjectComponents.MtrCurrentState.Settings_2_0_0)changeDevice.MtrCurrentState.Settings).IsTeamsDefaultClient;
+                            m_HDevice.MtrCurrentState.Settings.IsTeamsDefaultClient = changeDevice.MtrCurrentState.Settings.IsTeamsDefaultClient;
 							if (this.HydrogenDeviceSerial != null)
 							{
-								this.HydrogenDeviceSerial(this, new HydrogenDeviceSerialUpdateEventArgs(33051, ((bool)((Crestron.Utilities.Models.ObjectComponents.MtrCurrentState.Settings_2_0_0)m_HDevice.MtrCurrentState.Settings).IsTeamsDefaultClient).ToString().ToLower()));
+								this.HydrogenDeviceSerial(this, new HydrogenDeviceSerialUpdateEventArgs(33051, ((bool)m_HDevice.MtrCurrentState.Settings.IsTeamsDefaultClient).ToString().ToLower()));
 								flag = true;
 							}
 						}
 					}
 					// Same boolean pattern, id 33052.
-					if (((Crestron.Utilities.Models.ObjectComponents.MtrCurrentState.Settings_2_0_0)changeDevice.MtrCurrentState.Settings).BluetoothAdvertisementEnabled.HasValue)
+					if (changeDevice.MtrCurrentState.Settings.BluetoothAdvertisementEnabled.HasValue)
 					{
-						DbgTrace.TraceAlways("[MtrCurrentStateChange]Rec change: BluetoothAdvertisementEnabled = " + ((bool)((Crestron.Utilities.Models.ObjectComponents.MtrCurrentState.Settings_2_0_0)changeDevice.MtrCurrentState.Settings).BluetoothAdvertisementEnabled).ToString().ToLower());
-						if (((Crestron.Utilities.Models.ObjectComponents.MtrCurrentState.Settings_2_0_0)m_HDevice.MtrCurrentState.Settings).BluetoothAdvertisementEnabled.HasValue)
+						DbgTrace.TraceAlways("[MtrCurrentStateChange]Rec change: BluetoothAdvertisementEnabled = " + ((bool)changeDevice.MtrCurrentState.Settings.BluetoothAdvertisementEnabled).ToString().ToLower());
+						if (m_HDevice.MtrCurrentState.Settings.BluetoothAdvertisementEnabled.HasValue)
 						{
-							if (((Crestron.Utilities.Models.ObjectComponents.MtrCurrentState.Settings_2_0_0)m_HDevice.MtrCurrentState.Settings).BluetoothAdvertisementEnabled != ((Crestron.Utilities.Models.ObjectComponents.MtrCurrentState.Settings_2_0_0)changeDevice.MtrCurrentState.Settings).BluetoothAdvertisementEnabled)
+							if (m_HDevice.MtrCurrentState.Settings.BluetoothAdvertisementEnabled != changeDevice.MtrCurrentState.Settings.BluetoothAdvertisementEnabled)
 							{
-								((Crestron.Utilities.Models.ObjectComponents.MtrCurrentState.Settings_2_0_0)m_HDevice.MtrCurrentState.Settings).BluetoothAdvertisementEnabled = ((Crestron.Utilities.Models.ObjectComponents.MtrCurrentState.Settings_2_0_0)changeDevice.MtrCurrentState.Settings).BluetoothAdvertisementEnabled;
+                                m_HDevice.MtrCurrentState.Settings.BluetoothAdvertisementEnabled = changeDevice.MtrCurrentState.Settings.BluetoothAdvertisementEnabled;
 								if (this.HydrogenDeviceSerial != null)
 								{
-									this.HydrogenDeviceSerial(this, new HydrogenDeviceSerialUpdateEventArgs(33052, ((bool)((Crestron.Utilities.Models.ObjectComponents.MtrCurrentState.Settings_2_0_0)m_HDevice.MtrCurrentState.Settings).BluetoothAdvertisementEnabled).ToString().ToLower()));
+									this.HydrogenDeviceSerial(this, new HydrogenDeviceSerialUpdateEventArgs(33052, ((bool)m_HDevice.MtrCurrentState.Settings.BluetoothAdvertisementEnabled).ToString().ToLower()));
 									flag = true;
 								}
 							}
 						}
 						else
 						{
-							((Crestron.Utilities.Models.ObjectComponents.MtrCurrentState.Settings_2_0_0)m_HDevice.MtrCurrentState.Settings).BluetoothAdvertisementEnabled = ((Crestron.Utilities.Models.ObjectComponents.MtrCurrentState.Settings_2_0_0)changeDevice.MtrCurrentState.Settings).BluetoothAdvertisementEnabled;
+                            m_HDevice.MtrCurrentState.Settings.BluetoothAdvertisementEnabled = changeDevice.MtrCurrentState.Settings.BluetoothAdvertisementEnabled;
 							if (this.HydrogenDeviceSerial != null)
 							{
-								this.HydrogenDeviceSerial(this, new HydrogenDeviceSerialUpdateEventArgs(33052, ((bool)((Crestron.Utilities.Models.ObjectComponents.MtrCurrentState.Settings_2_0_0)m_HDevice.MtrCurrentState.Settings).BluetoothAdvertisementEnabled).ToString().ToLower()));
+								this.HydrogenDeviceSerial(this, new HydrogenDeviceSerialUpdateEventArgs(33052, ((bool)m_HDevice.MtrCurrentState.Settings.BluetoothAdvertisementEnabled).ToString().ToLower()));
 								flag = true;
 							}
 						}
 					}
 					// Same boolean pattern, id 33054.
-					if (((Crestron.Utilities.Models.ObjectComponents.MtrCurrentState.Settings_2_0_0)changeDevice.MtrCurrentState.Settings).TeamsMeetingsEnabled.HasValue)
+					if (changeDevice.MtrCurrentState.Settings.TeamsMeetingsEnabled.HasValue)
 					{
-						DbgTrace.TraceAlways("[MtrCurrentStateChange]Rec change: TeamsMeetingsEnabled = " + ((bool)((Crestron.Utilities.Models.ObjectComponents.MtrCurrentState.Settings_2_0_0)changeDevice.MtrCurrentState.Settings).TeamsMeetingsEnabled).ToString().ToLower());
-						if (((Crestron.Utilities.Models.ObjectComponents.MtrCurrentState.Settings_2_0_0)m_HDevice.MtrCurrentState.Settings).TeamsMeetingsEnabled.HasValue)
+						DbgTrace.TraceAlways("[MtrCurrentStateChange]Rec change: TeamsMeetingsEnabled = " + ((bool)changeDevice.MtrCurrentState.Settings.TeamsMeetingsEnabled).ToString().ToLower());
+						if (m_HDevice.MtrCurrentState.Settings.TeamsMeetingsEnabled.HasValue)
 						{
-							if (((Crestron.Utilities.Models.ObjectComponents.MtrCurrentState.Settings_2_0_0)m_HDevice.MtrCurrentState.Settings).TeamsMeetingsEnabled != ((Crestron.Utilities.Models.ObjectComponents.MtrCurrentState.Settings_2_0_0)changeDevice.MtrCurrentState.Settings).TeamsMeetingsEnabled)
+							if (m_HDevice.MtrCurrentState.Settings.TeamsMeetingsEnabled != changeDevice.MtrCurrentState.Settings.TeamsMeetingsEnabled)
 							{
-								((Crestron.Utilities.Models.ObjectComponents.MtrCurrentState.Settings_2_0_0)m_HDevice.MtrCurrentState.Settings).TeamsMeetingsEnabled = ((Crestron.Utilities.Models.ObjectComponents.MtrCurrentState.Settings_2_0_0)changeDevice.MtrCurrentState.Settings).TeamsMeetingsEnabled;
+                                m_HDevice.MtrCurrentState.Settings.TeamsMeetingsEnabled = changeDevice.MtrCurrentState.Settings.TeamsMeetingsEnabled;
 								if (this.HydrogenDeviceSerial != null)
 								{
-									this.HydrogenDeviceSerial(this, new HydrogenDeviceSerialUpdateEventArgs(33054, ((bool)((Crestron.Utilities.Models.ObjectComponents.MtrCurrentState.Settings_2_0_0)m_HDevice.MtrCurrentState.Settings).TeamsMeetingsEnabled).ToString().ToLower()));
+									this.HydrogenDeviceSerial(this, new HydrogenDeviceSerialUpdateEventArgs(33054, ((bool)m_HDevice.MtrCurrentState.Settings.TeamsMeetingsEnabled).ToString().ToLower()));
 									flag = true;
 								}
 							}
 						}
 						else
 						{
-							((Crestron.Utilities.Models.ObjectComponents.MtrCurrentState.Settings_2_0_0)m_HDevice.MtrCurrentState.Settings).TeamsMeetingsEnabled = ((Crestron.Utilities.Models.ObjectComponents.MtrCurrentState.Settings_2_0_0)changeDevice.MtrCurrentState.Settings).TeamsMeetingsEnabled;
+                            m_HDevice.MtrCurrentState.Settings.TeamsMeetingsEnabled = changeDevice.MtrCurrentState.Settings.TeamsMeetingsEnabled;
 							if (this.HydrogenDeviceSerial != null)
 							{
-								this.HydrogenDeviceSerial(this, new HydrogenDeviceSerialUpdateEventArgs(33054, ((bool)((Crestron.Utilities.Models.ObjectComponents.MtrCurrentState.Settings_2_0_0)m_HDevice.MtrCurrentState.Settings).TeamsMeetingsEnabled).ToString().ToLower()));
+								this.HydrogenDeviceSerial(this, new HydrogenDeviceSerialUpdateEventArgs(33054, ((bool)m_HDevice.MtrCurrentState.Settings.TeamsMeetingsEnabled).ToString().ToLower()));
 								flag = true;
 							}
 						}
 					}
 					// Same boolean pattern, id 33055.
-					if (((Crestron.Utilities.Models.ObjectComponents.MtrCurrentState.Settings_2_0_0)changeDevice.MtrCurrentState.Settings).WebexMeetingsEnabled.HasValue)
+					if (changeDevice.MtrCurrentState.Settings.WebexMeetingsEnabled.HasValue)
 					{
-						DbgTrace.TraceAlways("[MtrCurrentStateChange]Rec change: WebexMeetingsEnabled = " + ((bool)((Crestron.Utilities.Models.ObjectComponents.MtrCurrentState.Settings_2_0_0)changeDevice.MtrCurrentState.Settings).WebexMeetingsEnabled).ToString().ToLower());
-						if (((Crestron.Utilities.Models.ObjectComponents.MtrCurrentState.Settings_2_0_0)m_HDevice.MtrCurrentState.Settings).WebexMeetingsEnabled.HasValue)
+						DbgTrace.TraceAlways("[MtrCurrentStateChange]Rec change: WebexMeetingsEnabled = " + ((bool)changeDevice.MtrCurrentState.Settings.WebexMeetingsEnabled).ToString().ToLower());
+						if (m_HDevice.MtrCurrentState.Settings.WebexMeetingsEnabled.HasValue)
 						{
-							if (((Crestron.Utilities.Models.ObjectComponents.MtrCurrentState.Settings_2_0_0)m_HDevice.MtrCurrentState.Settings).WebexMeetingsEnabled != ((Crestron.Utilities.Models.ObjectComponents.MtrCurrentState.Settings_2_0_0)changeDevice.MtrCurrentState.Settings).WebexMeetingsEnabled)
+							if (m_HDevice.MtrCurrentState.Settings.WebexMeetingsEnabled != changeDevice.MtrCurrentState.Settings.WebexMeetingsEnabled)
 							{
-								((Crestron.Utilities.Models.ObjectComponents.MtrCurrentState.Settings_2_0_0)m_HDevice.MtrCurrentState.Settings).WebexMeetingsEnabled = ((Crestron.Utilities.Models.ObjectComponents.MtrCurrentState.Settings_2_0_0)changeDevice.MtrCurrentState.Settings).WebexMeetingsEnabled;
+                                m_HDevice.MtrCurrentState.Settings.WebexMeetingsEnabled = changeDevice.MtrCurrentState.Settings.WebexMeetingsEnabled;
 								if (this.HydrogenDeviceSerial != null)
 								{
-									this.HydrogenDeviceSerial(this, new HydrogenDeviceSerialUpdateEventArgs(33055, ((bool)((Crestron.Utilities.Models.ObjectComponents.MtrCurrentState.Settings_2_0_0)m_HDevice.MtrCurrentState.Settings).WebexMeetingsEnabled).ToString().ToLower()));
+									this.HydrogenDeviceSerial(this, new HydrogenDeviceSerialUpdateEventArgs(33055, ((bool)m_HDevice.MtrCurrentState.Settings.WebexMeetingsEnabled).ToString().ToLower()));
 									flag = true;
 								}
 							}
 						}
 						else
 						{
-							((Crestron.Utilities.Models.ObjectComponents.MtrCurrentState.Settings_2_0_0)m_HDevice.MtrCurrentState.Settings).WebexMeetingsEnabled = ((Crestron.Utilities.Models.ObjectComponents.MtrCurrentState.Settings_2_0_0)changeDevice.MtrCurrentState.Settings).WebexMeetingsEnabled;
+                            m_HDevice.MtrCurrentState.Settings.WebexMeetingsEnabled = changeDevice.MtrCurrentState.Settings.WebexMeetingsEnabled;
 							if (this.HydrogenDeviceSerial != null)
 							{
-								this.HydrogenDeviceSerial(this, new HydrogenDeviceSerialUpdateEventArgs(33055, ((bool)((Crestron.Utilities.Models.ObjectComponents.MtrCurrentState.Settings_2_0_0)m_HDevice.MtrCurrentState.Settings).WebexMeetingsEnabled).ToString().ToLower()));
+								this.HydrogenDeviceSerial(this, new HydrogenDeviceSerialUpdateEventArgs(33055, ((bool)m_HDevice.MtrCurrentState.Settings.WebexMeetingsEnabled).ToString().ToLower()));
 								flag = true;
 							}
 						}
 					}
 					// Same boolean pattern, id 33056.
-					if (((Crestron.Utilities.Models.ObjectComponents.MtrCurrentState.Settings_2_0_0)changeDevice.MtrCurrentState.Settings).UseThirdPartyMeetingGuestInfo.HasValue)
+					if (changeDevice.MtrCurrentState.Settings.UseThirdPartyMeetingGuestInfo.HasValue)
 					{
-						DbgTrace.TraceAlways("[MtrCurrentStateChange]Rec change: UseThirdPartyMeetingGuestInfo = " + ((bool)((Crestron.Utilities.Models.ObjectComponents.MtrCurrentState.Settings_2_0_0)changeDevice.MtrCurrentState.Settings).UseThirdPartyMeetingGuestInfo).ToString().ToLower());
-						if (((Crestron.Utilities.Models.ObjectComponents.MtrCurrentState.Settings_2_0_0)m_HDevice.MtrCurrentState.Settings).UseThirdPartyMeetingGuestInfo.HasValue)
+						DbgTrace.TraceAlways("[MtrCurrentStateChange]Rec change: UseThirdPartyMeetingGuestInfo = " + ((bool)changeDevice.MtrCurrentState.Settings.UseThirdPartyMeetingGuestInfo).ToString().ToLower());
+						if (m_HDevice.MtrCurrentState.Settings.UseThirdPartyMeetingGuestInfo.HasValue)
 						{
-							if (((Crestron.Utilities.Models.ObjectComponents.MtrCurrentState.Settings_2_0_0)m_HDevice.MtrCurrentState.Settings).UseThirdPartyMeetingGuestInfo != ((Crestron.Utilities.Models.ObjectComponents.MtrCurrentState.Settings_2_0_0)changeDevice.MtrCurrentState.Settings).UseThirdPartyMeetingGuestInfo)
+							if (m_HDevice.MtrCurrentState.Settings.UseThirdPartyMeetingGuestInfo != changeDevice.MtrCurrentState.Settings.UseThirdPartyMeetingGuestInfo)
 							{
-								((Crestron.Utilities.Models.ObjectComponents.MtrCurrentState.Settings_2_0_0)m_HDevice.MtrCurrentState.Settings).UseThirdPartyMeetingGuestInfo = ((Crestron.Utilities.Models.ObjectComponents.MtrCurrentState.Settings_2_0_0)changeDevice.MtrCurrentState.Settings).UseThirdPartyMeetingGuestInfo;
+                                m_HDevice.MtrCurrentState.Settings.UseThirdPartyMeetingGuestInfo = changeDevice.MtrCurrentState.Settings.UseThirdPartyMeetingGuestInfo;
 								if (this.HydrogenDeviceSerial != null)
 								{
-									this.HydrogenDeviceSerial(this, new HydrogenDeviceSerialUpdateEventArgs(33056, ((bool)((Crestron.Utilities.Models.ObjectComponents.MtrCurrentState.Settings_2_0_0)m_HDevice.MtrCurrentState.Settings).UseThirdPartyMeetingGuestInfo).ToString().ToLower()));
+									this.HydrogenDeviceSerial(this, new HydrogenDeviceSerialUpdateEventArgs(33056, ((bool)m_HDevice.MtrCurrentState.Settings.UseThirdPartyMeetingGuestInfo).ToString().ToLower()));
 									flag = true;
 								}
 							}
 						}
 						else
 						{
-							((Crestron.Utilities.Models.ObjectComponents.MtrCurrentState.Settings_2_0_0)m_HDevice.MtrCurrentState.Settings).UseThirdPartyMeetingGuestInfo = ((Crestron.Utilities.Models.ObjectComponents.MtrCurrentState.Settings_2_0_0)changeDevice.MtrCurrentState.Settings).UseThirdPartyMeetingGuestInfo;
+                            m_HDevice.MtrCurrentState.Settings.UseThirdPartyMeetingGuestInfo = changeDevice.MtrCurrentState.Settings.UseThirdPartyMeetingGuestInfo;
 							if (this.HydrogenDeviceSerial != null)
 							{
-								this.HydrogenDeviceSerial(this, new HydrogenDeviceSerialUpdateEventArgs(33056, ((bool)((Crestron.Utilities.Models.ObjectComponents.MtrCurrentState.Settings_2_0_0)m_HDevice.MtrCurrentState.Settings).UseThirdPartyMeetingGuestInfo).ToString().ToLower()));
+								this.HydrogenDeviceSerial(this, new HydrogenDeviceSerialUpdateEventArgs(33056, ((bool)m_HDevice.MtrCurrentState.Settings.UseThirdPartyMeetingGuestInfo).ToString().ToLower()));
 								flag = true;
 							}
 						}
@@ -236,70 +236,70 @@ namespace Crestron.UtsSlaveMgr
 					// String settings use null to mean "not sent", so a stored string cannot be
 					// cleared through this path. The null-local branch and the differing branch
 					// have identical bodies, and both must keep id 33042.
-					if (((Crestron.Utilities.Models.ObjectComponents.MtrCurrentState.Settings_2_0_0)changeDevice.MtrCurrentState.Settings).Theme != null)
+					if (changeDevice.MtrCurrentState.Settings.Theme != null)
 					{
-						DbgTrace.TraceAlways("[MtrCurrentStateChange]Rec change: Theme = " + ((Crestron.Utilities.Models.ObjectComponents.MtrCurrentState.Settings_2_0_0)changeDevice.MtrCurrentState.Settings).Theme);
-						if (((Crestron.Utilities.Models.ObjectComponents.MtrCurrentState.Settings_2_0_0)m_HDevice.MtrCurrentState.Settings).Theme == null)
+						DbgTrace.TraceAlways("[MtrCurrentStateChange]Rec change: Theme = " + changeDevice.MtrCurrentState.Settings.Theme);
+						if (m_HDevice.MtrCurrentState.Settings.Theme == null)
 						{
-							((Crestron.Utilities.Models.ObjectComponents.MtrCurrentState.Settings_2_0_0)m_HDevice.MtrCurrentState.Settings).Theme = ((Crestron.Utilities.Models.ObjectComponents.MtrCurrentState.Settings_2_0_0)changeDevice.MtrCurrentState.Settings).Theme;
+                            m_HDevice.MtrCurrentState.Settings.Theme = changeDevice.MtrCurrentState.Settings.Theme;
 							if (this.HydrogenDeviceSerial != null)
 							{
-								this.HydrogenDeviceSerial(this, new HydrogenDeviceSerialUpdateEventArgs(33042, ((Crestron.Utilities.Models.ObjectComponents.MtrCurrentState.Settings_2_0_0)m_HDevice.MtrCurrentState.Settings).Theme));
+								this.HydrogenDeviceSerial(this, new HydrogenDeviceSerialUpdateEventArgs(33042, m_HDevice.MtrCurrentState.Settings.Theme));
 								flag = true;
 							}
 						}
-						else if (((Crestron.Utilities.Models.ObjectComponents.MtrCurrentState.Settings_2_0_0)m_HDevice.MtrCurrentState.Settings).Theme != ((Crestron.Utilities.Models.ObjectComponents.MtrCurrentState.Settings_2_0_0)changeDevice.MtrCurrentState.Settings).Theme)
+						else if (m_HDevice.MtrCurrentState.Settings.Theme != changeDevice.MtrCurrentState.Settings.Theme)
 						{
-							((Crestron.Utilities.Models.ObjectComponents.MtrCurrentState.Settings_2_0_0)m_HDevice.MtrCurrentState.Settings).Theme = ((Crestron.Utilities.Models.ObjectComponents.MtrCurrentState.Settings_2_0_0)changeDevice.MtrCurrentState.Settings).Theme;
+                            m_HDevice.MtrCurrentState.Settings.Theme = changeDevice.MtrCurrentState.Settings.Theme;
 							if (this.HydrogenDeviceSerial != null)
 							{
-								this.HydrogenDeviceSerial(this, new HydrogenDeviceSerialUpdateEventArgs(33042, ((Crestron.Utilities.Models.ObjectComponents.MtrCurrentState.Settings_2_0_0)m_HDevice.MtrCurrentState.Settings).Theme));
+								this.HydrogenDeviceSerial(this, new HydrogenDeviceSerialUpdateEventArgs(33042, m_HDevice.MtrCurrentState.Settings.Theme));
 								flag = true;
 							}
 						}
 					}
 					// Same string pattern as Theme, id 33057.
-					if (((Crestron.Utilities.Models.ObjectComponents.MtrCurrentState.Settings_2_0_0)changeDevice.MtrCurrentState.Settings).ThirdPartyMeetingGuestName != null)
+					if (changeDevice.MtrCurrentState.Settings.ThirdPartyMeetingGuestName != null)
 					{
-						DbgTrace.TraceAlways("[MtrCurrentStateChange]Rec change: ThirdPartyMeetingGuestName = " + ((Crestron.Utilities.Models.ObjectComponents.MtrCurrentState.Settings_2_0_0)changeDevice.MtrCurrentState.Settings).ThirdPartyMeetingGuestName);
-						if (((Crestron.Utilities.Models.ObjectComponents.MtrCurrentState.Settings_2_0_0)m_HDevice.MtrCurrentState.Settings).ThirdPartyMeetingGuestName == null)
+						DbgTrace.TraceAlways("[MtrCurrentStateChange]Rec change: ThirdPartyMeetingGuestName = " + changeDevice.MtrCurrentState.Settings.ThirdPartyMeetingGuestName);
+						if (m_HDevice.MtrCurrentState.Settings.ThirdPartyMeetingGuestName == null)
 						{
-							((Crestron.Utilities.Models.ObjectComponents.MtrCurrentState.Settings_2_0_0)m_HDevice.MtrCurrentState.Settings).ThirdPartyMeetingGuestName = ((Crestron.Utilities.Models.ObjectComponents.MtrCurrentState.Settings_2_0_0)changeDevice.MtrCurrentState.Settings).ThirdPartyMeetingGuestName;
+                            m_HDevice.MtrCurrentState.Settings.ThirdPartyMeetingGuestName = changeDevice.MtrCurrentState.Settings.ThirdPartyMeetingGuestName;
 							if (this.HydrogenDeviceSerial != null)
 							{
-								this.HydrogenDeviceSerial(this, new HydrogenDeviceSerialUpdateEventArgs(33057, ((Crestron.Utilities.Models.ObjectComponents.MtrCurrentState.Settings_2_0_0)m_HDevice.MtrCurrentState.Settings).ThirdPartyMeetingGuestName));
+								this.HydrogenDeviceSerial(this, new HydrogenDeviceSerialUpdateEventArgs(33057, m_HDevice.MtrCurrentState.Settings.ThirdPartyMeetingGuestName));
 								flag = true;
 							}
 						}
-						else if (((Crestron.Utilities.Models.ObjectComponents.MtrCurrentState.Settings_2_0_0)m_HDevice.MtrCurrentState.Settings).ThirdPartyMeetingGuestName != ((Crestron.Utilities.Models.ObjectComponents.MtrCurrentState.Settings_2_0_0)changeDevice.MtrCurrentState.Settings).ThirdPartyMeetingGuestName)
+						else if (m_HDevice.MtrCurrentState.Settings.ThirdPartyMeetingGuestName != changeDevice.MtrCurrentState.Settings.ThirdPartyMeetingGuestName)
 						{
-							((Crestron.Utilities.Models.ObjectComponents.MtrCurrentState.Settings_2_0_0)m_HDevice.MtrCurrentState.Settings).ThirdPartyMeetingGuestName = ((Crestron.Utilities.Models.ObjectComponents.MtrCurrentState.Settings_2_0_0)changeDevice.MtrCurrentState.Settings).ThirdPartyMeetingGuestName;
+                            m_HDevice.MtrCurrentState.Settings.ThirdPartyMeetingGuestName = changeDevice.MtrCurrentState.Settings.ThirdPartyMeetingGuestName;
 							if (this.HydrogenDeviceSerial != null)
 							{
-								this.HydrogenDeviceSerial(this, new HydrogenDeviceSerialUpdateEventArgs(33057, ((Crestron.Utilities.Models.ObjectComponents.MtrCurrentState.Settings_2_0_0)m_HDevice.MtrCurrentState.Settings).ThirdPartyMeetingGuestName));
+								this.HydrogenDeviceSerial(this, new HydrogenDeviceSerialUpdateEventArgs(33057, m_HDevice.MtrCurrentState.Settings.ThirdPartyMeetingGuestName));
 								flag = true;
 							}
 						}
 					}
 					// Same string pattern as Theme, id 33058.
-					if (((Crestron.Utilities.Models.ObjectComponents.MtrCurrentState.Settings_2_0_0)changeDevice.MtrCurrentState.Settings).ThirdPartyMeetingEmail != null)
+					if (changeDevice.MtrCurrentState.Settings.ThirdPartyMeetingEmail != null)
 					{
-						DbgTrace.TraceAlways("[MtrCurrentStateChange]Rec change: ThirdPartyMeetingEmail = " + ((Crestron.Utilities.Models.ObjectComponents.MtrCurrentState.Settings_2_0_0)changeDevice.MtrCurrentState.Settings).ThirdPartyMeetingEmail);
-						if (((Crestron.Utilities.Models.ObjectComponents.MtrCurrentState.Settings_2_0_0)m_HDevice.MtrCurrentState.Settings).ThirdPartyMeetingEmail == null)
+						DbgTrace.TraceAlways("[MtrCurrentStateChange]Rec change: ThirdPartyMeetingEmail = " + changeDevice.MtrCurrentState.Settings.ThirdPartyMeetingEmail);
+						if (m_HDevice.MtrCurrentState.Settings.ThirdPartyMeetingEmail == null)
 						{
-							((Crestron.Utilities.Models.ObjectComponents.MtrCurrentState.Settings_2_0_0)m_HDevice.MtrCurrentState.Settings).ThirdPartyMeetingEmail = ((Crestron.Utilities.Models.ObjectComponents.MtrCurrentState.Settings_2_0_0)changeDevice.MtrCurrentState.Settings).ThirdPartyMeetingEmail;
+                            m_HDevice.MtrCurrentState.Settings.ThirdPartyMeetingEmail = changeDevice.MtrCurrentState.Settings.ThirdPartyMeetingEmail;
 							if (this.HydrogenDeviceSerial != null)
 							{
-								this.HydrogenDeviceSerial(this, new HydrogenDeviceSerialUpdateEventArgs(33058, ((Crestron.Utilities.Models.ObjectComponents.MtrCurrentState.Settings_2_0_0)m_HDevice.MtrCurrentState.Settings).ThirdPartyMeetingEmail));
+								this.HydrogenDeviceSerial(this, new HydrogenDeviceSerialUpdateEventArgs(33058, m_HDevice.MtrCurrentState.Settings.ThirdPartyMeetingEmail));
 								flag = true;
 							}
 						}
-						else if (((Crestron.Utilities.Models.ObjectComponents.MtrCurrentState.Settings_2_0_0)m_HDevice.MtrCurrentState.Settings).ThirdPartyMeetingEmail != ((Crestron.Utilities.Models.ObjectComponents.MtrCurrentState.Settings_2_0_0)changeDevice.MtrCurrentState.Settings).ThirdPartyMeetingEmail)
+						else if (m_HDevice.MtrCurrentState.Settings.ThirdPartyMeetingEmail != changeDevice.MtrCurrentState.Settings.ThirdPartyMeetingEmail)
 						{
-							((Crestron.Utilities.Models.ObjectComponents.MtrCurrentState.Settings_2_0_0)m_HDevice.MtrCurrentState.Settings).ThirdPartyMeetingEmail = ((Crestron.Utilities.Models.ObjectComponents.MtrCurrentState.Settings_2_0_0)changeDevice.MtrCurrentState.Settings).ThirdPartyMeetingEmail;
+                            m_HDevice.MtrCurrentState.Settings.ThirdPartyMeetingEmail = changeDevice.MtrCurrentState.Settings.ThirdPartyMeetingEmail;
 							if (this.HydrogenDeviceSerial != null)
 							{
-								this.HydrogenDeviceSerial(this, new HydrogenDeviceSerialUpdateEventArgs(33058, ((Crestron.Utilities.Models.ObjectComponents.MtrCurrentState.Settings_2_0_0)m_HDevice.MtrCurrentState.Settings).ThirdPartyMeetingEmail));
+								this.HydrogenDeviceSerial(this, new HydrogenDeviceSerialUpdateEventArgs(33058, m_HDevice.MtrCurrentState.Settings.ThirdPartyMeetingEmail));
 								flag = true;
 							}
 						}
@@ -308,19 +308,19 @@ namespace Crestron.UtsSlaveMgr
 					// exceeds one. For example, 2 or 3 sends "true", while 1 or 0 sends "false". A
 					// change from 2 to 3 still counts as a change: it is stored, "true" is sent
 					// again, and a save and reboot follow.
-					if (((Crestron.Utilities.Models.ObjectComponents.MtrCurrentState.Settings_2_0_0)changeDevice.MtrCurrentState.Settings).NoOfFrontOfRoomDisplays.HasValue)
+					if (changeDevice.MtrCurrentState.Settings.NoOfFrontOfRoomDisplays.HasValue)
 					{
-						DbgTrace.TraceAlways("[MtrCurrentStateChange]Rec change: NoOfFrontOfRoomDisplays = " + ((int)((Crestron.Utilities.Models.ObjectComponents.MtrCurrentState.Settings_2_0_0)changeDevice.MtrCurrentState.Settings).NoOfFrontOfRoomDisplays).ToString());
-						if (((Crestron.Utilities.Models.ObjectComponents.MtrCurrentState.Settings_2_0_0)m_HDevice.MtrCurrentState.Settings).NoOfFrontOfRoomDisplays.HasValue)
+						DbgTrace.TraceAlways("[MtrCurrentStateChange]Rec change: NoOfFrontOfRoomDisplays = " + ((int)changeDevice.MtrCurrentState.Settings.NoOfFrontOfRoomDisplays).ToString());
+						if (m_HDevice.MtrCurrentState.Settings.NoOfFrontOfRoomDisplays.HasValue)
 						{
-							if (((Crestron.Utilities.Models.ObjectComponents.MtrCurrentState.Settings_2_0_0)m_HDevice.MtrCurrentState.Settings).NoOfFrontOfRoomDisplays != ((Crestron.Utilities.Models.ObjectComponents.MtrCurrentState.Settings_2_0_0)changeDevice.MtrCurrentState.Settings).NoOfFrontOfRoomDisplays)
+							if (m_HDevice.MtrCurrentState.Settings.NoOfFrontOfRoomDisplays != changeDevice.MtrCurrentState.Settings.NoOfFrontOfRoomDisplays)
 							{
-								((Crestron.Utilities.Models.ObjectComponents.MtrCurrentState.Settings_2_0_0)m_HDevice.MtrCurrentState.Settings).NoOfFrontOfRoomDisplays = ((Crestron.Utilities.Models.ObjectComponents.MtrCurrentState.Settings_2_0_0)changeDevice.MtrCurrentState.Settings).NoOfFrontOfRoomDisplays;
+                                m_HDevice.MtrCurrentState.Settings.NoOfFrontOfRoomDisplays = changeDevice.MtrCurrentState.Settings.NoOfFrontOfRoomDisplays;
 								if (this.HydrogenDeviceSerial != null)
 								{
 									// Evaluated after the assignment above, so this tests the new
 									// count.
-									if (((Crestron.Utilities.Models.ObjectComponents.MtrCurrentState.Settings_2_0_0)m_HDevice.MtrCurrentState.Settings).NoOfFrontOfRoomDisplays > 1)
+									if (m_HDevice.MtrCurrentState.Settings.NoOfFrontOfRoomDisplays > 1)
 									{
 										this.HydrogenDeviceSerial(this, new HydrogenDeviceSerialUpdateEventArgs(33036, "true"));
 									}
@@ -335,12 +335,12 @@ namespace Crestron.UtsSlaveMgr
 						}
 						else
 						{
-							((Crestron.Utilities.Models.ObjectComponents.MtrCurrentState.Settings_2_0_0)m_HDevice.MtrCurrentState.Settings).NoOfFrontOfRoomDisplays = ((Crestron.Utilities.Models.ObjectComponents.MtrCurrentState.Settings_2_0_0)changeDevice.MtrCurrentState.Settings).NoOfFrontOfRoomDisplays;
+                            m_HDevice.MtrCurrentState.Settings.NoOfFrontOfRoomDisplays = changeDevice.MtrCurrentState.Settings.NoOfFrontOfRoomDisplays;
 							if (this.HydrogenDeviceSerial != null)
 							{
 								// Same threshold as the branch above; both must use the same limit
 								// of one, or the first value and later changes would disagree.
-								if (((Crestron.Utilities.Models.ObjectComponents.MtrCurrentState.Settings_2_0_0)m_HDevice.MtrCurrentState.Settings).NoOfFrontOfRoomDisplays > 1)
+								if (m_HDevice.MtrCurrentState.Settings.NoOfFrontOfRoomDisplays > 1)
 								{
 									this.HydrogenDeviceSerial(this, new HydrogenDeviceSerialUpdateEventArgs(33036, "true"));
 								}
@@ -353,148 +353,148 @@ namespace Crestron.UtsSlaveMgr
 						}
 					}
 					// Same boolean pattern, id 33059.
-					if (((Crestron.Utilities.Models.ObjectComponents.MtrCurrentState.Settings_2_0_0)changeDevice.MtrCurrentState.Settings).DuplicateIngestDefault.HasValue)
+					if (changeDevice.MtrCurrentState.Settings.DuplicateIngestDefault.HasValue)
 					{
-						DbgTrace.TraceAlways("[MtrCurrentStateChange]Rec change: DuplicateIngestDefault = " + ((bool)((Crestron.Utilities.Models.ObjectComponents.MtrCurrentState.Settings_2_0_0)changeDevice.MtrCurrentState.Settings).DuplicateIngestDefault).ToString().ToLower());
-						if (((Crestron.Utilities.Models.ObjectComponents.MtrCurrentState.Settings_2_0_0)m_HDevice.MtrCurrentState.Settings).DuplicateIngestDefault.HasValue)
+						DbgTrace.TraceAlways("[MtrCurrentStateChange]Rec change: DuplicateIngestDefault = " + ((bool)changeDevice.MtrCurrentState.Settings.DuplicateIngestDefault).ToString().ToLower());
+						if (m_HDevice.MtrCurrentState.Settings.DuplicateIngestDefault.HasValue)
 						{
-							if (((Crestron.Utilities.Models.ObjectComponents.MtrCurrentState.Settings_2_0_0)m_HDevice.MtrCurrentState.Settings).DuplicateIngestDefault != ((Crestron.Utilities.Models.ObjectComponents.MtrCurrentState.Settings_2_0_0)changeDevice.MtrCurrentState.Settings).DuplicateIngestDefault)
+							if (m_HDevice.MtrCurrentState.Settings.DuplicateIngestDefault != changeDevice.MtrCurrentState.Settings.DuplicateIngestDefault)
 							{
-								((Crestron.Utilities.Models.ObjectComponents.MtrCurrentState.Settings_2_0_0)m_HDevice.MtrCurrentState.Settings).DuplicateIngestDefault = ((Crestron.Utilities.Models.ObjectComponents.MtrCurrentState.Settings_2_0_0)changeDevice.MtrCurrentState.Settings).DuplicateIngestDefault;
+                                m_HDevice.MtrCurrentState.Settings.DuplicateIngestDefault = changeDevice.MtrCurrentState.Settings.DuplicateIngestDefault;
 								if (this.HydrogenDeviceSerial != null)
 								{
-									this.HydrogenDeviceSerial(this, new HydrogenDeviceSerialUpdateEventArgs(33059, ((bool)((Crestron.Utilities.Models.ObjectComponents.MtrCurrentState.Settings_2_0_0)m_HDevice.MtrCurrentState.Settings).DuplicateIngestDefault).ToString().ToLower()));
+									this.HydrogenDeviceSerial(this, new HydrogenDeviceSerialUpdateEventArgs(33059, ((bool)m_HDevice.MtrCurrentState.Settings.DuplicateIngestDefault).ToString().ToLower()));
 									flag = true;
 								}
 							}
 						}
 						else
 						{
-							((Crestron.Utilities.Models.ObjectComponents.MtrCurrentState.Settings_2_0_0)m_HDevice.MtrCurrentState.Settings).DuplicateIngestDefault = ((Crestron.Utilities.Models.ObjectComponents.MtrCurrentState.Settings_2_0_0)changeDevice.MtrCurrentState.Settings).DuplicateIngestDefault;
+                            m_HDevice.MtrCurrentState.Settings.DuplicateIngestDefault = changeDevice.MtrCurrentState.Settings.DuplicateIngestDefault;
 							if (this.HydrogenDeviceSerial != null)
 							{
-								this.HydrogenDeviceSerial(this, new HydrogenDeviceSerialUpdateEventArgs(33059, ((bool)((Crestron.Utilities.Models.ObjectComponents.MtrCurrentState.Settings_2_0_0)m_HDevice.MtrCurrentState.Settings).DuplicateIngestDefault).ToString().ToLower()));
+								this.HydrogenDeviceSerial(this, new HydrogenDeviceSerialUpdateEventArgs(33059, ((bool)m_HDevice.MtrCurrentState.Settings.DuplicateIngestDefault).ToString().ToLower()));
 								flag = true;
 							}
 						}
 					}
 					// Same string pattern as Theme, id 33037.
-					if (((Crestron.Utilities.Models.ObjectComponents.MtrCurrentState.Settings_2_0_0)changeDevice.MtrCurrentState.Settings).AudioCaptureCommunicationsDevice != null)
+					if (changeDevice.MtrCurrentState.Settings.AudioCaptureCommunicationsDevice != null)
 					{
-						DbgTrace.TraceAlways("[MtrCurrentStateChange]Rec change: AudioCaptureCommunicationsDevice = " + ((Crestron.Utilities.Models.ObjectComponents.MtrCurrentState.Settings_2_0_0)changeDevice.MtrCurrentState.Settings).AudioCaptureCommunicationsDevice);
-						if (((Crestron.Utilities.Models.ObjectComponents.MtrCurrentState.Settings_2_0_0)m_HDevice.MtrCurrentState.Settings).AudioCaptureCommunicationsDevice == null)
+						DbgTrace.TraceAlways("[MtrCurrentStateChange]Rec change: AudioCaptureCommunicationsDevice = " + changeDevice.MtrCurrentState.Settings.AudioCaptureCommunicationsDevice);
+						if (m_HDevice.MtrCurrentState.Settings.AudioCaptureCommunicationsDevice == null)
 						{
-							((Crestron.Utilities.Models.ObjectComponents.MtrCurrentState.Settings_2_0_0)m_HDevice.MtrCurrentState.Settings).AudioCaptureCommunicationsDevice = ((Crestron.Utilities.Models.ObjectComponents.MtrCurrentState.Settings_2_0_0)changeDevice.MtrCurrentState.Settings).AudioCaptureCommunicationsDevice;
+                            m_HDevice.MtrCurrentState.Settings.AudioCaptureCommunicationsDevice = changeDevice.MtrCurrentState.Settings.AudioCaptureCommunicationsDevice;
 							if (this.HydrogenDeviceSerial != null)
 							{
-								this.HydrogenDeviceSerial(this, new HydrogenDeviceSerialUpdateEventArgs(33037, ((Crestron.Utilities.Models.ObjectComponents.MtrCurrentState.Settings_2_0_0)m_HDevice.MtrCurrentState.Settings).AudioCaptureCommunicationsDevice));
+								this.HydrogenDeviceSerial(this, new HydrogenDeviceSerialUpdateEventArgs(33037, m_HDevice.MtrCurrentState.Settings.AudioCaptureCommunicationsDevice));
 								flag = true;
 							}
 						}
-						else if (((Crestron.Utilities.Models.ObjectComponents.MtrCurrentState.Settings_2_0_0)m_HDevice.MtrCurrentState.Settings).AudioCaptureCommunicationsDevice != ((Crestron.Utilities.Models.ObjectComponents.MtrCurrentState.Settings_2_0_0)changeDevice.MtrCurrentState.Settings).AudioCaptureCommunicationsDevice)
+						else if (m_HDevice.MtrCurrentState.Settings.AudioCaptureCommunicationsDevice != changeDevice.MtrCurrentState.Settings.AudioCaptureCommunicationsDevice)
 						{
-							((Crestron.Utilities.Models.ObjectComponents.MtrCurrentState.Settings_2_0_0)m_HDevice.MtrCurrentState.Settings).AudioCaptureCommunicationsDevice = ((Crestron.Utilities.Models.ObjectComponents.MtrCurrentState.Settings_2_0_0)changeDevice.MtrCurrentState.Settings).AudioCaptureCommunicationsDevice;
+                            m_HDevice.MtrCurrentState.Settings.AudioCaptureCommunicationsDevice = changeDevice.MtrCurrentState.Settings.AudioCaptureCommunicationsDevice;
 							if (this.HydrogenDeviceSerial != null)
 							{
-								this.HydrogenDeviceSerial(this, new HydrogenDeviceSerialUpdateEventArgs(33037, ((Crestron.Utilities.Models.ObjectComponents.MtrCurrentState.Settings_2_0_0)m_HDevice.MtrCurrentState.Settings).AudioCaptureCommunicationsDevice));
+								this.HydrogenDeviceSerial(this, new HydrogenDeviceSerialUpdateEventArgs(33037, m_HDevice.MtrCurrentState.Settings.AudioCaptureCommunicationsDevice));
 								flag = true;
 							}
 						}
 					}
 					// Same string pattern as Theme, id 33038.
-					if (((Crestron.Utilities.Models.ObjectComponents.MtrCurrentState.Settings_2_0_0)changeDevice.MtrCurrentState.Settings).AudioRenderCommunicationsDevice != null)
+					if (changeDevice.MtrCurrentState.Settings.AudioRenderCommunicationsDevice != null)
 					{
-						DbgTrace.TraceAlways("[MtrCurrentStateChange]Rec change: AudioRenderCommunicationsDevice = " + ((Crestron.Utilities.Models.ObjectComponents.MtrCurrentState.Settings_2_0_0)changeDevice.MtrCurrentState.Settings).AudioRenderCommunicationsDevice);
-						if (((Crestron.Utilities.Models.ObjectComponents.MtrCurrentState.Settings_2_0_0)m_HDevice.MtrCurrentState.Settings).AudioRenderCommunicationsDevice == null)
+						DbgTrace.TraceAlways("[MtrCurrentStateChange]Rec change: AudioRenderCommunicationsDevice = " + changeDevice.MtrCurrentState.Settings.AudioRenderCommunicationsDevice);
+						if (m_HDevice.MtrCurrentState.Settings.AudioRenderCommunicationsDevice == null)
 						{
-							((Crestron.Utilities.Models.ObjectComponents.MtrCurrentState.Settings_2_0_0)m_HDevice.MtrCurrentState.Settings).AudioRenderCommunicationsDevice = ((Crestron.Utilities.Models.ObjectComponents.MtrCurrentState.Settings_2_0_0)changeDevice.MtrCurrentState.Settings).AudioRenderCommunicationsDevice;
+                            m_HDevice.MtrCurrentState.Settings.AudioRenderCommunicationsDevice = changeDevice.MtrCurrentState.Settings.AudioRenderCommunicationsDevice;
 							if (this.HydrogenDeviceSerial != null)
 							{
-								this.HydrogenDeviceSerial(this, new HydrogenDeviceSerialUpdateEventArgs(33038, ((Crestron.Utilities.Models.ObjectComponents.MtrCurrentState.Settings_2_0_0)m_HDevice.MtrCurrentState.Settings).AudioRenderCommunicationsDevice));
+								this.HydrogenDeviceSerial(this, new HydrogenDeviceSerialUpdateEventArgs(33038, m_HDevice.MtrCurrentState.Settings.AudioRenderCommunicationsDevice));
 								flag = true;
 							}
 						}
-						else if (((Crestron.Utilities.Models.ObjectComponents.MtrCurrentState.Settings_2_0_0)m_HDevice.MtrCurrentState.Settings).AudioRenderCommunicationsDevice != ((Crestron.Utilities.Models.ObjectComponents.MtrCurrentState.Settings_2_0_0)changeDevice.MtrCurrentState.Settings).AudioRenderCommunicationsDevice)
+						else if (m_HDevice.MtrCurrentState.Settings.AudioRenderCommunicationsDevice != changeDevice.MtrCurrentState.Settings.AudioRenderCommunicationsDevice)
 						{
-							((Crestron.Utilities.Models.ObjectComponents.MtrCurrentState.Settings_2_0_0)m_HDevice.MtrCurrentState.Settings).AudioRenderCommunicationsDevice = ((Crestron.Utilities.Models.ObjectComponents.MtrCurrentState.Settings_2_0_0)changeDevice.MtrCurrentState.Settings).AudioRenderCommunicationsDevice;
+                            m_HDevice.MtrCurrentState.Settings.AudioRenderCommunicationsDevice = changeDevice.MtrCurrentState.Settings.AudioRenderCommunicationsDevice;
 							if (this.HydrogenDeviceSerial != null)
 							{
-								this.HydrogenDeviceSerial(this, new HydrogenDeviceSerialUpdateEventArgs(33038, ((Crestron.Utilities.Models.ObjectComponents.MtrCurrentState.Settings_2_0_0)m_HDevice.MtrCurrentState.Settings).AudioRenderCommunicationsDevice));
+								this.HydrogenDeviceSerial(this, new HydrogenDeviceSerialUpdateEventArgs(33038, m_HDevice.MtrCurrentState.Settings.AudioRenderCommunicationsDevice));
 								flag = true;
 							}
 						}
 					}
 					// Same string pattern as Theme, id 33039.
-					if (((Crestron.Utilities.Models.ObjectComponents.MtrCurrentState.Settings_2_0_0)changeDevice.MtrCurrentState.Settings).AudioRenderDefaultDevice != null)
+					if (changeDevice.MtrCurrentState.Settings.AudioRenderDefaultDevice != null)
 					{
-						DbgTrace.TraceAlways("[MtrCurrentStateChange]Rec change: AudioRenderDefaultDevice = " + ((Crestron.Utilities.Models.ObjectComponents.MtrCurrentState.Settings_2_0_0)changeDevice.MtrCurrentState.Settings).AudioRenderDefaultDevice);
-						if (((Crestron.Utilities.Models.ObjectComponents.MtrCurrentState.Settings_2_0_0)m_HDevice.MtrCurrentState.Settings).AudioRenderDefaultDevice == null)
+						DbgTrace.TraceAlways("[MtrCurrentStateChange]Rec change: AudioRenderDefaultDevice = " + changeDevice.MtrCurrentState.Settings.AudioRenderDefaultDevice);
+						if (m_HDevice.MtrCurrentState.Settings.AudioRenderDefaultDevice == null)
 						{
-							((Crestron.Utilities.Models.ObjectComponents.MtrCurrentState.Settings_2_0_0)m_HDevice.MtrCurrentState.Settings).AudioRenderDefaultDevice = ((Crestron.Utilities.Models.ObjectComponents.MtrCurrentState.Settings_2_0_0)changeDevice.MtrCurrentState.Settings).AudioRenderDefaultDevice;
+                            m_HDevice.MtrCurrentState.Settings.AudioRenderDefaultDevice = changeDevice.MtrCurrentState.Settings.AudioRenderDefaultDevice;
 							if (this.HydrogenDeviceSerial != null)
 							{
-								this.HydrogenDeviceSerial(this, new HydrogenDeviceSerialUpdateEventArgs(33039, ((Crestron.Utilities.Models.ObjectComponents.MtrCurrentState.Settings_2_0_0)m_HDevice.MtrCurrentState.Settings).AudioRenderDefaultDevice));
+								this.HydrogenDeviceSerial(this, new HydrogenDeviceSerialUpdateEventArgs(33039, m_HDevice.MtrCurrentState.Settings.AudioRenderDefaultDevice));
 								flag = true;
 							}
 						}
-						else if (((Crestron.Utilities.Models.ObjectComponents.MtrCurrentState.Settings_2_0_0)m_HDevice.MtrCurrentState.Settings).AudioRenderDefaultDevice != ((Crestron.Utilities.Models.ObjectComponents.MtrCurrentState.Settings_2_0_0)changeDevice.MtrCurrentState.Settings).AudioRenderDefaultDevice)
+						else if (m_HDevice.MtrCurrentState.Settings.AudioRenderDefaultDevice != changeDevice.MtrCurrentState.Settings.AudioRenderDefaultDevice)
 						{
-							((Crestron.Utilities.Models.ObjectComponents.MtrCurrentState.Settings_2_0_0)m_HDevice.MtrCurrentState.Settings).AudioRenderDefaultDevice = ((Crestron.Utilities.Models.ObjectComponents.MtrCurrentState.Settings_2_0_0)changeDevice.MtrCurrentState.Settings).AudioRenderDefaultDevice;
+                            m_HDevice.MtrCurrentState.Settings.AudioRenderDefaultDevice = changeDevice.MtrCurrentState.Settings.AudioRenderDefaultDevice;
 							if (this.HydrogenDeviceSerial != null)
 							{
-								this.HydrogenDeviceSerial(this, new HydrogenDeviceSerialUpdateEventArgs(33039, ((Crestron.Utilities.Models.ObjectComponents.MtrCurrentState.Settings_2_0_0)m_HDevice.MtrCurrentState.Settings).AudioRenderDefaultDevice));
+								this.HydrogenDeviceSerial(this, new HydrogenDeviceSerialUpdateEventArgs(33039, m_HDevice.MtrCurrentState.Settings.AudioRenderDefaultDevice));
 								flag = true;
 							}
 						}
 					}
 					// Same boolean pattern, id 33066.
-					if (((Crestron.Utilities.Models.ObjectComponents.MtrCurrentState.Settings_2_0_0)changeDevice.MtrCurrentState.Settings).ContentCameraInverted.HasValue)
+					if (changeDevice.MtrCurrentState.Settings.ContentCameraInverted.HasValue)
 					{
-						DbgTrace.TraceAlways("[MtrCurrentStateChange]Rec change: ContentCameraInverted = " + ((bool)((Crestron.Utilities.Models.ObjectComponents.MtrCurrentState.Settings_2_0_0)changeDevice.MtrCurrentState.Settings).ContentCameraInverted).ToString().ToLower());
-						if (((Crestron.Utilities.Models.ObjectComponents.MtrCurrentState.Settings_2_0_0)m_HDevice.MtrCurrentState.Settings).ContentCameraInverted.HasValue)
+						DbgTrace.TraceAlways("[MtrCurrentStateChange]Rec change: ContentCameraInverted = " + ((bool)changeDevice.MtrCurrentState.Settings.ContentCameraInverted).ToString().ToLower());
+						if (m_HDevice.MtrCurrentState.Settings.ContentCameraInverted.HasValue)
 						{
-							if (((Crestron.Utilities.Models.ObjectComponents.MtrCurrentState.Settings_2_0_0)m_HDevice.MtrCurrentState.Settings).ContentCameraInverted != ((Crestron.Utilities.Models.ObjectComponents.MtrCurrentState.Settings_2_0_0)changeDevice.MtrCurrentState.Settings).ContentCameraInverted)
+							if (m_HDevice.MtrCurrentState.Settings.ContentCameraInverted != changeDevice.MtrCurrentState.Settings.ContentCameraInverted)
 							{
-								((Crestron.Utilities.Models.ObjectComponents.MtrCurrentState.Settings_2_0_0)m_HDevice.MtrCurrentState.Settings).ContentCameraInverted = ((Crestron.Utilities.Models.ObjectComponents.MtrCurrentState.Settings_2_0_0)changeDevice.MtrCurrentState.Settings).ContentCameraInverted;
+                                m_HDevice.MtrCurrentState.Settings.ContentCameraInverted = changeDevice.MtrCurrentState.Settings.ContentCameraInverted;
 								if (this.HydrogenDeviceSerial != null)
 								{
-									this.HydrogenDeviceSerial(this, new HydrogenDeviceSerialUpdateEventArgs(33066, ((bool)((Crestron.Utilities.Models.ObjectComponents.MtrCurrentState.Settings_2_0_0)m_HDevice.MtrCurrentState.Settings).ContentCameraInverted).ToString().ToLower()));
+									this.HydrogenDeviceSerial(this, new HydrogenDeviceSerialUpdateEventArgs(33066, ((bool)m_HDevice.MtrCurrentState.Settings.ContentCameraInverted).ToString().ToLower()));
 									flag = true;
 								}
 							}
 						}
 						else
 						{
-							((Crestron.Utilities.Models.ObjectComponents.MtrCurrentState.Settings_2_0_0)m_HDevice.MtrCurrentState.Settings).ContentCameraInverted = ((Crestron.Utilities.Models.ObjectComponents.MtrCurrentState.Settings_2_0_0)changeDevice.MtrCurrentState.Settings).ContentCameraInverted;
+                            m_HDevice.MtrCurrentState.Settings.ContentCameraInverted = changeDevice.MtrCurrentState.Settings.ContentCameraInverted;
 							if (this.HydrogenDeviceSerial != null)
 							{
-								this.HydrogenDeviceSerial(this, new HydrogenDeviceSerialUpdateEventArgs(33066, ((bool)((Crestron.Utilities.Models.ObjectComponents.MtrCurrentState.Settings_2_0_0)m_HDevice.MtrCurrentState.Settings).ContentCameraInverted).ToString().ToLower()));
+								this.HydrogenDeviceSerial(this, new HydrogenDeviceSerialUpdateEventArgs(33066, ((bool)m_HDevice.MtrCurrentState.Settings.ContentCameraInverted).ToString().ToLower()));
 								flag = true;
 							}
 						}
 					}
 					// Same boolean pattern, id 33067.
-					if (((Crestron.Utilities.Models.ObjectComponents.MtrCurrentState.Settings_2_0_0)changeDevice.MtrCurrentState.Settings).ContentCameraEnhancementEnabled.HasValue)
+					if (changeDevice.MtrCurrentState.Settings.ContentCameraEnhancementEnabled.HasValue)
 					{
-						DbgTrace.TraceAlways("[MtrCurrentStateChange]Rec change: ContentCameraEnhancementEnabled = " + ((bool)((Crestron.Utilities.Models.ObjectComponents.MtrCurrentState.Settings_2_0_0)changeDevice.MtrCurrentState.Settings).ContentCameraEnhancementEnabled).ToString().ToLower());
-						if (((Crestron.Utilities.Models.ObjectComponents.MtrCurrentState.Settings_2_0_0)m_HDevice.MtrCurrentState.Settings).ContentCameraEnhancementEnabled.HasValue)
+						DbgTrace.TraceAlways("[MtrCurrentStateChange]Rec change: ContentCameraEnhancementEnabled = " + ((bool)changeDevice.MtrCurrentState.Settings.ContentCameraEnhancementEnabled).ToString().ToLower());
+						if (m_HDevice.MtrCurrentState.Settings.ContentCameraEnhancementEnabled.HasValue)
 						{
-							if (((Crestron.Utilities.Models.ObjectComponents.MtrCurrentState.Settings_2_0_0)m_HDevice.MtrCurrentState.Settings).ContentCameraEnhancementEnabled != ((Crestron.Utilities.Models.ObjectComponents.MtrCurrentState.Settings_2_0_0)changeDevice.MtrCurrentState.Settings).ContentCameraEnhancementEnabled)
+							if (m_HDevice.MtrCurrentState.Settings.ContentCameraEnhancementEnabled != changeDevice.MtrCurrentState.Settings.ContentCameraEnhancementEnabled)
 							{
-								((Crestron.Utilities.Models.ObjectComponents.MtrCurrentState.Settings_2_0_0)m_HDevice.MtrCurrentState.Settings).ContentCameraEnhancementEnabled = ((Crestron.Utilities.Models.ObjectComponents.MtrCurrentState.Settings_2_0_0)changeDevice.MtrCurrentState.Settings).ContentCameraEnhancementEnabled;
+                                m_HDevice.MtrCurrentState.Settings.ContentCameraEnhancementEnabled = changeDevice.MtrCurrentState.Settings.ContentCameraEnhancementEnabled;
 								if (this.HydrogenDeviceSerial != null)
 								{
-									this.HydrogenDeviceSerial(this, new HydrogenDeviceSerialUpdateEventArgs(33067, ((bool)((Crestron.Utilities.Models.ObjectComponents.MtrCurrentState.Settings_2_0_0)m_HDevice.MtrCurrentState.Settings).ContentCameraEnhancementEnabled).ToString().ToLower()));
+									this.HydrogenDeviceSerial(this, new HydrogenDeviceSerialUpdateEventArgs(33067, ((bool)m_HDevice.MtrCurrentState.Settings.ContentCameraEnhancementEnabled).ToString().ToLower()));
 									flag = true;
 								}
 							}
 						}
 						else
 						{
-							((Crestron.Utilities.Models.ObjectComponents.MtrCurrentState.Settings_2_0_0)m_HDevice.MtrCurrentState.Settings).ContentCameraEnhancementEnabled = ((Crestron.Utilities.Models.ObjectComponents.MtrCurrentState.Settings_2_0_0)changeDevice.MtrCurrentState.Settings).ContentCameraEnhancementEnabled;
+                            m_HDevice.MtrCurrentState.Settings.ContentCameraEnhancementEnabled = changeDevice.MtrCurrentState.Settings.ContentCameraEnhancementEnabled;
 							if (this.HydrogenDeviceSerial != null)
 							{
-								this.HydrogenDeviceSerial(this, new HydrogenDeviceSerialUpdateEventArgs(33067, ((bool)((Crestron.Utilities.Models.ObjectComponents.MtrCurrentState.Settings_2_0_0)m_HDevice.MtrCurrentState.Settings).ContentCameraEnhancementEnabled).ToString().ToLower()));
+								this.HydrogenDeviceSerial(this, new HydrogenDeviceSerialUpdateEventArgs(33067, ((bool)m_HDevice.MtrCurrentState.Settings.ContentCameraEnhancementEnabled).ToString().ToLower()));
 								flag = true;
 							}
 						}
@@ -528,27 +528,27 @@ namespace Crestron.UtsSlaveMgr
 						}
 					}
 					// Same boolean pattern, id 33092.
-					if (((Crestron.Utilities.Models.ObjectComponents.MtrCurrentState.Settings_2_0_0)changeDevice.MtrCurrentState.Settings).ModernAuthExchangeEnabled.HasValue)
+					if (changeDevice.MtrCurrentState.Settings.ModernAuthExchangeEnabled.HasValue)
 					{
-						DbgTrace.TraceAlways("[MtrCurrentStateChange]Rec change: ModernAuthExchangeEnabled = " + ((bool)((Crestron.Utilities.Models.ObjectComponents.MtrCurrentState.Settings_2_0_0)changeDevice.MtrCurrentState.Settings).ModernAuthExchangeEnabled).ToString().ToLower());
-						if (((Crestron.Utilities.Models.ObjectComponents.MtrCurrentState.Settings_2_0_0)m_HDevice.MtrCurrentState.Settings).ModernAuthExchangeEnabled.HasValue)
+						DbgTrace.TraceAlways("[MtrCurrentStateChange]Rec change: ModernAuthExchangeEnabled = " + ((bool)changeDevice.MtrCurrentState.Settings.ModernAuthExchangeEnabled).ToString().ToLower());
+						if (m_HDevice.MtrCurrentState.Settings.ModernAuthExchangeEnabled.HasValue)
 						{
-							if (((Crestron.Utilities.Models.ObjectComponents.MtrCurrentState.Settings_2_0_0)m_HDevice.MtrCurrentState.Settings).ModernAuthExchangeEnabled != ((Crestron.Utilities.Models.ObjectComponents.MtrCurrentState.Settings_2_0_0)changeDevice.MtrCurrentState.Settings).ModernAuthExchangeEnabled)
+							if (m_HDevice.MtrCurrentState.Settings.ModernAuthExchangeEnabled != changeDevice.MtrCurrentState.Settings.ModernAuthExchangeEnabled)
 							{
-								((Crestron.Utilities.Models.ObjectComponents.MtrCurrentState.Settings_2_0_0)m_HDevice.MtrCurrentState.Settings).ModernAuthExchangeEnabled = ((Crestron.Utilities.Models.ObjectComponents.MtrCurrentState.Settings_2_0_0)changeDevice.MtrCurrentState.Settings).ModernAuthExchangeEnabled;
+                                m_HDevice.MtrCurrentState.Settings.ModernAuthExchangeEnabled = changeDevice.MtrCurrentState.Settings.ModernAuthExchangeEnabled;
 								if (this.HydrogenDeviceSerial != null)
 								{
-									this.HydrogenDeviceSerial(this, new HydrogenDeviceSerialUpdateEventArgs(33092, ((bool)((Crestron.Utilities.Models.ObjectComponents.MtrCurrentState.Settings_2_0_0)m_HDevice.MtrCurrentState.Settings).ModernAuthExchangeEnabled).ToString().ToLower()));
+									this.HydrogenDeviceSerial(this, new HydrogenDeviceSerialUpdateEventArgs(33092, ((bool)m_HDevice.MtrCurrentState.Settings.ModernAuthExchangeEnabled).ToString().ToLower()));
 									flag = true;
 								}
 							}
 						}
 						else
 						{
-							((Crestron.Utilities.Models.ObjectComponents.MtrCurrentState.Settings_2_0_0)m_HDevice.MtrCurrentState.Settings).ModernAuthExchangeEnabled = ((Crestron.Utilities.Models.ObjectComponents.MtrCurrentState.Settings_2_0_0)changeDevice.MtrCurrentState.Settings).ModernAuthExchangeEnabled;
+                            m_HDevice.MtrCurrentState.Settings.ModernAuthExchangeEnabled = changeDevice.MtrCurrentState.Settings.ModernAuthExchangeEnabled;
 							if (this.HydrogenDeviceSerial != null)
 							{
-								this.HydrogenDeviceSerial(this, new HydrogenDeviceSerialUpdateEventArgs(33092, ((bool)((Crestron.Utilities.Models.ObjectComponents.MtrCurrentState.Settings_2_0_0)m_HDevice.MtrCurrentState.Settings).ModernAuthExchangeEnabled).ToString().ToLower()));
+								this.HydrogenDeviceSerial(this, new HydrogenDeviceSerialUpdateEventArgs(33092, ((bool)m_HDevice.MtrCurrentState.Settings.ModernAuthExchangeEnabled).ToString().ToLower()));
 								flag = true;
 							}
 						}
@@ -581,27 +581,27 @@ namespace Crestron.UtsSlaveMgr
 						}
 					}
 					// Last field processed; same boolean pattern, id 33080.
-					if (((Crestron.Utilities.Models.ObjectComponents.MtrCurrentState.Settings_2_0_0)changeDevice.MtrCurrentState.Settings).AllowSendLogs.HasValue)
+					if (changeDevice.MtrCurrentState.Settings.AllowSendLogs.HasValue)
 					{
-						DbgTrace.TraceAlways("[MtrCurrentStateChange]Rec change: AllowSendLogs = " + ((bool)((Crestron.Utilities.Models.ObjectComponents.MtrCurrentState.Settings_2_0_0)changeDevice.MtrCurrentState.Settings).AllowSendLogs).ToString().ToLower());
-						if (((Crestron.Utilities.Models.ObjectComponents.MtrCurrentState.Settings_2_0_0)m_HDevice.MtrCurrentState.Settings).AllowSendLogs.HasValue)
+						DbgTrace.TraceAlways("[MtrCurrentStateChange]Rec change: AllowSendLogs = " + ((bool)changeDevice.MtrCurrentState.Settings.AllowSendLogs).ToString().ToLower());
+						if (m_HDevice.MtrCurrentState.Settings.AllowSendLogs.HasValue)
 						{
-							if (((Crestron.Utilities.Models.ObjectComponents.MtrCurrentState.Settings_2_0_0)m_HDevice.MtrCurrentState.Settings).AllowSendLogs != ((Crestron.Utilities.Models.ObjectComponents.MtrCurrentState.Settings_2_0_0)changeDevice.MtrCurrentState.Settings).AllowSendLogs)
+							if (m_HDevice.MtrCurrentState.Settings.AllowSendLogs != changeDevice.MtrCurrentState.Settings.AllowSendLogs)
 							{
-								((Crestron.Utilities.Models.ObjectComponents.MtrCurrentState.Settings_2_0_0)m_HDevice.MtrCurrentState.Settings).AllowSendLogs = ((Crestron.Utilities.Models.ObjectComponents.MtrCurrentState.Settings_2_0_0)changeDevice.MtrCurrentState.Settings).AllowSendLogs;
+                                m_HDevice.MtrCurrentState.Settings.AllowSendLogs = changeDevice.MtrCurrentState.Settings.AllowSendLogs;
 								if (this.HydrogenDeviceSerial != null)
 								{
-									this.HydrogenDeviceSerial(this, new HydrogenDeviceSerialUpdateEventArgs(33080, ((bool)((Crestron.Utilities.Models.ObjectComponents.MtrCurrentState.Settings_2_0_0)m_HDevice.MtrCurrentState.Settings).AllowSendLogs).ToString().ToLower()));
+									this.HydrogenDeviceSerial(this, new HydrogenDeviceSerialUpdateEventArgs(33080, ((bool)m_HDevice.MtrCurrentState.Settings.AllowSendLogs).ToString().ToLower()));
 									flag = true;
 								}
 							}
 						}
 						else
 						{
-							((Crestron.Utilities.Models.ObjectComponents.MtrCurrentState.Settings_2_0_0)m_HDevice.MtrCurrentState.Settings).AllowSendLogs = ((Crestron.Utilities.Models.ObjectComponents.MtrCurrentState.Settings_2_0_0)changeDevice.MtrCurrentState.Settings).AllowSendLogs;
+                            m_HDevice.MtrCurrentState.Settings.AllowSendLogs = changeDevice.MtrCurrentState.Settings.AllowSendLogs;
 							if (this.HydrogenDeviceSerial != null)
 							{
-								this.HydrogenDeviceSerial(this, new HydrogenDeviceSerialUpdateEventArgs(33080, ((bool)((Crestron.Utilities.Models.ObjectComponents.MtrCurrentState.Settings_2_0_0)m_HDevice.MtrCurrentState.Settings).AllowSendLogs).ToString().ToLower()));
+								this.HydrogenDeviceSerial(this, new HydrogenDeviceSerialUpdateEventArgs(33080, ((bool)m_HDevice.MtrCurrentState.Settings.AllowSendLogs).ToString().ToLower()));
 								flag = true;
 							}
 						}

@@ -23,7 +23,7 @@ namespace Crestron.UtsSlaveMgr
                     // Comparing with true and with false separately means a null setting raises
                     // neither join. If the cast fails, it throws into the catch below, and every
                     // later signal in this method is skipped.
-                    if (((Crestron.Utilities.Models.ObjectComponents.UCEngine.UCEngine_2_0_0)changeDevice.UCEngine).IsWindowsUpdateEnabled == true)
+                    if (changeDevice.UCEngine.IsWindowsUpdateEnabled == true)
                     {
                         DbgTrace.TraceAlways("Hydrogen UCEngine Settings set WindowsUpdateEnabled to On.");
                         if (HydrogenDeviceDigital != null)
@@ -31,7 +31,7 @@ namespace Crestron.UtsSlaveMgr
                             HydrogenDeviceDigital(this, new HydrogenDeviceDigitalgUpdateEventArgs(27737, 1));
                         }
                     }
-                    else if (((Crestron.Utilities.Models.ObjectComponents.UCEngine.UCEngine_2_0_0)changeDevice.UCEngine).IsWindowsUpdateEnabled == false)
+                    else if (changeDevice.UCEngine.IsWindowsUpdateEnabled == false)
                     {
                         DbgTrace.TraceAlways("Hydrogen UCEngine Settings set WindowsUpdateEnabled to off.");
                         if (HydrogenDeviceDigital != null)
@@ -42,7 +42,7 @@ namespace Crestron.UtsSlaveMgr
 
                     // Camera-sync on pulses 27738 and off pulses 27739. A null setting sends
                     // neither.
-                    if (((Crestron.Utilities.Models.ObjectComponents.UCEngine.UCEngine_2_1_0)changeDevice.UCEngine).IsLogitechSyncEnabled == true)
+                    if (changeDevice.UCEngine.IsLogitechSyncEnabled == true)
                     {
                         DbgTrace.TraceAlways("Hydrogen UCEngine Settings set LogitechSyncEnabled to On.");
                         if (HydrogenDeviceDigital != null)
@@ -50,7 +50,7 @@ namespace Crestron.UtsSlaveMgr
                             HydrogenDeviceDigital(this, new HydrogenDeviceDigitalgUpdateEventArgs(27738, 1));
                         }
                     }
-                    else if (((Crestron.Utilities.Models.ObjectComponents.UCEngine.UCEngine_2_1_0)changeDevice.UCEngine).IsLogitechSyncEnabled == false)
+                    else if (changeDevice.UCEngine.IsLogitechSyncEnabled == false)
                     {
                         DbgTrace.TraceAlways("Hydrogen UCEngine Settings set LogitechSyncEnabledto Off.");
                         if (HydrogenDeviceDigital != null)
@@ -63,12 +63,12 @@ namespace Crestron.UtsSlaveMgr
                 if (HydrogenDeviceAnalog != null)
                 { 
                     // A null frequency sends no analog update.
-                    if (((Crestron.Utilities.Models.ObjectComponents.UCEngine.UCEngine_2_0_1)changeDevice.UCEngine).RebootFrequency != null)
+                    if (changeDevice.UCEngine.RebootFrequency != null)
                     {
                         DbgTrace.TraceAlways("Hydrogen UCEngine Settings RebootFrequency.");
                         if (HydrogenDeviceAnalog != null)
                         {
-                            int number = ((Crestron.Utilities.Models.ObjectComponents.UCEngine.UCEngine_2_0_1)changeDevice.UCEngine).RebootFrequency.Value;
+                            int number = changeDevice.UCEngine.RebootFrequency.Value;
                             HydrogenDeviceAnalog(this, new HydrogenDeviceAnalogUpdateEventArgs(27703, number));
                         }
                     }

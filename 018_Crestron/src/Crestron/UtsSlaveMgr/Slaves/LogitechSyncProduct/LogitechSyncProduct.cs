@@ -339,7 +339,7 @@ namespace Crestron.UtsSlaveMgr.Slaves.LogitechSyncProduct
                 {
                     var item = Devices.ElementAt(i);
                     var itemValue = item.Value;
-                    LogitechDevice ld = itemValue as LogitechDevice;
+                    LogitechDevice ld = itemValue;
 
                     AddFieldValue(ref serialJoin, @"SerialNumber", ld.SerialNumber);
                     AddFieldValue(ref serialJoin, @"Name", ld.Name);
@@ -526,7 +526,7 @@ namespace Crestron.UtsSlaveMgr.Slaves.LogitechSyncProduct
                     /*Devices*/
                     var item = Devices.ElementAt(i);
                     var itemValue = item.Value;
-                    LogitechDevice ld = itemValue as LogitechDevice;
+                    LogitechDevice ld = itemValue;
 
                     temp.SerialNumber = ld.SerialNumber;
                     temp.Name = ld.Name;
