@@ -71,7 +71,7 @@ namespace Crestron.Net.Utils
                 while (packet[index] != '\n')
                 {
                     packetNum *= 10;
-                    packetNum += (int)(packet[index++] - (int)'0');
+                    packetNum += packet[index++] - '0';
                 }
                 index++;
                 if (packetNum == expectedNextPacketNum && (packetNum == 1 || packetNum % 100 == 0) && packetNum != 0)

@@ -378,7 +378,7 @@ namespace Crestron.Net.Socket
 			if (m_retrialTimer != null)
 			{
 				// The enum value is the interval in milliseconds.
-				m_retrialTimer.Interval = (double)((int)reTrialTime);
+				m_retrialTimer.Interval = (int)reTrialTime;
 				m_retrialTimer.Start();
 			}
 		}

@@ -212,7 +212,7 @@ namespace Crestron.Net.Socket
             {
                 // Example: 20000/1, 20000/2, 20000/4 and 20000/8 give 20000, 10000, 5000 and 2500
                 // ms. 20000/16 = 1250 is below 2000, so that and every later attempt get 2000 ms.
-                int iRandInterval = (int)(((int)RetrialTimerInterval.AfterCipServerReboot) / m_iRetrialConnectCipCount);
+                int iRandInterval = ((int)RetrialTimerInterval.AfterCipServerReboot) / m_iRetrialConnectCipCount;
                 if (iRandInterval < (int)RetrialTimerInterval.Default)
                 {
                     iRandInterval = (int)RetrialTimerInterval.Default;

@@ -68,7 +68,7 @@ namespace Crestron.Net.Socket
             // into IntValue.
             args.Data = buf;
             args.IntValue = iIndex;
-            args.CustParam = (object)iTotalBytes;
+            args.CustParam = iTotalBytes;
             // raise the socket event 
             this.RaiseSocketEvent(this, args);
             if (args.ParseResult == ParseResult.Ok)

@@ -161,7 +161,7 @@ namespace Crestron.Net.Socket
                 }
                 m_iRecvBufOffset = 0;
 
-                m_socketStream = m_socketSSLStream != null ? (System.IO.Stream)m_socketSSLStream : m_client.GetStream();
+                m_socketStream = m_socketSSLStream != null ? m_socketSSLStream : m_client.GetStream();
 
                 if (m_sendBuf == null)
                 {

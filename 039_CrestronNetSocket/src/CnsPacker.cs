@@ -19,12 +19,12 @@ namespace Crestron.Net.Socket
 
         public static byte[] PackLBtnPress(UdpCipPacketType type, int iX, int iY, bool bAbsolute)
         {
-            byte flag = (byte)0x40;
+            byte flag = 0x40;
             if (bAbsolute)
             {
 
                 //bAbsolute value is nonzero; set bit0 to 1.
-                flag |= (byte)0x01;
+                flag |= 0x01;
             }
 
             //can press other button, as long as related bits are set correctly. Here only specify Left

@@ -502,14 +502,14 @@ namespace Crestron.Net.Socket
 
 	    if (IsMouseBtnStateChanged(ref m_lbtnState, leftBtnState))
 	    {
-		MouseEventArgs e = new MouseEventArgs((int) xPos, (int) yPos, MouseMsgType.LButton, 
+		MouseEventArgs e = new MouseEventArgs(xPos, yPos, MouseMsgType.LButton, 
 		    m_lbtnState, false, null);
 		CnsHelper.RaiseEvent(MouseEvent, this, e);
 		m_lbtnState = e.ButtonState;
 	    }
 	    else if (IsMouseBtnStateChanged(ref m_rbtnState, rightBtnState))
 	    {
-		MouseEventArgs e = new MouseEventArgs((int) xPos, (int) yPos, MouseMsgType.RButton, 
+		MouseEventArgs e = new MouseEventArgs(xPos, yPos, MouseMsgType.RButton, 
 		    m_rbtnState, false, null);
 
 		CnsHelper.RaiseEvent(MouseEvent, this, e);
@@ -518,13 +518,13 @@ namespace Crestron.Net.Socket
 	    else if (middleBtnState == MouseBtnState.Pressed)
 	    {
 		CnsHelper.RaiseEvent(MouseEvent, this, 
-		    new MouseEventArgs(0, (int) wheelPos,
+		    new MouseEventArgs(0, wheelPos,
 			MouseMsgType.MButtonMove, MouseBtnState.Released , false, null));
 	    }
 	    else
 	    {
 		CnsHelper.RaiseEvent(MouseEvent, this, 
-		    new MouseEventArgs((int) xPos, (int) yPos,
+		    new MouseEventArgs(xPos, yPos,
 			MouseMsgType.MouseMove, MouseBtnState.Released , false, null));
 	    }
 	}
@@ -558,11 +558,11 @@ namespace Crestron.Net.Socket
 
 	    if (lowByte != 0)
 	    {
-		CnsHelper.RaiseEvent(KeyStateChanged, (ushort)lowByte, (ushort)highByte, true);
+		CnsHelper.RaiseEvent(KeyStateChanged, lowByte, highByte, true);
 	    }
 	    else
 	    {
-		CnsHelper.RaiseEvent(KeyStateChanged, (ushort)lowByte, (ushort)highByte, false);
+		CnsHelper.RaiseEvent(KeyStateChanged, lowByte, highByte, false);
 	    }
 	}
 

@@ -24,7 +24,7 @@ namespace Crestron.Net.Socket
         /// <summary>
         /// UDP uses the same number as the TCP CIP port, 41794.
         /// </summary>
-        Default = (int)TcpPort.Cip
+        Default = TcpPort.Cip
     }
 
     public static class UdpDef
@@ -362,7 +362,7 @@ namespace Crestron.Net.Socket
         /// <summary>
         /// Tied to TcpCipPacketMode.Peer (0x10), so changing Peer changes this flag.
         /// </summary>
-        PeerToPeer = (int)TcpCipPacketMode.Peer,
+        PeerToPeer = TcpCipPacketMode.Peer,
 
         /// <summary>
         /// ConnectCip sends this value as the connect mode.
@@ -473,7 +473,7 @@ namespace Crestron.Net.Socket
         /// <summary>
         /// The packet is the 6-byte UDP header + 5 data bytes = 11.
         /// </summary>
-        public const uint Data = (uint)0x05;
+        public const uint Data = 0x05;
         public const uint Packet = UdpCipSize.Header + HidSize.Data;
     }
 
@@ -566,18 +566,18 @@ namespace Crestron.Net.Socket
         /// From here on the values are decimal. RepeatDigital = 39 = 0x27 is the type
         /// SendDigitalRepeat packs.
         /// </summary>
-        Rcon = (byte)31,
-        Encapsulate = (byte)32,
-        Tsid21h = (byte)33,
-        Tsid22h = (byte)34,
-        Tsid23h = (byte)35,
-        Tsid24h = (byte)36,
-        Tsid25h = (byte)37,
-        Tsid26h = (byte)38,
-        RepeatDigital = (byte)39,
+        Rcon = 31,
+        Encapsulate = 32,
+        Tsid21h = 33,
+        Tsid22h = 34,
+        Tsid23h = 35,
+        Tsid24h = 36,
+        Tsid25h = 37,
+        Tsid26h = 38,
+        RepeatDigital = 39,
 
         // Reserved piece of data transfer serial packet
-        SerialUnicodeExtended = (byte)42,
+        SerialUnicodeExtended = 42,
 
         // Decimal-numbered names the parser and packers use for the same packet types.
         Serial02 = IndirectText,
@@ -588,7 +588,7 @@ namespace Crestron.Net.Socket
         CP_GENERIC_Analog = Analog14,
         CP_GENERIC_Serial = Serial15,
 
-        ChangeId = (byte)253
+        ChangeId = 253
     }
 
     [Serializable]

@@ -43,7 +43,7 @@ namespace Crestron.Net.Socket
                 {
                     for (int i = 0; i < m_rpdtJoins.Count; i++)
                     {
-                        RepeatDigitalInfo rpdt = m_rpdtJoins[i] as RepeatDigitalInfo;
+                        RepeatDigitalInfo rpdt = m_rpdtJoins[i];
                         rpdt.TimerEventCount++;
                         if (rpdt.TimerEventCount >= 4)
                         {

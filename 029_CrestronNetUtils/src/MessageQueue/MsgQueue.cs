@@ -70,7 +70,7 @@ namespace Crestron.Net.Utils.MessageQueue
 
             m_msgList = new List<object>();
 
-            m_threadKeepAliveTimer = new Timer((double)m_iThreadTimerInterval);
+            m_threadKeepAliveTimer = new Timer(m_iThreadTimerInterval);
             m_threadKeepAliveTimer.AutoReset = true;
             m_threadKeepAliveTimer.Elapsed += new ElapsedEventHandler(OnThreadKeepAliveTimer); 
 

@@ -312,7 +312,7 @@ namespace Crestron.Net.Socket
             int iSendLen = 0;
             // Unlike SendDigital, this uses the handle from the connect response.
             byte[] packet = CnsPacker.PackDigital(m_iHandle, iJoin, iValue, slots, ref iSendLen, CntPacketType.RepeatDigital);
-            m_parent.Send(CnsHelper.ConvertByteArrayToCnsMsg((byte[])packet, iSendLen));
+            m_parent.Send(CnsHelper.ConvertByteArrayToCnsMsg(packet, iSendLen));
         }
         #endregion
     }

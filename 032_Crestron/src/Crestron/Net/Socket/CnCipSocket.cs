@@ -70,14 +70,14 @@ namespace Crestron.Net.Socket
             // Digital values are packed with handle 0. Analog and serial values use the handle
             // from the connect response.
             byte[] packet = CnsPacker.PackDigital(0, iJoin, iValue, slots, ref iSendLen, CntPacketType.Digital);
-            m_parent.Send(CnsHelper.ConvertByteArrayToCnsMsg((byte[])packet, iSendLen));
+            m_parent.Send(CnsHelper.ConvertByteArrayToCnsMsg(packet, iSendLen));
         }
 
         public void SendAnalog(int iJoin, int iValue, List<byte> slots)
         {
             int iSendLen = 0;
             byte[] packet = CnsPacker.PackAnalog14(m_iHandle, iJoin, iValue, slots, ref iSendLen);
-            m_parent.Send(CnsHelper.ConvertByteArrayToCnsMsg((byte[])packet, iSendLen));
+            m_parent.Send(CnsHelper.ConvertByteArrayToCnsMsg(packet, iSendLen));
         }
 
         public void SendSerial(int iJoin, string strValue, List<byte> slots)
