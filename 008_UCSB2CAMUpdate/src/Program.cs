@@ -296,12 +296,12 @@ namespace UCSB2CAMUpdate
             {
                 // ReportID is a hex string, so "0A" parses to 10. A non-hex value throws, which is
                 // logged and gives false.
-                byte _reportId = (byte)byte.Parse(ReportID, System.Globalization.NumberStyles.HexNumber);
+                byte _reportId = byte.Parse(ReportID, System.Globalization.NumberStyles.HexNumber);
 
 
 
 
-                if (_reportId == (byte)0x0A)
+                if (_reportId == 0x0A)
                 {
                     byte[] _ReportDataBuffer = Encoding.UTF8.GetBytes(reportData);
                     status = await _VideoBarSenderUSBClient.WriteAsync(_reportId, _ReportDataBuffer);
@@ -363,7 +363,7 @@ namespace UCSB2CAMUpdate
 
             try
             {
-                byte _reportId = (byte)byte.Parse(ReportID, System.Globalization.NumberStyles.HexNumber);
+                byte _reportId = byte.Parse(ReportID, System.Globalization.NumberStyles.HexNumber);
 
                 byte[] _ReportDataBuffer = reportData.Split(' ').Select(b => Convert.ToByte(b, 16)
                    ).ToArray();

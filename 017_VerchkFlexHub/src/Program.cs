@@ -186,7 +186,7 @@ namespace VerchkFlexHub
                         // The input report loop below only logs.
                         foreach (USBInterface.USBHidInterface.HID_DATA valueachtung in hidDevice.OutputData)
                         {
-                            Logger.WriteToLog(string.Format("UsagePage={0} -OutputData  ReportID={1} ", USBInterface.USBHidInterface.numToHexString((ushort)valueachtung.UsagePage), (valueachtung.ReportID)));
+                            Logger.WriteToLog(string.Format("UsagePage={0} -OutputData  ReportID={1} ", USBInterface.USBHidInterface.numToHexString(valueachtung.UsagePage), (valueachtung.ReportID)));
                             // Only a matching device whose output reports include ID 100 is
                             // picked. If several match, the last one in the list wins.
                             if ((valueachtung.ReportID == 100))
@@ -200,7 +200,7 @@ namespace VerchkFlexHub
 
                         foreach (USBInterface.USBHidInterface.HID_DATA valueachtung in hidDevice.InputData)
                         {
-                            Logger.WriteToLog(string.Format("UsagePage={0} - InputData ReportID={1} ", USBInterface.USBHidInterface.numToHexString((ushort)valueachtung.UsagePage), (valueachtung.ReportID)));
+                            Logger.WriteToLog(string.Format("UsagePage={0} - InputData ReportID={1} ", USBInterface.USBHidInterface.numToHexString(valueachtung.UsagePage), (valueachtung.ReportID)));
                         }
 
                     }
@@ -240,7 +240,7 @@ namespace VerchkFlexHub
                     // This 2-byte request is sent raw. Unlike the path reports, it is not padded
                     // into a 65-byte buffer with a report ID at byte 0, and its first byte is the
                     // character 'v'.
-                    byte[] s3 = new byte[] { (byte)'v', (byte)0x02 };
+                    byte[] s3 = new byte[] { (byte)'v', 0x02 };
                     if (USBInterface.USBHidInterface.SendRawHidReport(detailList[indext].devicePath, s3) == true)
                         Logger.WriteToLog("Send Process Request  OK..");
                     else
@@ -351,7 +351,7 @@ namespace VerchkFlexHub
 
                         foreach (USBInterface.USBHidInterface.HID_DATA valueachtung in hidDevice.OutputData)
                         {
-                            Logger.WriteToLog(string.Format("UsagePage={0} -OutputData  ReportID={1} ", USBInterface.USBHidInterface.numToHexString((ushort)valueachtung.UsagePage), (valueachtung.ReportID)));
+                            Logger.WriteToLog(string.Format("UsagePage={0} -OutputData  ReportID={1} ", USBInterface.USBHidInterface.numToHexString(valueachtung.UsagePage), (valueachtung.ReportID)));
                             if ((valueachtung.ReportID == 100))
                             {
                                 Logger.WriteToLog("Founded the right output report needed...");
@@ -360,7 +360,7 @@ namespace VerchkFlexHub
                         }
                         foreach (USBInterface.USBHidInterface.HID_DATA valueachtung in hidDevice.InputData)
                         {
-                            Logger.WriteToLog(string.Format("UsagePage={0} - InputData ReportID={1} ", USBInterface.USBHidInterface.numToHexString((ushort)valueachtung.UsagePage), (valueachtung.ReportID)));
+                            Logger.WriteToLog(string.Format("UsagePage={0} - InputData ReportID={1} ", USBInterface.USBHidInterface.numToHexString(valueachtung.UsagePage), (valueachtung.ReportID)));
                         }
 
                     }
@@ -435,7 +435,7 @@ namespace VerchkFlexHub
 
                     USBInterface.USBHidInterface.InitReadStream(ref detailList[indext]);
 
-                    byte[] s8 = new byte[] { (byte)'v', (byte)0x07 };
+                    byte[] s8 = new byte[] { (byte)'v', 0x07 };
                     if (USBInterface.USBHidInterface.SendRawHidReport(detailList[indext].devicePath, s8) == true)
                         Logger.WriteToLog("Send Process Request  OK..");
                     else
@@ -572,7 +572,7 @@ namespace VerchkFlexHub
 
                         foreach (USBInterface.USBHidInterface.HID_DATA valueachtung in hidDevice.OutputData)
                         {
-                            Logger.WriteToLog(string.Format("UsagePage={0} -OutputData  ReportID={1} ", USBInterface.USBHidInterface.numToHexString((ushort)valueachtung.UsagePage), (valueachtung.ReportID)));
+                            Logger.WriteToLog(string.Format("UsagePage={0} -OutputData  ReportID={1} ", USBInterface.USBHidInterface.numToHexString(valueachtung.UsagePage), (valueachtung.ReportID)));
                             if ((valueachtung.ReportID == 100))
                             {
                                 Logger.WriteToLog("Founded the right output report needed...");
@@ -581,7 +581,7 @@ namespace VerchkFlexHub
                         }
                         foreach (USBInterface.USBHidInterface.HID_DATA valueachtung in hidDevice.InputData)
                         {
-                            Logger.WriteToLog(string.Format("UsagePage={0} - InputData ReportID={1} ", USBInterface.USBHidInterface.numToHexString((ushort)valueachtung.UsagePage), (valueachtung.ReportID)));
+                            Logger.WriteToLog(string.Format("UsagePage={0} - InputData ReportID={1} ", USBInterface.USBHidInterface.numToHexString(valueachtung.UsagePage), (valueachtung.ReportID)));
                         }
 
                     }
@@ -649,7 +649,7 @@ namespace VerchkFlexHub
                         Logger.WriteToLog("Failed IsCloudUpdateEnabled Status...");
 
                     //Process config changes transaction
-                    byte[] s3 = new byte[] { (byte)'v', (byte)0x53 };
+                    byte[] s3 = new byte[] { (byte)'v', 0x53 };
                     // Sent last, after the path and the value. retval reflects only this send, and
                     // failures of the earlier reports are only logged.
                     if (USBInterface.USBHidInterface.SendRawHidReport(detailList[indext].devicePath, s3) == true)
@@ -705,7 +705,7 @@ namespace VerchkFlexHub
 
                         foreach (USBInterface.USBHidInterface.HID_DATA valueachtung in hidDevice.OutputData)
                         {
-                            Logger.WriteToLog(string.Format("UsagePage={0} -OutputData  ReportID={1} ", USBInterface.USBHidInterface.numToHexString((ushort)valueachtung.UsagePage), (valueachtung.ReportID)));
+                            Logger.WriteToLog(string.Format("UsagePage={0} -OutputData  ReportID={1} ", USBInterface.USBHidInterface.numToHexString(valueachtung.UsagePage), (valueachtung.ReportID)));
                             if ((valueachtung.ReportID == 100))
                             {
                                 Logger.WriteToLog("Founded the right output report needed...");
@@ -714,7 +714,7 @@ namespace VerchkFlexHub
                         }
                         foreach (USBInterface.USBHidInterface.HID_DATA valueachtung in hidDevice.InputData)
                         {
-                            Logger.WriteToLog(string.Format("UsagePage={0} - InputData ReportID={1} ", USBInterface.USBHidInterface.numToHexString((ushort)valueachtung.UsagePage), (valueachtung.ReportID)));
+                            Logger.WriteToLog(string.Format("UsagePage={0} - InputData ReportID={1} ", USBInterface.USBHidInterface.numToHexString(valueachtung.UsagePage), (valueachtung.ReportID)));
                         }
 
                     }
@@ -761,7 +761,7 @@ namespace VerchkFlexHub
                         Logger.WriteToLog("Failed IsEnabled Status...");
 
                     
-                    byte[] s3 = new byte[] { (byte)'v', (byte)0x52 };
+                    byte[] s3 = new byte[] { (byte)'v', 0x52 };
                     if (USBInterface.USBHidInterface.SendRawHidReport(detailList[indext].devicePath, s3) == true)
                     {
                         Logger.WriteToLog("Send HidReport Process Action OK..");
@@ -825,7 +825,7 @@ namespace VerchkFlexHub
 
                         foreach (USBInterface.USBHidInterface.HID_DATA valueachtung in hidDevice.OutputData)
                         {
-                            Logger.WriteToLog(string.Format("UsagePage={0} -OutputData  ReportID={1} ", USBInterface.USBHidInterface.numToHexString((ushort)valueachtung.UsagePage), (valueachtung.ReportID)));
+                            Logger.WriteToLog(string.Format("UsagePage={0} -OutputData  ReportID={1} ", USBInterface.USBHidInterface.numToHexString(valueachtung.UsagePage), (valueachtung.ReportID)));
                             if ((valueachtung.ReportID == 100))
                             {
                                 Logger.WriteToLog("Founded the right output report needed...");
@@ -834,7 +834,7 @@ namespace VerchkFlexHub
                         }
                         foreach (USBInterface.USBHidInterface.HID_DATA valueachtung in hidDevice.InputData)
                         {
-                            Logger.WriteToLog(string.Format("UsagePage={0} - InputData ReportID={1} ", USBInterface.USBHidInterface.numToHexString((ushort)valueachtung.UsagePage), (valueachtung.ReportID)));
+                            Logger.WriteToLog(string.Format("UsagePage={0} - InputData ReportID={1} ", USBInterface.USBHidInterface.numToHexString(valueachtung.UsagePage), (valueachtung.ReportID)));
                         }
 
                     }
@@ -870,7 +870,7 @@ namespace VerchkFlexHub
 
                     USBInterface.USBHidInterface.InitReadStream(ref detailList[indext]);
 
-                    byte[] s3 = new byte[] { (byte)'v', (byte)0x02 };
+                    byte[] s3 = new byte[] { (byte)'v', 0x02 };
                     if (USBInterface.USBHidInterface.SendRawHidReport(detailList[indext].devicePath, s3) == true)
                         Logger.WriteToLog("Send Process Request  OK..");
                     else
@@ -964,7 +964,7 @@ namespace VerchkFlexHub
 
                         foreach (USBInterface.USBHidInterface.HID_DATA valueachtung in hidDevice.OutputData)
                         {
-                            Logger.WriteToLog(string.Format("UsagePage={0} -OutputData  ReportID={1} ", USBInterface.USBHidInterface.numToHexString((ushort)valueachtung.UsagePage), (valueachtung.ReportID)));
+                            Logger.WriteToLog(string.Format("UsagePage={0} -OutputData  ReportID={1} ", USBInterface.USBHidInterface.numToHexString(valueachtung.UsagePage), (valueachtung.ReportID)));
                             if ((valueachtung.ReportID == 100))
                             {
                                 Logger.WriteToLog("Founded the right output report needed...");
@@ -973,7 +973,7 @@ namespace VerchkFlexHub
                         }
                         foreach (USBInterface.USBHidInterface.HID_DATA valueachtung in hidDevice.InputData)
                         {
-                            Logger.WriteToLog(string.Format("UsagePage={0} - InputData ReportID={1} ", USBInterface.USBHidInterface.numToHexString((ushort)valueachtung.UsagePage), (valueachtung.ReportID)));
+                            Logger.WriteToLog(string.Format("UsagePage={0} - InputData ReportID={1} ", USBInterface.USBHidInterface.numToHexString(valueachtung.UsagePage), (valueachtung.ReportID)));
                         }
 
                     }
@@ -1020,7 +1020,7 @@ namespace VerchkFlexHub
 
                     USBInterface.USBHidInterface.InitReadStream(ref detailList[indext]);
 
-                    byte[] s4 = new byte[] { (byte)'v', (byte)0x03 };
+                    byte[] s4 = new byte[] { (byte)'v', 0x03 };
                     if (USBInterface.USBHidInterface.SendRawHidReport(detailList[indext].devicePath, s4) == true)
                         Logger.WriteToLog("Send Process Request  OK..");
                     else

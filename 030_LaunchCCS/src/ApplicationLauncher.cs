@@ -215,7 +215,7 @@ namespace LaunchCCS
         public struct TOKEN_PRIVILEGES
         {
             internal Int32 PrivilegeCount;
-            [MarshalAs(UnmanagedType.ByValArray, SizeConst = (int)3)]
+            [MarshalAs(UnmanagedType.ByValArray, SizeConst = 3)]
             internal Int32[] Privileges;
         }
 
@@ -390,7 +390,7 @@ namespace LaunchCCS
 
                 WTSQueryUserToken(dwSessionId, ref hProcess);
                 si = new STARTUPINFO();
-                si.cb = (int)Marshal.SizeOf(si);
+                si.cb = Marshal.SizeOf(si);
                 // With "default" this gives "Winsta0\default", the interactive window station and
                 // its desktop, so the program's windows can be seen by the user.
                 string strWinsta0 = "Winsta0\\";

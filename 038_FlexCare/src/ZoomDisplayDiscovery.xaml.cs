@@ -54,7 +54,7 @@ namespace FlexCare {
 
             // The row is taken from the grid selection, not from the checkbox, and matched by
             // SerialNumber. With duplicate serials, the first match wins.
-            BaseModelInfo Selected = DisplayListGrid.SelectedItems.OfType<BaseModelInfo>().FirstOrDefault() as BaseModelInfo;
+            BaseModelInfo Selected = DisplayListGrid.SelectedItems.OfType<BaseModelInfo>().FirstOrDefault();
 
             BaseModelInfo d = DisplayList.FirstOrDefault(a => a.SerialNumber == Selected.SerialNumber);
             if (chkBox.IsChecked == true) {

@@ -1496,7 +1496,7 @@ namespace FlexHubUpgrader
             // 56 zeros.
             byte[] buffer = new byte[bufferSize + 1];
             int start = 0;
-            buffer[0] = (byte)rID;
+            buffer[0] = rID;
 
             try
             {
@@ -1506,7 +1506,7 @@ namespace FlexHubUpgrader
                 // is swallowed, so the message is cut to bufferSize bytes.
                 for (int i = 1; i < (msg.Length + 1); i++)
                 {
-                    buffer[i] = (byte)msg[start++];
+                    buffer[i] = msg[start++];
 
 
                 }

@@ -153,7 +153,7 @@ namespace UsbDev
                 {
                     if (_result.Device.IsOpen)
                     {
-                        IUsbDevice wholeUsbDevice = _result.Device as IUsbDevice;
+                        IUsbDevice wholeUsbDevice = _result.Device;
                         if (wholeUsbDevice != null)
                             wholeUsbDevice.ReleaseInterface(0);
                         _result.Device.Close();

@@ -85,7 +85,7 @@ namespace StringSearchOptions
             {
                 // The value is a UTF-16 code unit. X2 sets only a minimum width, so 0x20AC prints
                 // as "[20ACh]", not two digits.
-                int index = (int)chars[i];
+                int index = chars[i];
                 if (Option == DumpHexValueOption.Hex)
                 {
                     sb.AppendFormat("[{0:X2}h]", index);

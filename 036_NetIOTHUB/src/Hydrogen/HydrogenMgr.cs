@@ -627,7 +627,7 @@ namespace Net.IOTHUB.Hydrogen
             {
                 if (_msgHydrogenQueueSend == null)
                 {
-                    _msgHydrogenQueueSend = new MsgQueue((int)0);
+                    _msgHydrogenQueueSend = new MsgQueue(0);
                     _msgHydrogenQueueSend.ResetThreadTimerInterval = 1000 * 60; //allow a minute hold between tries
                     _msgHydrogenQueueSend.MaxMsgCountInQueue = 0;               // no maxmimum usage message queue, potentially can use up all the resources if the message
                                                                                 // exceeds allocated amount
@@ -664,7 +664,7 @@ namespace Net.IOTHUB.Hydrogen
         {
             if (_msgQueueReceive == null)
             {
-                _msgQueueReceive = new MsgQueue((int)0);
+                _msgQueueReceive = new MsgQueue(0);
                 _msgQueueReceive.ResetThreadTimerInterval = 1000 * 2 * 60; //allow 2 minute hold between tries
                 _msgQueueReceive.MaxMsgCountInQueue = 0;                   // no maxmimum usage message queue, potentially can use up all the resources if the message
                                                                            // exceeds allocated amount
