@@ -120,7 +120,7 @@ namespace Microsoft.Azure.Search
             var page = matches.Skip(skip).Take(Math.Min(PageSize, Math.Max(0, wanted - taken))).ToList();
             var result = new DocumentSearchResult<T>
             {
-                Count = parameters.IncludeTotalResultCount ? matches.Count : (long?)null,
+                Count = parameters.IncludeTotalResultCount ? matches.Count : null,
                 Results = page.Select(d => new SearchResult<T> { Document = Project(d, parameters.Select).ToObject<T>(), Score = 1 }).ToList()
             };
             if (page.Count == PageSize && skip + page.Count < matches.Count && taken + page.Count < wanted)

@@ -70,14 +70,14 @@ namespace LibUsbDotNet
 
             if (deviceToHost && packet.Request == 0x05 && packet.Value == 0x02)
             {
-                transferred = Math.Min(Math.Min(length, (int)(ushort)packet.Length), _version.Length);
+                transferred = Math.Min(Math.Min(length, (ushort)packet.Length), _version.Length);
                 Array.Copy(_version, buffer, transferred);
                 return true;
             }
             if (!deviceToHost && packet.Request == 0x03 && (packet.Value == 0x02 || packet.Value == 0x08) && Pid == 0x32)
             {
                 _switchRequested = true;
-                transferred = Math.Min(length, (int)(ushort)packet.Length);
+                transferred = Math.Min(length, (ushort)packet.Length);
                 return true;
             }
             return false;

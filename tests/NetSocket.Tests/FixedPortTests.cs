@@ -144,7 +144,7 @@ namespace NetSocket.Tests
                 int n = ns.Read(buf, 0, buf.Length);
                 Assert.Equal("1.0\r\n", Encoding.ASCII.GetString(buf, 0, n));
 
-                server.Dispose((object)got.Item1);
+                server.Dispose(got.Item1);
                 Assert.Equal(0, ns.Read(buf, 0, buf.Length));
                 Assert.Empty(server);
             }
