@@ -38,7 +38,7 @@ namespace NetSocket.Tests
                 byte[] query = CnsPacker.PackAutoDiscoveryQuery(ref len);
                 Array.Clear(query, 10, 256);
                 Encoding.ASCII.GetBytes("TSW-PANEL").CopyTo(query, 10);
-                IPEndPoint to = new IPEndPoint(IPAddress.Loopback, 41794);
+                IPEndPoint to = new IPEndPoint(IPAddress.Loopback, (int)UdpPort.Default);
                 panel.Send(query, len, to);
 
                 AutoDiscoveryQueryEventArgs q = Wait.Take(queries, e => true);
@@ -70,7 +70,7 @@ namespace NetSocket.Tests
             {
                 server.MouseEvent += (s, e) => mouse.Add(e);
                 server.Initialize();
-                client.Initialize("127.0.0.1", 41794);
+                client.Initialize("127.0.0.1", (int)TcpPort.Cip);
 
                 client.SendLBtnPress(3, 4, true);
                 MouseEventArgs press = Wait.Take(mouse, e => true);
@@ -91,7 +91,7 @@ namespace NetSocket.Tests
                 server.MouseEvent += (s, e) => mouse.Add(e);
                 server.KeyStateChanged += (k, m, p) => keys.Add(Tuple.Create(k, m, p));
                 server.Initialize();
-                client.Initialize("127.0.0.1", 42872);
+                client.Initialize("127.0.0.1", (int)TcpPort.MK);
                 Assert.True(Wait.Until(() => server.Count == 1 && client[0].Connected));
 
                 client.SendLBtnPress(10, 20, true);
@@ -130,7 +130,7 @@ namespace NetSocket.Tests
                         received.Add(Tuple.Create((CnTcpServerSocket)e.CustParam, Encoding.ASCII.GetString(e.Data, 0, e.IntValue)));
                 };
                 server.Initialize();
-                console.Connect(IPAddress.Loopback, 41795);
+                console.Connect(IPAddress.Loopback, (int)TcpPort.Console);
                 NetworkStream ns = console.GetStream();
                 ns.ReadTimeout = 10000;
                 byte[] cmd = Encoding.ASCII.GetBytes("ver\r\n");
@@ -169,7 +169,7 @@ namespace NetSocket.Tests
                     e.IntValue = used;
                 };
                 server.Initialize();
-                console.Connect(IPAddress.Loopback, 41795);
+                console.Connect(IPAddress.Loopback, (int)TcpPort.Console);
                 NetworkStream ns = console.GetStream();
                 byte[] first = Encoding.ASCII.GetBytes("ver\r\nsta");
                 ns.Write(first, 0, first.Length);
@@ -189,7 +189,7 @@ namespace NetSocket.Tests
             {
                 client.CipEvent += (s, e) => toClient.Add(e);
                 CnTcpCipServer server = new CnTcpCipServer();
-                server.Initialize(41794);
+                server.Initialize((int)TcpPort.Cip);
                 client.Initialize("127.0.0.1", 0x05, 2, Encoding.ASCII);
                 Wait.Take(toClient, e => e.CipEventType == TcpCipEventType.Connect);
 
@@ -200,7 +200,7 @@ namespace NetSocket.Tests
                 using (server = new CnTcpCipServer())
                 {
                     server.CipEvent += (s, e) => toServer.Add(e);
-                    server.Initialize(41794);
+                    server.Initialize((int)TcpPort.Cip);
                     Assert.Equal(0x05, Wait.Take(toServer, e => e.CipEventType == TcpCipEventType.Connect, 40000).DeviceId);
                     Wait.Take(toClient, e => e.CipEventType == TcpCipEventType.Connect, 10000);
                     client.SendDigital(2, 9, 1, null);

@@ -5,6 +5,7 @@ using System.Linq;
 using System.Collections.Generic;
 using System.Reflection;
 using System.Text;
+using Crestron.Net.Socket;
 using Microsoft.Win32;
 using Xunit;
 
@@ -96,7 +97,7 @@ namespace NetSocket.Tests
             try
             {
                 using (WebServer web = new WebServer())
-                using (Firmware fw = new Firmware(49353))
+                using (Firmware fw = new Firmware((int)TcpPort.IPC_Update))
                 {
                     string Pack(string name, string ver, string file) =>
                         "<pack id='1' name='" + name + "' target='t'><properties><file>" + file + "</file><version>" + ver + "</version></properties></pack>";
@@ -137,7 +138,7 @@ namespace NetSocket.Tests
         [InlineData(false, 1000 & 0xFF)]
         public void VerifyChecksFinishFileOnReconnect(bool finished, int exit)
         {
-            using (Firmware fw = new Firmware(49353))
+            using (Firmware fw = new Firmware((int)TcpPort.IPC_Update))
             {
                 Start("-t=MS", "-f=packs.xml", "-v");
                 fw.Next(Serial, Join("Serial", "Update_Ver_Query"));

@@ -28,7 +28,7 @@ namespace UtsSlaveMgr.Tests
         public Firmware()
         {
             Socket.SocketEvent += OnEvent;
-            Socket.Initialize("127.0.0.1", 49302);
+            Socket.Initialize("127.0.0.1", (int)TcpPort.IPC_SlaveMgr);
         }
 
         private void OnEvent(object sender, SocketEventArgs args)
@@ -82,7 +82,7 @@ namespace UtsSlaveMgr.Tests
             DH.PackInt16(buf, ref len, (ushort)(slave << 8));
             DH.PackInt32(buf, ref len, payload.Length);
             Array.Copy(payload, 0, buf, len, payload.Length);
-            Socket.SendData(buf, 8 + payload.Length, 49302);
+            Socket.SendData(buf, 8 + payload.Length, (int)TcpPort.IPC_SlaveMgr);
         }
 
         public void CreateSlave(int slave)

@@ -26,7 +26,7 @@ namespace UtsSlaveMgr.Tests
                 // The client retries by itself until the slave listens.
                 CnTcpCipClient sensor = new CnTcpCipClient();
                 sensor.CipEvent += (s, e) => rx.Add(e);
-                sensor.Initialize("127.0.0.1", 41794, 0x05, 1, Encoding.ASCII);
+                sensor.Initialize("127.0.0.1", (int)TcpPort.Cip, 0x05, 1, Encoding.ASCII);
                 DateTime closed;
                 try
                 {

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using Crestron.Net.Socket;
 using Crestron.UtsSlaveMgr;
 using Xunit;
 
@@ -25,7 +26,7 @@ namespace UtsSlaveMgr.Tests
             Environment.SetEnvironmentVariable("CRESTRON_LOGS", Path.Combine(Root, "logs"));
             Environment.SetEnvironmentVariable("CRESTRON_SETTINGS", Path.Combine(Root, "settings"));
             // The port is fixed by the program: wait out another run that holds it.
-            Wait.Until(() => Wait.PortFree(49302), 180000);
+            Wait.Until(() => Wait.PortFree((int)TcpPort.IPC_SlaveMgr), 180000);
             Window = new MainWindow();
             Ipc = (IpcServer)typeof(MainWindow).GetField("m_ipcServer", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(Window);
             if (Ipc == null)

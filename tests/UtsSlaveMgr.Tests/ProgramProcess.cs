@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using Crestron.Net.Socket;
 
 namespace UtsSlaveMgr.Tests
 {
@@ -34,7 +35,7 @@ namespace UtsSlaveMgr.Tests
             psi.EnvironmentVariables["CRESTRON_SETTINGS"] = Settings;
             psi.EnvironmentVariables["TMPDIR"] = Path.GetTempPath();
             // The port is fixed by the program: wait out another run that holds it.
-            Wait.Until(() => Wait.PortFree(49302), 180000);
+            Wait.Until(() => Wait.PortFree((int)TcpPort.IPC_SlaveMgr), 180000);
             Process = Process.Start(psi);
             Firmware = new Firmware();
             if (!Wait.Until(() => Firmware.Connected, 30000))
