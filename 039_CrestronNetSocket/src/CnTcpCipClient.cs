@@ -45,7 +45,7 @@ namespace Crestron.Net.Socket
         public void Initialize(string strIPAddr, int iIpId, int iDeviceId, Encoding encoder)
         {
             // Same as the five-argument overload, with the port fixed at 41794.
-            Initialize(strIPAddr, 41794, iIpId, iDeviceId, encoder);
+            Initialize(strIPAddr, (int)TcpPort.Cip, iIpId, iDeviceId, encoder);
         }
         
         #endregion

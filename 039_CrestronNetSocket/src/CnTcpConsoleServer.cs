@@ -7,7 +7,7 @@ namespace Crestron.Net.Socket
 	{
 		public void Initialize()
 		{
-			base.Initialize(41795);
+			base.Initialize((int)TcpPort.Console);
 		}
 		//====================================================
 		public void Initialize(int iPort)

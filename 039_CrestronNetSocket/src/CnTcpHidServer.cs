@@ -10,7 +10,7 @@ namespace Crestron.Net.Socket
         public event System.Action<ushort, ushort, bool> KeyStateChanged;
         public void Initialize()
         {
-            base.Initialize(42872);
+            base.Initialize((int)TcpPort.MK);
         }
         protected override void RegisterSocketEvent<TSocket>(TSocket socketRef)
         {

@@ -19,7 +19,7 @@ namespace Crestron.Net.Socket
         //==================================================================================
         public void Initialize()
         {
-            base.Initialize(41794);
+            base.Initialize((int)UdpPort.Default);
         }
         //==================================================================================
         protected override CnUdpServerSocket CreateListener()

@@ -66,7 +66,7 @@ namespace Crestron.UtsSlaveMgr
                 // The handler is attached before the server starts listening on 49302, so events
                 // from an early connection reach OnFirmwareEvent.
                 m_ipcServer.SocketEvent += OnFirmwareEvent;
-                m_ipcServer.Initialize(49302);
+                m_ipcServer.Initialize((int)TcpPort.IPC_SlaveMgr);
 
                 // SlaveMgr is always registered first. It is not created if the socket server
                 // fails to start.
@@ -744,7 +744,7 @@ namespace Crestron.UtsSlaveMgr
             DH.PackInt32(buf, ref iLen, 0);
             // This method has no connection check, so callers need firmware to be connected when
             // calling it.
-            m_ipcFirmware.SendData(buf, iLen - 5, 49302);
+            m_ipcFirmware.SendData(buf, iLen - 5, (int)TcpPort.IPC_SlaveMgr);
             DbgTrace.TraceAlways("OnSlaveUpdateRequest, slave={0}", iSrcId.ToString());
         }
         internal void OnEndofUpdateSlave(int iPort)

@@ -28,7 +28,7 @@ namespace Crestron.UtsSlaveMgr
 		public override void Initialize()
 		{
 			DbgTrace.TraceAlways("[OccupancySensorSlave] Initialize()");
-			StartListen(41794);
+			StartListen((int)TcpPort.Cip);
 		}
 
 		public override void SendDigital(int iJoin, int iValue)

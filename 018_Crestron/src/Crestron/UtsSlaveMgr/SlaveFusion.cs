@@ -494,7 +494,7 @@ namespace Crestron.UtsSlaveMgr
                 // Listening starts before the join map exists. A signal arriving in between finds
                 // m_JoinMap null, throws in the handler, and is logged and lost. If StartListen
                 // throws, InitializeJoinMap is skipped entirely and m_JoinMap stays null.
-                StartListen(49400);
+                StartListen((int)TcpPort.FusionRV);
                 DbgTrace.TraceError("[SlaveFusion][Initialize] Initialize Join Map");
                 InitializeJoinMap();
                 DbgTrace.TraceError("[SlaveFusion][Initialize] Done");

@@ -38,7 +38,7 @@ namespace UtsWebUpgrader.IPC
                 // The handler is attached before Initialize so that events raised while connecting
                 // reach OnSocketEvent.
                 m_clientSocket.SocketEvent += OnSocketEvent;
-                m_clientSocket.Initialize("127.0.0.1", 49353);
+                m_clientSocket.Initialize("127.0.0.1", (int)TcpPort.IPC_Update);
             }
             catch (Exception ex)
             {
