@@ -43,9 +43,13 @@ namespace Crestron.Component.Models
             // A missing or empty Version, or one below 2.7.0, goes to the 2.6.0 level.
             if(!string.IsNullOrEmpty(version) && !(version.Compare(CurrentVersion) < 0))
             {
-                // Unlike 2.6.0 and 2.5.0, the sign mode is left as it is here.
+                // As at 2.6.0 and 2.5.0, TwentyTwoMilesADSign is written back as its legacy value.
                 ThirdPartyApplications_2_7_0 response = JsonConvert.DeserializeObject<ThirdPartyApplications_2_7_0>(originalObject.ToString());
                 
+                if(response.Mode == Crestron.Component.Models.Mode.TwentyTwoMilesADSign)
+                {
+                    response.Mode = Crestron.Component.Models.Mode.TwentyTwoMilesADSignLegacy;
+                }
                 return JObject.FromObject(response);
             }
             else
