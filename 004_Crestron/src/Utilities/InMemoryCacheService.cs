@@ -185,7 +185,7 @@ namespace Crestron.Utilities
        /// <param name="dependsOnKey"></param>
         public virtual void AddOrUpdate<T>(string key, T cacheObj, int? expiration, string dependsOnKey = null)
         {
-            InternalcacheOperation(key, cacheObj, expiration);
+            InternalcacheOperation(key, cacheObj, expiration, dependsOnKey);
         }
 
         public async Task<T> GetOrAddValueAsync<T>(string key, Func<Task<T>> retrieveDelegate = null, int? expirationInMinute = null) where T : class
