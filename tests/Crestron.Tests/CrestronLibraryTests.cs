@@ -60,6 +60,30 @@ namespace Crestron.Tests
         }
 
         [Fact]
+        public void ThirdPartyApplications_DownscaleTo270GivesTheLegacySignMode()
+        {
+            var doc = JObject.Parse("{\"Version\":\"2.7.0\",\"Mode\":\"TwentyTwoMilesADSign\"}");
+
+            var result = new ThirdPartyApplications().Downscale(doc);
+
+            Assert.Equal("22MilesADSign", (string)result["Mode"]);
+        }
+
+        [Fact]
+        public void InMemoryCache_AddOrUpdateDropsAnEntryWhenTheKeyItDependsOnChanges()
+        {
+            var cache = new InMemoryCacheService();
+            var parent = "parent-" + Guid.NewGuid();
+            var child = "child-" + Guid.NewGuid();
+
+            cache.AddOrUpdate(parent, "a", null);
+            cache.AddOrUpdate(child, "b", null, parent);
+            cache.AddOrUpdate(parent, "c", null);
+
+            Assert.Null(cache.GetValue<string>(child));
+        }
+
+        [Fact]
         public void MaskProperties_MasksPasswordsOnACopy()
         {
             var r25 = new R25 { Password = "secret", Username = "admin" };
