@@ -30,6 +30,15 @@ namespace Crestron.Tests
         }
 
         [Fact]
+        public void JsonDiff_GetSourceFieldsGivesTheOldValueOfAFieldThatBecameAnArray()
+        {
+            var source = JObject.Parse("{\"A\":1,\"B\":{\"C\":1}}");
+            var target = JObject.Parse("{\"A\":[1],\"B\":[2]}");
+
+            Assert.True(JToken.DeepEquals(source, JsonDiff.GetSourceFields(source, target, new JTokenComparer(null))));
+        }
+
+        [Fact]
         public void JTokenComparer_CaseSensitivePathsCompareWithCase()
         {
             var x = JObject.Parse("{\"Name\":\"Room\"}");

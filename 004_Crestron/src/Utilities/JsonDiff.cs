@@ -183,8 +183,9 @@ namespace Crestron.Utilities
                 return null;
             }
 
-            // When target is an array, source must be an array too.
-            if (target.Type == JTokenType.Array)
+            // Elements are compared only when both sides are arrays. Otherwise the code falls
+            // through and the old value is returned as the changed value.
+            if (target.Type == JTokenType.Array && source is JArray)
             {
                 var a = source as JArray;
                 var b = target as JArray;
