@@ -39,6 +39,30 @@ namespace Crestron.Tests
         }
 
         [Fact]
+        public void DeviceNotification_AFailedTokenFetchFailsTheSendAndLeavesLaterSendsFree()
+        {
+            // A domain of its own, so the token library it loads is not left in this one, where
+            // other tests list every loaded type.
+            var domain = AppDomain.CreateDomain("notification", null, AppDomain.CurrentDomain.SetupInformation);
+            try
+            {
+                domain.DoCallBack(() =>
+                {
+                    var config = new DictionaryConfig { AppSettings = { ["DeviceHub"] = "DeviceHub", ["RTNServer"] = "http://127.0.0.1:9/" } };
+                    var notification = new microservice_RTN_lib.DeviceNotification(config, new ListLog());
+                    var args = new microservice_RTN_lib.Models.DeviceRTNEventArgs { AccountId = Guid.NewGuid(), objectEnum = microservice_RTN_lib.Models.ObjectType.Device };
+
+                    Assert.False(notification.SendRTNNotification(args).Result);
+                    Assert.False(notification.SendRTNNotification(args).Result);
+                });
+            }
+            finally
+            {
+                AppDomain.Unload(domain);
+            }
+        }
+
+        [Fact]
         public void JTokenComparer_CaseSensitivePathsCompareWithCase()
         {
             var x = JObject.Parse("{\"Name\":\"Room\"}");

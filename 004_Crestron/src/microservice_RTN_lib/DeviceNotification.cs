@@ -153,10 +153,10 @@ namespace microservice_RTN_lib
 
             var isSucceeded = true;
 
-            // Runs before Start so the connection opens with the current token header.
-            RefreshBearerToken();
             try
             {
+                // Runs before Start so the connection opens with the current token header.
+                RefreshBearerToken();
 
                 // Starts on the first send, and again on any later send made while the connection
                 // is not connected.
