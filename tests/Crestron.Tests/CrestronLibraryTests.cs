@@ -63,6 +63,18 @@ namespace Crestron.Tests
         }
 
         [Fact]
+        public async Task ChangeFeedMessageHandler_ABatchTheCallbackFailsOnFailsForTheProcessor()
+        {
+            var config = new DictionaryConfig { AppSettings = { ["ApplicationInsightsInstrumentationKey"] = "00000000-0000-0000-0000-000000000000" } };
+            foreach (var key in "monitoredUri monitoredSecretKey monitoredDbName monitoredCollectionName monitoredThroughput leaseUri leaseSecretKey leaseDbName leaseCollectionName leaseThroughput ChangeFeedTimeWindow".Split(' '))
+                config.AppSettings[key] = null;
+            var handler = new ChangeFeedMessageHandler(config, new ListLog(), docs => throw new InvalidOperationException("batch failed"));
+            var process = typeof(ChangeFeedMessageHandler).GetMethod("ProcessDocuments", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
+
+            await Assert.ThrowsAsync<InvalidOperationException>(() => (Task)process.Invoke(handler, new object[] { new List<Microsoft.Azure.Documents.Document>() }));
+        }
+
+        [Fact]
         public void JTokenComparer_CaseSensitivePathsCompareWithCase()
         {
             var x = JObject.Parse("{\"Name\":\"Room\"}");

@@ -141,8 +141,8 @@ namespace Crestron.Utilities
         }
 
         /// <summary>
-        /// Callback exceptions are logged and swallowed here, so the processor never sees a failed
-        /// batch.
+        /// Callback exceptions are logged and rethrown, so the processor does not checkpoint a
+        /// failed batch.
         /// </summary>
         internal async Task ProcessDocuments(IReadOnlyList<Microsoft.Azure.Documents.Document> docs)
         {
@@ -156,6 +156,7 @@ namespace Crestron.Utilities
             catch (Exception err)
             {
                 ChangeFeedProcessorHostDIResolver.Log.WriteException(err);
+                throw;
             }
         }
 
