@@ -231,7 +231,7 @@ namespace Crestron.Tests
             Assert.Equal(3, calls);
 
             calls = 0;
-            Assert.Null(await Retry.Do<string>(3, TimeSpan.Zero, log, () => { calls++; throw ClientException(HttpStatusCode.NotFound); }));
+            await Assert.ThrowsAsync<DocumentClientException>(() => Retry.Do<string>(3, TimeSpan.Zero, log, () => { calls++; throw ClientException(HttpStatusCode.NotFound); }));
             Assert.Equal(1, calls);
 
             await Assert.ThrowsAsync<InvalidOperationException>(() => Retry.Do<string>(3, TimeSpan.Zero, log, () => throw new InvalidOperationException()));

@@ -9,9 +9,8 @@ namespace Crestron.Utilities
     {
         /// <summary>
         /// Only a DocumentClientException with status 412 PreconditionFailed leads to a retry. Any
-        /// other DocumentClientException is logged, the loop ends and default(T) is returned. All
-        /// other exceptions are rethrown. There are at most RetryCount+1 calls, so RetryCount 3
-        /// allows four.
+        /// other exception, including a DocumentClientException with another status, is logged and
+        /// rethrown. There are at most RetryCount+1 calls, so RetryCount 3 allows four.
         /// </summary>
         public static async Task<T> Do<T>(
         int RetryCount,
@@ -25,8 +24,6 @@ namespace Crestron.Utilities
             {
                 try
                 {
-                    // This is reset on every attempt so that a non-412 failure following a 412
-                    // ends the loop.
                     error = false;
                     return await action();
                 }
@@ -35,6 +32,8 @@ namespace Crestron.Utilities
                     if (err.StatusCode == HttpStatusCode.PreconditionFailed)
                         error = true;
                     Log.WriteException(err);
+                    if (!error)
+                        throw;
                 }
                 catch(Exception err)
                 {
