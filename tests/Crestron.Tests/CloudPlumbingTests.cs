@@ -98,6 +98,12 @@ namespace Crestron.Tests
             Assert.Equal(added.Item1.Authentication.SymmetricKey.PrimaryKey, (string)CacheHelper.PrimaryCacheConnection.GetDatabase().StringGet(cid));
             Assert.Equal(primary.Split(';')[0].Substring(9), registry.GetIoTHubURI());
 
+            config.AppSettings["IoTHubMaxRegistrationCount"] = "two";
+            await registry.RemoveDevicesAsync(new List<string> { cid });
+            Assert.NotNull(await RegistryManager.CreateFromConnectionString(primary).GetDeviceAsync(cid));
+            Assert.True(CacheHelper.PrimaryCacheConnection.GetDatabase().KeyExists(cid));
+            config.AppSettings["IoTHubMaxRegistrationCount"] = "2";
+
             await registry.RemoveDevicesAsync(new List<string> { cid });
 
             Assert.Null(await RegistryManager.CreateFromConnectionString(primary).GetDeviceAsync(cid));

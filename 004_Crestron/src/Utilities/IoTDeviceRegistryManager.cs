@@ -258,11 +258,13 @@ namespace Crestron.Utilities
         /// Returns true only when the key existed and was deleted; a missing key, a failed delete
         /// or an exception all return false.
         /// </summary>
-        private static bool DeleteDeviceFromDeviceRegistrationCache(string deviceId, IDatabase cacheDatabase, string whichCache)
+        private static bool DeleteDeviceFromDeviceRegistrationCache(string deviceId, IDatabase cacheDatabase, string whichCache, out string cachedKey)
         {    
+            cachedKey = null;
             try
             {
                 RedisValue cachedId = cacheDatabase.StringGet(deviceId);
+                cachedKey = cachedId;
                 // RedisValue converts to a null string when the key does not exist.
                 if (String.IsNullOrEmpty(cachedId))
                 {
@@ -292,40 +294,44 @@ namespace Crestron.Utilities
         {
             IDatabase primaryCache = CacheHelper.PrimaryCacheConnection.GetDatabase();
             Dictionary<string, Device> devicesToDeleteFromIoTHub = new Dictionary<string, Device>();
+            Dictionary<string, string> deletedCacheKeys = new Dictionary<string, string>();
             foreach (var deviceId in deviceIds)
             {
                 // Only devices whose cache entry is found and deleted are removed from the hub; a
                 // device missing from this cache stays registered in this hub.
-                bool deviceRemovedFromCache = DeleteDeviceFromDeviceRegistrationCache(deviceId, primaryCache, "primaryCache");
+                bool deviceRemovedFromCache = DeleteDeviceFromDeviceRegistrationCache(deviceId, primaryCache, "primaryCache", out string cachedKey);
                 if (deviceRemovedFromCache)
                 {
                     _log.Write($"Delete from primary cache succeeded for { deviceId}", "", "", "", deviceId, "", "", "", "", "", "", null, Log.Severity.Trace);
                     devicesToDeleteFromIoTHub.Add(deviceId, new Device(deviceId));
+                    deletedCacheKeys.Add(deviceId, cachedKey);
                 }
                 else
                     _log.Write($"Delete from primary cache failed for { deviceId}", "", "", "", deviceId, "", "", "", "", "", "", null, Log.Severity.Error);
             }
             if (devicesToDeleteFromIoTHub.Any())//Delete devices from IoT Hub
-                await DeleteFromIoTHub(devicesToDeleteFromIoTHub, _primaryRegistryManager);
+                await DeleteFromIoTHub(devicesToDeleteFromIoTHub, _primaryRegistryManager, primaryCache, deletedCacheKeys);
         }
 
         private static async Task BulkDeleteDevicesFromFailOverIoTHubAndCache(List<string> deviceIds)
         {
             IDatabase failOverCache = CacheHelper.FailOverCacheConnection.GetDatabase();
             Dictionary<string, Device> devicesToDeleteFromIoTHub = new Dictionary<string, Device>();
+            Dictionary<string, string> deletedCacheKeys = new Dictionary<string, string>();
             foreach (var deviceId in deviceIds)
             {
-                bool deviceRemovedFromCache = DeleteDeviceFromDeviceRegistrationCache(deviceId, failOverCache, "failOverCache");
+                bool deviceRemovedFromCache = DeleteDeviceFromDeviceRegistrationCache(deviceId, failOverCache, "failOverCache", out string cachedKey);
                 if (deviceRemovedFromCache)
                 {
                     _log.Write($"Delete from fail over cache succeeded for { deviceId}", "", "", "", deviceId, "", "", "", "", "", "", null, Log.Severity.Trace);
                     devicesToDeleteFromIoTHub.Add(deviceId, new Device(deviceId));
+                    deletedCacheKeys.Add(deviceId, cachedKey);
                 }
                 else
                     _log.Write($"Delete from fail over cache failed for { deviceId}", "", "", "", deviceId, "", "", "", "", "", "", null, Log.Severity.Error);
             }
             if (devicesToDeleteFromIoTHub.Any())//Delete devices from IoT Hub
-                await DeleteFromIoTHub(devicesToDeleteFromIoTHub, _failOverRegistryManager);
+                await DeleteFromIoTHub(devicesToDeleteFromIoTHub, _failOverRegistryManager, failOverCache, deletedCacheKeys);
         }
               
         /// <summary>
@@ -359,16 +365,20 @@ namespace Crestron.Utilities
             return device;
         }
 
-        private static async Task DeleteFromIoTHub(Dictionary<string, Device> deleteDevices, RegistryManager ioTHubRegistryManager)
+        /// <summary>
+        /// Devices the hub did not remove get their deleted cache entries back, so a later remove
+        /// finds them again.
+        /// </summary>
+        private static async Task DeleteFromIoTHub(Dictionary<string, Device> deleteDevices, RegistryManager ioTHubRegistryManager, IDatabase cache, Dictionary<string, string> deletedCacheKeys)
         {
             // Compared by reference, so any manager other than the primary one is labelled
             // FailOver.
             string whichRegistryManager = (ioTHubRegistryManager == _primaryRegistryManager ? "Primary" : "FailOver");
             _log.Write($"Deleting Devices {JsonConvert.SerializeObject(deleteDevices.Keys)} from { whichRegistryManager} IoT Hub");
+            int processedDeviceCount = 0;
             try
             {
                 var deviceIds = new List<string>();
-                int processedDeviceCount = 0;
                 int totalDeviceCount = deleteDevices.Keys.Count;
                 // Deletes are batched with the same limit as registrations and need it to be
                 // greater than zero for the same reason.
@@ -385,9 +395,12 @@ namespace Crestron.Utilities
                     {
                         foreach (var error in deletedDevicesResult.Errors)
                             if ((int)error.ErrorCode != 404001)
+                            {
                                 _log.Write(
                                     $"Failed to delete device from { whichRegistryManager } IoT Hub, Error:{error.ErrorCode.ToString()}, Status:{error.ErrorStatus}",
                                     "", "", "", error.DeviceId, "", "", "", "", "", "", null, Log.Severity.Error);
+                                cache.StringSet(error.DeviceId, deletedCacheKeys[error.DeviceId]);
+                            }
                     }
                     processedDeviceCount = processedDeviceCount + maxDeleteCount;
                 }
@@ -397,6 +410,9 @@ namespace Crestron.Utilities
                 _log.WriteException(ex);
                 // Serializes the full Device objects, not only their ids.
                 _log.Write($"Exception deleting IoT Devices {JsonConvert.SerializeObject(deleteDevices)} from { whichRegistryManager} IoT Hub, error:{ex.Message}", "", "", "", "", "", "", "", "", "", "", null, Log.Severity.Error);
+                // The failed batch and every batch after it were not removed.
+                foreach (var id in deleteDevices.Keys.OrderBy(x => x).Skip(processedDeviceCount))
+                    cache.StringSet(id, deletedCacheKeys[id]);
             }
         }
 
