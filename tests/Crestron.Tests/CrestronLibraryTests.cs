@@ -30,6 +30,51 @@ namespace Crestron.Tests
         }
 
         [Fact]
+        public void JsonDiff_GetSourceFieldsGivesTheOldValueOfAFieldThatBecameAnArray()
+        {
+            var source = JObject.Parse("{\"A\":1,\"B\":{\"C\":1}}");
+            var target = JObject.Parse("{\"A\":[1],\"B\":[2]}");
+
+            Assert.True(JToken.DeepEquals(source, JsonDiff.GetSourceFields(source, target, new JTokenComparer(null))));
+        }
+
+        [Fact]
+        public void DeviceNotification_AFailedTokenFetchFailsTheSendAndLeavesLaterSendsFree()
+        {
+            // A domain of its own, so the token library it loads is not left in this one, where
+            // other tests list every loaded type.
+            var domain = AppDomain.CreateDomain("notification", null, AppDomain.CurrentDomain.SetupInformation);
+            try
+            {
+                domain.DoCallBack(() =>
+                {
+                    var config = new DictionaryConfig { AppSettings = { ["DeviceHub"] = "DeviceHub", ["RTNServer"] = "http://127.0.0.1:9/" } };
+                    var notification = new microservice_RTN_lib.DeviceNotification(config, new ListLog());
+                    var args = new microservice_RTN_lib.Models.DeviceRTNEventArgs { AccountId = Guid.NewGuid(), objectEnum = microservice_RTN_lib.Models.ObjectType.Device };
+
+                    Assert.False(notification.SendRTNNotification(args).Result);
+                    Assert.False(notification.SendRTNNotification(args).Result);
+                });
+            }
+            finally
+            {
+                AppDomain.Unload(domain);
+            }
+        }
+
+        [Fact]
+        public async Task ChangeFeedMessageHandler_ABatchTheCallbackFailsOnFailsForTheProcessor()
+        {
+            var config = new DictionaryConfig { AppSettings = { ["ApplicationInsightsInstrumentationKey"] = "00000000-0000-0000-0000-000000000000" } };
+            foreach (var key in "monitoredUri monitoredSecretKey monitoredDbName monitoredCollectionName monitoredThroughput leaseUri leaseSecretKey leaseDbName leaseCollectionName leaseThroughput ChangeFeedTimeWindow".Split(' '))
+                config.AppSettings[key] = null;
+            var handler = new ChangeFeedMessageHandler(config, new ListLog(), docs => throw new InvalidOperationException("batch failed"));
+            var process = typeof(ChangeFeedMessageHandler).GetMethod("ProcessDocuments", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
+
+            await Assert.ThrowsAsync<InvalidOperationException>(() => (Task)process.Invoke(handler, new object[] { new List<Microsoft.Azure.Documents.Document>() }));
+        }
+
+        [Fact]
         public void JTokenComparer_CaseSensitivePathsCompareWithCase()
         {
             var x = JObject.Parse("{\"Name\":\"Room\"}");
