@@ -311,12 +311,12 @@ namespace FlexInfoTool
 
         /// <summary>
         /// Starts the script without waiting for it to finish, then polls for about ten seconds.
-        /// The PowerShell object is disposed on leaving the using block whether or not the script
-        /// has finished.
+        /// The PowerShell object is disposed when the script ends, so a script still running on
+        /// return goes on.
         /// </summary>
         public bool ExecuteAsynchronously_NoValue(string Script, bool ElevatePermissions = true)
         {
-            using (var ps = PowerShell.Create())
+            var ps = PowerShell.Create();
             {
                 if (ElevatePermissions)
                 {
@@ -338,6 +338,7 @@ namespace FlexInfoTool
                 //invoke execution - this is done using the asynchronous BeginInvoke() method,
                 //passing it the output collection object that will receive any pipeline output objects
                 IAsyncResult result = ps.BeginInvoke<PSObject, PSObject>(null, outputCollection);
+                ThreadPool.RegisterWaitForSingleObject(result.AsyncWaitHandle, (state, timedOut) => ps.Dispose(), null, -1, true);
 
                 //wait until execution has completed, at most about ten seconds
                 int i = 0;

@@ -271,12 +271,13 @@ namespace FlexCare.Helpers
 
         /// <summary>
         /// Blocks the caller, polling once a second for at most about 20 seconds. It then returns
-        /// whatever output has arrived, whether or not the script has finished. EndInvoke is never
-        /// called, so script failures are not raised here.
+        /// whatever output has arrived, whether or not the script has finished. A script still
+        /// running goes on adding to the returned collection, and the instance is disposed when it
+        /// ends. EndInvoke is never called, so script failures are not raised here.
         /// </summary>
         public PSDataCollection<PSObject> ExecuteAsynchronously(string Script, bool ElevatePermissions)
         {
-            using (var powerShellInstance = PowerShell.Create())
+            var powerShellInstance = PowerShell.Create();
             {
                 if (ElevatePermissions)
                 {
@@ -298,6 +299,7 @@ namespace FlexCare.Helpers
 
                 // this begins the actual execution of the pipeline...
                 var result = powerShellInstance.BeginInvoke<PSObject, PSObject>(null, outputCollection);
+                System.Threading.ThreadPool.RegisterWaitForSingleObject(result.AsyncWaitHandle, (state, timedOut) => powerShellInstance.Dispose(), null, -1, true);
 
                 // #...but the execution of the script is *NOT* complete at this point
 
@@ -317,11 +319,12 @@ namespace FlexCare.Helpers
 
         /// <summary>
         /// Uses the same wait, capped at about 10 seconds, and returns true whenever it returns,
-        /// whatever the script did.
+        /// whatever the script did. As above, a script still running goes on and the instance is
+        /// disposed when it ends.
         /// </summary>
         public bool ExecuteAsynchronously_NoValue(string Script, bool ElevatePermissions = true)
         {
-            using (var powerShellInstance = PowerShell.Create())
+            var powerShellInstance = PowerShell.Create();
             {
                 if (ElevatePermissions)
                 {
@@ -343,6 +346,7 @@ namespace FlexCare.Helpers
 
                 // this begins the actual execution of the pipeline...
                 var result = powerShellInstance.BeginInvoke<PSObject, PSObject>(null, outputCollection);
+                System.Threading.ThreadPool.RegisterWaitForSingleObject(result.AsyncWaitHandle, (state, timedOut) => powerShellInstance.Dispose(), null, -1, true);
 
                 // #...but the execution of the script is *NOT* complete at this point
 
