@@ -23,8 +23,9 @@ namespace FlexInfoTool
         /// </summary>
         public void GetMdmDiagnosticsLogs()
         {
-            // 100 ticks of 100 ms give only a 10 s limit for the whole export and zip.
-            Progress.Max = 100;
+            // 1200 ticks of 100 ms give about two minutes for the whole export and zip, as for
+            // the MsInfo report.
+            Progress.Max = 1200;
             Progress.Value = 0;
             Progress.Increment = 0;
 
