@@ -134,18 +134,21 @@ namespace NetSocket.Tests
         }
 
         [Theory]
-        [InlineData(true, 0)]
-        [InlineData(false, 1000 & 0xFF)]
-        public void VerifyChecksFinishFileOnReconnect(bool finished, int exit)
+        [InlineData(true, false, 0)]
+        [InlineData(false, false, 1000 & 0xFF)]
+        [InlineData(true, true, 1000 & 0xFF)]
+        public void VerifyChecksFinishFileOnReconnect(bool finished, bool failed, int exit)
         {
             using (Firmware fw = new Firmware((int)TcpPort.IPC_Update))
             {
                 Start("-t=MS", "-f=packs.xml", "-v");
                 fw.Next(Serial, Join("Serial", "Update_Ver_Query"));
                 // The firmware finishes (or not) and restarts: the program reconnects and checks
-                // the result files. The program empties the folder at start, so it is written now.
+                // the result files. The program empties the folder at start, so they are written now.
                 if (finished)
                     File.WriteAllText(Path.Combine(Dir("fwupdate"), "finish.dat"), "");
+                if (failed)
+                    File.WriteAllText(Path.Combine(Dir("fwupdate"), "fail.dat"), "");
                 fw.Client.Dispose();
                 Assert.Equal(exit, ExitCode());
                 Assert.True(fw.Connects >= 2);

@@ -901,7 +901,6 @@ namespace UtsWebUpgrader.Manager
                     }
                     else
                     {
-                        File.Delete(sFailFilePath);
                         UpdateTrace.TraceAlways("Found the Finish File....");
                     }
                 }
