@@ -136,6 +136,31 @@ namespace NetUtils.Tests
         }
 
         [Fact]
+        public void CallsWithoutCertificateCheckLeaveTheProcessWideCheckAlone()
+        {
+            System.Net.Security.RemoteCertificateValidationCallback own = (s, c, ch, e) => e == System.Net.Security.SslPolicyErrors.None;
+            ServicePointManager.ServerCertificateValidationCallback = own;
+            try
+            {
+                using (TestServer server = new TestServer())
+                using (TempDir dir = new TempDir())
+                {
+                    File.WriteAllText(dir.File("log.txt"), "x");
+                    HTTPClient client = new HTTPClient();
+                    Assert.True(client.HttpSyncDownload(server.Url + "packs", "a.bin", dir.File("a.bin")));
+                    Assert.True(client.HttpSyncUpload(server.Url + "up", dir.File("log.txt"), new Header[0], "", ""));
+                    Assert.Equal("OK", client.HTTPSRequest(server.Url + "q", false));
+                    Assert.Equal("OK", client.HttpRESTNameValuePairPost(server.Url + "api", new[] { "a" }, new[] { "1" }));
+                    Assert.Same(own, ServicePointManager.ServerCertificateValidationCallback);
+                }
+            }
+            finally
+            {
+                ServicePointManager.ServerCertificateValidationCallback = null;
+            }
+        }
+
+        [Fact]
         public void RestCallsSendTheirVerbAndReturnTheBody()
         {
             using (TestServer server = new TestServer())

@@ -25,6 +25,7 @@ namespace Crestron.Net.Utils.Http.Client
         private long m_Percent;
         private string m_FileName;
         private WebClient client;
+        private RemoteCertificateValidationCallback m_CertCallback;
         public WebClient UploadClient;
         protected void Log(string msg)
         {
@@ -134,14 +135,14 @@ namespace Crestron.Net.Utils.Http.Client
         public bool HttpSyncDownload(string url, string filename, string localLocation, bool certValidate = false)
         {
             bool Status = false;
-            WebClient client = null;
+            CertWebClient client = null;
             try
             {
                 Log("Call HttpDownload " + url + " file " + filename);
 
                 HttpWebRequest myReq = (HttpWebRequest)WebRequest.Create("http://www.microsoft.com");
                 m_FileName = filename;
-                client = new System.Net.WebClient();
+                client = new CertWebClient();
                 if ((m_ProxyUser == String.Empty) && (m_ProxyPassword == String.Empty) && (m_ProxyDomain == String.Empty))
                 {
                     WebProxy proxy = WebProxy.GetDefaultProxy();
@@ -163,12 +164,12 @@ namespace Crestron.Net.Utils.Http.Client
                 Uri uri = new Uri(url + '/' + filename);
                 if (certValidate)
                 {
-                    ServicePointManager.ServerCertificateValidationCallback = new RemoteCertificateValidationCallback(ValidateRemoteCertificate);
+                    client.CertificateValidation = new RemoteCertificateValidationCallback(ValidateRemoteCertificate);
                     ServicePointManager.SecurityProtocol = SecurityProtocolType.SystemDefault;
                 }
                 else
                 {
-                    ServicePointManager.ServerCertificateValidationCallback = new RemoteCertificateValidationCallback(NoValidateRemoteCertificate);
+                    client.CertificateValidation = new RemoteCertificateValidationCallback(NoValidateRemoteCertificate);
                     ServicePointManager.SecurityProtocol = SecurityProtocolType.SystemDefault;
                 }
 
@@ -196,12 +197,12 @@ namespace Crestron.Net.Utils.Http.Client
         public bool HttpSyncUpload(string url, string filename, Header[] headers, string user, string password, bool certValidate = false)
         {
             bool Status = false;
-            WebClient uploadClient = null;
+            CertWebClient uploadClient = null;
             try
             {
 
 
-                uploadClient = new System.Net.WebClient();
+                uploadClient = new CertWebClient();
                 if (user.Length == 0)
                 {
                     uploadClient.Credentials = CredentialCache.DefaultCredentials;
@@ -232,12 +233,12 @@ namespace Crestron.Net.Utils.Http.Client
                 }
                 if (certValidate)
                 {
-                    ServicePointManager.ServerCertificateValidationCallback = new RemoteCertificateValidationCallback(ValidateRemoteCertificate);
+                    uploadClient.CertificateValidation = new RemoteCertificateValidationCallback(ValidateRemoteCertificate);
                     ServicePointManager.SecurityProtocol = SecurityProtocolType.SystemDefault;
                 }
                 else
                 {
-                    ServicePointManager.ServerCertificateValidationCallback = new RemoteCertificateValidationCallback(NoValidateRemoteCertificate);
+                    uploadClient.CertificateValidation = new RemoteCertificateValidationCallback(NoValidateRemoteCertificate);
                     ServicePointManager.SecurityProtocol = SecurityProtocolType.SystemDefault;
                 }
 
@@ -275,12 +276,12 @@ namespace Crestron.Net.Utils.Http.Client
         {
             bool Status = false;
 
-            WebClient uploadClient = null;
+            CertWebClient uploadClient = null;
             try
             {
 
 
-                uploadClient = new System.Net.WebClient();
+                uploadClient = new CertWebClient();
                 if (user.Length == 0)
                 {
                     uploadClient.Credentials = CredentialCache.DefaultCredentials;
@@ -311,12 +312,12 @@ namespace Crestron.Net.Utils.Http.Client
                 }
                 if (certValidate)
                 {
-                    ServicePointManager.ServerCertificateValidationCallback = new RemoteCertificateValidationCallback(ValidateRemoteCertificate);
+                    uploadClient.CertificateValidation = new RemoteCertificateValidationCallback(ValidateRemoteCertificate);
                     ServicePointManager.SecurityProtocol = SecurityProtocolType.SystemDefault;
                 }
                 else
                 {
-                    ServicePointManager.ServerCertificateValidationCallback = new RemoteCertificateValidationCallback(NoValidateRemoteCertificate);
+                    uploadClient.CertificateValidation = new RemoteCertificateValidationCallback(NoValidateRemoteCertificate);
                     ServicePointManager.SecurityProtocol = SecurityProtocolType.SystemDefault;
                 }
 
@@ -383,12 +384,12 @@ namespace Crestron.Net.Utils.Http.Client
                 }
                 if (certValidate)
                 {
-                    ServicePointManager.ServerCertificateValidationCallback = new RemoteCertificateValidationCallback(ValidateRemoteCertificate);
+                    m_CertCallback = new RemoteCertificateValidationCallback(ValidateRemoteCertificate);
                     ServicePointManager.SecurityProtocol = SecurityProtocolType.SystemDefault;
                 }
                 else
                 {
-                    ServicePointManager.ServerCertificateValidationCallback = new RemoteCertificateValidationCallback(NoValidateRemoteCertificate);
+                    m_CertCallback = new RemoteCertificateValidationCallback(NoValidateRemoteCertificate);
                     ServicePointManager.SecurityProtocol = SecurityProtocolType.SystemDefault;
                 }
 
@@ -398,6 +399,8 @@ namespace Crestron.Net.Utils.Http.Client
                 }
 
                 Uri uri = new Uri(url);
+                if (UploadClient is CertWebClient)
+                    ((CertWebClient)UploadClient).CertificateValidation = m_CertCallback;
                 UploadClient.UploadFileAsync(uri, "PUT", filename);
                 Log("[HttpAsyncUpload]-Uploading of Log File[" + filename + "] Url=[" + url + "]");
                 Status = true;
@@ -442,15 +445,15 @@ namespace Crestron.Net.Utils.Http.Client
             {
                 if (certValidate)
                 {
-                    ServicePointManager.ServerCertificateValidationCallback = new RemoteCertificateValidationCallback(ValidateRemoteCertificate);
+                    m_CertCallback = new RemoteCertificateValidationCallback(ValidateRemoteCertificate);
                     ServicePointManager.SecurityProtocol = SecurityProtocolType.SystemDefault;
                 }
                 else
                 {
-                    ServicePointManager.ServerCertificateValidationCallback = new RemoteCertificateValidationCallback(NoValidateRemoteCertificate);
+                    m_CertCallback = new RemoteCertificateValidationCallback(NoValidateRemoteCertificate);
                     ServicePointManager.SecurityProtocol = SecurityProtocolType.SystemDefault;
                 }
-                using (WebClient client = new WebClient())
+                using (WebClient client = new CertWebClient { CertificateValidation = m_CertCallback })
                 {
                     using (StreamReader sr = new StreamReader(client.OpenRead(address)))
                     {
@@ -487,15 +490,15 @@ namespace Crestron.Net.Utils.Http.Client
 
                 if (certValidate)
                 {
-                    ServicePointManager.ServerCertificateValidationCallback = new RemoteCertificateValidationCallback(ValidateRemoteCertificate);
+                    m_CertCallback = new RemoteCertificateValidationCallback(ValidateRemoteCertificate);
                     ServicePointManager.SecurityProtocol = SecurityProtocolType.SystemDefault;
                 }
                 else
                 {
-                    ServicePointManager.ServerCertificateValidationCallback = new RemoteCertificateValidationCallback(NoValidateRemoteCertificate);
+                    m_CertCallback = new RemoteCertificateValidationCallback(NoValidateRemoteCertificate);
                     ServicePointManager.SecurityProtocol = SecurityProtocolType.SystemDefault;
                 }
-                using (WebClient client = new WebClient())
+                using (WebClient client = new CertWebClient { CertificateValidation = m_CertCallback })
                 {
                     client.Credentials = new NetworkCredential(user, password, domain);
                     Stream data = client.OpenRead(address);
@@ -547,15 +550,15 @@ namespace Crestron.Net.Utils.Http.Client
             {
                 if (certValidate)
                 {
-                    ServicePointManager.ServerCertificateValidationCallback = new RemoteCertificateValidationCallback(ValidateRemoteCertificate);
+                    m_CertCallback = new RemoteCertificateValidationCallback(ValidateRemoteCertificate);
                     ServicePointManager.SecurityProtocol = SecurityProtocolType.SystemDefault;
                 }
                 else
                 {
-                    ServicePointManager.ServerCertificateValidationCallback = new RemoteCertificateValidationCallback(NoValidateRemoteCertificate);
+                    m_CertCallback = new RemoteCertificateValidationCallback(NoValidateRemoteCertificate);
                     ServicePointManager.SecurityProtocol = SecurityProtocolType.SystemDefault;
                 }
-                WebClient client = new WebClient();
+                WebClient client = new CertWebClient { CertificateValidation = m_CertCallback };
                 byte[] data = Encoding.ASCII.GetBytes(msg);
                 client.Headers.Add("Content-Type", "application/x-www-form-urlencoded");
                 byte[] responseArray = client.UploadData(url, data);
@@ -582,16 +585,17 @@ namespace Crestron.Net.Utils.Http.Client
             {
                 if (certValidate)
                 {
-                    ServicePointManager.ServerCertificateValidationCallback = new RemoteCertificateValidationCallback(ValidateRemoteCertificate);
+                    m_CertCallback = new RemoteCertificateValidationCallback(ValidateRemoteCertificate);
                     ServicePointManager.SecurityProtocol = SecurityProtocolType.SystemDefault;
                 }
                 else
                 {
-                    ServicePointManager.ServerCertificateValidationCallback = new RemoteCertificateValidationCallback(NoValidateRemoteCertificate);
+                    m_CertCallback = new RemoteCertificateValidationCallback(NoValidateRemoteCertificate);
                     ServicePointManager.SecurityProtocol = SecurityProtocolType.SystemDefault;
                 }
 
                 HttpWebRequest req = WebRequest.Create(new Uri(url)) as HttpWebRequest;
+                req.ServerCertificateValidationCallback = m_CertCallback;
                 req.Method = RequestType;
                 req.ContentType = "application/x-www-form-urlencoded";
                 StringBuilder _params = new StringBuilder();
@@ -643,12 +647,12 @@ namespace Crestron.Net.Utils.Http.Client
             string strRsp = null;
             if (certValidate)
             {
-                ServicePointManager.ServerCertificateValidationCallback = new RemoteCertificateValidationCallback(ValidateRemoteCertificate);
+                m_CertCallback = new RemoteCertificateValidationCallback(ValidateRemoteCertificate);
                 ServicePointManager.SecurityProtocol = SecurityProtocolType.SystemDefault;
             }
             else
             {
-                ServicePointManager.ServerCertificateValidationCallback = new RemoteCertificateValidationCallback(NoValidateRemoteCertificate);
+                m_CertCallback = new RemoteCertificateValidationCallback(NoValidateRemoteCertificate);
                 ServicePointManager.SecurityProtocol = SecurityProtocolType.SystemDefault;
             }
             if (RequestType.CompareTo("GET") == 0)
@@ -661,15 +665,15 @@ namespace Crestron.Net.Utils.Http.Client
 
                     if (certValidate)
                     {
-                        ServicePointManager.ServerCertificateValidationCallback = new RemoteCertificateValidationCallback(ValidateRemoteCertificate);
+                        m_CertCallback = new RemoteCertificateValidationCallback(ValidateRemoteCertificate);
                         ServicePointManager.SecurityProtocol = SecurityProtocolType.SystemDefault;
                     }
                     else
                     {
-                        ServicePointManager.ServerCertificateValidationCallback = new RemoteCertificateValidationCallback(NoValidateRemoteCertificate);
+                        m_CertCallback = new RemoteCertificateValidationCallback(NoValidateRemoteCertificate);
                         ServicePointManager.SecurityProtocol = SecurityProtocolType.SystemDefault;
                     }
-                    using (WebClient client = new WebClient())
+                    using (WebClient client = new CertWebClient { CertificateValidation = m_CertCallback })
                     {
 
                         using (StreamReader sr = new StreamReader(client.OpenRead(address)))
@@ -701,6 +705,7 @@ namespace Crestron.Net.Utils.Http.Client
             try
             {
                 HttpWebRequest req = WebRequest.Create(new Uri(url)) as HttpWebRequest;
+                req.ServerCertificateValidationCallback = m_CertCallback;
                 req.Method = RequestType;
                 req.ContentType = "application/x-www-form-urlencoded";
 
@@ -752,6 +757,23 @@ namespace Crestron.Net.Utils.Http.Client
 
 
 
+    }
+
+    /// <summary>
+    /// A WebClient whose requests check the server certificate with CertificateValidation,
+    /// so the check asked for one transfer leaves other connections of the process as they are.
+    /// </summary>
+    public class CertWebClient : WebClient
+    {
+        public RemoteCertificateValidationCallback CertificateValidation;
+
+        protected override WebRequest GetWebRequest(Uri address)
+        {
+            WebRequest request = base.GetWebRequest(address);
+            if (request is HttpWebRequest)
+                ((HttpWebRequest)request).ServerCertificateValidationCallback = CertificateValidation;
+            return request;
+        }
     }
 
     public class RESTEventType

@@ -16,6 +16,7 @@ namespace Crestron.Net.Utils.Http.Client
         string m_ProxyUser = string.Empty;
         string m_ProxyPassword = string.Empty;
         string m_ProxyDomain = string.Empty;
+        RemoteCertificateValidationCallback m_CertCallback;
 
         #region Static Vars
         long m_TotalBytes;
@@ -84,7 +85,7 @@ namespace Crestron.Net.Utils.Http.Client
         }
 
 
-        WebClient client = null;
+        CertWebClient client = null;
         public WebClient webClient
         {
             get
@@ -165,7 +166,7 @@ namespace Crestron.Net.Utils.Http.Client
                 Log("Call HttpDownload " + url + " file " + filename);
 
                 m_FileName = filename;
-                client = new WebClient();
+                client = new CertWebClient();
 
                 if (m_ProxyUser == string.Empty &&
                     m_ProxyPassword == string.Empty &&
@@ -189,8 +190,8 @@ namespace Crestron.Net.Utils.Http.Client
 
                 Uri u = new Uri(url + "/" + filename);
 
-                //set up the websrequest global parameters
-                ServicePointManager.ServerCertificateValidationCallback = new RemoteCertificateValidationCallback(ValidateRemoteCertificate);
+                //set up the webrequest certificate check
+                client.CertificateValidation = new RemoteCertificateValidationCallback(ValidateRemoteCertificate);
 
 
                 if (AsyncCompletedHandler != null)
@@ -221,14 +222,14 @@ namespace Crestron.Net.Utils.Http.Client
         public bool HttpSyncDownload(string url, string filename, string localLocation, bool certValidate = false )
         {
             bool bRet = false;
-            WebClient req = null;
+            CertWebClient req = null;
             try
             {
                 Log("Call HttpDownload " + url + " file " + filename);
 
                 m_FileName = filename;
                 
-                req = new WebClient();
+                req = new CertWebClient();
 
                 if (m_ProxyUser == string.Empty &&
                     m_ProxyPassword == string.Empty &&
@@ -255,12 +256,12 @@ namespace Crestron.Net.Utils.Http.Client
                 //set up the websrequest global parameters
                 if (certValidate)
                 {
-                    ServicePointManager.ServerCertificateValidationCallback = new RemoteCertificateValidationCallback(ValidateRemoteCertificate);
+                    req.CertificateValidation = new RemoteCertificateValidationCallback(ValidateRemoteCertificate);
                     ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls;
                 }
                 else
                 {
-                    ServicePointManager.ServerCertificateValidationCallback = new RemoteCertificateValidationCallback(NoValidateRemoteCertificate);
+                    req.CertificateValidation = new RemoteCertificateValidationCallback(NoValidateRemoteCertificate);
                     ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls;
                 }
 
@@ -292,10 +293,10 @@ namespace Crestron.Net.Utils.Http.Client
         public bool HttpSyncUpload(string url, string filename, string user, string password, bool certValidate = false)
         {
             bool bRet = false;
-            WebClient req = null;
+            CertWebClient req = null;
             try
             {
-                req = new WebClient();
+                req = new CertWebClient();
 
                 if (user.Length == 0)
                     req.Credentials = CredentialCache.DefaultCredentials;
@@ -326,12 +327,12 @@ namespace Crestron.Net.Utils.Http.Client
                 //set up the websrequest global parameters
                 if (certValidate)
                 {
-                    ServicePointManager.ServerCertificateValidationCallback = new RemoteCertificateValidationCallback(ValidateRemoteCertificate);
+                    req.CertificateValidation = new RemoteCertificateValidationCallback(ValidateRemoteCertificate);
                     ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls;
                 }
                 else
                 {
-                    ServicePointManager.ServerCertificateValidationCallback = new RemoteCertificateValidationCallback(NoValidateRemoteCertificate);
+                    req.CertificateValidation = new RemoteCertificateValidationCallback(NoValidateRemoteCertificate);
                     ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls;
                 }
 
@@ -382,16 +383,16 @@ namespace Crestron.Net.Utils.Http.Client
 	        {
                 if (certValidate)
                 {
-                    ServicePointManager.ServerCertificateValidationCallback = new RemoteCertificateValidationCallback(ValidateRemoteCertificate);
+                    m_CertCallback = new RemoteCertificateValidationCallback(ValidateRemoteCertificate);
                     ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls;
                 }
                 else
                 {
-                    ServicePointManager.ServerCertificateValidationCallback = new RemoteCertificateValidationCallback(NoValidateRemoteCertificate);
+                    m_CertCallback = new RemoteCertificateValidationCallback(NoValidateRemoteCertificate);
                     ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls;
                 }
 
-                using (WebClient client = new WebClient())
+                using (WebClient client = new CertWebClient { CertificateValidation = m_CertCallback })
                 using (Stream strm = client.OpenRead(u))
                 using (StreamReader reader = new StreamReader(strm))
                 {
@@ -427,16 +428,16 @@ namespace Crestron.Net.Utils.Http.Client
 
                 if (certValidate)
                 {
-                    ServicePointManager.ServerCertificateValidationCallback = new RemoteCertificateValidationCallback(ValidateRemoteCertificate);
+                    m_CertCallback = new RemoteCertificateValidationCallback(ValidateRemoteCertificate);
                     ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls;
                 }
                 else
                 {
-                    ServicePointManager.ServerCertificateValidationCallback = new RemoteCertificateValidationCallback(NoValidateRemoteCertificate);
+                    m_CertCallback = new RemoteCertificateValidationCallback(NoValidateRemoteCertificate);
                     ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls;
                 }
 
-                using (WebClient client = new WebClient())
+                using (WebClient client = new CertWebClient { CertificateValidation = m_CertCallback })
                 {
                     client.Credentials = new NetworkCredential(user, password, domain);
                     Stream strm = client.OpenRead(u);
@@ -485,17 +486,17 @@ namespace Crestron.Net.Utils.Http.Client
             {
                 if (certValidate)
                 {
-                    ServicePointManager.ServerCertificateValidationCallback = new RemoteCertificateValidationCallback(ValidateRemoteCertificate);
+                    m_CertCallback = new RemoteCertificateValidationCallback(ValidateRemoteCertificate);
                     ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls;
                 }
                 else
                 {
-                    ServicePointManager.ServerCertificateValidationCallback = new RemoteCertificateValidationCallback(NoValidateRemoteCertificate);
+                    m_CertCallback = new RemoteCertificateValidationCallback(NoValidateRemoteCertificate);
                     ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls;
                 }
 
                 //client
-                WebClient wCli = new WebClient();
+                WebClient wCli = new CertWebClient { CertificateValidation = m_CertCallback };
 
 
                 byte[] bytes = System.Text.Encoding.ASCII.GetBytes(msg);
@@ -530,17 +531,18 @@ namespace Crestron.Net.Utils.Http.Client
             {
                 if (certValidate)
                 {
-                    ServicePointManager.ServerCertificateValidationCallback = new RemoteCertificateValidationCallback(ValidateRemoteCertificate);
+                    m_CertCallback = new RemoteCertificateValidationCallback(ValidateRemoteCertificate);
                     ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls;
                 }
                 else
                 {
-                    ServicePointManager.ServerCertificateValidationCallback = new RemoteCertificateValidationCallback(NoValidateRemoteCertificate);
+                    m_CertCallback = new RemoteCertificateValidationCallback(NoValidateRemoteCertificate);
                     ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls;
                 }
 
 
                 HttpWebRequest req = WebRequest.Create(new Uri(url)) as HttpWebRequest;
+                req.ServerCertificateValidationCallback = m_CertCallback;
 
                 req.Method = RequestType;
                 req.ContentType = "application/x-www-form-urlencoded";
@@ -598,12 +600,12 @@ namespace Crestron.Net.Utils.Http.Client
             string newString = null;
             if (certValidate)
             {
-                ServicePointManager.ServerCertificateValidationCallback = new RemoteCertificateValidationCallback(ValidateRemoteCertificate);
+                m_CertCallback = new RemoteCertificateValidationCallback(ValidateRemoteCertificate);
                 ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls;
             }
             else
             {
-                ServicePointManager.ServerCertificateValidationCallback = new RemoteCertificateValidationCallback(NoValidateRemoteCertificate);
+                m_CertCallback = new RemoteCertificateValidationCallback(NoValidateRemoteCertificate);
                 ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls;
             }
 
@@ -616,16 +618,16 @@ namespace Crestron.Net.Utils.Http.Client
 
                     if (certValidate)
                     {
-                        ServicePointManager.ServerCertificateValidationCallback = new RemoteCertificateValidationCallback(ValidateRemoteCertificate);
+                        m_CertCallback = new RemoteCertificateValidationCallback(ValidateRemoteCertificate);
                         ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls;
                     }
                     else
                     {
-                        ServicePointManager.ServerCertificateValidationCallback = new RemoteCertificateValidationCallback(NoValidateRemoteCertificate);
+                        m_CertCallback = new RemoteCertificateValidationCallback(NoValidateRemoteCertificate);
                         ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls;
                     }
 
-                    using (WebClient client = new WebClient())
+                    using (WebClient client = new CertWebClient { CertificateValidation = m_CertCallback })
                     using (Stream strm = client.OpenRead(u))
                     using (StreamReader reader = new StreamReader(strm))
                     {
@@ -655,6 +657,7 @@ namespace Crestron.Net.Utils.Http.Client
             {
 
                 HttpWebRequest req = WebRequest.Create(new Uri(url)) as HttpWebRequest;
+                req.ServerCertificateValidationCallback = m_CertCallback;
 
                 req.Method = RequestType;
                 req.ContentType = "application/x-www-form-urlencoded";
@@ -713,6 +716,23 @@ namespace Crestron.Net.Utils.Http.Client
         #endregion
     }
 
+
+    /// <summary>
+    /// A WebClient whose requests check the server certificate with CertificateValidation,
+    /// so the check asked for one transfer leaves other connections of the process as they are.
+    /// </summary>
+    public class CertWebClient : WebClient
+    {
+        public RemoteCertificateValidationCallback CertificateValidation;
+
+        protected override WebRequest GetWebRequest(Uri address)
+        {
+            WebRequest request = base.GetWebRequest(address);
+            if (request is HttpWebRequest)
+                ((HttpWebRequest)request).ServerCertificateValidationCallback = CertificateValidation;
+            return request;
+        }
+    }
 
     public class RESTEventType
     {
