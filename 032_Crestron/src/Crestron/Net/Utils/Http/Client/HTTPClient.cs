@@ -257,12 +257,12 @@ namespace Crestron.Net.Utils.Http.Client
                 if (certValidate)
                 {
                     req.CertificateValidation = new RemoteCertificateValidationCallback(ValidateRemoteCertificate);
-                    ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls;
+                    ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12;
                 }
                 else
                 {
                     req.CertificateValidation = new RemoteCertificateValidationCallback(NoValidateRemoteCertificate);
-                    ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls;
+                    ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12;
                 }
 
                 req.DownloadFile( u, localLocation );
@@ -328,12 +328,12 @@ namespace Crestron.Net.Utils.Http.Client
                 if (certValidate)
                 {
                     req.CertificateValidation = new RemoteCertificateValidationCallback(ValidateRemoteCertificate);
-                    ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls;
+                    ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12;
                 }
                 else
                 {
                     req.CertificateValidation = new RemoteCertificateValidationCallback(NoValidateRemoteCertificate);
-                    ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls;
+                    ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12;
                 }
 
                 Uri u = new Uri(url);
@@ -384,12 +384,12 @@ namespace Crestron.Net.Utils.Http.Client
                 if (certValidate)
                 {
                     m_CertCallback = new RemoteCertificateValidationCallback(ValidateRemoteCertificate);
-                    ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls;
+                    ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12;
                 }
                 else
                 {
                     m_CertCallback = new RemoteCertificateValidationCallback(NoValidateRemoteCertificate);
-                    ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls;
+                    ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12;
                 }
 
                 using (WebClient client = new CertWebClient { CertificateValidation = m_CertCallback })
@@ -429,12 +429,12 @@ namespace Crestron.Net.Utils.Http.Client
                 if (certValidate)
                 {
                     m_CertCallback = new RemoteCertificateValidationCallback(ValidateRemoteCertificate);
-                    ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls;
+                    ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12;
                 }
                 else
                 {
                     m_CertCallback = new RemoteCertificateValidationCallback(NoValidateRemoteCertificate);
-                    ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls;
+                    ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12;
                 }
 
                 using (WebClient client = new CertWebClient { CertificateValidation = m_CertCallback })
@@ -487,12 +487,12 @@ namespace Crestron.Net.Utils.Http.Client
                 if (certValidate)
                 {
                     m_CertCallback = new RemoteCertificateValidationCallback(ValidateRemoteCertificate);
-                    ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls;
+                    ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12;
                 }
                 else
                 {
                     m_CertCallback = new RemoteCertificateValidationCallback(NoValidateRemoteCertificate);
-                    ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls;
+                    ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12;
                 }
 
                 //client
@@ -532,12 +532,12 @@ namespace Crestron.Net.Utils.Http.Client
                 if (certValidate)
                 {
                     m_CertCallback = new RemoteCertificateValidationCallback(ValidateRemoteCertificate);
-                    ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls;
+                    ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12;
                 }
                 else
                 {
                     m_CertCallback = new RemoteCertificateValidationCallback(NoValidateRemoteCertificate);
-                    ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls;
+                    ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12;
                 }
 
 
@@ -601,12 +601,12 @@ namespace Crestron.Net.Utils.Http.Client
             if (certValidate)
             {
                 m_CertCallback = new RemoteCertificateValidationCallback(ValidateRemoteCertificate);
-                ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls;
+                ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12;
             }
             else
             {
                 m_CertCallback = new RemoteCertificateValidationCallback(NoValidateRemoteCertificate);
-                ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls;
+                ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12;
             }
 
             if (RequestType.CompareTo( "GET") == 0 )
@@ -619,12 +619,12 @@ namespace Crestron.Net.Utils.Http.Client
                     if (certValidate)
                     {
                         m_CertCallback = new RemoteCertificateValidationCallback(ValidateRemoteCertificate);
-                        ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls;
+                        ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12;
                     }
                     else
                     {
                         m_CertCallback = new RemoteCertificateValidationCallback(NoValidateRemoteCertificate);
-                        ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls;
+                        ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12;
                     }
 
                     using (WebClient client = new CertWebClient { CertificateValidation = m_CertCallback })
