@@ -77,7 +77,7 @@ namespace Crestron.UtsSlaveMgr
                     // A new WebClient is made for each attempt, so the progress and completion
                     // handlers are attached once per upload and never pile up on a shared client.
                     HTTPClient HttpClient = new HTTPClient();
-                    HttpClient.UploadClient = new WebClient();
+                    HttpClient.UploadClient = new CertWebClient();
 
                     HttpClient.UploadClient.UploadProgressChanged +=
                         new UploadProgressChangedEventHandler(OnUploadClient_UploadProgressChanged);
