@@ -151,6 +151,8 @@ namespace NetUtils.Tests
                     Assert.True(client.HttpSyncUpload(server.Url + "up", dir.File("log.txt"), new Header[0], "", ""));
                     Assert.Equal("OK", client.HTTPSRequest(server.Url + "q", false));
                     Assert.Equal("OK", client.HttpRESTNameValuePairPost(server.Url + "api", new[] { "a" }, new[] { "1" }));
+                    MemoryStream resp = null;
+                    Assert.Equal("200 OK", new BsonHttpClient().HttpBsonStream(server.Url + "api", new byte[1], ref resp, false, "POST", false));
                     Assert.Same(own, ServicePointManager.ServerCertificateValidationCallback);
                 }
             }

@@ -19,12 +19,12 @@ namespace Crestron.Net.Utils.Http.Bson
             string status;
             try
             {
+                HttpWebRequest req = (HttpWebRequest)WebRequest.Create(url);
                 if (!certValidate)
                 {
-                    ServicePointManager.ServerCertificateValidationCallback = delegate { return true; };
+                    req.ServerCertificateValidationCallback = delegate { return true; };
                 }
 
-                HttpWebRequest req = (HttpWebRequest)WebRequest.Create(url);
                 req.Method = method;
                 req.ContentType = "application/bson";
                 req.ContentLength = body.Length;
