@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Concurrent;
+using System.Net.Sockets;
 using System.Text;
 using System.Threading;
 using Crestron.Net.Socket;
@@ -56,6 +57,32 @@ namespace UtsSlaveMgr.Tests
                 Assert.True(after > 15, "reported gone " + after + " s after the sensor closed");
                 Assert.Equal("", fw.Next(0x43, IpAddress).Value);
                 Assert.Equal("1", fw.Next(0x21, Vacant).Value);
+            }
+        }
+
+        [Fact]
+        public void SilentSensorIsDisconnectedOnceReportedGone()
+        {
+            using (ProgramProcess program = new ProgramProcess())
+            {
+                Firmware fw = program.Firmware;
+                fw.CreateSlave(Slave);
+                // A sensor that connects, sends one heartbeat and then falls silent with its
+                // connection left open.
+                using (TcpClient sensor = Wait.Retry(() => new TcpClient("127.0.0.1", (int)TcpPort.Cip)))
+                {
+                    int len = 0;
+                    NetworkStream stream = sensor.GetStream();
+                    stream.Write(CnsPacker.PackCipConnect(0x05, 0, ref len), 0, len);
+                    Assert.Equal("1", fw.Next(0x21, Connected).Value);
+                    stream.Write(CnsPacker.PackHeartbeat(0, ref len), 0, len);
+
+                    Assert.Equal("1", fw.Next(0x21, Disconnected, 40000).Value);
+                    // The slave drops the connection: reads end (after a disconnect request).
+                    stream.ReadTimeout = 15000;
+                    byte[] buf = new byte[256];
+                    while (stream.Read(buf, 0, buf.Length) > 0) { }
+                }
             }
         }
     }

@@ -14,9 +14,6 @@ namespace Crestron.UtsSlaveMgr
 
 		private System.Timers.Timer m_DelayHeartbeatCheckTimer;
 		private bool noHeartbeat;
-		private CnTcpCipClientSocket socket;
-		private CnTcpCipClient Clientsocket;
-		private CnSocketCollection<CnTcpCipClientSocket> SocketColl;
 		private int iDeviceId = -1;
 
 		public OccupancySensorSlave(IpcServer ipcServer, MainWindow mainWindow, SlaveType type)
@@ -149,8 +146,7 @@ namespace Crestron.UtsSlaveMgr
 			{
 				DbgTrace.TraceAlways("[OccupancySensorSlave]:OnDelayHeartbeatCheckTimer_Elapsed: Didn't get heartbeat do something!!!!");
 				DeAtach();
-				socket = Clientsocket.GetSocket(iDeviceId);
-				SocketColl.UpdateSocketList(socket, false);
+				m_serverCip.Dispose(iDeviceId);
 			}
 			catch (Exception ex)
 			{

@@ -14,7 +14,7 @@ namespace Crestron.UtsSlaveMgr
     public abstract class SlaveServerBase : IDisposable
     {
         private string m_strHostName = "";
-        private CnTcpCipServer m_serverCip;
+        protected CnTcpCipServer m_serverCip;
         private int m_iIpId;
         protected int m_iPort;
         protected IpcServer m_ipcServer;
