@@ -14,6 +14,9 @@ namespace Crestron.UtsSlaveMgr
 
 		private System.Timers.Timer m_DelayHeartbeatCheckTimer;
 		private bool noHeartbeat;
+		private CnTcpCipClientSocket socket;
+		private CnTcpCipClient Clientsocket;
+		private CnSocketCollection<CnTcpCipClientSocket> SocketColl;
 		private int iDeviceId = -1;
 
 		public OccupancySensorSlave(IpcServer ipcServer, MainWindow mainWindow, SlaveType type)

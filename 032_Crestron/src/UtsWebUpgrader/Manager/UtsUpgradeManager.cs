@@ -901,6 +901,7 @@ namespace UtsWebUpgrader.Manager
                     }
                     else
                     {
+                        File.Delete(sFinishFilePath);
                         UpdateTrace.TraceAlways("Found the Finish File....");
                     }
                 }
