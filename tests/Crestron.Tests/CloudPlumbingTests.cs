@@ -187,6 +187,7 @@ namespace Crestron.Tests
             await new EventhubClient(config, log).Send("cid1", new { Cid = "cid1", Power = "On" });
             Assert.True(await new Activity_Log(config, log).Write(new ActivityLog { id = Guid.NewGuid(), Property = "PowerOn" }));
             await Assert.ThrowsAsync<ArgumentException>(() => new EventhubClient(config, log).Send("", new { }));
+            await Assert.ThrowsAsync<ArgumentException>(() => new EventhubClient(config, log).Send(null, "cid1", "On", "s1"));
 
             await Within(() => received.Count >= 2 ? "" : null);
             await handler.Stop();

@@ -107,6 +107,9 @@ namespace Crestron.Tests
             Assert.True(tried.Task.IsCompleted);
             queue.FetchAttributes();
             Assert.Equal(1, queue.ApproximateMessageCount);
+
+            queue.Delete();
+            Assert.False(await new AzureQueueStorageMessageHandler(config, log, m => Task.CompletedTask, CancellationToken.None).Start());
         }
     }
 }

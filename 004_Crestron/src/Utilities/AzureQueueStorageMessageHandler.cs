@@ -79,8 +79,8 @@ namespace Crestron.Utilities
         public async Task<bool> Start()
         {
             // Polls until the token is cancelled, waiting before every fetch, the first one
-            // included. An exception outside the per-message block ends the loop. The method
-            // returns true in every case.
+            // included. An exception outside the per-message block ends the loop, and the method
+            // then returns false.
             try
             {
                 var options = new QueueRequestOptions
@@ -128,6 +128,7 @@ namespace Crestron.Utilities
             catch (Exception err)
             {
                AzureQueueStorageDIResolver.Log.WriteException(err);
+               return false;
             }
             return true;
         }

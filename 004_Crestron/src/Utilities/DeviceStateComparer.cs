@@ -303,7 +303,7 @@ namespace Crestron.Utilities
         /// <summary>
         /// Walks a dotted path through public properties by reflection, one segment per recursive
         /// call, e.g. "Action.Operations[0].TargetObject". Returns null when a plain segment names
-        /// no property.
+        /// no property, or when a section on the path is null.
         /// </summary>
         public static object GetPropValue(string name, object obj, Type type)
         {
@@ -318,8 +318,8 @@ namespace Crestron.Utilities
                 fileds.Remove(currentProperty);
                 currentProperty = currentProperty.Substring(0, currentProperty.IndexOf("["));
                 propInfo = type.GetProperty(currentProperty);
-                innerObj = (propInfo.GetValue(obj, null) as IList)[index];
-                objType = innerObj.GetType();
+                innerObj = (propInfo.GetValue(obj, null) as IList)?[index];
+                objType = innerObj?.GetType();
             }
             else
             {
@@ -331,6 +331,7 @@ namespace Crestron.Utilities
 
             if (name.IndexOf(".") > -1)
             {
+                if (innerObj == null) return null;
                 fileds.Remove(currentProperty);
                 return GetPropValue(String.Join(".", fileds), innerObj, objType);
             }

@@ -262,12 +262,14 @@ namespace Crestron.Utilities
 
 
         /// <summary>
-        /// This expects a serialized JSON object whose last character is the closing brace. The
-        /// value is written as a quoted string without escaping.
+        /// This expects a serialized JSON object whose last character is the closing brace; any
+        /// other JSON, such as a string or a number, throws ArgumentException. The value is written
+        /// as a quoted string without escaping.
         /// </summary>
         public string JsonAppender(string targetJson, string field, object value)
         {
-           
+            if (!targetJson.EndsWith("}"))
+                throw new ArgumentException(string.Format("Field {0} can only be appended to a JSON object.", field));
             int length = 0;
             string field1 = field + "\":";
          

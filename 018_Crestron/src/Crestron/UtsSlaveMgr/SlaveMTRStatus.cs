@@ -120,6 +120,7 @@ namespace Crestron.UtsSlaveMgr
 			{
 				Log("Starting SlaveMTRStatus");
 				m_EventReaderThread = new Thread(ReaderThread);
+				m_EventReaderThread.IsBackground = true;
 				m_EventReaderThread.Start();
 			});
 		}
@@ -153,9 +154,9 @@ namespace Crestron.UtsSlaveMgr
 				watcher = new EventLogWatcher(query);
 				watcher.EventRecordWritten += EventLogEventRead;
 				watcher.Enabled = true;
-				// Keeps the thread alive while the watcher delivers events. 86400 × 10 s = 864000
-				// s, or ten days, after which the watcher is disabled and disposed.
-				for (int i = 0; i < 86400; i++)
+				// Keeps the thread alive while the watcher delivers events, for as long as the
+				// program runs.
+				while (true)
 				{
 					Thread.Sleep(10000);
 				}
